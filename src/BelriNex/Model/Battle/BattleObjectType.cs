@@ -1,0 +1,20 @@
+namespace BelriNex.Model.Battle
+{
+	/// <summary>
+	/// Members take implicit values from zero, so inserting one shifts every later value.
+	/// </summary>
+	public enum BattleObjectType
+	{
+		Bullet,
+		Explosion,
+		AttackerUnit,
+		BldWall,
+		BldTower,
+		BldResource,
+		BldGeneric,
+		BldTrap,
+		Spell,
+		Obstacle,
+		DefenderUnit,
+	}
+}

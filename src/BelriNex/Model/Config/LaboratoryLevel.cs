@@ -1,0 +1,13 @@
+namespace BelriNex.Model.Config
+{
+	/// <summary>
+	/// A building level with no extra data; it exists only for visitor dispatch.
+	/// </summary>
+	public class LaboratoryLevel : BuildingLevel
+	{
+		public override void Accept(IBuildingLevelVisitor visitor)
+		{
+			visitor.Visit(this);
+		}
+	}
+}

@@ -1,0 +1,25 @@
+namespace BelriNex.Model.User
+{
+	public enum PveReply
+	{
+		/// <summary>
+		/// Success is zero; each other value names a distinct outcome.
+		/// </summary>
+		Success = 0,
+		NotRevealed,
+		InvalidMove,
+		CrossIsle,
+		NotExplored,
+		SelfCross,
+		NotExist,
+		NotAvailable,
+		Returning,
+		StorageFilled,
+		NotHome,
+		NoUnits,
+		NoRoom,
+		Sailing,
+		TooFar,
+		NoResources,
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace BelriNex.Unity.Game.BuildingGameObject
+{
+    /// <summary>
+    /// This is an empty component with no behaviour.
+    /// </summary>
+    public class ChangeFinalExplosionTransformAtBuildings : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using Common.Geometry;
+using BelriNex.Model.User;
+
+namespace BelriNex.Unity.Game.BuildingGameObject
+{
+	public interface IComponentForCityObject
+	{
+		void UpdateModel();
+	}
+
+	/// <summary>
+	/// Adds settable building and neighbour data to the UpdateModel contract.
+	/// </summary>
+	public interface IComponentForBuilding : IComponentForCityObject
+	{
+		IBuilding Building { get; set; }
+		NeighborInfo Neighbors { get; set; }
+	}
+}

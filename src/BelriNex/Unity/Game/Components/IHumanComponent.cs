@@ -1,0 +1,15 @@
+using Common.Geometry;
+using UnityEngine;
+using Unity.Colony;
+
+namespace BelriNex.Unity.Game.Components
+{
+	public interface IHumanComponent
+	{
+		/// <summary>
+		/// Selection takes the model Building, not a Unity object.
+		/// </summary>
+		void SelectBuilding(BelriNex.Model.User.Building building);
+		void StartFlighting();
+	}
+}

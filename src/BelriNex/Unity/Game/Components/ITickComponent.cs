@@ -1,0 +1,10 @@
+namespace BelriNex.Unity.Game.Components
+{
+	/// <summary>
+	/// Internal; Tick takes no tick number, unlike IBattleBehaviour.Tick.
+	/// </summary>
+	internal interface ITickComponent
+	{
+		void Tick();
+	}
+}

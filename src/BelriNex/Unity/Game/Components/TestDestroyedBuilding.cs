@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace BelriNex.Unity.Game.Components {
+    /// <summary>
+    /// Empty marker component with no fields or behaviour.
+    /// </summary>
+    public class TestDestroyedBuilding : MonoBehaviour { }
+}

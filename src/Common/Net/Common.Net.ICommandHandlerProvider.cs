@@ -1,0 +1,10 @@
+namespace Common.Net {
+	/// <summary>
+	/// Exposes the ICommandHandler that receives object commands.
+	/// </summary>
+	public interface ICommandHandlerProvider {
+		ICommandHandler CommandHandler {
+			get;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Common.Objects {
+	/// <summary>
+	/// Exposes the ModifiedBlocksBase that tracks which blocks changed.
+	/// </summary>
+	public interface IBlockModifiable {
+		ModifiedBlocksBase Modified {
+			get;
+		}
+	}
+}
