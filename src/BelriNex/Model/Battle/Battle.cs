@@ -29,6 +29,13 @@ namespace BelriNex.Model.Battle
         public Attacker Attacker;
         public Config.Defender Defender;
         public bool Pve;
+        public FakeSetting FakeSetting;
+        public int ClanWarPoints;
+        public ISpawnPointsGetter SpawnPoints { get; set; }
+        public event Action OnInit;
+        public event Action OnTick;
+        public event Action<BattleUnit> OnUnitKilled;
+        public event Action<BattleBuilding> OnBuildingDestroyed;
         private int _defendersOnStart;
         private Resources _availableResources;
         internal ILogger Log;
@@ -141,6 +148,7 @@ namespace BelriNex.Model.Battle
             _availableResources.Clear();
             foreach (DefenderBuilding building in Defender.Buildings) _availableResources += building.Resources;
             Summary.Clear();
+            OnInit?.Invoke();
         }
 
         public void Start()
@@ -183,6 +191,7 @@ namespace BelriNex.Model.Battle
                 Log.Error("In tick when stopped");
                 return false;
             }
+            OnTick?.Invoke();
 
             // Replayed actions run before the stop check and before the decrement, so they see the
             // same TicksLeft they were recorded with.
@@ -308,6 +317,8 @@ namespace BelriNex.Model.Battle
         internal void OnBattleObjectRemoved(BattleObject obj)
         {
             if (obj.Side == BattleSide.Defender && obj is BattleBuilding) CheckStarOnKill(obj);
+            if (obj is BattleUnit && obj.Side == BattleSide.Attacker) OnUnitKilled?.Invoke((BattleUnit)obj);
+            if (obj is BattleBuilding) OnBuildingDestroyed?.Invoke((BattleBuilding)obj);
             if (Listener != null) Listener.OnBattleObjectRemoved(obj.Id);
         }
 

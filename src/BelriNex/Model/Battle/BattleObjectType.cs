@@ -16,5 +16,12 @@ namespace BelriNex.Model.Battle
 		Spell,
 		Obstacle,
 		DefenderUnit,
+		SelectionSpell,
+		AttackerSelection,
+		// Names other code versions use for the members above.
+		AttackUnit = AttackerUnit,
+		DefenseUnit = DefenderUnit,
+		BldSpell = BldGeneric,
+		BldProducer = BldTower,
 	}
 }
