@@ -5,7 +5,6 @@ using Common.Nexus;
 using Common.Objects;
 using BelriNex.Model.Battle.pathf;
 using BelriNex.Model.Config;
-using BelriNex.Model.Core;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Math = System.Math;
@@ -31,7 +30,7 @@ namespace BelriNex.Model.Battle
         public bool Pve;
         public FakeSetting FakeSetting;
         public int ClanWarPoints;
-        public ISpawnPointsGetter SpawnPoints { get; set; }
+        public ISpawnPointsGetter SpawnPoints => new BattleSpawnPoints(this);
         public event Action OnInit;
         public event Action OnTick;
         public event Action<BattleUnit> OnUnitKilled;

@@ -6,7 +6,6 @@ using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Common.Geometry;
 using Common.Nexus;
-using Common.Nexus.DebugLog;
 
 namespace BelriNex.Model.Battle
 {

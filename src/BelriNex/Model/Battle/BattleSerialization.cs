@@ -1,10 +1,8 @@
 using System;
 using BelriNex.Model.Config;
-using BelriNex.Model.Economics;
 using BelriNex.Model.Types;
 using Common.Geometry;
 using Common.Nexus;
-using Common.Nexus.DebugLog;
 using Common.Objects;
 
 namespace BelriNex.Model.Battle

@@ -2,7 +2,7 @@ namespace BelriNex.Model.Battle
 {
     using System.Collections.Generic;
     using System.Linq;
-    using Common.Geometry;
+    using global::Common.Geometry;
     using Model.Config;
     using Model.Types;
 

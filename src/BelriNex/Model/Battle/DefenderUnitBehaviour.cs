@@ -1,7 +1,7 @@
 namespace BelriNex.Model.Battle
 {
     using System.Collections.Generic;
-    using Common.Geometry;
+    using global::Common.Geometry;
 
     internal class DefenderUnitBehaviour : UnitBehaviour
     {

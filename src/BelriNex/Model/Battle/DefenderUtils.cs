@@ -3,8 +3,8 @@ namespace BelriNex.Model.Battle
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
     using Config;
     using Types;
     using User;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Common.Geometry;
 using BelriNex.Model.Config;
-using UnityEngine;
 
 namespace BelriNex.Model.Battle
 {

@@ -4,8 +4,8 @@ namespace BelriNex.Model.Battle
 	using System.Collections.Generic;
 	using System.Linq;
     using System.Text;
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
     using Config;
     using User;
 

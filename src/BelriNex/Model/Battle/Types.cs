@@ -2,8 +2,8 @@ namespace BelriNex.Model.Battle
 {
 	using System;
 	using System.Collections.Generic;
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
     using Model;
     using Model.Config;
     using global::Model.Messages;

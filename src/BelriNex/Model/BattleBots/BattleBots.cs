@@ -9,8 +9,6 @@ using BelriNex.Model.BattleBots.Spawners;
 using BelriNex.Model.BattleBots.SpawnPoints;
 using BelriNex.Model.Battle.pathf;
 using BelriNex.Model.Config;
-using BelriNex.Model.Config.OneTime;
-using BelriNex.Model.Parsing;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.BattleBots
@@ -364,7 +362,7 @@ namespace BelriNex.Model.BattleBots
 				// picks a random size between min and min * 2.
 				if (count > min * 2)
 				{
-					count = Common.Nexus.RandomUtils.Next(_fightInfo.Random, min, min * 2);
+					count = global::Common.Nexus.RandomUtils.Next(_fightInfo.Random, min, min * 2);
 				}
 
 				var spawner = new SimpleUnitSpawner(_fightInfo, _spawnController, unitInfo, count);

@@ -4,9 +4,8 @@ namespace BelriNex.Model.BattleBots
     using System.Collections.Generic;
     using System.Linq;
     using Battle;
-    using Common.Geometry;
+    using global::Common.Geometry;
     using Config;
-    using Contracts;
     using SpawnPoints;
     using Types;
 

@@ -2,10 +2,9 @@ namespace BelriNex.Model.BattleBots
 {
     using System;
     using Battle;
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
     using Config;
-    using Contracts;
     using SpawnPoints;
     using Types;
 

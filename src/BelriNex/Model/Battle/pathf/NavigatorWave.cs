@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Geometry;
 using Common.Nexus;
-using Common.Nexus.DebugLog;
 
 namespace BelriNex.Model.Battle.pathf {
     /// <summary>

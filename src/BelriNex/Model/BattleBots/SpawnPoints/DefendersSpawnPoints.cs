@@ -2,10 +2,8 @@ using System;
 using Common.Geometry;
 using Common.Nexus;
 using BelriNex.Model.Battle;
-using BelriNex.Model.BattleBots.Actions;
 using BelriNex.Model.BattleBots.Spawners;
 using BelriNex.Model.Config;
-using BelriNex.Model.Events;
 using BelriNex.Model.Types;
 
 // ReSharper disable once CheckNamespace

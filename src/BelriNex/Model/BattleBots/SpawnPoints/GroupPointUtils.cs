@@ -5,8 +5,6 @@ using Common.Geometry;
 using Common.Nexus;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
-using BelriNex.Model.Info.Tower;
-using UnityEngine;
 
 namespace BelriNex.Model.BattleBots.SpawnPoints {
   internal static class GroupPointUtils {

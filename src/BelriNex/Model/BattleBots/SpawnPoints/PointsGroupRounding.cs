@@ -4,7 +4,6 @@ using Common.Geometry;
 using Common.Nexus;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
-using BelriNex.Model.Info.Tower;
 
 namespace BelriNex.Model.BattleBots.SpawnPoints {
   internal class PointsGroupRounding {

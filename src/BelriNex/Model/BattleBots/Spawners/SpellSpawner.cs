@@ -5,7 +5,6 @@ using Common.Geometry;
 using Common.Nexus;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
-using BelriNex.Model.Events;
 
 namespace BelriNex.Model.BattleBots.Spawners
 {
