@@ -5,7 +5,6 @@ using Common.Nexus;
 using Common.Objects;
 using BelriNex.Model.Battle.pathf;
 using BelriNex.Model.Config;
-using BelriNex.Model.Core;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Math = System.Math;
@@ -29,6 +28,13 @@ namespace BelriNex.Model.Battle
         public Attacker Attacker;
         public Config.Defender Defender;
         public bool Pve;
+        public FakeSetting FakeSetting;
+        public int ClanWarPoints;
+        public ISpawnPointsGetter SpawnPoints => new BattleSpawnPoints(this);
+        public event Action OnInit;
+        public event Action OnTick;
+        public event Action<BattleUnit> OnUnitKilled;
+        public event Action<BattleBuilding> OnBuildingDestroyed;
         private int _defendersOnStart;
         private Resources _availableResources;
         internal ILogger Log;
@@ -141,6 +147,7 @@ namespace BelriNex.Model.Battle
             _availableResources.Clear();
             foreach (DefenderBuilding building in Defender.Buildings) _availableResources += building.Resources;
             Summary.Clear();
+            OnInit?.Invoke();
         }
 
         public void Start()
@@ -183,6 +190,7 @@ namespace BelriNex.Model.Battle
                 Log.Error("In tick when stopped");
                 return false;
             }
+            OnTick?.Invoke();
 
             // Replayed actions run before the stop check and before the decrement, so they see the
             // same TicksLeft they were recorded with.
@@ -308,6 +316,8 @@ namespace BelriNex.Model.Battle
         internal void OnBattleObjectRemoved(BattleObject obj)
         {
             if (obj.Side == BattleSide.Defender && obj is BattleBuilding) CheckStarOnKill(obj);
+            if (obj is BattleUnit && obj.Side == BattleSide.Attacker) OnUnitKilled?.Invoke((BattleUnit)obj);
+            if (obj is BattleBuilding) OnBuildingDestroyed?.Invoke((BattleBuilding)obj);
             if (Listener != null) Listener.OnBattleObjectRemoved(obj.Id);
         }
 
