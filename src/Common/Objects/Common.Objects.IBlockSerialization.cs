@@ -12,5 +12,7 @@ namespace Common.Objects {
 		bool WriteBlock(TValue value, int block, ByteWriter writer);
 		void ReadBlock(TValue value, int block, ByteReader reader);
 		void CompleteRead(TValue value);
+		void ReadAll(TValue value, ByteReader reader);
+		void WriteAll(TValue value, ByteWriter writer);
 	}
 }
