@@ -1,0 +1,7 @@
+namespace Common.Config {
+	/// <summary>
+	/// An entry listed by IConfigSource; nothing in the project lists any.
+	/// </summary>
+	public class ConfigSourceItem {
+	}
+}
