@@ -93,7 +93,7 @@ namespace Common.Objects {
 		/// and a block with no handler are skipped.
 		/// </summary>
 		public void ReadBlock(TValue value, int block, ByteReader reader) {
-			if (reader.Data == null || reader.Left <= 0)
+			if (reader.Left <= 0)
 				return;
 			Handler handler;
 			if (!_handlers.TryGetValue(block, out handler)) {
