@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Common.Geometry;
-using Object = Common.Objects.Object;
 
 namespace BelriNex.Model.Battle
 {
