@@ -446,7 +446,7 @@ namespace BelriNex.Model.Battle
         /// Units are measured from their position and buildings from the nearest point of their
         /// rect. Distances are compared squared in raw units.
         /// </summary>
-        public void Explode(ShooterDescription? desc, IEnumerable<LiveBattleObject> targets, FVector pos, FInt radius, Func<LiveBattleObject, int> damage, int maxWeight, bool push)
+        public void Explode(ShooterDescription? desc, IEnumerable<LiveBattleObject> targets, FVector pos, FInt radius, Func<LiveBattleObject, int> damage, int maxWeight = 0, bool push = false)
         {
             if(Listener != null && desc != null) Listener.OnExplosion(desc.Value, pos);
             int r2 = radius.RawValue * radius.RawValue;

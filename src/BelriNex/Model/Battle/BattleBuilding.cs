@@ -14,7 +14,7 @@ namespace BelriNex.Model.Battle
   /// A defender building as a live battle object. The loot in Resources is released in proportion
   /// to lost hit points, so a building at half health has given up half its stock.
   /// </summary>
-  public class BattleBuilding : LiveBattleObject, IBattleCityObject
+  public class BattleBuilding : LiveBattleObject, IBattleCityObject, IBuilding
   {
     public readonly bool Disarmed;
     public Resources Resources;

@@ -22,6 +22,7 @@ namespace BelriNex.Model.Battle
 	public enum BattleActionResult
 	{
 		Success = 0,
+		Ok = Success,
 
 		InvalidIndex,
 		OutOfStock,
@@ -38,6 +39,7 @@ namespace BelriNex.Model.Battle
 	[Flags]
 	public enum BattleFlags
 	{
+		None = 0,
 		Revenge = (1 << 0),
 		Revenged = (1 << 1),
 		Pve = (1 << 2),

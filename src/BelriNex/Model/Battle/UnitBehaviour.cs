@@ -97,7 +97,7 @@ namespace BelriNex.Model.Battle {
             if (spd > 0) {
                 // spd is above zero only when dest is, so the division by dest is safe here; v is
                 // rescaled to length spd.
-                LastNonZeroV = LastV = v.MulDiv(spd, dest);
+                LastNonZeroV = LastV = v.MulDiv(spd.RawValue, dest.RawValue);
                 Unit.Position += LastV;
             } else if (Target == null) Unit.Battle.Log.Warn("Strange, no target but in dest point");
 

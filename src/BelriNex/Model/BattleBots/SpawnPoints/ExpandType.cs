@@ -10,5 +10,7 @@ namespace BelriNex.Model.BattleBots.SpawnPoints
         Shifted,
         Far,
         FarSameTarget,
+        Middle,
+        MiddleFar,
     }
 }
