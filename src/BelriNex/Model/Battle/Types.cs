@@ -85,7 +85,7 @@ namespace BelriNex.Model.Battle
             var summary = new BattleSummaryEx { Flags = BattleFlags.None, Summary = new BattleSummary { LogicVersion = 1, ConfigSigns = new uint[] { 111 }, ConfigHashes = new uint[] { 345 }, Damage = 66, AttackerRatingChange = -3, DefenderRatingChange = -3, Resources = new Resources(), UsedUnits = new Weapon[3] } };
             var resourceIndex = global::Common.Nexus.Random.Next(4);
             summary.Summary.Resources[(ResourceId)resourceIndex] = summary.Summary.Resources[(ResourceId)resourceIndex] + global::Common.Nexus.Random.Next(10, 50);
-            var message = new Message { Id = 0, Time = DateTime.Now - TimeSpan.FromMinutes(global::Common.Nexus.Random.Next(10, 10000)), Body = summary, Header = new MessageHeader { Type = MessageType.Battle, From = new ObjectId(666, 666), Text = string.Empty } };
+            var message = new Message { Id = 0, Time = DateTime.Now - TimeSpan.FromMinutes(global::Common.Nexus.Random.Next(10, 10000)), Body = summary, Header = new MessageHeader { Type = (int) Messages.MessageType.MailAttack, From = new ObjectId(666, 666), Text = string.Empty } };
             return message;
         }
         public static void WriteBattleSummary(this ByteWriter writer, BattleSummary summary)
