@@ -23,6 +23,7 @@ namespace BelriNex.Model.Battle
 	{
 		Success = 0,
 		Ok = Success,
+		ActionApplied = Success,
 
 		InvalidIndex,
 		OutOfStock,
@@ -50,5 +51,6 @@ namespace BelriNex.Model.Battle
 		Battle,
 		Replay,
 		ServerReplay,
+		Victim = Battle,
 	}
 }
