@@ -22,6 +22,8 @@ namespace BelriNex.Model.Battle
 	public enum BattleActionResult
 	{
 		Success = 0,
+		Ok = Success,
+		ActionApplied = Success,
 
 		InvalidIndex,
 		OutOfStock,
@@ -38,6 +40,7 @@ namespace BelriNex.Model.Battle
 	[Flags]
 	public enum BattleFlags
 	{
+		None = 0,
 		Revenge = (1 << 0),
 		Revenged = (1 << 1),
 		Pve = (1 << 2),
@@ -48,5 +51,6 @@ namespace BelriNex.Model.Battle
 		Battle,
 		Replay,
 		ServerReplay,
+		Victim = Battle,
 	}
 }
