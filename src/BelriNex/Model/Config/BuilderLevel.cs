@@ -1,5 +1,4 @@
 using Common.Nexus;
-using BelriNex.Model.Error;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.Config

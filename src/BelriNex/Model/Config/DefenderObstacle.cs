@@ -40,7 +40,7 @@ namespace BelriNex.Model.Config
 			writer.Write7BitEncodedInt(1); // version
 			writer.Write7BitEncodedInt(value.DescriptionId);
 			// Unlike buildings, the position goes through FVectorIo rather than a doubled byte.
-			Common.Geometry.FVectorIo.WriteFVector(writer, value.Position);
+			global::Common.Geometry.FVectorIo.WriteFVector(writer, value.Position);
 			writer.Write7BitEncodedInt((int) value.Rotation);
 		}
 		
@@ -51,7 +51,7 @@ namespace BelriNex.Model.Config
 			return new DefenderObstacle
 			{
 				DescriptionId = reader.Read7BitEncodedInt(),
-				Position = Common.Geometry.FVectorIo.ReadFVector(reader),
+				Position = global::Common.Geometry.FVectorIo.ReadFVector(reader),
 				Rotation = (Rotation) reader.Read7BitEncodedInt(),
 			};
 		}

@@ -61,7 +61,7 @@ namespace BelriNex.Model.Config
 		{
 			// For example, Inc 1m, count 2 and Min 5m give 7m, plus a random value between 5m and
 			// Max.
-			return TimeSpan.FromTicks(Inc.Ticks*count + Min.Ticks + Common.Nexus.Random.Next(random, Min.Ticks, Max.Ticks));
+			return TimeSpan.FromTicks(Inc.Ticks*count + Min.Ticks + global::Common.Nexus.Random.Next(random, Min.Ticks, Max.Ticks));
 		}
 
 		public bool Update<TKey>(DateTime now, ref DateTime next, TKey key, Func<TKey,int> counter, MersenneTwister random)

@@ -6,7 +6,7 @@ namespace BelriNex.Model.Config
 		/// Read and Write act on the same ConfigItem, so their field order must match for a round
 		/// trip.
 		/// </summary>
-		void Read(Common.Nexus.ByteReader reader, ConfigItem configItem);
-		void Write(Common.Nexus.ByteWriter writer, ConfigItem configItem);
+		void Read(global::Common.Nexus.ByteReader reader, ConfigItem configItem);
+		void Write(global::Common.Nexus.ByteWriter writer, ConfigItem configItem);
 	}
 }

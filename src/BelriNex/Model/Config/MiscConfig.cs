@@ -1,6 +1,5 @@
 using Common.Nexus;
 
-using BelriNex.Model.Buildings;
 using BelriNex.Model.Types;
 using BelriNex.Model;
 

@@ -1,7 +1,6 @@
 using Common.Geometry;
 using Common.Nexus;
 using BelriNex.Model;
-using BelriNex.Model.Buildings;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.Config {

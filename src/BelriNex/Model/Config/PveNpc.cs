@@ -3,7 +3,6 @@ using Common.Nexus;
 
 using BelriNex.Model.Types;
 using BelriNex.Model;
-using BelriNex.Model.Buildings;
 using BelriNex.Model.Types;
 
 namespace BelriNex.Model.Config {

@@ -88,7 +88,7 @@ namespace BelriNex.Model.Config
 				case 19:
 					return new RemoveFlyerCondition(reader.Read7BitEncodedInt());
 				case 20:
-					return new GenerateFlyerAction(reader.ReadArray(Common.Nexus.ByteReaderUtils.ReadIntInt));
+					return new GenerateFlyerAction(reader.ReadArray(global::Common.Nexus.ByteReaderUtils.ReadIntInt));
 				case 21:
 					return SinkUnitsCondition.Instance;
 				case 22:

@@ -41,14 +41,14 @@ namespace BelriNex.Model.Pve
             // condition fails.
             Result = _map.LastWork.ContainsKey(work.Id) &&
                      work.Recharge == TimeSpan.Zero || 
-                     work.Condition != null && !work.Condition(null, _map.Quests, false) 
+                     work.Condition != null && !work.Condition.Invoke(null, _map.Quests, false) 
                         ? null
                         : work;
         }
 
         public void Visit(PveNpc npc)
         {
-            Result = npc.Condition == null || npc.Condition(null, _map.Quests, false)? npc : null;
+            Result = npc.Condition == null || npc.Condition.Invoke(null, _map.Quests, false)? npc : null;
         }
 
         public void Bind(PveMap map)

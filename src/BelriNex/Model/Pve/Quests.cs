@@ -167,7 +167,7 @@ namespace BelriNex.Model.Pve
                 if (!Taken.Contains(quest.Id))
                 {
                     // A null StartCondition means the quest starts as soon as it is reached.
-                    if (quest.StartCondition != null && !quest.StartCondition(quest, this, false))
+                    if (quest.StartCondition != null && !quest.StartCondition.Invoke(quest, this, false))
                     {
                         continue;
                     }
@@ -322,7 +322,7 @@ namespace BelriNex.Model.Pve
             Taken.Add(quest.Id);
             if (quest.StartAction != null)
             {
-                quest.StartAction(quest, this, false);
+                quest.StartAction.Invoke(quest, this, false);
             }
             _pve.Map.Path.AddEvent(new QuestTaken(quest.Id));
             Modified();
@@ -336,7 +336,7 @@ namespace BelriNex.Model.Pve
         private void CheckCompletion(Quest quest)
         {
             var complete = quest.CompleteCondition != null &&
-                           quest.CompleteCondition(quest, this, false);
+                           quest.CompleteCondition.Invoke(quest, this, false);
             // special case for endless tutorial
             if (!complete && Quest.IsTutorial(quest.Id))
             {
@@ -472,7 +472,7 @@ namespace BelriNex.Model.Pve
             return false;
         }
 
-        private void CellRevealed(Common.Geometry.Vector cell)
+        private void CellRevealed(global::Common.Geometry.Vector cell)
         {
             CheckConditions();
         }

@@ -1,5 +1,4 @@
 using System;
-using Common.RawEnums;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 

@@ -11,7 +11,7 @@ namespace BelriNex.Model.User
     public class City
     {
         private readonly IUserContext _context;
-        private readonly Common.Nexus.ILogger _log;
+        private readonly global::Common.Nexus.ILogger _log;
         private ICityItem[] _items;
 
         public readonly Buildings Buildings;
@@ -43,7 +43,7 @@ namespace BelriNex.Model.User
 
         public int ActiveLayout { get; internal set; }
 
-        public City(Common.Nexus.LogMaker.Factory logFactory, IUserContext context)
+        public City(global::Common.Nexus.LogMaker.Factory logFactory, IUserContext context)
         {
             _log = logFactory.GetClassLogger(typeof(City));
             _context = context;

@@ -24,16 +24,6 @@ namespace BelriNex.Model.User
 		void Boost();
 	}
 
-	/// <summary>
-	/// Internal to this assembly, like ICityItem; Apply takes the state by ref so it can update it
-	/// in place.
-	/// </summary>
-	interface IAchievementModifier
-	{
-		bool Apply(ref AchievementState state, long value);
-		bool Achieved(AchievementState state, AchievementLevel level, long value);
-	}
-
 	interface ICityItem
 	{
 		void CreateDefault1();
@@ -145,7 +135,7 @@ namespace BelriNex.Model.User
 	/// </summary>
 	public interface IUserContext
 	{
-		Config Config { get; }
+		Config.Config Config { get; }
 		DateTime Now { get; }
 		IModifiedBlocks Modified { get; }
 		Statistics Statistics { get; }

@@ -6,9 +6,9 @@ namespace BelriNex.Model.User
 {
   public class OfflineEvents
   {
-    private readonly Common.Objects.ModifiedBlocksBase _modified;
+    private readonly global::Common.Objects.ModifiedBlocksBase _modified;
 
-    public OfflineEvents(Common.Objects.ModifiedBlocksBase modified)
+    public OfflineEvents(global::Common.Objects.ModifiedBlocksBase modified)
     {
       _modified = modified;
       Defences = new List<RecentDefence>();
