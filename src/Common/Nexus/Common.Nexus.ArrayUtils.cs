@@ -2,7 +2,7 @@ namespace Common.Nexus {
 	using System;
 
 	public static class ArrayUtils {
-		public static T[] Fill<T>(T[] array, T value) {
+		public static T[] Fill<T>(this T[] array, T value) {
 			for (var i = 0; i < array.Length; i++)
 				array[i] = value;
 			return array;

@@ -26,8 +26,12 @@ namespace Common.Nexus {
 			return a < b ? a : b;
 		}
 
-		public static TimeSpan Mul(TimeSpan value, int factor) {
+		public static TimeSpan Mul(this TimeSpan value, int factor) {
 			return new TimeSpan(value.Ticks * factor);
+		}
+
+		public static TimeSpan Div(this TimeSpan value, int divisor) {
+			return new TimeSpan(value.Ticks / divisor);
 		}
 
 		/// <summary>

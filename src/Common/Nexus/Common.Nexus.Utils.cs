@@ -25,12 +25,12 @@ namespace Common.Nexus {
 		}
 
 		/// <summary>
-		/// Adds delta to the value under key, a missing key counting as 0.
+		/// Adds delta to the value under key, a missing key counting as 0, and returns the sum.
 		/// </summary>
-		public static void Increase(IDictionary<int, int> dictionary, int key, int delta) {
+		public static int Increase<TKey>(this IDictionary<TKey, int> dictionary, TKey key, int delta) {
 			int value;
 			dictionary.TryGetValue(key, out value);
-			dictionary[key] = value + delta;
+			return dictionary[key] = value + delta;
 		}
 
 		public static void CreateAndAdd<T>(ref List<T> list, T item) {

@@ -117,8 +117,8 @@ namespace BelriNex.Model.Config
                 {
                     // Spell producers get LabSpells; producers of every other type get LabTroops.
                     SetSpecialBuilding(((ProducerLevel) level).ProduceType == WeaponType.Spell
-                                           ? SpecialBuilding.LabSpells
-                                           : SpecialBuilding.LabTroops, d);
+                                           ? SpecialBuilding.SpellFactory
+                                           : SpecialBuilding.Factory, d);
                 }
                 else if (level is MineLevel)
                 {

@@ -41,7 +41,7 @@ namespace BelriNex.Model.Config {
 		/// Weights 1 and 3 pick the first entry for a roll of 0 and the second for rolls 1 to 3.
 		/// Null rewards give default Resources.
 		/// </summary>
-		public Resources Generate(Random random) {
+		public Resources Generate(System.Random random) {
 			if (_rewards != null) {
 				int value = random.Next(TotalWeight);
 				for (int i = 0; i != _rewards.Length; ++i) {

@@ -19,7 +19,7 @@ namespace BelriNex.Model.Config {
         public bool Invoke(Quest quest, IQuestContext quests, bool allowIncomplete)
         {
             var status = quests.Map.Status;
-            if (status != PveStatus.Incoming && status != PveStatus.Explore)
+            if (status != PveStatus.Idle && status != PveStatus.Explore)
               return false;
             var point = quests.Map.Position;
             foreach (var p in quest.Points)

@@ -81,7 +81,7 @@ namespace BelriNex.Model.Config {
   /// </summary>
   public bool IsAir()
   {
-    return (ReceiveDamageBits & DamageBits.Ground) == DamageBits.None;
+    return (ReceiveDamageBits & DamageBits.Ground) == 0;
   }
 
   public bool IsKamikadzee()

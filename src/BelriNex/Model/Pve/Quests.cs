@@ -250,7 +250,7 @@ namespace BelriNex.Model.Pve
             if (config.Points.Length > 0)
             {
                 var status = _pve.Map.Status;
-                if (status != PveStatus.Home && status != PveStatus.Explore)
+                if (status != PveStatus.Idle && status != PveStatus.Explore)
                 {
                     return PveReply.Sailing;
                 }

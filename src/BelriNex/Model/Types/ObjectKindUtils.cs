@@ -7,19 +7,19 @@ namespace BelriNex.Model.Types
     /// </summary>
     public static class ObjectKindUtils
     {
-        public static FullObjectId User(ObjectId id)
+        public static FullObjectId User(this ObjectId id)
         {
-            return new FullObjectId(ObjectKind.Users, id);
+            return new FullObjectId((int)ObjectKind.User, id);
         }
 
-        public static FullObjectId Clan(ObjectId id)
+        public static FullObjectId Clan(this ObjectId id)
         {
-            return new FullObjectId(ObjectKind.Clans, id);
+            return new FullObjectId((int)ObjectKind.Clan, id);
         }
 
-        public static FullObjectId Battle(ObjectId id)
+        public static FullObjectId Battle(this ObjectId id)
         {
-            return new FullObjectId(ObjectKind.Battle, id);
+            return new FullObjectId((int)ObjectKind.Battle, id);
         }
     }
 }

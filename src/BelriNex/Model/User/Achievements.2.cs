@@ -142,7 +142,7 @@ namespace BelriNex.Model.User
 
 		private void BuildingChanged(Building building, BuildingChangeReason reason)
 		{
-			if (reason == BuildingChangeReason.ConstructionFinished)
+			if (reason == BuildingChangeReason.Constructed)
 			{
 				var units = _user.Config.Building;
 				if (building.DescriptionId == units[SpecialBuilding.GoldStorage].Id)

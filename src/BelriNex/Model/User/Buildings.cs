@@ -328,7 +328,7 @@ namespace BelriNex.Model.User {
     /// None means a full config reload, so every building is rebound to its description by id.
     /// </summary>
     public override void ConfigUpdated(ConfigItemId id) {
-      if (id == ConfigItemId.None) {
+      if (id == ConfigItemId.Building) {
         foreach (Building b in _buildings) {
           b.Description = Config.Building[b.DescriptionId];
         }
@@ -421,7 +421,7 @@ namespace BelriNex.Model.User {
     /// nested notifications fire before Changed for the HQ itself.
     /// </summary>
     internal void NotifyChanged(Building building, BuildingChangeReason reason) {
-      if (reason == BuildingChangeReason.LevelUp) {
+      if (reason == BuildingChangeReason.Constructed) {
         if (building.Description == Config.Building[SpecialBuilding.Hq]) {
           foreach (Building building2 in _buildings) {
             if (!building2.LevelDescription.Upgradable) {

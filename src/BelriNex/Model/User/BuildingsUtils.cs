@@ -309,7 +309,7 @@ namespace BelriNex.Model.User
             var num = Math.Min(6, list.Count);
             // Picks at random among the six nearest free spots, or among fewer if fewer were
             // found.
-            return list[Nexus.Random.Next(num)];
+            return list[global::Common.Nexus.Random.Next(num)];
         }
 
         public static FVector? FindRandomFreePlace(this City city, FSize fullSize, Rotation rotation, bool useDistance = true)
@@ -383,7 +383,7 @@ namespace BelriNex.Model.User
             }
             // Returns null when nothing fits. Otherwise returns one of the kept points, all
             // equally likely.
-            return _bestPoints[Nexus.Random.Next(_bestPoints.Count)];
+            return _bestPoints[global::Common.Nexus.Random.Next(_bestPoints.Count)];
         }
 
         public static FVector? FindRandomFreePlace(this City city, ICityObjectDescription description, Rotation rotation, bool useDistance = true)

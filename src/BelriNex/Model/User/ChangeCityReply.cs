@@ -9,6 +9,7 @@ namespace BelriNex.Model.User
 	public enum ChangeCityReply
 	{
 		Success = 0,
+		Ok = Success,
 		OutOfMap = 1,
 		Overlap = 2,
 		OutOfLimit = 4,

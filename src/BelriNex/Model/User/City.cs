@@ -110,7 +110,7 @@ namespace BelriNex.Model.User
         {
             _log.Debug("CreateDefault()");
             // Pass 1 runs on every item before any item starts pass 2.
-            _usedMask.Fill(0);
+            _usedMask.Fill(0ul);
             foreach (var item in _items)
             {
                 item.CreateDefault1();
@@ -165,7 +165,7 @@ namespace BelriNex.Model.User
             var rect = FRect.FromCenterAndSize(position, size);
             var result = CheckLocation(rect, ignored, withBorder);
             // The rotation flag is added on top of any location flags.
-            if (rotation < Rotation.None || rotation > Rotation.P270)
+            if (rotation < Rotation.R0 || rotation > Rotation.R270)
             {
                 result |= ChangeCityReply.InvalidRotation;
             }
@@ -243,10 +243,10 @@ namespace BelriNex.Model.User
             // Both collections and the mask are cleared before any entry is re-added, so the
             // layout replaces the city completely.
             var buildings = Buildings;
-            buildings.Clear();
+            ((ICollection<Building>)buildings).Clear();
             var obstacles = Obstacles;
-            obstacles.Clear();
-            _usedMask.Fill(0);
+            ((ICollection<Obstacle>)obstacles).Clear();
+            _usedMask.Fill(0ul);
 
             foreach (var bld in defender.Buildings)
             {
@@ -256,7 +256,7 @@ namespace BelriNex.Model.User
                 building.Rotation = bld.Rotation;
                 building.Level = bld.Level;
                 // allowOverlap lets the layout load even when entries collide.
-                Buildings.Add(building, allowOverlap: true);
+                Buildings.Add(building, true, false);
             }
             foreach (var bld in defender.Obstacles)
             {
@@ -385,7 +385,7 @@ namespace BelriNex.Model.User
         {
             // Obstacles go in first. Buildings then use canOverlap false, so any collision throws.
             // A single check runs at the end.
-            _usedMask.Fill(0);
+            _usedMask.Fill(0ul);
             FillObstaclesMask(_usedMask);
             foreach (var building in Buildings)
             {
@@ -419,7 +419,7 @@ namespace BelriNex.Model.User
         {
             if (_fixPosition != null)
             {
-                _log.Info("FixPosition(), {0}", _fixPosition.Enumerable());
+                _log.Info("FixPosition(), {0}", Output.Enumerable(_fixPosition));
                 for (int i = 0; i != _fixPosition.Count; i++)
                 {
                     var building = _fixPosition[i] as Building;

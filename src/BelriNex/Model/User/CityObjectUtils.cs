@@ -12,7 +12,7 @@ namespace BelriNex.Model.User {
 		/// Top-left is center minus half size, truncated to whole tiles. E.g. center (5,3), size
 		/// 2x2 gives x1 4, rows 2 to 3, mask 0x30.
 		/// </summary>
-		public static ObjectRect ObjectRect(FVector pos, FSize size) {
+		public static ObjectRect ObjectRect(this FVector pos, FSize size) {
 			FInt x = pos.X - size.Width /2;
 			FInt y = pos.Y - size.Height / 2;
 			int x1 = x.IntValue;

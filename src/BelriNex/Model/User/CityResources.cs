@@ -55,7 +55,7 @@ namespace BelriNex.Model.User {
 		/// Marks resources modified even when every delta is zero.
 		/// </summary>
 		public void Add(Resources resources, ResourceChangeReason reason) {
-			foreach (ResourceId resource in Resources.All) {
+			foreach (ResourceId resource in Types.Resources.All) {
 				DoAdd(resource, resources[resource], reason);
 			}
 			SetModified(UserBlock.Resources);

@@ -48,7 +48,7 @@ namespace BelriNex.Model.User
       Parent.City.ClearMask(CityObjectUtils.ObjectRect(this), true);
       Position = pos;
       Rotation = rotation;
-      Parent.City.SetMask(this);
+      Parent.City.SetMask(this, false);
     }
 
     public FRect Rect

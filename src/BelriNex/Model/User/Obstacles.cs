@@ -452,7 +452,7 @@ namespace BelriNex.Model.User
     private void SetNextObstacle(int i, DateTime now)
     {
       // The delay depends on how many of the group exist right now.
-      NextObstacle[i] = now + Config.Obstacle.Groups[i].Generation.RandomDelay(CountOfGroup(i));
+      NextObstacle[i] = now + Config.Obstacle.Groups[i].Generation.RandomDelay(CountOfGroup(i), _random);
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ namespace BelriNex.Model.User
 		/// Success is zero; each other value names a distinct outcome.
 		/// </summary>
 		Success = 0,
+		Ok = Success,
 		NotRevealed,
 		InvalidMove,
 		CrossIsle,

@@ -36,7 +36,7 @@ namespace BelriNex.Model.User
         {
             add { City.Buildings.Changed += (building, reason) =>
             {
-                if (reason == BuildingChangeReason.Created) value();
+                if (reason == BuildingChangeReason.Constructed) value();
             }; }
             // The add handler subscribes a new wrapping lambda, so there is no delegate to match
             // on removal. Handlers added here stay attached for the City's lifetime.
@@ -294,7 +294,7 @@ namespace BelriNex.Model.User
             // Obstacles with a fixed position are not counted in the statistic.
             if (!obstacle.Description.FixedPosition)
             {
-                Statistics[StatisticId.ObstacleRemoved] += 1;
+                Statistics[StatisticId.RemovedFlyer] += 1;
             }
         }
         public void MakeDefault()
@@ -502,7 +502,7 @@ namespace BelriNex.Model.User
         }
         private void BuildingChanged(Building building, BuildingChangeReason reason)
         {
-            if (reason == BuildingChangeReason.Created)
+            if (reason == BuildingChangeReason.Constructed)
             {
                 // Experience equals the value of the building's own cost at its level.
                 var cost = City.Buildings.Cost(building.Description, building.Level, true);

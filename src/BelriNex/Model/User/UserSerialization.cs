@@ -416,7 +416,7 @@ namespace BelriNex.Model.User
 		private void ReadOfflineEvents(User user, Int32 block, Int32 version, ByteReader reader)
 		{
 			reader.ReadList(user.OfflineEvents.Defences, _readRecentDefence);
-			user.OfflineEvents.Damages = (Int32)reader.ReadInt32SWithLen();
+			user.OfflineEvents.Damages = reader.ReadInt32SWithLen();
 			if (version >= 26)
 			{
 				reader.ReadList(user.OfflineEvents.Payments, _readPayment);
@@ -428,9 +428,9 @@ namespace BelriNex.Model.User
 			// Mangled output writes nothing and returns false.
 			if (!_mangled)
 			{
-				writer.WriteList(user.OfflineEvents.Defences, _writeRecentDefence);
-				writer.WriteInt32SWithLen((Int32)user.OfflineEvents.Damages);
-				writer.WriteList(user.OfflineEvents.Payments, _writePayment);
+				writer.WriteCollection(user.OfflineEvents.Defences, _writeRecentDefence);
+				writer.WriteInt32SWithLen(user.OfflineEvents.Damages);
+				writer.WriteCollection(user.OfflineEvents.Payments, _writePayment);
 				return true;
 			}
 			return false;

@@ -50,8 +50,8 @@ namespace BelriNex.Model.User
         public override void Cancel()
         {
             Owner.Remove(this);
-            Owner.Modified.Set(UserBlock.Workers);
-            Owner.Modified.Set(UserBlock.Building);
+            Owner.SetModified(UserBlock.Header);
+            Owner.SetModified(UserBlock.Header);
             // Refunds half the cost of the level under construction. Example: 1000 refunds 500.
             var cost = Owner.Buildings.Cost(Building.Description, Building.Level + 1, true);
             Owner.Resources.Give(cost / 2, ResourceChangeReason.CancelBuild);
@@ -73,7 +73,7 @@ namespace BelriNex.Model.User
                 DoneConstruction(building, building.Parent.Now, building.Parent.Now);
             else
                 result = new WorkerBuilding(building, now);
-            building.Parent.Modified.Set(UserBlock.Workers);
+            building.Parent.SetModified(UserBlock.Header);
             return result;
         }
 
@@ -85,7 +85,7 @@ namespace BelriNex.Model.User
         private static void DoneConstruction(Building building, DateTime startTime, DateTime when)
         {
             building.DoneConstruction(startTime, when);
-            building.Parent.Modified.Set(UserBlock.Workers);
+            building.Parent.SetModified(UserBlock.Header);
             building.Parent.NotifyChanged(building, BuildingChangeReason.Constructed);
         }
     }

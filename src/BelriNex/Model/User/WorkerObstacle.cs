@@ -31,7 +31,7 @@ namespace BelriNex.Model.User
             if (Owner.Remove(this))
             {
                 Owner.Resources.Give(Obstacle.Description.CollectCost, ResourceChangeReason.CancelRemoveObstacle);
-                Owner.Modified.Set(UserBlock.Workers);
+                Owner.SetModified(UserBlock.Header);
                 Owner.Obstacles.NotifyChanged(Obstacle);
             }
         }
@@ -75,8 +75,8 @@ namespace BelriNex.Model.User
                 }
                 var time = FinishTime > Owner.Now ? Owner.Now : FinishTime;
                 Owner.Obstacles.Remove(Obstacle, time, add);
-                Owner.Modified.Set(UserBlock.Workers);
-                Owner.Modified.Set(UserBlock.Building);
+                Owner.SetModified(UserBlock.Header);
+                Owner.SetModified(UserBlock.Header);
             }
         }
 

@@ -121,7 +121,7 @@ namespace BelriNex.Model.User
         /// </summary>
         public override ChangeCityReply CheckConstruction(BuildingDescription description, int level)
         {
-            return (description.Level(level).RequiresWorker && _active.Count >= Total) ? ChangeCityReply.NoMoreBuilders : ChangeCityReply.Success;
+            return (description.Level(level).RequiresWorker && _active.Count >= Total) ? ChangeCityReply.Busy : ChangeCityReply.Success;
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace BelriNex.Model.User
 
         private void Changed()
         {
-            Modified.Set(UserBlock.Workers);
+            SetModified(UserBlock.Header);
             if (OnChanged != null)
                 OnChanged();
         }
