@@ -558,6 +558,10 @@ namespace BelriNex.Model.User
         public ObjectId Clan;
         public ClanRank ClanRank;
         public int Rating;
+        public bool Valid()
+        {
+            return Id.Valid;
+        }
         public override string ToString()
         {
             return string.Format("{{Id: {0}, Level: {1}, League: {2}, Name: {3}, Country: {4}, Clan: {5}, ClanRank: {6}," +
