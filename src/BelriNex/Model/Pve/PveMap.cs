@@ -14,7 +14,7 @@ namespace BelriNex.Model.Pve
     /// with its path. A cell is explored by the ship sailing next to it, then revealed by the
     /// player. Content already used up reads as an empty cell.
     /// </summary>
-    public class PveMap : IPvePathContext, IPveMap, IPathFinderContext, IGenerationContext<int>
+    public class PveMap : IPvePathContext, IPveMap, IGenerationContext<int>
     {
         /// <summary>
         /// Cells within this Manhattan distance of the HQ are revealed from the start.
@@ -24,8 +24,6 @@ namespace BelriNex.Model.Pve
         private readonly IPveContext _context;
         private readonly ILogger _log;
         private readonly CellContentChecker _checker = new CellContentChecker();
-        private readonly PathFinder _pathFinder = new PathFinder();
-        private readonly List<Vector> _path = new List<Vector>();
         private readonly MersenneTwister _random;
 
         public PveMap(LogMaker.Factory logFactory, IPveContext context)
@@ -152,28 +150,41 @@ namespace BelriNex.Model.Pve
             return DefeatedSet.Contains(id);
         }
 
-        bool IPathFinderContext.Walkable(Vector v)
-        {
-            return Revealed(v) && !MapConfig.GetCell(v).Isle;
-        }
-
         /// <summary>
-        /// Fills result with a route over revealed water from position to destination, both
-        /// included.
+        /// Fills result with a shortest route of orthogonal steps over revealed water from position
+        /// to destination, both included, as SetPath accepts it. False, with result empty, when
+        /// there is none.
         /// </summary>
         public bool FindPath(IList<Vector> result, Vector position, Vector destination)
         {
             result.Clear();
-            _path.Clear();
-            if (!_pathFinder.Find(this, _path, position, destination))
+            if (!MapConfig.InMap(position) || !MapConfig.InMap(destination))
                 return false;
-            if (_path.Count > 0 && _path[0] != position)
-                _path.Reverse();
-            if (_path.Count == 0 || _path[0] != position)
-                result.Add(position);
-            foreach (var p in _path)
-                result.Add(p);
-            return true;
+            var from = new Dictionary<Vector, Vector>();
+            var queue = new Queue<Vector>();
+            from[position] = position;
+            queue.Enqueue(position);
+            while (queue.Count > 0)
+            {
+                var p = queue.Dequeue();
+                if (p == destination)
+                {
+                    for (var c = p; c != position; c = from[c])
+                        result.Insert(0, c);
+                    result.Insert(0, position);
+                    return true;
+                }
+                foreach (var offset in PveMapConfig.Neighbors)
+                {
+                    var n = p + offset;
+                    if (!from.ContainsKey(n) && Revealed(n) && !MapConfig.GetCell(n).Isle)
+                    {
+                        from[n] = p;
+                        queue.Enqueue(n);
+                    }
+                }
+            }
+            return false;
         }
 
         /// <summary>
