@@ -69,10 +69,6 @@ namespace Common.Nexus {
 			return this;
 		}
 
-		public ByteReader Rebind(IByteView view) {
-			return Rebind(view.Data, view.Offset, view.Count);
-		}
-
 		/// <summary>
 		/// Moves back (or forward) to an absolute position, such as one read earlier from Position.
 		/// </summary>
@@ -111,13 +107,6 @@ namespace Common.Nexus {
 
 		public bool ReadBool() {
 			return ReadUInt8() != 0;
-		}
-
-		public short ReadInt16() {
-			Need(2);
-			var v = (short) (_data[_position] | _data[_position + 1] << 8);
-			_position += 2;
-			return v;
 		}
 
 		public int ReadInt32() {
@@ -182,7 +171,7 @@ namespace Common.Nexus {
 			return s;
 		}
 
-		public byte[] ReadBytes(int count) {
+		private byte[] ReadBytes(int count) {
 			Need(count);
 			var result = new byte[count];
 			Buffer.BlockCopy(_data, _position, result, 0, count);

@@ -5,7 +5,7 @@ namespace Common.Nexus {
 	/// ILogger writing to the console: Info to standard output, Warn and above to standard error;
 	/// Debug only when enabled.
 	/// </summary>
-	public class ConsoleLogger : ILogger {
+	internal sealed class ConsoleLogger : ILogger {
 		private readonly string _name;
 		private readonly bool _debug;
 
