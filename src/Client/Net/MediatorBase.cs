@@ -29,6 +29,20 @@ namespace Client.Net
 		public AuthData? AuthData;
 		private IStorage _storage;
 
+		protected MediatorBase(IClientContextBase context, int version, Func<Session, IAuthentication> authFactory, string rootKey, Func<ILogger, int, ByteReader, IMessageBody> readBody)
+		{
+			Context = context;
+			LogFactory = context.CreateLogFactory();
+			_log = LogMaker.GetClassLogger(LogFactory, typeof(MediatorBase));
+			Session = new Session(context, LogFactory);
+			MessageFactory = new MessageFactory(LogFactory, readBody);
+			StorageProxy = new StorageProxy(this);
+			InfoProxy = new InfoServiceProxy(this);
+			Auth = new AuthService(this, version, authFactory(Session), rootKey);
+			Auth.Authed += Authed;
+			Auth.Switched += sp;
+		}
+
 		public abstract IInfoService InfoService { get; }
 		public abstract IUserBase UserBaseProxy { get; }
 

@@ -1,0 +1,35 @@
+namespace Client.Net {
+	using System.Collections.Generic;
+	using LocalStorage;
+
+	/// <summary>
+	/// Forwards every call to the mediator's Storage, so the storage is created only on first use.
+	/// </summary>
+	internal sealed class StorageProxy : IStorage {
+		private readonly MediatorBase _mediator;
+
+		public StorageProxy(MediatorBase mediator) {
+			_mediator = mediator;
+		}
+
+		public void Store(string entry, byte[] data, int offset, int count) {
+			_mediator.Storage.Store(entry, data, offset, count);
+		}
+
+		public byte[] Load(string entry) {
+			return _mediator.Storage.Load(entry);
+		}
+
+		public void ListAdd(int list, long id, byte[] data, int offset, int count) {
+			_mediator.Storage.ListAdd(list, id, data, offset, count);
+		}
+
+		public void ListDelete(int list, long id) {
+			_mediator.Storage.ListDelete(list, id);
+		}
+
+		public IEnumerable<ListItem> ListLoad(int list) {
+			return _mediator.Storage.ListLoad(list);
+		}
+	}
+}
