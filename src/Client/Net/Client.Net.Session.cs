@@ -240,7 +240,7 @@ namespace Client.Net {
 			var result = (InvokationResult)frame.Read7BitEncodedInt();
 			ByteReader data = null;
 			if (frame.ReadBool())
-				data = new ByteReader(frame.ReadBytes(frame.Read7BitEncodedInt()));
+				data = new ByteReader(frame.ReadBytesWithLen());
 			string message = frame.ReadString();
 			Action<InvokationResult, ByteReader, string> reply;
 			if (!_calls.TryGetValue(serial, out reply)) {

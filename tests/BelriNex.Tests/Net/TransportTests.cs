@@ -17,7 +17,7 @@ namespace BelriNex.Tests.Net
 {
     public class TransportTests : IDisposable
     {
-        static readonly LogMaker.Factory Log = name => new ConsoleLogger(name);
+        static readonly LogMaker.Factory Log = name => LogMaker.GetClassLogger(null, name);
 
         readonly Peer _peer = new Peer();
 
