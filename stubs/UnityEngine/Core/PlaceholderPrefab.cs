@@ -1,0 +1,87 @@
+// Stand-in for the Unity engine's prefab assets: blank placeholder prefabs built in code for a component type.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Makes placeholder prefabs, since the game's prefabs are not available. A placeholder is a GameObject that
+    /// stays out of the scene (like a prefab asset: no messages, not found by Find) and carries one component of the
+    /// given type. Its serialized reference fields (public or [SerializeField]) of engine-object types are filled one
+    /// level deep, as the engine's loading would leave them: GameObject and component fields with blank child objects
+    /// named after the field, other engine objects (Sprite, Material, ...) with blank instances; arrays and lists
+    /// become empty, strings empty and serializable classes new instances. Instantiate it to get a live copy.
+    /// </summary>
+    public static class PlaceholderPrefab
+    {
+        public static GameObject Create<T>() where T : Component { return Create(typeof(T), false); }
+
+        public static GameObject Create<T>(bool rectTransform) where T : Component { return Create(typeof(T), rectTransform); }
+
+        public static GameObject Create(Type componentType) { return Create(componentType, false); }
+
+        /// <summary>A placeholder prefab named after the type; rectTransform gives it (and its blank children) RectTransforms, for UI prefabs.</summary>
+        public static GameObject Create(Type componentType, bool rectTransform)
+        {
+            var root = NewObject(componentType.Name, rectTransform);
+            Component c = componentType == typeof(Transform) || componentType == typeof(RectTransform)
+                ? root.transform
+                : root.AttachComponent(componentType, false);
+            if (c == null) return root;
+            Fill(c, root, rectTransform);
+            return root;
+        }
+
+        static GameObject NewObject(string name, bool rectTransform)
+        {
+            var go = new GameObject(name, false);
+            if (rectTransform) go.AttachComponent(typeof(RectTransform), false);
+            return go;
+        }
+
+        static void Fill(Component c, GameObject root, bool rectTransform)
+        {
+            foreach (var f in Cloner.SerializedFields(c.GetType()))
+            {
+                if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                if (f.GetValue(c) != null && !(f.GetValue(c) is Object && !(Object)f.GetValue(c))) continue;
+                object blank = Blank(f.FieldType, f.Name, root, rectTransform);
+                if (blank != null) f.SetValue(c, blank);
+            }
+        }
+
+        static object Blank(Type t, string name, GameObject root, bool rectTransform)
+        {
+            if (t == typeof(string)) return string.Empty;
+            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+            if (t == typeof(GameObject))
+            {
+                var go = NewObject(name, rectTransform);
+                go.transform.SetParent(root.transform, false);
+                return go;
+            }
+            if (typeof(Component).IsAssignableFrom(t))
+            {
+                if (t.IsAbstract) return null;
+                var go = NewObject(name, rectTransform || t == typeof(RectTransform));
+                go.transform.SetParent(root.transform, false);
+                if (t == typeof(Transform) || t == typeof(RectTransform)) return go.transform;
+                return go.AttachComponent(t, false);
+            }
+            if (typeof(Object).IsAssignableFrom(t))
+            {
+                if (t.IsAbstract) return null;
+                if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+                var o = (Object)Activator.CreateInstance(t, true);
+                o.name = name;
+                return o;
+            }
+            if (!t.IsValueType && Cloner.IsSerializableType(t, 0) && t.GetConstructor(Type.EmptyTypes) != null)
+                return Activator.CreateInstance(t);
+            return null;
+        }
+    }
+}
