@@ -1,0 +1,14 @@
+// Stand-in for Unity's UnityEngine.RectOffset: four edge offsets used as layout padding.
+namespace UnityEngine
+{
+    public class RectOffset
+    {
+        public int left { get; set; }
+
+        public int right { get; set; }
+
+        public int top { get; set; }
+
+        public int bottom { get; set; }
+    }
+}
