@@ -98,6 +98,8 @@ namespace UnityEngine
         protected virtual float ProgressCore() { return 0f; }
 
         /// <summary>Marks the operation finished and raises completed.</summary>
+        internal void MarkDone() { Complete(); }
+
         protected internal void Complete()
         {
             m_IsDone = true;
