@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's SystemInfo and Handheld (a desktop-like device; the activity indicator only keeps its state).
+// Stand-in for the Unity engine's SystemInfo, TouchScreenKeyboard and Handheld (a desktop-like device; settings are only kept).
 using System;
 
 namespace UnityEngine
@@ -38,6 +38,12 @@ namespace UnityEngine
         public static int maxTextureSize { get { return 4096; } }
         public static bool SupportsRenderTextureFormat(RenderTextureFormat format) { return true; }
         public static bool SupportsTextureFormat(TextureFormat format) { return true; }
+    }
+
+    public static class TouchScreenKeyboard
+    {
+        public static bool hideInput { get; set; }
+        public static bool isSupported { get { return false; } }
     }
 
     public static class Handheld

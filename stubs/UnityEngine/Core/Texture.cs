@@ -209,6 +209,7 @@ namespace UnityEngine
         public int antiAliasing { get; set; }
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; }
+        public bool generateMips { get { return autoGenerateMips; } set { autoGenerateMips = value; } }
 
         public bool Create() { m_Created = true; return true; }
         public void Release() { m_Created = false; }

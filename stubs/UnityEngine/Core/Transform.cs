@@ -287,9 +287,6 @@ namespace UnityEngine
             return current;
         }
 
-        [Obsolete("use Find")]
-        public Transform FindChild(string n) { return Find(n); }
-
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t.m_Parent)
