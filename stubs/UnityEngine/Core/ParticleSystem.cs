@@ -26,8 +26,9 @@ namespace UnityEngine
         bool m_Paused;
         float m_StartedAt;
         float m_PausedTime;
-        readonly Settings m_Settings = new Settings();
+        Settings m_Settings = new Settings();
 
+        [Serializable]
         internal sealed class Settings
         {
             public bool emissionEnabled = true;
