@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine's renderers (Renderer, MeshRenderer, SkinnedMeshRenderer, ...): hold materials and flags, draw nothing.
 using System;
 using System.Collections.Generic;
+using UnityEngine.Rendering;
 
-namespace UnityEngine
+namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode
     {
@@ -11,7 +12,10 @@ namespace UnityEngine
         TwoSided = 2,
         ShadowsOnly = 3
     }
+}
 
+namespace UnityEngine
+{
     public class Renderer : Component
     {
         Material[] m_Materials = new Material[0];
