@@ -50,6 +50,11 @@ namespace Common.Nexus {
 			}
 		}
 
+		public static void AddAll<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, IEnumerable<KeyValuePair<TKey, TValue>> items) {
+			foreach (var item in items)
+				dictionary[item.Key] = item.Value;
+		}
+
 		public static int RemoveWhere<T>(this List<T> list, Predicate<T> match) {
 			return list.RemoveAll(match);
 		}

@@ -148,7 +148,7 @@ namespace BelriNex.Client.Net
 					_level = null;
 					_messageId = messageId;
 					_shipArmy = false;
-					var weapons = Attacker.MakeWeapons(User.City.Weapons, User.City.Research);
+					var weapons = Attacker.MakeWeapons(User.City.Weapons, User.City.Research, null);
 					UserProxy.Attack(NextRequestId(), User.City.Now, messageId ?? 0L, weapons);
 				}
 				else

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common.Geometry;
 using Common.Nexus;
 using Common.Objects;
-using Engine.Random;
 using JetBrains.Annotations;
 using BelriNex.Common.Net;
 using BelriNex.Common.Net.RPC;

@@ -27,7 +27,7 @@ namespace BelriNex.Client.Net {
 
         internal ClanService(Mediator mediator) : base(mediator) {
             _log = LogMaker.GetClassLogger(LogFactory, typeof(ClanService));
-            Chat = mediator.CreateMessages(MessageList.Clan);
+            Chat = mediator.CreateMessages((int)StorageList.ClanChat);
             _clan = new ClanTee(new ClanLogger(CommandsLog), new ClanProxy(Session, ObjectId.None));
             Session.ListenHandler(MethodId.ClanEvents, new ClanEventsHandler(new ClanEventsTee(new ClanEventsLogger(CommandsLog), this), _log));
         }
@@ -56,7 +56,7 @@ namespace BelriNex.Client.Net {
         }
 
         void IClanEvents.Chat(StoredMessage message) {
-            Chat.Add(message, notify:true, msg:true);
+            Chat.Add(message, store:true, notify:true);
         }
 
         void IClanEvents.ChatDelete(long messageId) {
@@ -101,7 +101,7 @@ namespace BelriNex.Client.Net {
             updates.AddAll(helpRequests);
             for (int i = 0; i < Chat.Count; i++) {
                 var storedMessage = Chat[i];
-                if (storedMessage.Header.Type == MessageType.PleaseHelp) {
+                if (storedMessage.Header.MessageType() == MessageType.ClanChatHelpRequest) {
                     int result;
                     if (updates.TryGetValue(storedMessage.Id, out result)) {
                         var body = (RequestHelpMessageBody)storedMessage.Body;

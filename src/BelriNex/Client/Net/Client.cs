@@ -6,7 +6,6 @@ using Common.Net.RPC;
 using Common.Nexus;
 using BelriNex.Common.Net;
 using BelriNex.Common.Net.RPC;
-using BelriNex.Model.Achievements;
 using BelriNex.Model.User;
 
 namespace BelriNex.Client.Net {

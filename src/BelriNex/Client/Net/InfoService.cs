@@ -131,7 +131,7 @@ namespace BelriNex.Client.Net {
 
 		public void FindClans(string query, Action<IEnumerable<ClanInfo>> callback) {
 			var serial = RegisterFindWaiter(callback);
-			var words = query.Split(new char[32], StringSplitOptions.RemoveEmptyEntries);
+			var words = query.Split(new[] { (char)32 }, StringSplitOptions.RemoveEmptyEntries);
 			_informer.FindClans(serial, words);
 		}
 

@@ -9,7 +9,6 @@ namespace BelriNex.Client.Net
     using LocalStorage;
     using Model;
     using Model.Battle;
-    using Model.BattleLog;
     using Model.Clan;
     using Model.Config;
     using Model.Pve;

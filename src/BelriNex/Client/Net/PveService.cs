@@ -7,7 +7,6 @@ namespace BelriNex.Client.Net
     using global::Common.Objects;
     using Model;
     using Model.Battle;
-    using Model.BattleLog;
     using Model.Config;
     using Model.Pve;
     using Model.Types;
@@ -302,7 +301,7 @@ namespace BelriNex.Client.Net
             Time = time;
         }
 
-        public int Type { get { return (int)NotificationType.WeaponType; } }
+        public int Type { get { return (int)NotificationType.WeaponReady; } }
 
         /// <summary>
         /// Keyed by weapon type alone, so a second notification for the same type has the same

@@ -9,6 +9,7 @@ namespace BelriNex.Model.Types
 		/// Operation succeeded.
 		/// </summary>
 		Success = 0,
+		Ok = Success,
 		/// <summary>
 		/// Enemy is online.
 		/// </summary>

@@ -11,5 +11,6 @@ namespace BelriNex.Model.User
 		HqLevelUp,
 		Reloaded,
 		Boosted,
+		TriggeredTrap,
 	}
 }
