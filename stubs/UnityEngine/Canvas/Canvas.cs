@@ -22,6 +22,9 @@ namespace UnityEngine
         [SerializeField]
         private float m_ScaleFactor = 1f;
 
+        [SerializeField]
+        private bool m_PixelPerfect;
+
         public RenderMode renderMode
         {
             get { return m_RenderMode; }
@@ -44,6 +47,12 @@ namespace UnityEngine
         {
             get { return m_ScaleFactor; }
             set { m_ScaleFactor = value; }
+        }
+
+        public bool pixelPerfect
+        {
+            get { return m_PixelPerfect; }
+            set { m_PixelPerfect = value; }
         }
 
         /// <summary>Layout and geometry are never pending, so there is nothing to bring up to date.</summary>
