@@ -1,0 +1,13 @@
+namespace Unity.GameEngine
+{
+	/// <summary>
+	/// Which UiCanvas parent a layer goes under, from the back to the front.
+	/// </summary>
+	public enum LayerUiMode
+	{
+		Background,
+		Base,
+		Popup,
+		Topmost
+	}
+}
