@@ -2,8 +2,7 @@ namespace Unity.GameEngine
 {
     using System.Collections.Generic;
     
-    using Assets.Scripts.Common.Nexus;
-    using Assets.Scripts.Common.Unity;
+    using Common.Nexus;
     
     /// <summary>
     /// Tracks frame timing for each scene id. While globally paused, Frame records nothing.

@@ -9,7 +9,7 @@ namespace Unity.ImageLoader
     /// Takes a list of callbacks so several waiters can share one load.
     /// </summary>
     internal interface IAssetLoader<TObj>
-        where TObj : Object
+        where TObj : UnityEngine.Object
     {
         void Load(string path, List<Action<TObj>> callback);
         bool Unload(TObj obj, bool force);

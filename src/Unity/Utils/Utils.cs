@@ -140,11 +140,6 @@ namespace Unity.Utils
 			model.transform.localPosition = (Vector3)parent.rect.center - bounds.center * scale;
 		}
 
-		public static Color ScaledRGB(this Color color, float scale)
-		{
-			return new Color(color.r * scale, color.g * scale, color.b * scale, color.a);
-		}
-
 		/// <summary>
 		/// A tab shows its "Active" child when selected and its "Inactive" child otherwise.
 		/// </summary>

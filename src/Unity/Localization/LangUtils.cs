@@ -1,0 +1,19 @@
+namespace Unity.Localization
+{
+	public static class LangUtils
+	{
+		/// <summary>
+		/// The text of key formatted with args; the key itself when it has no text.
+		/// </summary>
+		public static string Lang(this string key, params object[] args)
+		{
+			var lang = global::Unity.Localization.Lang.Instance;
+			return lang.ContainsKey(key) ? global::Unity.Localization.Lang.Format(lang[key], args) : key;
+		}
+
+		public static string Lang<T>(this string key, T arg)
+		{
+			return Lang(key, new object[] { arg });
+		}
+	}
+}
