@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BelriNex.Model.Config;
 using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Common.Geometry;
 using Common.Nexus;
-using Common.Nexus.Random;
 
 namespace BelriNex.Model.Battle
 {
