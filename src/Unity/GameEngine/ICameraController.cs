@@ -11,6 +11,6 @@ namespace Unity.GameEngine
 		/// Moves the camera by a user gesture. False when the move was limited, so gesture start
 		/// points must be measured again.
 		/// </summary>
-		bool UserMoveCamera(float worldDx, float worldDz, float zoomDelta, float rotateAroundY, float rotateAroundX);
+		bool UserMoveCamera(float worldDx, float worldDz, float zoomDelta, float rotateAroundY = 0, float rotateAroundX = 0);
 	}
 }

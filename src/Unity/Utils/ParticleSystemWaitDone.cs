@@ -20,7 +20,7 @@ namespace Unity.Utils
 			foreach(var system in _systems)
 			{
 				var main = system.main;
-				var duration = main.duration + main.startLifetime.constantMax + main.startDelay.constantMax;
+				var duration = main.duration + main.startLifetime.constant + main.startDelay.constant;
 				if(duration > MaxDuration)
 					MaxDuration = duration;
 				if(main.loop)
