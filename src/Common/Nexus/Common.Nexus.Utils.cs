@@ -27,7 +27,7 @@ namespace Common.Nexus {
 		/// <summary>
 		/// Adds delta to the value under key, a missing key counting as 0, and returns the sum.
 		/// </summary>
-		public static int Increase<TKey>(this IDictionary<TKey, int> dictionary, TKey key, int delta) {
+		public static int Increase<TKey>(this IDictionary<TKey, int> dictionary, TKey key, int delta = 1) {
 			int value;
 			dictionary.TryGetValue(key, out value);
 			return dictionary[key] = value + delta;

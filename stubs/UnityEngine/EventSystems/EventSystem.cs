@@ -65,6 +65,11 @@ namespace UnityEngine.EventSystems
             return false;
         }
 
+        public bool IsPointerOverGameObject(int pointerId)
+        {
+            return false;
+        }
+
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
