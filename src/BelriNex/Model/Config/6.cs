@@ -228,7 +228,8 @@ namespace BelriNex.Model.Config
 
         private void SetSpecialBuilding(SpecialBuilding type, BuildingDescription description)
         {
-            description.SpecialType = type;
+            if (description != null)
+                description.SpecialType = type;
             this[type] = description;
         }
     }
