@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using Common.Geometry;
 using Common.Nexus;
 using BelriNex.Common.Net.RPC;
 using BelriNex.GameServer;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
+using Xunit;
 
 namespace BelriNex.Tests.Model
 {
@@ -16,6 +18,8 @@ namespace BelriNex.Tests.Model
     {
         public static readonly LogMaker.Factory Log = name => LogMaker.GetClassLogger(null, name);
         public static readonly DateTime Start = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+        /// <summary>Free spots for 3x3 and 1x1 buildings, far from where MakeDefault places things.</summary>
+        public static readonly FVector FreeSpot = new FVector(8.5f, 30.5f), OtherSpot = new FVector(30.5f, 30.5f);
         private static readonly Lazy<Dictionary<ConfigItemId, byte[]>> Sent = new Lazy<Dictionary<ConfigItemId, byte[]>>(() =>
         {
             var result = new Dictionary<ConfigItemId, byte[]>();
@@ -45,6 +49,20 @@ namespace BelriNex.Tests.Model
             user.MakeDefault();
             user.Complete(Start);
             return user;
+        }
+
+        public static int IndexOf(this User user, int descriptionId)
+        {
+            return user.City.Buildings.FindByDescripitionId(descriptionId).Index;
+        }
+
+        /// <summary>Builds at a spot and lets the builder finish; returns the building's index.</summary>
+        public static int BuildDone(this User user, int descriptionId, FVector spot)
+        {
+            WorkerBuilding worker;
+            Assert.Equal(ChangeCityReply.Success, user.Build(user.Config.Building[descriptionId], spot, Rotation.R0, true, out worker));
+            user.Complete(user.Now + TimeSpan.FromHours(1));
+            return user.City.Buildings.Count - 1;
         }
     }
 }
