@@ -114,7 +114,7 @@ namespace BelriNex.GameServer
             config.Descriptions = new[]
             {
                 Unit(Warrior, "warrior", 1, 2, Shooter(12, 1000, BulletType.Turret, DamageBits.Ground, 0), 1, 100),
-                Unit(Archer, "archer", 1, 3, Shooter(8, 1000, BulletType.UnitArcher, DamageBits.Ground | DamageBits.Air, 0), 3, 40),
+                Unit(Archer, "archer", 2, 3, Shooter(8, 1000, BulletType.UnitArcher, DamageBits.Ground | DamageBits.Air, 0), 3, 40),
             };
         }
 
