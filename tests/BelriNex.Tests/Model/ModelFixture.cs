@@ -64,5 +64,16 @@ namespace BelriNex.Tests.Model
             user.Complete(user.Now + TimeSpan.FromHours(1));
             return user.City.Buildings.Count - 1;
         }
+
+        /// <summary>Builds barracks and trains warriors and archers until they stand in the camp.</summary>
+        public static void TrainArmy(this User user, int warriors, int archers = 0)
+        {
+            var barracks = user.BuildDone(StarterConfig.Barracks, FreeSpot);
+            int level;
+            Assert.Equal(ChangeCityReply.Success, user.Produce(barracks, StarterConfig.Warrior, warriors, out level, true));
+            if (archers > 0)
+                Assert.Equal(ChangeCityReply.Success, user.Produce(barracks, StarterConfig.Archer, archers, out level, true));
+            user.Complete(user.Now + TimeSpan.FromHours(1));
+        }
     }
 }
