@@ -1,0 +1,92 @@
+using System;
+using Common.Geometry;
+using Common.Nexus;
+using BelriNex.GameServer;
+using BelriNex.Model.Battle;
+using BelriNex.Model.Config;
+using BelriNex.Model.Types;
+using BelriNex.Model.User;
+using Xunit;
+using static BelriNex.Tests.Model.ModelFixture;
+using Battle = BelriNex.Model.Battle.Battle;
+
+namespace BelriNex.Tests.Model
+{
+    public class BattleTests
+    {
+        /// <summary>West of the default HQ, clear of every building.</summary>
+        private static readonly FVector Landing = new FVector(10, 20);
+
+        private static Defender DefaultDefender()
+        {
+            var defender = NewUser();
+            return DefenderUtils.Make(new ObjectId(1, 9L), 1, 1, 0, defender.Rating, defender.City, new Weapon[0]);
+        }
+
+        private static Battle NewBattle(User attacker, Defender defender, BattleMode mode)
+        {
+            var battle = new Battle(new BattleSerialization(Log, true), attacker.Config, Log, mode)
+            {
+                Attacker = new Attacker(attacker.Id, false, attacker.City.Buildings.HqLevel(), ObjectId.None, 0,
+                    attacker.Rating, attacker.City.Weapons, attacker.City.Research, new Weapon[0], null),
+                Defender = defender,
+            };
+            battle.Init();
+            battle.Start();
+            return battle;
+        }
+
+        private static void RunOut(Battle battle)
+        {
+            var ticks = 0;
+            while (battle.Tick())
+                Assert.True(++ticks <= battle.TotalTicks + 60);
+        }
+
+        [Fact]
+        public void DeployedArmyFightsUntilTheBattleStopsAndTheReplayAgrees()
+        {
+            var user = NewUser();
+            user.TrainArmy(6, 2);
+            Assert.Equal(AttackResult.Success, user.PrepareAttack(false, false, true));
+            var defender = DefaultDefender();
+            var battle = NewBattle(user, defender, BattleMode.Battle);
+            Assert.Equal(BattleActionResult.InsideBuilding, battle.UseWeapon(0, new FVector(20, 20), true));
+            for (var i = 0; i != battle.Weapons.Length; ++i)
+                while (battle.Weapons[i].Count > 0)
+                {
+                    Assert.Equal(BattleActionResult.Success, battle.UseWeapon(i, Landing, true));
+                    battle.Tick();
+                }
+            Assert.Equal(BattleActionResult.OutOfStock, battle.UseWeapon(0, Landing, true));
+            RunOut(battle);
+            var summary = battle.Summary;
+            Assert.True(summary.Damage > 0);
+            Assert.Equal(8, summary.UsedUnits[0].Count + summary.UsedUnits[1].Count);
+
+            var replay = NewBattle(user, defender, BattleMode.ServerReplay);
+            replay.Actions.AddActions(battle.Actions.ActionsAfter(0));
+            Assert.Equal(BattleActionResult.Success, replay.ServerReplay());
+            Assert.Equal(summary.Stars, replay.Summary.Stars);
+            Assert.Equal(summary.Damage, replay.Summary.Damage);
+            Assert.Equal(summary.Resources, replay.Summary.Resources);
+            Assert.Equal(summary.AttackerRatingChange, replay.Summary.AttackerRatingChange);
+            Assert.Equal(battle.TicksLeft, replay.TicksLeft);
+
+            user.AttackDone(summary, battle.MakeDamage(), false, true, false);
+            Assert.Equal(0, user.City.Weapons.CountProduced(WeaponType.Unit, StarterConfig.Warrior));
+            Assert.Equal(summary.AttackerWon, user.Achievements[AchievementId.WinAttack].Value == 1);
+        }
+
+        [Fact]
+        public void AttackNeedsUnitsAndItsCost()
+        {
+            var user = NewUser();
+            Assert.Equal(AttackResult.NoUnits, user.PrepareAttack(false, false, false));
+            user.TrainArmy(1);
+            user.City.Resources.Take(new Cost(ResourceId.Gold, (int) user.City.Resources.Value.Gold), ResourceChangeReason.Attack);
+            Assert.Equal(AttackResult.NoResources, user.PrepareAttack(false, false, false));
+            Assert.Equal(AttackResult.Success, user.PrepareAttack(true, false, false));
+        }
+    }
+}
