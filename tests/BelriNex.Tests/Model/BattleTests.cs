@@ -3,6 +3,7 @@ using Common.Geometry;
 using Common.Nexus;
 using BelriNex.GameServer;
 using BelriNex.Model.Battle;
+using BelriNex.Model.BattleBots;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
@@ -23,7 +24,7 @@ namespace BelriNex.Tests.Model
             return DefenderUtils.Make(new ObjectId(1, 9L), 1, 1, 0, defender.Rating, defender.City, new Weapon[0]);
         }
 
-        private static Battle NewBattle(User attacker, Defender defender, BattleMode mode)
+        private static Battle NewBattle(User attacker, Defender defender, BattleMode mode, bool start = true)
         {
             var battle = new Battle(new BattleSerialization(Log, true), attacker.Config, Log, mode)
             {
@@ -31,8 +32,11 @@ namespace BelriNex.Tests.Model
                     attacker.Rating, attacker.City.Weapons, attacker.City.Research, new Weapon[0], null),
                 Defender = defender,
             };
-            battle.Init();
-            battle.Start();
+            if (start)
+            {
+                battle.Init();
+                battle.Start();
+            }
             return battle;
         }
 
@@ -76,6 +80,24 @@ namespace BelriNex.Tests.Model
             user.AttackDone(summary, battle.MakeDamage(), false, true, false);
             Assert.Equal(0, user.City.Weapons.CountProduced(WeaponType.Unit, StarterConfig.Warrior));
             Assert.Equal(summary.AttackerWon, user.Achievements[AchievementId.WinAttack].Value == 1);
+        }
+
+        [Fact]
+        public void BotDeploysTheArmyAndFinishesTheBattle()
+        {
+            var user = NewUser();
+            user.TrainArmy(6, 2);
+            var battle = NewBattle(user, DefaultDefender(), BattleMode.Battle, false);
+            var bot = new Bot2(battle, BotType.Destroyer, false, new TestParams {UseIt = true, RandomSeed = 5});
+            battle.Init();
+            Assert.False(battle.Stopped);
+            for (var steps = 0; !battle.Stopped; ++steps)
+            {
+                Assert.True(steps < 100);
+                bot.Tick();
+            }
+            Assert.True(battle.Summary.UsedUnits.Length > 0);
+            Assert.True(battle.Actions.HasActions());
         }
 
         [Fact]
