@@ -5,6 +5,7 @@ using BelriNex.GameServer;
 using BelriNex.Model.Battle;
 using BelriNex.Model.BattleBots;
 using BelriNex.Model.Config;
+using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Xunit;
@@ -98,6 +99,26 @@ namespace BelriNex.Tests.Model
             }
             Assert.True(battle.Summary.UsedUnits.Length > 0);
             Assert.True(battle.Actions.HasActions());
+        }
+
+        [Fact]
+        public void CampaignLevelIsWonAndItsStarsKept()
+        {
+            var user = NewUser();
+            user.TrainArmy(6, 2);
+            var level = user.Config.Campaign.LevelInfo(StarterConfig.Campaign, StarterConfig.CampaignLevel);
+            CampaignLevelStatus status;
+            Assert.Equal(AttackResult.Success, user.Pve.CheckAttack(level, false, out status));
+            var battle = NewBattle(user, level.Defender, BattleMode.Battle);
+            battle.Pve = true;
+            for (var i = 0; i != battle.Weapons.Length; ++i)
+                while (battle.Weapons[i].Count > 0)
+                    battle.UseWeapon(i, Landing, true);
+            RunOut(battle);
+            var stars = battle.Summary.Stars;
+            Assert.True(stars > 0);
+            user.Pve.UpdateLevelStatus(StarterConfig.Campaign, StarterConfig.CampaignLevel, stars, battle.Summary.Resources);
+            Assert.Equal(stars, user.Pve.LevelStatus(level).Stars);
         }
 
         [Fact]
