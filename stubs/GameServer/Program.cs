@@ -1,0 +1,28 @@
+// The stand-in game server: the console entry, `GameServer [address] [port]` (default 127.0.0.1 5170).
+using System;
+using System.Net;
+using System.Threading;
+
+namespace BelriNex.Server
+{
+    internal static class Program
+    {
+        private static int Main(string[] args)
+        {
+            var address = args.Length > 0 ? IPAddress.Parse(args[0]) : IPAddress.Loopback;
+            var port = args.Length > 1 ? int.Parse(args[1]) : GameServer.DefaultPort;
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                stop.Set();
+            };
+            using (GameServer.Start(address, port))
+            {
+                Console.WriteLine("Game server on {0}:{1}; Ctrl+C stops it.", address, port);
+                stop.Wait();
+            }
+            return 0;
+        }
+    }
+}
