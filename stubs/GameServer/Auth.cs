@@ -6,7 +6,7 @@ using Common.Net;
 using Common.Nexus;
 using BelriNex.Common.Net;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// Login: payload [7bit 0][UInt32 sign][7bit version][AuthData][string rootKey], answered by a
@@ -24,10 +24,10 @@ namespace BelriNex.Server
         public const int Version = 52;
         private static readonly TimeSpan LinkLife = TimeSpan.FromMinutes(30);
 
-        private readonly GameServer _server;
+        private readonly Server _server;
         private readonly ILogger _log;
 
-        public Auth(GameServer server)
+        public Auth(Server server)
         {
             _server = server;
             _log = LogMaker.GetClassLogger(server.LogFactory, typeof(Auth));

@@ -6,9 +6,11 @@ using BelriNex.Common.Net;
 using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Clan;
+using BelriNex.Model.Config;
 using BelriNex.Model.Types;
+using BelriNex.Model.User;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// An attack gets Victim or AttackFailed, matched by its request id. A PvP defender is built by
@@ -20,14 +22,14 @@ namespace BelriNex.Server
     {
         private const int VictimEvent = 1, AttackFailedEvent = 2;
 
-        private readonly GameServer _server;
+        private readonly Server _server;
         private readonly ILogger _log;
         /// <summary>
         /// The open attack of each connection: its request id and whether it is a PvE one.
         /// </summary>
         private readonly Dictionary<Peer, KeyValuePair<int, bool>> _pending = new Dictionary<Peer, KeyValuePair<int, bool>>();
 
-        public BattleChannel(GameServer server)
+        public BattleChannel(Server server)
         {
             _server = server;
             _log = LogMaker.GetClassLogger(server.LogFactory, typeof(BattleChannel));

@@ -8,7 +8,7 @@ using Model.Messages;
 using BelriNex.Common.Net;
 using BelriNex.Model.Messages;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// A message goes back to everyone in the sender's room, the sender too. Events: Options 1,
@@ -18,10 +18,10 @@ namespace BelriNex.Server
     {
         private const int MessageEvent = 2, MutedEvent = 3, ComplaintReplyEvent = 4;
 
-        private readonly GameServer _server;
+        private readonly Server _server;
         private readonly HashSet<KeyValuePair<ObjectId, ObjectId>> _complaints = new HashSet<KeyValuePair<ObjectId, ObjectId>>();
 
-        public ChatChannel(GameServer server)
+        public ChatChannel(Server server)
         {
             _server = server;
         }

@@ -6,8 +6,9 @@ using BelriNex.Common.Net;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
+using BelriNex.Model.User;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// Every numbered command is answered with Processed(its number), in arrival order; the client
@@ -19,9 +20,9 @@ namespace BelriNex.Server
         private const int ProcessedEvent = 1, ServerCityEvent = 2;
         private const int Rename = 11, ChangeCountry = 12, ServerCity = 33;
 
-        private readonly GameServer _server;
+        private readonly Server _server;
 
-        public CityChannel(GameServer server)
+        public CityChannel(Server server)
         {
             _server = server;
         }

@@ -6,7 +6,7 @@ using BelriNex.Common.Net;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Messages;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// Clans live in memory: creating one makes the user its leader, an open clan takes anyone who
@@ -20,9 +20,9 @@ namespace BelriNex.Server
         private const int ActionReplyEvent = 1, DismissEvent = 2, ClanChangedEvent = 3, ChatEvent = 5,
             RankChangedEvent = 7, MemberRemovedEvent = 9;
 
-        private readonly GameServer _server;
+        private readonly Server _server;
 
-        public ClanChannel(GameServer server)
+        public ClanChannel(Server server)
         {
             _server = server;
         }

@@ -8,7 +8,7 @@ using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Types;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// GetInfo answers with the short info of a known user or clan, and with no bytes for anything
@@ -19,10 +19,10 @@ namespace BelriNex.Server
     {
         private const int InfoEvent = 1, UserProfileEvent = 2, FindResultEvent = 5;
 
-        private readonly GameServer _server;
+        private readonly Server _server;
         private readonly ILogger _log;
 
-        public InformerChannel(GameServer server)
+        public InformerChannel(Server server)
         {
             _server = server;
             _log = LogMaker.GetClassLogger(server.LogFactory, typeof(InformerChannel));

@@ -6,7 +6,7 @@ using Common.Nexus;
 using BelriNex.Common.Net;
 using BelriNex.Model;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// The call's target names the table: its high part the LeagueType, its low part the country
@@ -18,10 +18,10 @@ namespace BelriNex.Server
     {
         private const int Limit = 100;
 
-        private readonly GameServer _server;
+        private readonly Server _server;
         private readonly LeagueSerialization _serialization;
 
-        public LeagueChannel(GameServer server)
+        public LeagueChannel(Server server)
         {
             _server = server;
             _serialization = new LeagueSerialization(server.LogFactory, true, false);

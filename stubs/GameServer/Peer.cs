@@ -5,7 +5,7 @@ using Common.Net;
 using Common.Nexus;
 using BelriNex.Common.Net;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// Writes frames in the layout of Client.Net.Session. Events are calls with serial 0, so the

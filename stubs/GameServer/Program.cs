@@ -3,21 +3,21 @@ using System;
 using System.Net;
 using System.Threading;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     internal static class Program
     {
         private static int Main(string[] args)
         {
             var address = args.Length > 0 ? IPAddress.Parse(args[0]) : IPAddress.Loopback;
-            var port = args.Length > 1 ? int.Parse(args[1]) : GameServer.DefaultPort;
+            var port = args.Length > 1 ? int.Parse(args[1]) : Server.DefaultPort;
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) =>
             {
                 e.Cancel = true;
                 stop.Set();
             };
-            using (GameServer.Start(address, port))
+            using (Server.Start(address, port))
             {
                 Console.WriteLine("Game server on {0}:{1}; Ctrl+C stops it.", address, port);
                 stop.Wait();

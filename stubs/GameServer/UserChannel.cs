@@ -3,9 +3,10 @@ using System;
 using Common.Nexus;
 using BelriNex.Common.Net;
 using BelriNex.Model.Config;
+using BelriNex.Model.Types;
 using BelriNex.Model.User;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// Enter sends every config item whose hash differs from the client's, chat Options, the City
@@ -21,10 +22,10 @@ namespace BelriNex.Server
         private const int ConfigItemEvent = 1, CityEvent = 2, EnteredEvent = 3, BattleFinishedEvent = 6;
         public const int ChatMessageLength = 200;
 
-        private readonly GameServer _server;
+        private readonly Server _server;
         private readonly ILogger _log;
 
-        public UserChannel(GameServer server)
+        public UserChannel(Server server)
         {
             _server = server;
             _log = LogMaker.GetClassLogger(server.LogFactory, typeof(UserChannel));

@@ -9,7 +9,7 @@ using BelriNex.Model.Clan;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// One user: the credentials that log in as it, the token File credentials carry, and the city
@@ -72,7 +72,7 @@ namespace BelriNex.Server
         public readonly Dictionary<string, KeyValuePair<Account, DateTime>> LinkCodes = new Dictionary<string, KeyValuePair<Account, DateTime>>();
 
         private readonly LogMaker.Factory _logFactory;
-        private readonly Random _random = new Random();
+        private readonly System.Random _random = new System.Random();
         private long _lastId;
         private long _lastMessage;
 
@@ -80,8 +80,6 @@ namespace BelriNex.Server
         {
             _logFactory = logFactory;
             Config = StarterConfig.Create(logFactory);
-            foreach (var item in Config)
-                item.UpdateDataSource();
             Serialization = new UserSerialization(logFactory, new SerializationIo(), true, false);
         }
 

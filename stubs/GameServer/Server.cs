@@ -9,14 +9,14 @@ using Common.Net;
 using Common.Nexus;
 using BelriNex.Common.Net;
 
-namespace BelriNex.Server
+namespace BelriNex.GameServer
 {
     /// <summary>
     /// Listens on one endpoint and serves every connection with the frame layout of Client.Net.Session.
     /// All game state sits behind one lock, so frames from all connections are handled one at a time,
     /// each connection's in arrival order.
     /// </summary>
-    public sealed class GameServer : IDisposable
+    public sealed class Server : IDisposable
     {
         public const int DefaultPort = 5170;
 
@@ -37,10 +37,10 @@ namespace BelriNex.Server
         private readonly LeagueChannel _league;
         private volatile bool _stopped;
 
-        private GameServer(IPAddress address, int port, LogMaker.Factory logFactory)
+        private Server(IPAddress address, int port, LogMaker.Factory logFactory)
         {
             LogFactory = logFactory;
-            _log = LogMaker.GetClassLogger(logFactory, typeof(GameServer));
+            _log = LogMaker.GetClassLogger(logFactory, typeof(Server));
             World = new World(logFactory);
             _auth = new Auth(this);
             _user = new UserChannel(this);
@@ -65,9 +65,9 @@ namespace BelriNex.Server
         /// Starts listening and accepting on a background thread; Dispose stops it and closes every
         /// connection. A null log factory logs to the console.
         /// </summary>
-        public static GameServer Start(IPAddress address, int port, LogMaker.Factory logFactory = null)
+        public static Server Start(IPAddress address, int port, LogMaker.Factory logFactory = null)
         {
-            var server = new GameServer(address, port, logFactory);
+            var server = new Server(address, port, logFactory);
             server._listener.Start();
             server._log.Info("Listening on {0}", server.EndPoint);
             new Thread(server.Accept) {IsBackground = true, Name = "GameServer accept"}.Start();
