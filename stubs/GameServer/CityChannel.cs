@@ -1,7 +1,6 @@
 // The stand-in game server: ICity calls (CityProxy) answered with the ICityEvents CityEventsHandler reads.
 using System;
 using Common.Nexus;
-using Common.Nexus.MiniJSON;
 using BelriNex.Common.Net;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
@@ -64,7 +63,7 @@ namespace BelriNex.GameServer
         }
 
         /// <summary>
-        /// The kept city as the JSON a Defender renders, obstacles on request.
+        /// The kept city as the text of the Defender the model makes of it, obstacles on request.
         /// </summary>
         private static string Describe(Account account, bool obstacles)
         {
@@ -75,7 +74,7 @@ namespace BelriNex.GameServer
             var defender = DefenderUtils.Make(account.Id, hq, hq, account.League, account.Rating, city, Weapon.EmptyWeapons);
             if (!obstacles)
                 defender.Obstacles = new DefenderObstacle[0];
-            return Json.Serialize(defender.RenderDefender());
+            return defender.ToString();
         }
     }
 }

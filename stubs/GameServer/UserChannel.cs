@@ -119,6 +119,8 @@ namespace BelriNex.GameServer
             {
                 account.City = world.MakeDefaultUser(account.Id);
                 account.Rating = account.City.Rating;
+                account.League = account.City.League;
+                account.LeagueIndex = account.City.LeagueIndex;
             }
             var view = keep ? new ByteView(new byte[0]) : CityView(world, account.City, data.CityHash);
             var now = DateTime.UtcNow;
