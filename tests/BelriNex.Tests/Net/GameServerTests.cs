@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Threading;
-using BelriNex.Client.Net;
 using BelriNex.GameServer;
 using Client.Net;
 using Common.Net;
 using Common.Net.RPC;
 using Common.Nexus;
-using BelriNex.Model.User;
 using Xunit;
 
 namespace BelriNex.Tests.Net
@@ -29,57 +27,51 @@ namespace BelriNex.Tests.Net
         }
 
         [Fact]
-        public void ScratchEnter()
+        public void NewDeviceLogsInAgainWithTheTokenItWasGiven()
         {
             GameContext.DataRoot = _root;
             var context = new GameContext(_server.EndPoint.Port);
-            var client = new BelriNex.Client.Net.Client(context);
-            var entered = 0;
-            client.Entered += () => entered++;
-            client.Enter();
-            Pump(context, () => entered > 0);
-            Assert.Equal(1, entered);
-            Assert.Equal(ChangeCityReply.Ok, client.City.Rename("Tester", true));
-            client.Chat.Enter(1);
-            Pump(context, () => false, 300);
-            client.Chat.Message("hello");
-            var league = false;
-            client.League.LeagueReceived += (t, id, l) => league = l.Count == 1;
-            client.League.RequestTop();
-            BelriNex.Model.User.UserInfo info = default;
-            client.Info.User.Fetch(client.Auth.User, i => info = i);
-            Pump(context, () => league && info.Name == "Tester" && client.Chat.Messages.Count == 1);
-            Assert.True(league);
-            Assert.Equal("Tester", info.Name);
-            Assert.Equal(1, client.Chat.Messages.Count);
-            string city = null;
-            client.City.ServerCity(false, false, s => city = s);
-            Pump(context, () => city != null);
-            Assert.Contains("Buildings", city);
-            Assert.True(client.SessionActive);
-        }
+            var mediator = new TestMediator(context);
+            var users = new List<KeyValuePair<AuthResult, ObjectId>>();
+            mediator.Auth.Authed += result => users.Add(new KeyValuePair<AuthResult, ObjectId>(result, mediator.Auth.User));
 
-        static void Pump(GameContext context, Func<bool> done, int ms = 10000)
-        {
-            var until = DateTime.UtcNow.AddMilliseconds(ms);
-            while (!done() && DateTime.UtcNow < until)
+            // The device id makes a new user, whose token comes as Switched; MediatorBase stores it
+            // and logs in again with it.
+            mediator.Session.Connect();
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (users.Count < 2 && DateTime.UtcNow < until)
             {
                 context.Update();
                 Thread.Sleep(5);
             }
+
+            Assert.Equal(2, users.Count);
+            Assert.Equal(AuthResult.Success, users[0].Key);
+            Assert.True(users[0].Value.Valid);
+            Assert.Equal(users[0], users[1]);
         }
 
-        sealed class GameContext : Unity.Net.ClientContextBase, IClientContext
+        sealed class GameContext : Unity.Net.ClientContextBase
         {
             public GameContext(int port) : base(Log, new[] {"127.0.0.1"}, port, false) { }
 
-            public bool IsEditor => false;
-            public bool IsDebug => true;
-            public string RootKey => "";
             public override bool Local => true;
             public override string Add(int id, DateTime when, string text) => string.Empty;
             public override void Remove(int id) { }
             public override string Render(global::Common.Objects.INotification notification) => null;
+        }
+
+        sealed class TestMediator : MediatorBase
+        {
+            public TestMediator(IClientContextBase context)
+                : base(context, 52, session => new AuthenticationProxy(session, ObjectId.None), "", (log, type, reader) => null)
+            {
+                Session.ListenHandler(3, new AuthenticationEventsHandler(Auth, Log("auth")));
+            }
+
+            public override IInfoService InfoService => null;
+            public override IUserBase UserBaseProxy => null;
+            public override void Muted(DateTime muteEnd) { }
         }
     }
 }
