@@ -12,6 +12,7 @@ using Xunit;
 
 namespace BelriNex.Tests.Net
 {
+    [Collection("ClientContextBase.DataRoot")]
     public class GameServerTests : IDisposable
     {
         static readonly LogMaker.Factory Log = name => LogMaker.GetClassLogger(null, name);

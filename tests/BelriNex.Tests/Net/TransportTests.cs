@@ -15,6 +15,7 @@ using Xunit;
 
 namespace BelriNex.Tests.Net
 {
+    [Collection("ClientContextBase.DataRoot")]
     public class TransportTests : IDisposable
     {
         static readonly LogMaker.Factory Log = name => LogMaker.GetClassLogger(null, name);

@@ -195,6 +195,7 @@ namespace BelriNex.Client.Net
                 // User is replaced only after every block has been read, so a read that throws
                 // leaves the previous User in place.
                 User = user;
+                User.Modified.Changed += StoreCity;
             }
 
             // This runs both for a rebuilt user and for one kept from storage.
@@ -404,6 +405,7 @@ namespace BelriNex.Client.Net
             if (user != null)
             {
                 User = user;
+                User.Modified.Changed += StoreCity;
                 // One CRC32 per block, with 0 for a block missing from storage. CityHash stays
                 // null when there is no stored city.
                 data.CityHash = new uint[EnumUtils.MapSize<UserBlock>()];
