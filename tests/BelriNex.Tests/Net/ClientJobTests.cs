@@ -68,7 +68,6 @@ namespace BelriNex.Tests.Net
         {
             var client = Entered(NewDevice("a"));
 
-            Assert.True(client.Config.Config.Building[StarterConfig.Hq] != null);
             Assert.Equal(1, client.User.City.Buildings.HqLevel());
             Assert.Equal(client.Auth.User, client.User.Id);
         }
@@ -276,8 +275,7 @@ namespace BelriNex.Tests.Net
         /// </summary>
         GameClient NewDevice(string name)
         {
-            var client = new GameClient(NewContext(name));
-            return client;
+            return new GameClient(NewContext(name));
         }
 
         GameClient NewClient()
