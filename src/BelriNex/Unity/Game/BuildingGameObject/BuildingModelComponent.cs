@@ -1,12 +1,9 @@
 using System.Collections.Generic;
-using BuildingGameObject;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Battle;
 using Unity.Utils;
 using Common.Geometry;
-using Share;
-using Share.Graphics;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using Object = UnityEngine.Object;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Geometry;
-using Share;
 using UnityEngine;
 using Unity.Utils.Animations;
 using BelriNex.Model.User;

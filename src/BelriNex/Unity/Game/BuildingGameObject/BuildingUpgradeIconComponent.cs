@@ -1,7 +1,6 @@
 using BelriNex.Model.User;
 using BelriNex.Client.Net;
 using BelriNex.Unity.Game.BuildingGameObject;
-using BelriNex.Unity.Graphics;
 using Unity.Utils;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using BuildingGameObject;
 using BelriNex.Model.User;
 using Unity.Utils;
 using Unity.Utils.Animations;

@@ -1,6 +1,5 @@
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Islands;
-using BelriNex.Unity.Game.Neighbors;
 using Unity.Utils;
 using UnityEngine;
 using Hash = BelriNex.Model.User.NeighbourSide;

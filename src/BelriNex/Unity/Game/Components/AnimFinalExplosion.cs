@@ -1,6 +1,5 @@
 using BelriNex.Unity.Game.Audio;
 using UnityEngine;
-using BelriNex.Unity.Utils;
 using Unity.GameEngine;
 using Unity.Utils.Animations;
 using Unity.Utils;

@@ -1,6 +1,5 @@
 using System;
 using Common.Nexus;
-using BelriNex.Unity.Game.Components.Effects;
 using BelriNex.Unity.Game.Ui.Battle;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.BuildingGameObject;
-using BelriNex.Unity.Utils;
 using Unity.Utils;
 using Unity.Utils.Animations;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Common.Geometry;
 using UnityEngine;
-using Unity.Colony;
 
 namespace BelriNex.Unity.Game.Components
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Common.Nexus;
 using BelriNex.Model.Types;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components {

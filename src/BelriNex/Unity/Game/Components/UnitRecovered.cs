@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Unity.Utils;
 using Unity.Utils.Animations;
 using UnityEngine;
 

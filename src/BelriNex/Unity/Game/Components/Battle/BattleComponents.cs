@@ -1,4 +1,3 @@
-using Game.Comp;
 using BelriNex.Model.Battle;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.BuildingGameObject;

@@ -1,5 +1,5 @@
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using BelriNex.Model.Battle;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using BelriNex.Model.Battle;
-using BelriNex.Unity.Game.Components.Chat;
 using Unity.Utils;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
-using BelriNex.Unity.Game.Configuration.Prefabs;
 using BelriNex.Unity.Game.Audio;
-using BelriNex.Unity.Game.Configuration.Data;
 
 namespace BelriNex.Unity.Game.Components.Battle
 {

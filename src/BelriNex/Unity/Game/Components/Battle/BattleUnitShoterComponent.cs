@@ -1,12 +1,7 @@
 using UnityEngine;
 using Unity.Utils;
-using BelriNex.Unity.Game.Battle;
-using BelriNex.Unity.Game.SimpleImages;
-using BelriNex.Unity.Utils.SimpleImages;
 using BelriNex.Model.Config;
 using BelriNex.Model.Battle;
-using BelriNex.Unity.Game.Configuration.Prefabs;
-using BelriNex.Unity.Game.Configuration.Data;
 
 namespace BelriNex.Unity.Game.Components.Battle
 {

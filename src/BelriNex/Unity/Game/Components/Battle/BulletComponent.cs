@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using Unity.GameEngine;
 using BelriNex.Unity.Game.Audio;
-using BelriNex.Unity.Game.Configuration.Prefabs;
-using BelriNex.Unity.Utils.Animations;
+using Unity.Utils.Animations;
 using UnityEngine;
 using Unity.Utils;
 using BelriNex.Model.Battle;

@@ -1,7 +1,6 @@
 using BelriNex.Model.Battle;
 using UnityEngine;
 using Unity.Utils;
-using BelriNex.Unity.Utils.SimpleImages;
 
 namespace BelriNex.Unity.Game.Components.Battle
 {

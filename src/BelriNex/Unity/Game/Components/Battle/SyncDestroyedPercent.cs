@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BelriNex.Model.Battle;
-using BelriNex.Unity.Game.SimpleImages;
 using Unity.Utils;
 
 namespace BelriNex.Unity.Game.Components.Battle

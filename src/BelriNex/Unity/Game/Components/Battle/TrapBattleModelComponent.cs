@@ -1,17 +1,9 @@
-using Pathfinding;
 using BelriNex.Unity.Game.BuildingGameObject;
-using BelriNex.Unity.Game.Buildings.Actions;
-using BelriNex.Unity.Game.BuildingGameObject.Smooth;
-using BelriNex.Unity.Game.HotelGameObject.GameObjects;
-using BelriNex.Unity.Utils;
-using BelriNex.Unity.Utils.Animations;
 using UnityEngine;
 using Unity.Utils;
 using BelriNex.Model.Battle;
 using BelriNex.Model.User;
 using BelriNex.Model.Config;
-using BelriNex.Unity.Game.Configuration.Prefabs;
-using BelriNex.Model.ServerTick;
 using BelriNex.Unity.Game.Audio;
 
 namespace BelriNex.Unity.Game.Components.Battle

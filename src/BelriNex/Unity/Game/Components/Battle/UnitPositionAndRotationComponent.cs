@@ -1,5 +1,4 @@
 using Common.Geometry;
-using Game.Comp;
 using BelriNex.Model.Battle;
 using BelriNex.Unity.Game.Ui.Battle;
 using Unity.Utils;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common.Utils;
 using BelriNex.Unity.Game.Ui;
 using Unity.Utils;
 using UnityEngine;

@@ -2,7 +2,7 @@ namespace BelriNex.Unity.Game.Components.Pve
 {
     using System;
     using Ui;
-    using Ui.Pve;
+    using Game.Ui.Pve;
     using Unity;
     using global::Unity.Localization;
     using global::Unity.Utils;

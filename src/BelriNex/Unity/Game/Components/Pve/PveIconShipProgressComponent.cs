@@ -5,7 +5,8 @@ namespace BelriNex.Unity.Game.Components.Pve
     using Model.Pve;
     using Model.Types;
     using Ui;
-    using Ui.Pve;
+    using Game.Ui.Pve;
+    using global::Unity.Utils;
     using UnityEngine;
     using PooledObject = global::Unity.Utils.PoolManager.PooledObject;
     using Resources = Model.Types.Resources;

@@ -1,7 +1,7 @@
 namespace BelriNex.Unity.Game.Components.Pve
 {
     using Ui;
-    using Ui.Pve;
+    using Game.Ui.Pve;
     using UnityEngine;
     using PooledObject = global::Unity.Utils.PoolManager.PooledObject;
 

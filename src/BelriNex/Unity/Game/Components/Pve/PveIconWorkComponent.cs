@@ -4,7 +4,7 @@ namespace BelriNex.Unity.Game.Components.Pve
     using global::Common.Geometry;
     using Model.Pve;
     using Model.User;
-    using Ui.Pve;
+    using Game.Ui.Pve;
     using UnityEngine;
     using PooledObject = global::Unity.Utils.PoolManager.PooledObject;
 

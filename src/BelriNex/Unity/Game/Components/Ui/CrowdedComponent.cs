@@ -1,6 +1,7 @@
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
+using Unity.Utils;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui {

@@ -7,7 +7,8 @@ using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Pve;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
+using Unity.Utils;
 using UnityEngine;
 using Resources = BelriNex.Model.Types.Resources;
 

@@ -1,11 +1,10 @@
 using System;
 using Common.Geometry;
-using Share.Pools;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Ui;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui

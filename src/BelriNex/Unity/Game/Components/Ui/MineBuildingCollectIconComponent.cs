@@ -1,8 +1,9 @@
 using Common.Geometry;
-using Share.Pools;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Ui;
+using Unity.Utils;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui

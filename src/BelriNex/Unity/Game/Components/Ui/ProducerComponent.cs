@@ -1,12 +1,11 @@
 using System;
 using Common.Geometry;
-using Share.Pools;
 using BelriNex.Model.User;
-using BelriNex.Server.Proxy;
 using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
+using Unity.Utils;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui

@@ -1,7 +1,7 @@
-using Share.Pools;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
+using Unity.Utils;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui

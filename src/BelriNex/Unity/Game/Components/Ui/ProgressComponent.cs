@@ -1,13 +1,10 @@
 using Common.Geometry;
-using Share.Pools;
 using BelriNex.Model.User;
-using BelriNex.Server.Proxy;
-using BelriNex.Unity.Game.Costs;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using Unity.Localization;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui
