@@ -1,5 +1,3 @@
-using BehaviorDesigner.Runtime.Tasks;
-using BelriNex.Unity.Scene;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game

@@ -1,9 +1,6 @@
 using System.IO;
 using UnityEngine;
 using Common.Geometry;
-using Common.Structs;
-using BelriNex.Unity.Game.Elements;
-using BelriNex.Unity.Game.UI;
 using Unity.GameEngine;
 
 namespace BelriNex.Unity.Game

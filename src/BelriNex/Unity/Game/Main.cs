@@ -2,11 +2,7 @@ using System;
 using System.Collections;
 using Common.Net;
 using Common.Nexus;
-using BelriNex.Client.Storages;
-using BelriNex.Model.Config.Data;
-using BelriNex.Network.Impl;
 using BelriNex.Unity.Game.Ui.Home;
-using BelriNex.Unity.Game.Ui.Socnet.AbstractAuth;
 using Unity.GameEngine;
 using UnityEngine;
 

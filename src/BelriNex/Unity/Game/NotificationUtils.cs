@@ -3,7 +3,6 @@ using Common.Net;
 using Common.Objects;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Unity.Game.Ui.Socnet.AbstractAuth;
 using Unity.Localization;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using BelriNex.Client.Storages;
 using Unity.Utils;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

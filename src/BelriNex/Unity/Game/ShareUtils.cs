@@ -1,7 +1,6 @@
 using System;
 using BelriNex.Client.Net;
 using BelriNex.Model.Config;
-using BelriNex.Model.Info;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Unity.GameEngine;

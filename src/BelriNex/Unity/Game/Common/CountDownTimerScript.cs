@@ -3,7 +3,6 @@ using Unity.Localization;
 using Unity.Net;
 using UnityEngine;
 using UnityEngine.UI;
-using Client.Net.PropertyBag;
 
 namespace BelriNex.Unity.Game.Common
 {

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using BelriNex.Model.Config;
-using BelriNex.Model.Network;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Utils;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Ui;
-using BelriNex.Unity.Game.Ui.Buildings;
 using UnityEngine;
 using Common.Nexus;
 using Unity.Localization;

@@ -5,7 +5,6 @@ using Common.Nexus;
 using Common.Net;
 using Model.Types;
 using BelriNex.Client.Net;
-using BelriNex.Model.Network;
 using Unity.Social;
 
 namespace BelriNex.Unity.Game.Common

@@ -1,15 +1,6 @@
 using System;
-using BelriNex.Unity.Game.Battle3D;
-using BelriNex.Unity.Game.Mainframe;
-using BelriNex.Unity.UI.Mainframe;
-using BelriNex.Unity.UI.Spaceship;
-using BelriNex.Unity.UIBase;
-using BelriNex.Unity.UIBase.Controls.Image;
-using BelriNex.Unity.UIBase.Controls.Labels;
-using Unity.Analytics;
 using Unity.Localization;
 using Unity.Social;
-using Unity.Tweening;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;

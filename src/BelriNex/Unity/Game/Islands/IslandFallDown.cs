@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
-using BelriNex.Unity.Game.Infrastructure;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Islands

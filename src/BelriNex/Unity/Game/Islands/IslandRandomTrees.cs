@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.BuildingGameObject;
-using BelriNex.Unity.Game.Combat.BattleUI;
 using BelriNex.Unity.Game.Components;
 using Unity.Utils;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Geometry;
-using Common.Utils;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.BuildingGameObject;

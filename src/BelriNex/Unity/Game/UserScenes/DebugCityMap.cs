@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Common.Geometry;
-using BelriNex.Unity.Game.UserScenes.UI;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.UserScenes
