@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Common.Nexus;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game.Common;
-using BelriNex.Unity.Game.Ui.Tutorial;
 using TMPro;
 using Unity.Utils;
 using UnityEngine;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BelriNex.Unity.Game.Ui.Tutorial;
 using Unity.GameEngine;
-using Unity.Belrinex;
-using ZergRush;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Ui.Home

@@ -1,7 +1,7 @@
 using TMPro;
 using UnityEngine;
 using BelriNex.Model.Types;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using Unity.GameEngine;
 
 namespace BelriNex.Unity.Game.Ui.Home

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using BelriNex.Model.Config;
-using BelriNex.Model.Quests;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Unity.Game.Ui.Building2;
 using Unity.Localization;
 using Unity.Utils;
 using UnityEngine;

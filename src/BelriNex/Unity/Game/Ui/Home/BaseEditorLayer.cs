@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Nexus;
-using Share.Pools;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui;
 using TMPro;

@@ -1,6 +1,5 @@
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
-using BelriNex.Unity.Game.Ui.Components;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;

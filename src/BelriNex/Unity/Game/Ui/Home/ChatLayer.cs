@@ -7,7 +7,6 @@ using BelriNex.Client.Net;
 using BelriNex.Model.Clan;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Common;
-using BelriNex.Unity.Game.NameFilter;
 using TMPro;
 using Unity.GameEngine;
 using Unity.Localization;

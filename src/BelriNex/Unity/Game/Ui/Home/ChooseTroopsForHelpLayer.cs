@@ -5,7 +5,6 @@ using BelriNex.Model.Types;
 using Common.Nexus;
 using Unity.Utils;
 using Unity.Localization;
-using Unity.Pool;
 using UnityEngine;
 using TMPro;
 

@@ -3,7 +3,6 @@ using Common.Nexus;
 using Unity.Utils;
 
 using BelriNex.Model.Clan;
-using BelriNex.Unity.Game.Ui.Common;
 using Unity.Localization;
 using TMPro;
 using UnityEngine;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Common.Geometry;
 using BelriNex.Unity.Game.Common;
-using BelriNex.Unity.Game.Effects;
-using BelriNex.Unity.Misc;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Ui.Home

@@ -1,4 +1,3 @@
-using BelriNex.Model.Treasure.Inventory;
 using TMPro;
 using Unity.Localization;
 using UnityEngine;

@@ -3,7 +3,6 @@ using Model.Messages;
 using Model.Types;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Messages;
-using BelriNex.Model.Treasure.Inventory;
 using BelriNex.Model.User;
 using TMPro;
 using Unity.Localization;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Nexus;
-using Model.Config;
-using Model.User;
 using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;

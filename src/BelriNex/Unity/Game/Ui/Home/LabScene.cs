@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Model.Config;
-using Model.User;
 using BelriNex.Client;
 using BelriNex.Model;
 using BelriNex.Model.Config;

@@ -1,4 +1,3 @@
-using Client.States.Scenes;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

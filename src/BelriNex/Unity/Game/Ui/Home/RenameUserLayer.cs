@@ -1,4 +1,3 @@
-using Client.Chat;
 using Common.Nexus;
 using Unity.GameEngine;
 using Unity.Localization;

@@ -8,7 +8,6 @@ using BelriNex.Model;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
-using BelriNex.Unity.Game.Assets;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Components;

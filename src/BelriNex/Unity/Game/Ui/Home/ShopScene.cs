@@ -5,7 +5,6 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Components;
-using BelriNex.Unity.Game.Utils;
 using UnityEngine;
 using Unity.GameEngine;
 using Unity.Social;

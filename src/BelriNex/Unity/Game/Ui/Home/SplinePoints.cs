@@ -1,5 +1,4 @@
 using System;
-using WELVALIO.Scripts;
 using Unity.Utils;
 using UnityEngine;
 using UnityEngine.UI;

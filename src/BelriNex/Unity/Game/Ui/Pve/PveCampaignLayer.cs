@@ -6,7 +6,6 @@ using BelriNex.Unity.Game.Ui.OPve;
 using TMPro;
 using Unity.GameEngine;
 using Unity.Localization;
-using Unity.Types;
 using Unity.Utils;
 using UnityEngine;
 using System;

@@ -7,16 +7,9 @@ using Unity.Utils;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using System.Ext;
 using System.Linq;
 using BelriNex.Model.Config;
-using BelriNex.Unity.Game.Ui.ProfessionView;
-using System.Ext.Val;
-using System.Ext.Calc;
 using RotateEnum = Common.Geometry.Rotation;
-using BelriNex.Model.Common;
-using BelriNex.Model.Pve.State;
-using Unity.AssetBundles.Model;
 using UnityEngine.EventSystems;
 
 namespace BelriNex.Unity.Game.Ui.Pve

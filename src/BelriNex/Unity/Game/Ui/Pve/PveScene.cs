@@ -4,10 +4,8 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-using Common.Encodings;
 using Common.Geometry;
 using Common.Nexus;
-using Unity.Common;
 using BelriNex.Client.Net;
 using Unity.Utils;
 using Unity.GameEngine;

@@ -1,5 +1,4 @@
 using Common.Nexus;
-using BelriNex.Model.Items;
 using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
 using TMPro;

@@ -1,7 +1,6 @@
 using System;
 using BelriNex.Model.Config;
 using BelriNex.Model.Types;
-using Common.Newtonsoft.Json.Utilities;
 using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
 using Unity.Localization;
