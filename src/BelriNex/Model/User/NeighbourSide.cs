@@ -9,6 +9,12 @@ namespace BelriNex.Model.User
     [Flags]
     public enum NeighbourSide
     {
+        /// <summary>
+        /// No side; Null is the same empty value under the name the neighbour scan uses.
+        /// </summary>
+        None = 0,
+        Null = None,
+
         Left = 1 << 0, //1
         Right = 1 << 1, //2
         Up = 1 << 2, //4

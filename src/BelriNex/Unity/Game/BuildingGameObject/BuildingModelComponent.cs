@@ -158,7 +158,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject
                 // Walls play their own sound and do not shake the camera.
                 if (Building.Description.SpecialType != SpecialBuilding.Wall)
                 {
-                    Camera3D.Shake();
+                    Share.Graphics.Camera3D.Shake();
                     // building destroyed sound
                     AudioSoundExt.PlayEffect(AudioSounds.BldDestroyed, true);
                 }
@@ -230,10 +230,10 @@ namespace BelriNex.Unity.Game.BuildingGameObject
                 return null;
 
             return
-                PrefabLinks.Buildings.GetBuildingPrefab(building.Description, building.Level,
-                    forPve ? building.UnderConstruction ? BuildingDestination.BuildingUnderConstruction : BuildingDestination.PvE :
-                        forBattle ? building.UnderConstruction ? BuildingDestination.BuildingUnderConstruction : BuildingDestination.Battle :
-                            building.UnderConstruction ? BuildingDestination.CityUnderConstruction : BuildingDestination.CityReady);
+                Share.PrefabLinks.Buildings.GetBuildingPrefab(building.Description, building.Level,
+                    forPve ? building.UnderConstruction ? BuildingDestination.WarConstruction : BuildingDestination.Pve :
+                        forBattle ? building.UnderConstruction ? BuildingDestination.WarConstruction : BuildingDestination.War :
+                            building.UnderConstruction ? BuildingDestination.Construction : BuildingDestination.Home);
         }
     }
 }

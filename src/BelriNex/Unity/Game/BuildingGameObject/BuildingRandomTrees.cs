@@ -118,7 +118,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject
         {
             if (ruinedContainer == null) return;
 
-            var deathTrees = PrefabLinks.Buildings.DeathTrees;
+            var deathTrees = Share.PrefabLinks.Buildings.DeathTrees;
             // we add a trees block for each visible trees
             foreach (var tree in AllVisibleTrees())
             {

@@ -53,7 +53,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject
             _nextTimeCheck = Time.realtimeSinceStartup + CheckPeriod* (Random.value + 0.5f); // не одновременно                
             
             // Because of the && order, Upgrade is never called for a building under construction.
-            var canUpgrade = (!_object.Building.UnderConstruction) && (_cityService.Upgrade(_buildingIndex) == ChangeCityReply.Success);
+            var canUpgrade = (!_object.Building.UnderConstruction) && (_cityService.Upgrade(_buildingIndex, false) == ChangeCityReply.Success);
 
             var ruinedChanged = !(_lastRuined == _object.RuinedAtHomeBase);
             if (ruinedChanged)

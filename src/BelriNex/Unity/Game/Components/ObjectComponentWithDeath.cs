@@ -4,12 +4,12 @@ using Utils = Unity.Utils.Utils;
 
 namespace BelriNex.Unity.Game.Components
 {
-	public class ObjectComponentWithDeath : ObjectComponent, IShowDeath
+	public class ObjectComponentWithDeath : ObjectComponent, IShowDeath, I3DModelComponent
 	{
 		private bool _death;
 		private IRemovableModel _deathAnimation;
 
-		public ObjectComponentWithDeath(string name, GameObject source) : base(name, source)
+		public ObjectComponentWithDeath(string name, GameObject source = null) : base(name, source)
 		{
 		}
 

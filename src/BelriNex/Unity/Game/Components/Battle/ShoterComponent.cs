@@ -4,7 +4,7 @@ using Unity.Utils;
 
 namespace BelriNex.Unity.Game.Components.Battle
 {
-	public class ShoterComponent : ObjectComponent
+	public class ShoterComponent : ObjectComponent, I3DModelComponent
 	{
         public GameObject FlashPrefab;
 
@@ -12,7 +12,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 
 		private ShoterUnityBase _shoter;
 
-		public ShoterComponent(string name, GameObject source) 
+		public ShoterComponent(string name, GameObject source = null) 
 			: base(name, source)
 		{
 			ModelUpdated += OnModelUpdated;

@@ -83,7 +83,7 @@ namespace BelriNex.Unity.Game.Components.Pve
 
         private void CheckStatus()
         {
-            var response = Service.Work(_workPoint);
+            var response = Service.Work(_workPoint, false);
             // Besides Ok, the replies TooFar and Sailing also leave the icon enabled. Every other
             // reply disables it.
             var enabled = response == PveReply.Ok || response == PveReply.TooFar || response == PveReply.Sailing;

@@ -1,0 +1,15 @@
+using Unity.Utils;
+using UnityEngine;
+
+namespace BelriNex.Unity.Game.Components
+{
+    /// <summary>
+    /// The part of an object's container that holds its 3D model; icons and targets attach to its
+    /// Root.
+    /// </summary>
+    public interface I3DModelComponent : IComponent
+    {
+        GameObject Root { get; }
+        GameObject Model { get; }
+    }
+}
