@@ -27,6 +27,7 @@ namespace UnityEngine
         }
 
         public Vector3 ClosestPoint(Vector3 position) { return position; }
+        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
     }
 
     public class BoxCollider : Collider

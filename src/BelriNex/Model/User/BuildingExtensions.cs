@@ -97,7 +97,7 @@ namespace BelriNex.Model.User {
 		/// <summary>
 		/// Filled maps to slot 3; other values use their enum number.
 		/// </summary>
-		public static int FillToIndex(BuildingFill fill) {
+		public static int FillToIndex(this BuildingFill fill) {
 			int index = (int)fill;
 			if (fill == BuildingFill.Filled) {
 				index = 3;

@@ -97,7 +97,7 @@ namespace BelriNex.Unity.Game.Components
 						int hexcolor;
 						// DebugPoints keys cells as x + y*Size and overrides the colour with
 						// packed RGB.
-						if (Battle.DebugPoints.TryGetValue(x + y*Size, out hexcolor))
+						if (BelriNex.Model.Battle.Battle.DebugPoints.TryGetValue(x + y*Size, out hexcolor))
 						{
 							color = new Color(hexcolor >> 16, (hexcolor >> 8) & 0xFF, hexcolor & 0xFF);
 						}

@@ -3,6 +3,7 @@ using Common.Nexus;
 using BelriNex.Model.Types;
 using static Unity.Utils.PoolManager;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace BelriNex.Unity.Game.Components {
     /// <summary>

@@ -34,8 +34,8 @@ namespace BelriNex.Unity.Game.Components.Home {
 			var face = Unit.TargetPoint - Unit.Position;
 			// A zero facing vector would make LookRotation degenerate, so a diagonal direction is
 			// used instead.
-			if (face == Common.Geometry.FVector.Zero)
-				face = Common.Geometry.FVector.One;
+			if (face == global::Common.Geometry.FVector.Zero)
+				face = global::Common.Geometry.FVector.One;
 			_face = new Vector3(face.X.ToFloat(), 0, face.Y.ToFloat());
 			// Both endpoints start at the spawn point so the first Update lerp cannot jump.
 			_modelTransform.position = _nextPosition = _prevPosition = SetUnitHeight(View.Model2View(Unit.Position));

@@ -36,7 +36,7 @@ namespace BelriNex.Unity.Game.Components.Ui
 			if (trap)
 				return null;
 			// Traps never get a bar, so callers must accept a null result.
-			var hp = BattlePool.GetPooledObject(BattlePoolManager.Effect.BuildingHitPointsBar, 4);
+			var hp = Share.Pools.BattlePool.GetPooledObject(BattlePoolManager.Effect.BuildingHitPointsBar, 4);
 			// The HQ passes 1 to the bar's Init and other buildings pass 0.
 			var biggerUnit = building.Description.SpecialType == SpecialBuilding.Hq ? 1f : 0f;
 			return new HitPointsComponent(building, model, hp, biggerUnit);

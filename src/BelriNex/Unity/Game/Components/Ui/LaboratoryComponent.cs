@@ -70,7 +70,7 @@ namespace BelriNex.Unity.Game.Components.Ui
 			if (_lastDescriptionId != researchId) {
 				_lastDescriptionId = researchId;
 				if(_lastDescriptionId != 0)
-					icon = Share.PrefabLinks.UnitLinks.GetWeaponSprite(_building.ResearchType, _lastDescriptionId);
+					icon = Share.PrefabLinks.UnitLinks.GetWeaponSprite(_building.ResearchType, _lastDescriptionId, _building.ResearchLevel);
 			}
 			return icon;
 		}

@@ -65,7 +65,7 @@ namespace BelriNex.Unity.Game.Components.Ui
 				if (_lastDescriptionId != descriptionId) {
 					_lastDescriptionId = descriptionId;
 					if (_lastDescriptionId != 0)
-						icon = Share.PrefabLinks.UnitLinks.GetWeaponSprite(_building.ProduceType, _lastDescriptionId);
+						icon = Share.PrefabLinks.UnitLinks.GetWeaponSprite(_building.ProduceType, _lastDescriptionId, _building.Parent.Research.LearnedLevel(_building.ProduceType, _lastDescriptionId));
 				}
 
 				return icon;
