@@ -6,7 +6,6 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Unity.Localization;
-using Unity.Quests;
 using Unity.Utils;
 using TMPro;
 using UnityEngine;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Common.Geometry;
-using Common.Nexus.Utils;
 
 using BelriNex.Model.Config;
 using BelriNex.Model.User;

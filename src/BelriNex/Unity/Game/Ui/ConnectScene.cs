@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Common.Net;
 using Common.Nexus;
-using BelriNex.BalanceQA;
 using BelriNex.Client;
 using BelriNex.Common;
 using BelriNex.Common.Net;

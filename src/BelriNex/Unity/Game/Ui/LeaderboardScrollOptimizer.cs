@@ -1,9 +1,5 @@
 using System.Collections.Generic;
-using BelriNex.Client.Data;
-using BelriNex.Client.Data.Model;
 using BelriNex.Model;
-using BelriNex.Unity.Share.Editor;
-using BelriNex.Unity.Share.Pools;
 using Unity.Localization;
 using UnityEngine;
 

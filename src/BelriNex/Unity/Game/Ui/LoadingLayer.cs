@@ -4,12 +4,10 @@ using BelriNex.Common.Net;
 using BelriNex.Unity.Game.Common;
 using TMPro;
 using Unity.GameEngine;
-using Unity.GameEngine.Data;
 using Unity.Localization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Noop = Unity.Utils.Noop;
 
 namespace BelriNex.Unity.Game.Ui
 {

@@ -19,7 +19,6 @@ namespace BelriNex.Unity.Game.Ui
     using UnityEngine;
     using UnityEngine.Events;
     using UnityEngine.UI;
-    using Utils;
 
     /// <summary>
     /// Single shared popup layer. Each Show call rewrites its body and buttons, replacing any

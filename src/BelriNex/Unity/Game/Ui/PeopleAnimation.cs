@@ -4,7 +4,6 @@ using System.Linq;
 using Common.Geometry;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
-using BelriNex.Model.Unit;
 using BelriNex.Model.User;
 using UnityEngine;
 using Unity.GameEngine;

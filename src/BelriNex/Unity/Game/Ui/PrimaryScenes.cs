@@ -1,4 +1,3 @@
-using Assets.Scripts.Game.Screens;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
@@ -10,8 +9,6 @@ using System;
 using Common.Nexus;
 using Unity.GameEngine;
 using UnityEngine;
-using Lang = BelriNex.Unity.Helpers.Localization;
-using UiUtils = BelriNex.Unity.Game.Ui.Pve.UiUtils;
 
 namespace BelriNex.Unity.Game.Ui
 {

@@ -4,7 +4,7 @@ namespace BelriNex.Unity.Game.Ui
 
     using global::Unity.GameEngine;
 
-    using Common.Nexus;
+    using global::Common.Nexus;
 
     using BelriNex.Unity.Game.Components;
 

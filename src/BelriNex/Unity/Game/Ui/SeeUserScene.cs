@@ -4,8 +4,8 @@ namespace BelriNex.Unity.Game.Ui
 
     using UnityEngine;
 
-    using Common.Geometry;
-    using Common.Nexus;
+    using global::Common.Geometry;
+    using global::Common.Nexus;
 
     using BelriNex.Model.User;
 

@@ -1,6 +1,5 @@
 using System;
 using BelriNex.Model.User;
-using BelriNex.Unity.Game.Ui.Achievements;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Quests;
 using Common.Net;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using BelriNex.Unity.Utils.DataProvider;
 
 using UnityEngine;
 

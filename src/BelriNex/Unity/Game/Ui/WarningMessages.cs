@@ -3,7 +3,7 @@ using Unity.Utils;
 using System;
 using System.Collections.Generic;
 using Unity.Localization;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 using BelriNex.Model.Types;
 

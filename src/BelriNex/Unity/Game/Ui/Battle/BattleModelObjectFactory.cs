@@ -12,7 +12,7 @@ using BelriNex.Unity.Game.Components.Ui;
 using BelriNex.Unity.Game.Islands;
 using Unity.GameEngine;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -9,7 +9,7 @@ using BelriNex.Unity.Game.Components.Battle;
 using BelriNex.Unity.Game.Components.Ui;
 using Unity.GameEngine;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

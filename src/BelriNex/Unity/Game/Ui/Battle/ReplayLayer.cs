@@ -1,4 +1,3 @@
-using Share.PrimaryScenes;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
 

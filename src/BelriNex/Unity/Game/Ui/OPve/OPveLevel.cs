@@ -3,12 +3,9 @@ using Unity.Localization;
 using Unity.Utils;
 using UnityEngine;
 using UnityEngine.UI;
-using Common.AmfLib.Types;
 using Common.Nexus;
 using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
-using BelriNex.Protocol;
-using BelriNex.Unity.Battle;
 using Unity.GameEngine;
 
 namespace BelriNex.Unity.Game.Ui.OPve

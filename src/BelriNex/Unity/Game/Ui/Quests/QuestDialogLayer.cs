@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using BelriNex.Unity.Game.Ui.Pve;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
-using Common.Nexus.DebugLog;
+using static Common.Nexus.DebugLog;
 using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Utils;
