@@ -5,6 +5,7 @@ using Common.Nexus;
 using Model.Messages;
 using Model.Types;
 using BelriNex.Model.Messages;
+using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

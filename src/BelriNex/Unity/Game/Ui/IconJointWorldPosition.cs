@@ -1,4 +1,5 @@
 using System;
+using Unity.Utils;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Ui

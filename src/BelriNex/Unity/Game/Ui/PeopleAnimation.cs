@@ -51,7 +51,7 @@ namespace BelriNex.Unity.Game.Ui
 		{
 		}
 
-		public void Init(Battle battle)
+		public void Init(BelriNex.Model.Battle.Battle battle)
 		{
 		}
 

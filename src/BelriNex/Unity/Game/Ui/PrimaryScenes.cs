@@ -5,6 +5,7 @@ using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
+using BelriNex.Unity.Game.Ui.Quests;
 using System;
 using Common.Nexus;
 using Unity.GameEngine;

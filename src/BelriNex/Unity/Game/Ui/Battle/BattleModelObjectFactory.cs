@@ -1,5 +1,6 @@
 using System;
 using Common.Geometry;
+using JetBrains.Annotations;
 using BelriNex.Model;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;

@@ -7,6 +7,7 @@ using System;
 using System.Linq;
 using Common.Nexus;
 using BelriNex.Model;
+using BelriNex.Unity.Game.Ui.Home;
 using Unity.Localization;
 using Unity.Utils;
 using UnityEngine;
