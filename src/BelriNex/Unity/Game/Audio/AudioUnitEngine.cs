@@ -10,7 +10,7 @@ namespace BelriNex.Unity.Game.Audio
     public class AudioUnitEngine : MonoBehaviour
     {
         public AudioClip EngineSound;
-        public BelriNex.Unity.Game.Audio.EngineSound Sound;
+        public BelriNex.Unity.Game.EngineSound Sound;
         [Range(0, 1)]
         public float Volume = 1;
         private bool _paused;

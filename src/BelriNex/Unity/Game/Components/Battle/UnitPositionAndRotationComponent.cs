@@ -4,7 +4,7 @@ using BelriNex.Model.Battle;
 using BelriNex.Unity.Game.Ui.Battle;
 using Unity.Utils;
 using UnityEngine;
-using ConfigGraphics = BelriNex.Unity.Config.ConfigGraphics;
+using ConfigGraphics = BelriNex.Unity.Game.ConfigGraphics;
 
 namespace BelriNex.Unity.Game.Components.Battle {
 
