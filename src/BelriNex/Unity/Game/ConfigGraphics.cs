@@ -4,8 +4,7 @@ using UnityEngine;
 namespace BelriNex.Unity.Game
 {
     /// <summary>
-    /// Client-side graphics tuning: per-unit flight and parking values, shared UI colours and the
-    /// text-image tags of the resource icons.
+    /// Client-side graphics tuning: per-unit flight and parking values and shared UI colours.
     /// </summary>
     public static class ConfigGraphics
     {
@@ -14,10 +13,6 @@ namespace BelriNex.Unity.Game
 
         /// <summary> Seconds between two resource-gathering effects of the same building. </summary>
         public const float ResourceGiveEffectDeltaTime = 0.3f;
-
-        public const string GemsIconTextImage = "<sprite=\"TextImages\" name=\"gem\">";
-        public const string GoldIconTextImage = "<sprite=\"TextImages\" name=\"gold\">";
-        public const string SteamIconTextImage = "<sprite=\"TextImages\" name=\"steam\">";
 
         public static readonly Color UiIndicatorGreenColor = new Color32(0x6E, 0xC8, 0x2D, 0xFF);
         public static readonly Color UiIndicatorYellowColor = new Color32(0xF0, 0xC8, 0x28, 0xFF);

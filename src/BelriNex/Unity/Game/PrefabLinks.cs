@@ -23,6 +23,9 @@ namespace BelriNex.Unity.Game
         [Header("Отображение фона для UI через 3D Quad")]
         public GameObject UiBackground3DPrefab;
 
+        /// <summary> A labelled quad, one cell of the debug city map. </summary>
+        public GameObject DebugCell;
+
         /// <summary>
         /// Looked up by prefab name in GetUiLayerPrefabByName, so the names must be unique.
         /// </summary>

@@ -84,7 +84,7 @@ namespace BelriNex.Unity.Game.Islands
         /// Example: Y 2 and X 3 give round(16.6 + 1) = 18. Abs keeps the result usable as an index
         /// after the modulo.
         /// </summary>
-        public static int GetRandomIslandIndex(Common.Geometry.FVector r)
+        public static int GetRandomIslandIndex(global::Common.Geometry.FVector r)
         {
             return Mathf.Abs(Mathf.RoundToInt(r.Y.ToFloat() * 8.3f + r.X.ToFloat() / 3f));
         }

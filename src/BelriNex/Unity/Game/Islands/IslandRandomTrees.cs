@@ -340,7 +340,7 @@ namespace BelriNex.Unity.Game.Islands
 			return x.Percent - y.Percent;
 		}
 
-		private static System.Random GetRandom(Common.Geometry.FVector position)
+		private static System.Random GetRandom(global::Common.Geometry.FVector position)
 		{
 			// Example: Y raw 2 and X raw 5 give seed 199.
 			return new System.Random(position.Y.RawValue * 97 + position.X.RawValue);
