@@ -11,6 +11,7 @@ using BelriNex.Unity.Game.Components.Home;
 using UnityEngine;
 using Unity.GameEngine;
 using Unity.Utils;
+using Rect = UnityEngine.Rect;
 
 namespace BelriNex.Unity.Game.Ui.Home
 {

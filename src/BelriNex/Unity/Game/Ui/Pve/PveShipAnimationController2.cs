@@ -11,6 +11,7 @@ using BelriNex.Model.User;
 using BelriNex.Unity.Game.Components.Pve;
 using UnityEngine;
 using Unity.Utils;
+using Resources = BelriNex.Model.Types.Resources;
 
 namespace BelriNex.Unity.Game.Ui.Pve
 {	
