@@ -1,11 +1,10 @@
 using BelriNex.Model.Battle;
 using UnityEngine;
 using Unity.Utils;
-using BelriNex.Unity.Utils.SimpleImages;
 
 namespace BelriNex.Unity.Game.Components.Battle
 {
-	public class ShoterComponent : ObjectComponent
+	public class ShoterComponent : ObjectComponent, I3DModelComponent
 	{
         public GameObject FlashPrefab;
 
@@ -13,7 +12,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 
 		private ShoterUnityBase _shoter;
 
-		public ShoterComponent(string name, GameObject source) 
+		public ShoterComponent(string name, GameObject source = null) 
 			: base(name, source)
 		{
 			ModelUpdated += OnModelUpdated;

@@ -4,7 +4,7 @@ namespace BelriNex.Unity.Game.Components.Pve
     using global::Common.Geometry;
     using Model.Pve;
     using Model.User;
-    using Ui.Pve;
+    using Game.Ui.Pve;
     using UnityEngine;
     using PooledObject = global::Unity.Utils.PoolManager.PooledObject;
 
@@ -83,7 +83,7 @@ namespace BelriNex.Unity.Game.Components.Pve
 
         private void CheckStatus()
         {
-            var response = Service.Work(_workPoint);
+            var response = Service.Work(_workPoint, false);
             // Besides Ok, the replies TooFar and Sailing also leave the icon enabled. Every other
             // reply disables it.
             var enabled = response == PveReply.Ok || response == PveReply.TooFar || response == PveReply.Sailing;
