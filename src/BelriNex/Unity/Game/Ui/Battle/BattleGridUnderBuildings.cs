@@ -16,7 +16,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
         //
         // Ctor
         //
-        public BattleGridUnderBuildings(Transform parent) : base(parent, createEmptyLayer: false, zOrder: -.3f) {
+        public BattleGridUnderBuildings(Transform parent) : base(parent, emptyAsChessboard: false, yPos: -.3f) {
             CreateNewLayer(LayerNameEmpty, Share.PrefabLinks.GridEnemyEmpty);
             CreateNewLayer(LayerNameBorder, Share.PrefabLinks.GridEnemyBorder);
         }
@@ -27,11 +27,11 @@ namespace BelriNex.Unity.Game.Ui.Battle {
             RecreateLayersForBase(buildingRects, baseSize, 0, LayerNameEmpty, null, LayerNameBorder);
             // A zero duration makes the new layout take its animation state instantly, and
             // clearing the hide time cancels any pending fade-out.
-            StartAnim(forward: false, animDuration: 0);
+            StartAnim(inverse: false, duration: 0);
             _animTimeStartHide = 0;
         }
         public void ShowGrid() {
-            StartAnim(forward: false, animDuration: EnableGridDuration);
+            StartAnim(inverse: false, duration: EnableGridDuration);
             // Deadline for the automatic fade-out is DisplayGridDuration after now, plus
             // EnableGridDuration if a fade-in still has to run. Example: shown from fully hidden
             // at time 10 gives a hide time of 15.3.
@@ -43,7 +43,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
             // fade-out from cutting into a fade-in that is still running.
             if (Anim.Finished && _animTimeStartHide > 0 && _animTimeStartHide <= Time.time) {
                 _animTimeStartHide = 0;
-                StartAnim(true, animDuration: 1);
+                StartAnim(true, duration: 1);
             }
         }
     }
