@@ -4,6 +4,7 @@ using System.Linq;
 using BelriNex.Client;
 using BelriNex.Model;
 using BelriNex.Model.Config;
+using BelriNex.Model.User;
 using Unity.GameEngine;
 using Unity.Localization;
 using UnityEngine;

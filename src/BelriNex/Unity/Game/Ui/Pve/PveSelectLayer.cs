@@ -2,6 +2,7 @@ using System;
 using BelriNex.Model.Pve;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
+using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
