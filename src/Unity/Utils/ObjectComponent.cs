@@ -8,7 +8,7 @@ namespace Unity.Utils
 	/// A named root object holding one model. Setting Source puts a new instance of that prefab in
 	/// place of the old model; SetModel takes a ready instance.
 	/// </summary>
-	public class ObjectComponent : IComponent, IDestroyableComponent
+	public class ObjectComponent : I3DModelComponent, IDestroyableComponent
 	{
 		private GameObject _source;
 
@@ -51,6 +51,18 @@ namespace Unity.Utils
 				model.transform.SetParent(Root.transform, false);
 			if(ModelUpdated != null)
 				ModelUpdated();
+		}
+
+		public bool ModelVisible()
+		{
+			if(Model == null)
+				return false;
+			foreach(var r in Model.GetComponentsInChildren<Renderer>())
+			{
+				if(r.isVisible)
+					return true;
+			}
+			return false;
 		}
 
 		public virtual void Destroy()

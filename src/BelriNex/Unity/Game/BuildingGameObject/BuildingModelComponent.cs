@@ -29,7 +29,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject
         private bool _fillInited;
         private IBuildingChangeFill[] _fillSwitch;
 
-        public BuildingModelComponent(IBuilding building, bool forBattle, bool forPve)
+        public BuildingModelComponent(IBuilding building, bool forBattle = false, bool forPve = false)
             : base(building.ToString())
         {
             _forBattle = forBattle;

@@ -1,9 +1,10 @@
 using Common.Geometry;
 using BelriNex.Model.User;
+using Unity.Utils;
 
 namespace BelriNex.Unity.Game.BuildingGameObject
 {
-	public interface IComponentForCityObject
+	public interface IComponentForCityObject : IComponent
 	{
 		void UpdateModel();
 	}

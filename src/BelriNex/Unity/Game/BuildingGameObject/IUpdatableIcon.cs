@@ -1,6 +1,8 @@
+using Unity.Utils;
+
 namespace BelriNex.Unity.Game.BuildingGameObject
 {
-	public interface IUpdatableIcon
+	public interface IUpdatableIcon : IComponent
 	{
 		/// <summary>
 		/// Single refresh entry point for icons.

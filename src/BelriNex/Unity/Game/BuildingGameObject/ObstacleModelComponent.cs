@@ -14,13 +14,13 @@ namespace BelriNex.Unity.Game.BuildingGameObject
         /// UpdateModel runs inside the chained constructor, before Obstacle is assigned, so it must
         /// not read Obstacle.
         /// </summary>
-        public ObstacleModelComponent(Obstacle obstacle, bool forBattle, bool forPve)
+        public ObstacleModelComponent(Obstacle obstacle, bool forBattle = false, bool forPve = false)
             : this(obstacle, obstacle.Description, forBattle, forPve)
         {
             Obstacle = obstacle;
         }
 
-        public ObstacleModelComponent(ICityObject cityObject, ObstacleDescription description, bool forBattle, bool forPve)
+        public ObstacleModelComponent(ICityObject cityObject, ObstacleDescription description, bool forBattle = false, bool forPve = false)
             : base("[Obstacle " + cityObject + "]", null)
         {
             _forBattle = forBattle;

@@ -4,7 +4,7 @@ using Utils = Unity.Utils.Utils;
 
 namespace BelriNex.Unity.Game.Components
 {
-	public class ObjectComponentWithDeath : ObjectComponent, IShowDeath, I3DModelComponent
+	public class ObjectComponentWithDeath : ObjectComponent, IShowDeath
 	{
 		private bool _death;
 		private IRemovableModel _deathAnimation;

@@ -4,7 +4,7 @@ using Unity.Utils;
 
 namespace BelriNex.Unity.Game.Components.Battle
 {
-	public class ShoterComponent : ObjectComponent, I3DModelComponent
+	public class ShoterComponent : ObjectComponent
 	{
         public GameObject FlashPrefab;
 

@@ -37,10 +37,9 @@ namespace BelriNex.Unity.Game.Components.Pve
             }
 
             /// <summary>
-            /// Explicit conversion, so turning a cell into a geometry vector is always visible at
-            /// the call site.
+            /// Implicit, so a cell passes wherever the map takes a geometry vector.
             /// </summary>
-            public static explicit operator Vector(MapElementCoord src)
+            public static implicit operator Vector(MapElementCoord src)
                 => new Vector(src.X, src.Y);
 
         }

@@ -8,7 +8,7 @@ namespace BelriNex.Unity.Game.Components.Pve
     /// <summary>
     /// Pooled model placed at a cell centre that can scale in or out over time.
     /// </summary>
-    public class PveModelComponent : IDestroyableComponent, IUpdatableComponent
+    public class PveModelComponent : IComponent, IDestroyableComponent, IUpdatableComponent
     {
         public Vector Position { get; private set; }
 
