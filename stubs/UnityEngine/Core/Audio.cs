@@ -117,6 +117,8 @@ namespace UnityEngine
 
         public void Play(ulong delay) { Play(); }
         public void PlayDelayed(float delay) { m_StartedAt = Time.unscaledTime + delay; m_Paused = false; }
+        /// <summary>Starts at the given time of the audio clock, which here is the unscaled time; a past time starts now.</summary>
+        public void PlayScheduled(double time) { m_StartedAt = Math.Max(Time.unscaledTime, (float)time); m_Paused = false; }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
 

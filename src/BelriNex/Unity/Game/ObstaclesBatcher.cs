@@ -27,7 +27,7 @@ namespace BelriNex.Unity.Game
             var root = GameObject.Find("Obstacles").transform;
             var list = new List<GameObject>();
 
-            foreach (var meshFilter in global::Unity.Utils.Utils.ComponentInAllChildren<MeshFilter>(root))
+            foreach (var meshFilter in global::Unity.Utils.Utils.ComponentInAllChildren<MeshFilter>(root.gameObject))
             {
                 Debug.Log(meshFilter.gameObject.name);
                 meshFilter.gameObject.isStatic = true;

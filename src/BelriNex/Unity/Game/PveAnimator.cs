@@ -74,7 +74,7 @@ namespace BelriNex.Unity.Game
                 var path = Map.Path;
                 // The route can be edited only when the status is None or Explore, the animation
                 // has caught up and no events are pending.
-                return (path.Status == PveStatus.None || path.Status == PveStatus.Explore) &&
+                return (path.Status == PveStatus.Idle || path.Status == PveStatus.Explore) &&
                        !InAnimation && path.Events.Count == 0;
             }
         }

@@ -190,12 +190,21 @@ namespace BelriNex.Unity.Game
             return Share.ConfigCity.Pve.Map.ParseCell(q.ExtraData.Substring(i + 8, j - (i + 8)));
         }
 
+        /// <summary>
+        /// True when the config has that special building and its id is descriptionId.
+        /// </summary>
+        private static bool IsSpecial(int descriptionId, SpecialBuilding special)
+        {
+            var description = Share.ConfigCity.Building[special];
+            return description != null && description.Id == descriptionId;
+        }
+
         public static bool IsTutorialBuildTower()
         {
             if (!QuestsUtils.InTutorial()) return false;
             Quest quest = Share.ConfigCity.Quest[TutorialQuest()];
             BuildCondition bc = quest.CompleteCondition as BuildCondition;
-            return bc != null && bc.Descriptions[0] == (int)Building.DefenceTower;
+            return bc != null && IsSpecial(bc.Descriptions[0], SpecialBuilding.TurretCannon);
         }
 
         public static bool IsTutorialRobotsAttackUs()
@@ -242,7 +251,7 @@ namespace BelriNex.Unity.Game
             if (bc != null)
             {
                 // For these two buildings the camera is centered with the NPC taken into account.
-                if (bc.Descriptions[0] == (int)Building.DefenceTower || bc.Descriptions[0] == (int) Building.HQ)
+                if (IsSpecial(bc.Descriptions[0], SpecialBuilding.TurretCannon) || IsSpecial(bc.Descriptions[0], SpecialBuilding.Hq))
                     return true;
             }
             return false;

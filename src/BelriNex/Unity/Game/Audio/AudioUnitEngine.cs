@@ -40,7 +40,7 @@ namespace BelriNex.Unity.Game.Audio
         {
             // When the enum entry is set, no AudioSource is created, so the Pause setter, OnEnable
             // and OnDestroy have no source to act on.
-            if (Sound != Unity.Game.Audio.EngineSound.None)
+            if (Sound != Unity.Game.EngineSound.Unknown)
             {
                 Sound.Play();
             }
