@@ -10,6 +10,7 @@ namespace Unity.Statistics
 		string TrackingId { get; set; }
 
 		void SessionStart(string appVersion, string deviceId, string language);
+		void SessionEnd();
 
 		/// <summary>
 		/// With once, an event already sent from this device is not sent again.

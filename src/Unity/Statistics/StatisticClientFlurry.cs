@@ -28,6 +28,11 @@ namespace Unity.Statistics
 			Log("session_start", new Dictionary<string, string> { { "version", appVersion }, { "device", deviceId }, { "lang", language } });
 		}
 
+		public void SessionEnd()
+		{
+			Log("session_end", new Dictionary<string, string> { { "session_time", ((int)(DateTime.UtcNow - _sessionStart).TotalSeconds).ToString() } });
+		}
+
 		public void SendEvent(string name, bool once)
 		{
 			SendEvent(name, null, once);

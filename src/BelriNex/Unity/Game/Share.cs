@@ -110,7 +110,7 @@ namespace BelriNex.Unity.Game
 
             if (Client.Info != null &&
                 Client.Info.User != null &&
-                Client.Info.User.Has(userId))
+                Client.Info.User.Has(userId, false))
             {
                 var userInfo = Client.Info.User.Get(userId);
                 return userId + (string.IsNullOrEmpty(userInfo.Name) ? string.Empty : (" (" + userInfo.Name + ")"));
