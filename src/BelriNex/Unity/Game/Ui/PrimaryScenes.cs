@@ -1,4 +1,3 @@
-using Assets.Scripts.Game.Screens;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
@@ -6,12 +5,11 @@ using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
+using BelriNex.Unity.Game.Ui.Quests;
 using System;
 using Common.Nexus;
 using Unity.GameEngine;
 using UnityEngine;
-using Lang = BelriNex.Unity.Helpers.Localization;
-using UiUtils = BelriNex.Unity.Game.Ui.Pve.UiUtils;
 
 namespace BelriNex.Unity.Game.Ui
 {

@@ -1,5 +1,6 @@
 using System;
 using Common.Geometry;
+using JetBrains.Annotations;
 using BelriNex.Model;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Config;
@@ -12,7 +13,7 @@ using BelriNex.Unity.Game.Components.Ui;
 using BelriNex.Unity.Game.Islands;
 using Unity.GameEngine;
 using Unity.Utils;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
