@@ -124,7 +124,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 			{
 				// Without a MassEffectId, every bullet plays its impact. With one, NearbyCheck
 				// decides per landing position.
-				if (_effectAtTargetPos == BattlePoolManager.Effect.Invalid)
+				if (_effectAtTargetPos == BattlePoolManager.Effect.Undefined)
 					return false;
 				if (string.IsNullOrEmpty(MassEffectId))
 					return true;

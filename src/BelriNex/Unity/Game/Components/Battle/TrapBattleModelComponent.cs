@@ -88,7 +88,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 		private void MoverDone()
 		{
 			_mover = null;
-            if (_effectAtDone != BattlePoolManager.Effect.Invalid)
+            if (_effectAtDone != BattlePoolManager.Effect.Undefined)
             {
 				// The effect position is read before Root is deactivated.
 				var effect = Share.Pools.BattlePool.GetEffect(_effectAtDone, 1);
