@@ -99,6 +99,41 @@ namespace Unity.Utils
 			return component.transform as RectTransform;
 		}
 
+		public static RectTransform RectTransform(this GameObject obj)
+		{
+			return obj.transform as RectTransform;
+		}
+
+		public static T[] ComponentInAllChildren<T>(this Component root) where T : Component
+		{
+			return root.gameObject.ComponentInAllChildren<T>();
+		}
+
+		/// <summary>
+		/// World y of the top edge of the object's rect.
+		/// </summary>
+		public static float TopWorld(this GameObject obj)
+		{
+			var corners = new Vector3[4];
+			obj.RectTransform().GetWorldCorners(corners);
+			return Mathf.Max(corners[1].y, corners[2].y);
+		}
+
+		/// <summary>
+		/// World point in the middle of the object's rect.
+		/// </summary>
+		public static Vector3 CenterWorld(this GameObject obj)
+		{
+			var corners = new Vector3[4];
+			obj.RectTransform().GetWorldCorners(corners);
+			return (corners[0] + corners[2]) * 0.5f;
+		}
+
+		public static float Clamp01(this float value)
+		{
+			return Mathf.Clamp01(value);
+		}
+
 		/// <summary>
 		/// Puts obj and everything below it in the engine layer.
 		/// </summary>
@@ -184,6 +219,17 @@ namespace Unity.Utils
 		public static void SetHeight(this RectTransform rect, float height)
 		{
 			rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
+		}
+
+		/// <summary>
+		/// Moves the pivot without moving the rect.
+		/// </summary>
+		public static void SetPositionOfPivot(this RectTransform rect, Vector2 pivot)
+		{
+			var size = rect.rect.size;
+			var shift = pivot - rect.pivot;
+			rect.pivot = pivot;
+			rect.anchoredPosition += new Vector2(shift.x * size.x, shift.y * size.y);
 		}
 	}
 }

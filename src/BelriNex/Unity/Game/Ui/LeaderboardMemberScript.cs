@@ -26,7 +26,7 @@ namespace BelriNex.Unity.Game.Ui
 		void IUserLabel.ShowInfo(UserInfo userInfo, ClanInfo info)
 		{
 			ClanName.text = info.Name;
-			ClanIcon.SetImage(info.Icon);
+			ClanIconHelper.SetImage(ClanIcon, info.Icon);
 			// The shown capacity is always the fixed value 50, e.g. "37/50".
 			ClanMembersCount.text = string.Format("{0}/{1}", info.Members, 50);
 		}
@@ -52,7 +52,7 @@ namespace BelriNex.Unity.Game.Ui
 		{
 			// Cleared first so a reused row shows no stale clan data until ShowInfo fills it.
 			ClanName.text = string.Empty;
-			ClanIcon.SetImage(0);
+			ClanIconHelper.SetImage(ClanIcon, 0);
 			ClanMembersCount.text = string.Empty;
 
 			// Registration happens while MemberId still holds the previous id, before it is

@@ -11,6 +11,7 @@ using Unity.GameEngine;
 using Unity.Localization;
 using Unity.Social;
 using Unity.Utils;
+using Utils = Unity.Utils.Utils;
 using Debug = UnityEngine.Debug;
 
 namespace BelriNex.Unity.Game.Ui

@@ -17,7 +17,7 @@ namespace BelriNex.Unity.Game.Ui
 
 	    public void Init()
 	    {
-	        UiPool.CreatePool(Prefab, 8);
+	        Share.Pools.UiPool.CreatePool(Prefab, 8);
 	        InitContent();
 	    }
 
@@ -37,13 +37,13 @@ namespace BelriNex.Unity.Game.Ui
 
 	    protected override void RemovePanelForItem(GameObject obj)
 	    {
-	        UiPool.ReturnToPool(obj);
+	        Share.Pools.UiPool.ReturnToPool(obj);
 	    }
 
 	    protected override GameObject GetPanelForItem(int index, GameObject obj = null)
 	    {
 	        // A passed panel is rebound as is; only a missing one is taken from the pool.
-	        var panel = obj ?? UiPool.GetFromPool(Prefab);
+	        var panel = obj ?? Share.Pools.UiPool.GetFromPool(Prefab);
 
 	        var member = panel.GetComponent<LeaderboardMemberScript>();
 

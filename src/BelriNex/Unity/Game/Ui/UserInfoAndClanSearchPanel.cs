@@ -2,6 +2,7 @@ using Common.Nexus;
 using TMPro;
 using Unity.Localization;
 using Unity.Utils;
+using Utils = Unity.Utils.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -9,6 +9,7 @@ using BelriNex.Model.User;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using Unity.Utils;
+using Utils = Unity.Utils.Utils;
 
 namespace BelriNex.Unity.Game.Ui
 {
