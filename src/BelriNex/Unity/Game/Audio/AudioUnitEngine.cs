@@ -10,7 +10,7 @@ namespace BelriNex.Unity.Game.Audio
     public class AudioUnitEngine : MonoBehaviour
     {
         public AudioClip EngineSound;
-        public BelriNex.Unity.Game.Audio.EngineSound Sound;
+        public BelriNex.Unity.Game.EngineSound Sound;
         [Range(0, 1)]
         public float Volume = 1;
         private bool _paused;
@@ -40,7 +40,7 @@ namespace BelriNex.Unity.Game.Audio
         {
             // When the enum entry is set, no AudioSource is created, so the Pause setter, OnEnable
             // and OnDestroy have no source to act on.
-            if (Sound != Unity.Game.Audio.EngineSound.None)
+            if (Sound != Unity.Game.EngineSound.Unknown)
             {
                 Sound.Play();
             }

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using Common.Nexus;
 using BelriNex.Model.Types;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace BelriNex.Unity.Game.Components {
     /// <summary>

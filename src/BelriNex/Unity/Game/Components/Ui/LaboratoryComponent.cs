@@ -1,12 +1,11 @@
 using Common.Geometry;
-using Share.Pools;
 using BelriNex.Model.User;
-using BelriNex.Server.Proxy;
 using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using Unity.Localization;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
+using Unity.Utils;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui
@@ -71,7 +70,7 @@ namespace BelriNex.Unity.Game.Components.Ui
 			if (_lastDescriptionId != researchId) {
 				_lastDescriptionId = researchId;
 				if(_lastDescriptionId != 0)
-					icon = Share.PrefabLinks.UnitLinks.GetWeaponSprite(_building.ResearchType, _lastDescriptionId);
+					icon = Share.PrefabLinks.UnitLinks.GetWeaponSprite(_building.ResearchType, _lastDescriptionId, _building.ResearchLevel);
 			}
 			return icon;
 		}

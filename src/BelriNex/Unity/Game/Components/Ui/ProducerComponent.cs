@@ -1,12 +1,11 @@
 using System;
 using Common.Geometry;
-using Share.Pools;
 using BelriNex.Model.User;
-using BelriNex.Server.Proxy;
 using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
-using Unity.Utils.PoolManager;
+using static Unity.Utils.PoolManager;
+using Unity.Utils;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components.Ui
@@ -66,7 +65,7 @@ namespace BelriNex.Unity.Game.Components.Ui
 				if (_lastDescriptionId != descriptionId) {
 					_lastDescriptionId = descriptionId;
 					if (_lastDescriptionId != 0)
-						icon = Share.PrefabLinks.UnitLinks.GetWeaponSprite(_building.ProduceType, _lastDescriptionId);
+						icon = Share.PrefabLinks.UnitLinks.GetWeaponSprite(_building.ProduceType, _lastDescriptionId, _building.Parent.Research.LearnedLevel(_building.ProduceType, _lastDescriptionId));
 				}
 
 				return icon;

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Model.Config;
-using Model.User;
 using BelriNex.Client;
 using BelriNex.Model;
 using BelriNex.Model.Config;
+using BelriNex.Model.User;
 using Unity.GameEngine;
 using Unity.Localization;
 using UnityEngine;
