@@ -17,7 +17,11 @@ namespace Unity.GameEngine
 	{
 		Transparent,
 		Generate,
-		NotTransparent
+		NotTransparent,
+		/// <summary>
+		/// The usual backing of a window: the same as Transparent.
+		/// </summary>
+		Default = Transparent
 	}
 
 	/// <summary>

@@ -35,7 +35,7 @@ namespace Unity.GameEngine
 				scene.Update();
 		}
 
-		public void PopTill(SceneBase scene, bool withIt)
+		public void PopTill(SceneBase scene, bool withIt = false)
 		{
 			var lastIndex = _scenes.Count - 1;
 			var index = lastIndex;

@@ -12,6 +12,11 @@ namespace Unity.Statistics
 		void SessionStart(string appVersion, string deviceId, string language);
 
 		/// <summary>
+		/// The player the following events belong to.
+		/// </summary>
+		void SetUserId(string userId);
+
+		/// <summary>
 		/// With once, an event already sent from this device is not sent again.
 		/// </summary>
 		void SendEvent(string name, bool once);

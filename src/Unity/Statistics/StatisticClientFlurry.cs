@@ -12,6 +12,7 @@ namespace Unity.Statistics
 
 		private readonly bool _debug;
 		private string _deviceId;
+		private string _userId;
 		private DateTime _sessionStart = DateTime.UtcNow;
 
 		public StatisticClientFlurry(bool debug)
@@ -26,6 +27,11 @@ namespace Unity.Statistics
 			_deviceId = deviceId;
 			_sessionStart = DateTime.UtcNow;
 			Log("session_start", new Dictionary<string, string> { { "version", appVersion }, { "device", deviceId }, { "lang", language } });
+		}
+
+		public void SetUserId(string userId)
+		{
+			_userId = userId;
 		}
 
 		public void SendEvent(string name, bool once)
@@ -61,7 +67,7 @@ namespace Unity.Statistics
 
 		private void Log(string name, Dictionary<string, string> parameters)
 		{
-			var text = "[Statistic" + (_debug ? " debug" : string.Empty) + "] " + name;
+			var text = "[Statistic" + (_debug ? " debug" : string.Empty) + "] " + (_userId != null ? _userId + " " : string.Empty) + name;
 			if(parameters != null && parameters.Count > 0)
 				text += " {" + string.Join(", ", parameters.Select(p => p.Key + "=" + p.Value).ToArray()) + "}";
 			Debug.Log(text);

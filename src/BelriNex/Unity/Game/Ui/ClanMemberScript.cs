@@ -30,7 +30,7 @@ namespace BelriNex.Unity.Game.Ui
 			
 			// A cached user whose clan differs from this list's clan is stale, so it is reset
 			// rather than shown with the wrong clan.
-			if (ObjectInfoUtils.Valid(userInfo) && userInfo.Clan != clan)
+			if (userInfo.Valid() && userInfo.Clan != clan)
 				Share.Client.Info.User.Reset(_clanMember.User);
 			
 			UserLabelScript.SetUser(_clanMember.User);

@@ -143,7 +143,7 @@ namespace BelriNex.Unity.Game.Ui
                 CheckReady();
                 Share.Statistic.SetUserId(FlurryUtils.UserId());
             }
-            Share.Client.Chat.Enter(Lang.CountryCode());
+            Share.Client.Chat.Enter(Share.User.Country);
             Share.PrimaryScenes.Chat.Subscribe();
             // Closing happens only if this scene is on top, so a reconnect that finished while
             // another scene is shown leaves it open.

@@ -161,7 +161,7 @@ namespace BelriNex.Unity.Game.Ui
 				passed = TimeSpan.Zero;
 			Timer
 				.SetNow(() => DateTime.UtcNow)
-				.Set(TimeSpan.FromSeconds(Math.Max(25, 180 - passed.TotalSeconds)), adjustIfDateChanged: true)
+				.Set(TimeSpan.FromSeconds(Math.Max(25, 180 - passed.TotalSeconds)), true)
 				.Start();
 		}
 	}

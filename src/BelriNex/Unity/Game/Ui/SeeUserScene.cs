@@ -462,7 +462,7 @@ namespace BelriNex.Unity.Game.Ui
         private void OnBuildingAction(BuildingActionType action)
         {
             // ShowInfo is the only action this view handles. Anything else is logged as an error.
-            if (action == BuildingActionType.ShowInfo)
+            if (action == BuildingActionType.Info)
             {
                 Share.PrimaryScenes.ShowBuildingInfo(_selectedBuilding.SelectedBuilding, UserCity);
             }

@@ -204,6 +204,14 @@ namespace BelriNex.Unity.Game.Ui
 				.SetLevel(u.Level);
 		}
 
+		/// <summary>
+		/// Shows the level when one is given.
+		/// </summary>
+		public WeaponPanelScript Set(WeaponType type, int descId, int level = 0)
+		{
+			return Set(type, descId, level, level > 0);
+		}
+
 		public WeaponPanelScript Set(WeaponType type, int descId, int level, bool showLevel)
 		{
 			Reset();
@@ -241,7 +249,7 @@ namespace BelriNex.Unity.Game.Ui
 			return this;
 		}
 
-		public WeaponPanelScript SetCount(int cnt, bool showZero)
+		public WeaponPanelScript SetCount(int cnt, bool showZero = false)
 		{
 			if (cnt != _count)
 			{
@@ -488,7 +496,7 @@ namespace BelriNex.Unity.Game.Ui
 			return _clan;
 		}
 
-		public WeaponPanelScript EnablePressAndHold(System.Action<int, int, int> hold, System.Action<int, int> release, TimeSpan pause)
+		public WeaponPanelScript EnablePressAndHold(System.Action<int, int, int> hold, System.Action<int, int> release, TimeSpan pause = default(TimeSpan))
 		{
 			ThisButton.PressAndHold = true;
 			ThisButton.interactable = true;

@@ -10,6 +10,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Unity.GameEngine;
+using Unity.Localization;
 using Unity.Utils;
 
 namespace BelriNex.Unity.Game.Ui.Battle
@@ -232,7 +233,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
 		{
 			get
 			{
-				return Battle.Objs.Objs[(int)ObjType.Attakers].Count == 0;
+				return Battle.Objs.Objs[(int)BattleObjectType.AttackerUnit].Count == 0;
 			}
 		}
 

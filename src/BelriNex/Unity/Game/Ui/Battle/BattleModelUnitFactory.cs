@@ -89,7 +89,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
             }
             result.Add(position);
             
-            result.Add(new HitPointsComponent(unit, shooter.Root, Share.Pools.BattlePool.GetPooledObject(BattlePoolManager.Effect.UnitHitPointsBar, 8), config.BiggerHpBar));
+            result.Add(new HitPointsComponent(unit, shooter.Root, Share.Pools.BattlePool.GetPooledObject(BattlePoolManager.Effect.UnitHitPointsBar, 8), config.BiggerHpBar ? 1f : 0f));
             // A shadow is added only when the unit's graphics config asks for a circle shadow.
             if (_shadowsLayer != null && config.CircleShadow)
                 result.Add(new ObjectShadowComponent(shooter.Root.transform, _shadowPool.GetPooledObject(16)));

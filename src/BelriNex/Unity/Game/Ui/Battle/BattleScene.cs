@@ -472,7 +472,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 
 		protected override void OnActivated() {
 			base.OnActivated();
-			Share.Graphics.SwitchBackgroundTo(Battle != null && Battle.Pve ? BackgroundEnvironment.BackgroundType.Home : BackgroundEnvironment.BackgroundType.Battle);
+			Share.Graphics.SwitchBackgroundTo(Battle != null && Battle.Pve ? BackgroundEnvironment.BackgroundType.Base : BackgroundEnvironment.BackgroundType.PveBattle);
 			Share.Graphics.ResetCamera();
 			Share.SoundManager.PlayEnvironmentSounds(Share.PrefabLinks.AudioLinks.BattleScenePreset);
 			Share.SoundManager.PauseAllSounds(Name, false);
@@ -571,7 +571,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 						var comp = _tmpDeath[i];
 						// destroySelf false keeps the death components alive when the old
 						// container is destroyed below.
-						container.Remove(comp, destroySelf: false);
+						container.Remove(comp, destroy: false);
 						deathContainer.Add(comp);
 					}
 					// A negative key keeps the dying visuals apart from live ids. Update drops it

@@ -42,7 +42,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
 
         public void OnReplayClick()
         {
-            BattleScene.RestartReplay();
+            Share.PrimaryScenes.BattleScene.RestartReplay();
         }
     }
 }

@@ -171,7 +171,7 @@ namespace BelriNex.Unity.Game.Ui.Quests
 			var result = new Dialog();
 			if ( desc == null )
 				UnityEngine.Debug.LogError( "Wrong quest=" + quest );
-			else if (type == QuestEventType.Start)
+			else if (type == QuestEventType.Taken)
 				result = desc.StartDialogue;
 			else if (type == QuestEventType.Complete) 
 				result = desc.EndDialogue;
