@@ -111,7 +111,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
         void ShowBoostable(Building building)
         {
-            if (building.BoostAvailable() == BoostError.Ok)
+            if (building.BoostAvailable() == ChangeCityReply.Success)
             {
                 // Assumes any building whose BoostAvailable returns Ok implements IBoostable.
                 // Otherwise this cast throws.
@@ -129,7 +129,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                     _actionButtons.ShowBoost(info.Value, info.Key.Value);
 
                     Cost allBoost;
-                    if (BuildingActions.BoostAll(Share.User, building.Description, out allBoost) == BoostError.Ok)
+                    if (BuildingActions.BoostAll(Share.User, building.Description, out allBoost, false) == ChangeCityReply.Success)
                     {
                         // BoostAll is offered only when its cost differs from the single boost
                         // cost.

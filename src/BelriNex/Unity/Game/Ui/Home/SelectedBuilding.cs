@@ -108,7 +108,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
         private SelectedOneBuilding First
         {
-            get { return _selectedBuildings.GetOrDefault(0); }
+            get { return _selectedBuildings.FirstOrDefault(); }
         }
 
         public ICityObject FirstSelected { get { return First == null ? null : First.CityObject; } }
@@ -590,7 +590,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                     var mover = rcont.Get<IslandMovingComponent>();
                     if (mover != null && !mover.Animating)
                     {
-                        rcont.Remove(mover);
+                        rcont.Remove(mover, true);
                         mover = null;
                     }
                     if (mover == null)
@@ -802,12 +802,12 @@ namespace BelriNex.Unity.Game.Ui.Home
                 // Unmodified is accepted as a valid position too. Existing objects show Mid while
                 // new ones show Good, so the two cases look different.
                 posOK = res == ChangeCityReply.Success || res == ChangeCityReply.Unmodified;
-                selState = posOK ? SelectionState.Mid : SelectionState.Bad;
+                selState = posOK ? SelectionState.Ok : SelectionState.Bad;
             }
             else
             {
                 posOK = Share.City.CheckLocation(_newBuildingDescription, First.Position, First.Rotation, null, BaseBuildBorder()) == ChangeCityReply.Success;
-                selState = posOK ? SelectionState.Good : SelectionState.Bad;
+                selState = posOK ? SelectionState.New : SelectionState.Bad;
             }
             _lastSelectionWrongPos = selState == SelectionState.Bad;
             foreach (var one in _selectedBuildings)
@@ -1006,7 +1006,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 var res = Share.CityService.Build(building, p, r, false);
                 if (res == ChangeCityReply.Success)
                 {
-                    Share.CityService.Build(building, p, r);
+                    Share.CityService.Build(building, p, r, true);
 
                     var buildings = Share.City.Buildings;
                     UsedImmediate = false;
@@ -1059,7 +1059,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 var res = Share.Client.Editor.AddObstacle(obstacle, p, r, false);
                 if (res == ChangeCityReply.Success)
                 {
-                    Share.Client.Editor.AddObstacle(obstacle, p, r);
+                    Share.Client.Editor.AddObstacle(obstacle, p, r, true);
                     SelectBuilding(Share.City.Obstacles[Share.City.Obstacles.Count - 1]);
                 }
             }
@@ -1148,9 +1148,9 @@ namespace BelriNex.Unity.Game.Ui.Home
             UsedImmediate = true;
 
             if (First.Building != null)
-                Share.CityService.ImmediateBuild(BuildingUtils.Worker(First.Building).Owner.FindIndex(First.Building));
+                Share.CityService.ImmediateBuild(BuildingUtils.Worker(First.Building).Owner.FindIndex(First.Building), true);
             else if (First.Obstacle != null)
-                Share.CityService.ImmediateBuild(ObstacleUtils.Worker(First.Obstacle).Owner.FindIndex(First.Obstacle));
+                Share.CityService.ImmediateBuild(ObstacleUtils.Worker(First.Obstacle).Owner.FindIndex(First.Obstacle), true);
         }
 
         private void ActionUpgrade()
@@ -1310,7 +1310,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 } 
                 else if (reply == ChangeCityReply.Success)
                 {
-                    Share.CityService.ReloadTrap(trap.Index, out nedded);
+                    Share.CityService.ReloadTrap(trap.Index, out nedded, true);
                 }
                 else
                 {
@@ -1329,7 +1329,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             }
             else if (reply == ChangeCityReply.Success)
             {
-                Share.CityService.ReloadTrap(-1, out nedded);
+                Share.CityService.ReloadTrap(-1, out nedded, true);
             }
             else
             {
@@ -1358,11 +1358,11 @@ namespace BelriNex.Unity.Game.Ui.Home
             var reply = Share.Client.Clan.RequestHelp(txt, now, RequestHelpCallback, false);
             if (reply == ClanReply.Success)
             {
-                Share.Client.Clan.RequestHelp(txt, now, RequestHelpCallback);
+                Share.Client.Clan.RequestHelp(txt, now, RequestHelpCallback, true);
             }
             else if (reply == ClanReply.NoResources)
             {
-                MessageBoxLayer.ShowNotEnough(Share.City.Weapons.ImmediateRequestHelpCost());
+                MessageBoxLayer.ShowNotEnough(Share.City.Weapons.ImmediateRequestHelpCost(), null);
             }
             UpdateActions();
         }
@@ -1379,7 +1379,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             if (worker != null)
             {
                 var index = Share.City.Workers.IndexOf(worker);
-                var res = Share.CityService.Cancel(index);
+                var res = Share.CityService.Cancel(index, true);
                 if (res != ChangeCityReply.Success)
                 {
                     Debug.LogFormat("Failed cancel worker: {0}, index={1}", worker, index);
@@ -1399,7 +1399,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 var res = Share.CityService.RemoveObstacle(First.Obstacle.Index, false);
                 if (res == ChangeCityReply.Success)
                 {
-                    Share.CityService.RemoveObstacle(First.Obstacle.Index);
+                    Share.CityService.RemoveObstacle(First.Obstacle.Index, true);
                     UpdateActions();
                 }
                 else
@@ -1443,7 +1443,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         private void ActionGotoPve()
         {
             SelectNone();
-            Share.PrimaryScenes.ShowPveScene();
+            Share.PrimaryScenes.ShowPveScene(true);
         }
 
         private void ActionBoost()
@@ -1453,7 +1453,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 var result = Share.Client.City.Boost(FirstBuilding.Index, BoostableUtils.Reuse((IBoostable)FirstBuilding), false);
                 if (result == ChangeCityReply.Success)
                 {
-                    Share.Client.City.Boost(FirstBuilding.Index, BoostableUtils.Reuse((IBoostable)FirstBuilding));
+                    Share.Client.City.Boost(FirstBuilding.Index, BoostableUtils.Reuse((IBoostable)FirstBuilding), true);
                 }
                 else
                 {
@@ -1470,11 +1470,11 @@ namespace BelriNex.Unity.Game.Ui.Home
                 var reply = Share.Client.City.BoostAll(FirstBuilding.Description, out nedded, false);
                 if (reply == ChangeCityReply.Success)
                 {
-                    Share.Client.City.BoostAll(FirstBuilding.Description, out nedded);
+                    Share.Client.City.BoostAll(FirstBuilding.Description, out nedded, true);
                 }
                 else if (reply == ChangeCityReply.NoResources)
                 {
-                    MessageBoxLayer.ShowNotEnough(nedded);
+                    MessageBoxLayer.ShowNotEnough(nedded, null);
                 }
             }
         }
@@ -1893,7 +1893,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 }
             }
             public int Level { get { return Building == null ? 0 : BuildingUtils.DisplayLevel(Building); } }
-            public BuildingFill Fill { get { return Building == null ? BuildingFill.Normal : Building.Fill; } }
+            public BuildingFill Fill { get { return Building == null ? BuildingFill.Empty : Building.Fill; } }
             public bool UnderConstruction { get { return Building != null && Building.UnderConstruction; } }
             public GameObject RootModel
             {
