@@ -10,6 +10,7 @@ namespace Unity.Statistics
 		string TrackingId { get; set; }
 
 		void SessionStart(string appVersion, string deviceId, string language);
+		void SessionEnd();
 
 		/// <summary>
 		/// The player the following events belong to.

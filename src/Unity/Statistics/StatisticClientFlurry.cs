@@ -34,6 +34,11 @@ namespace Unity.Statistics
 			_userId = userId;
 		}
 
+		public void SessionEnd()
+		{
+			Log("session_end", new Dictionary<string, string> { { "session_time", ((int)(DateTime.UtcNow - _sessionStart).TotalSeconds).ToString() } });
+		}
+
 		public void SendEvent(string name, bool once)
 		{
 			SendEvent(name, null, once);
