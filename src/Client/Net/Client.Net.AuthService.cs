@@ -104,6 +104,13 @@ namespace Client.Net {
 			_proxy.Switch(User, _mediator.GetCredentials(true), DecodeCode(code));
 		}
 
+		/// <summary>
+		/// Adds a social network login to this user, so it can sign in with it too.
+		/// </summary>
+		public void ExtraCredentials(AuthData data) {
+			_proxy.ExtraCredentials(data);
+		}
+
 		public void FindFriends(UserCredentialsType type, IEnumerable<string> ids, Action<IList<KeyValuePair<string, ObjectId>>> callback) {
 			int command = ++_lastCommand;
 			_friendRequests[command] = callback;
