@@ -1,9 +1,10 @@
 using Common.Geometry;
+using Unity.Utils;
 using UnityEngine;
 
 namespace BelriNex.Unity.Game.Components
 {
-	public interface IHumanComponent
+	public interface IHumanComponent : IComponent
 	{
 		/// <summary>
 		/// Selection takes the model Building, not a Unity object.

@@ -157,7 +157,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
             }
 
             var sound = bulletType.ExplosionEffect();
-            if (sound != BattlePoolManager.Effect.Unknown)
+            if (sound != BattlePoolManager.Effect.Undefined)
                 sound.Play();
         }
 

@@ -538,8 +538,8 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 				return;
 
 			var effect = res == ResourceId.Gold
-							 ? BattlePoolManager.Effect.GatheringCoin
-							 : BattlePoolManager.Effect.GatheringSteam;
+							 ? BattlePoolManager.Effect.GoldCollecting
+							 : BattlePoolManager.Effect.SteamCollecting;
 
 			float currTime = Time.realtimeSinceStartup;
 			float lasttime;
