@@ -161,7 +161,7 @@ namespace BelriNex.Unity.Game.Ui
             _instance.InitCantBoost(building, code);
         }
 
-        public static void ShowNotEnough(Cost cost, UnityAction action, string text = null)
+        public static void ShowNotEnough(Cost cost, UnityAction action = null, string text = null)
         {
             _instance.InitNotEnough(cost, action, 0, text);
         }

@@ -371,7 +371,7 @@ namespace BelriNex.Unity.Game.Ui
             }
         }
 
-        public PveScene ShowPveScene(bool skipBattleChoise)
+        public PveScene ShowPveScene(bool skipBattleChoise = false)
         {
             // The world visit is logged even when the scene could not be created.
             FlurryUtils.GotoWorld();

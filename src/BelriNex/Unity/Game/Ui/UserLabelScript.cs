@@ -147,7 +147,7 @@ namespace BelriNex.Unity.Game.Ui
             else UserLabelMenuLayer.OpenUserMenu(this);
         }
 
-        public void SetInteractableForUser(bool value)
+        public void SetInteractableForUser(bool value = true)
         {
             _interactableForUser = value;
             // The info icon is hidden only on the own label while it is not interactive.

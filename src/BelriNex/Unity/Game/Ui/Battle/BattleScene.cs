@@ -163,7 +163,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 
 		public CampaignLevel PveLevel { get; private set; }
 
-		public void PrepareForPve(CampaignLevel level) {
+		public void PrepareForPve(CampaignLevel level = null) {
 			PveLevel = level;
 			Clean();
 			ShareUtils.Push(_searchingVictimLayer);
