@@ -472,7 +472,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 
 		protected override void OnActivated() {
 			base.OnActivated();
-			Share.Graphics.SwitchBackgroundTo(Battle != null && Battle.Pve ? BackgroundEnvironment.BackgroundType.Base : BackgroundEnvironment.BackgroundType.PveBattle);
+			Share.Graphics.SwitchBackgroundTo(Battle != null && Battle.Pve ? BackgroundEnvironment.BackgroundType.PveBattle : BackgroundEnvironment.BackgroundType.Base);
 			Share.Graphics.ResetCamera();
 			Share.SoundManager.PlayEnvironmentSounds(Share.PrefabLinks.AudioLinks.BattleScenePreset);
 			Share.SoundManager.PauseAllSounds(Name, false);
