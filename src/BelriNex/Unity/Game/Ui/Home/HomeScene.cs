@@ -424,14 +424,14 @@ namespace BelriNex.Unity.Game.Ui.Home
 			Share.PrimaryScenes.Chat.Attach(this);
 			ResourcesChanges();
 			_neighborsController.Refresh();
-			Share.Graphics.SwitchBackgroundTo(Share.IsPveEditor ? BackgroundEnvironment.BackgroundType.Pve : BackgroundEnvironment.BackgroundType.Home);
+			Share.Graphics.SwitchBackgroundTo(Share.IsPveEditor ? BackgroundEnvironment.BackgroundType.PveMap : BackgroundEnvironment.BackgroundType.Base);
 			if (HomeCameraState != null)
 			{
 				// After the robots attack in the tutorial, the HQ position is reset instead of
 				// restoring the saved camera.
 				if (QuestsUtils.TutorialAfterRobotsAttackedUs())
 				{
-					Share.User.City.Buildings.Hq().Position.ToDefault();
+					CameraUtilsEx.ToDefault(Share.User.City.Buildings.Hq().Position);
 				}
 				else
 				{
@@ -720,15 +720,15 @@ namespace BelriNex.Unity.Game.Ui.Home
 
 		private void BuildingChanged(Building building, BuildingChangeReason reason)
 		{
-			if (reason == BuildingChangeReason.ConstructionDone)
+			if (reason == BuildingChangeReason.Constructed)
 			{
 				if (QuestsUtils.InTutorial())
 				{
-					Share.Statistic.SendEvent(String.Format("tutorial_build_{0}_finish", building.Description.Name), "accelerate", _selected.UsedImmediate ? "1" : "0");
+					Share.Statistic.SendEvent(String.Format("tutorial_build_{0}_finish", building.Description.Name), "accelerate", _selected.UsedImmediate ? "1" : "0", false);
 				}
 				ShowConstructionDone(building.Position, building.Description.Width.ToInt());
 			}
-			if (reason == BuildingChangeReason.ConstructionStarted || reason == BuildingChangeReason.ConstructionCancelled || reason == BuildingChangeReason.ConstructionDone)
+			if (reason == BuildingChangeReason.ConstructionStarted || reason == BuildingChangeReason.ConstructionCancelled || reason == BuildingChangeReason.Constructed)
 			{
 				_homeSceneLayer.UpdateShopButtonNotifier();
 			}
@@ -759,7 +759,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			ResourcesChanges();
 			// The army overview button is enabled when a producer finishes, in case it was hidden
 			// at start.
-			if (reason == BuildingChangeReason.ConstructionDone && building is ProducerBuilding)
+			if (reason == BuildingChangeReason.Constructed && building is ProducerBuilding)
 			{
 				if (!_homeSceneLayer.ArmyOverviewButton.activeSelf)
 				{
@@ -1069,7 +1069,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				var reply = Share.CityService.Upgrade(building.Index, false);
 				// The limit flags are masked out, so a building blocked only by those limits still
 				// shows the icon. Any other reply bit hides it.
-				return (reply & (~(ChangeCityReply.LimitHq | ChangeCityReply.LimitMine | ChangeCityReply.LimitResource | ChangeCityReply.LimitBarracks | ChangeCityReply.LimitSpellFactory))) == 0;
+				return (reply & ~ChangeCityReply.LowHq) == 0;
 			}
 			return false;
 		}

@@ -106,7 +106,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
                 foreach (var desc in descriptions)
                 {
-                    if (desc.Producer != WeaponProducer.Unknown)
+                    if (desc.Producer != 0)
                     {
                         var unit = PoolUtils.GetFromUiPool(Share.PrefabLinks.UnitProductionPanelPrefab, 3);
                         var panel = unit.GetComponent<WeaponPanelScript>();
@@ -116,7 +116,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                         var max = curLevel >= desc.MaxLevel ||
                                   Share.ConfigCity.Research.Get(desc.Type, desc.Id, curLevel + 1)
                                       .RequiredLaboratoryLevel >
-                                  Share.ConfigCity.Building[BuildingCategory.Laboratory].MaxLevel;
+                                  _lab.Description.MaxLevel;
                        
                         // Shows the next level, or the current one when maxed.
                         panel.Set(desc.Type, desc.Id, curLevel + (max ? 0 : 1), curLevel>0)

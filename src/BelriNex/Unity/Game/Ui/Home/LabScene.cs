@@ -40,7 +40,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // and its own result is not checked.
             var status = Share.Client.City.Research(_lab.Index, desc.Type, desc.Id, false);
 
-            if (status == ChangeCityReply.OK)
+            if (status == ChangeCityReply.Ok)
             {
                 FlurryUtils.Research(desc);
                 Share.Client.City.Research(_lab.Index, desc.Type, desc.Id, true);
@@ -56,7 +56,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // Same two-step pattern as OnResearch.
             var res = Share.CityService.ImmediateComplete(_lab.Index, false);
 
-            if (res == ChangeCityReply.OK)
+            if (res == ChangeCityReply.Ok)
                 Share.CityService.ImmediateComplete(_lab.Index, true);
             else
             {

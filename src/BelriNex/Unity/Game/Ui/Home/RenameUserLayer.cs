@@ -55,7 +55,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             if (QuestsUtils.InTutorial())
             {
                 Share.Statistic.SendEvent("wnd_enter_name_open", "t_sec_total",
-                    ((int) (System.DateTime.UtcNow - Share.StartTime).TotalSeconds).ToString());
+                    ((int) (System.DateTime.UtcNow - Share.StartTime).TotalSeconds).ToString(), false);
             }
             _closed = false;
             Warning.SetActive(false);
@@ -121,7 +121,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 if (QuestsUtils.InTutorial())
                 {
                     // n_enter counts this attempt plus the earlier failures.
-                    Share.Statistic.SendEvent("enter_name_finish", "n_enter", (_fails + 1).ToString());
+                    Share.Statistic.SendEvent("enter_name_finish", "n_enter", (_fails + 1).ToString(), false);
                 }
                 Share.Client.City.Rename(s, true);
                 _closed = true;
