@@ -50,7 +50,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             {
                 _transformRect = (RectTransform)TextObject.transform;
                 _beginPos = _transformRect.anchoredPosition;
-                ScaleIconByDistance = DefaultScaleIconByDistance;
+                ScaleIconByDistance = global::Unity.Utils.UiJointTransformComponent.DefaultScaleIconByDistance;
             }
             // For example, a start y of 0 with the default delta gives an end y of 100.
             _endPos = _beginPos;

@@ -90,7 +90,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 if (cnt <= 0) continue;
 
                 InitNewButton(WeaponType.Unit, w, w.DescriptionId)
-                    .SetCount(cnt)
+                    .SetCount(cnt, true)
                     .transform.SetParent(Troops, false);
             }
             foreach (ProducedWeapon w in Share.City.Weapons[WeaponType.Spell])
@@ -102,7 +102,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 if (cnt <= 0) continue;
 
                 InitNewButton(WeaponType.Spell, w, id)
-                    .SetCount(cnt)
+                    .SetCount(cnt, true)
                     .transform.SetParent(Spells, false);
             }
             foreach (Weapon w in Share.City.Weapons.ClanUnits)
@@ -115,7 +115,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
                 var panel = PoolUtils.GetFromUiPool(Share.PrefabLinks.UnitPanelWithHeaderPrefab, 3).GetComponent<WeaponPanelScript>();
 
-                panel.Set(WeaponType.Unit, w.DescriptionId, w.Level).SetCount(cnt).SetIndex(id).SetClan(true);
+                panel.Set(WeaponType.Unit, w.DescriptionId, w.Level, true).SetCount(cnt, true).SetIndex(id).SetClan(true);
                 // Buttons rebuilt during edit mode must come back editable.
                 if (EditArmyToggle.isOn) SetWeaponEditable(panel, true);
 
@@ -150,7 +150,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             var panel = PoolUtils.GetFromUiPool(Share.PrefabLinks.UnitPanelWithHeaderPrefab, 3).GetComponent<WeaponPanelScript>();
 
             panel
-                .Set(type, weapon.DescriptionId, Share.City.Research.LearnedLevel(type, weapon.DescriptionId))
+                .Set(type, weapon.DescriptionId, Share.City.Research.LearnedLevel(type, weapon.DescriptionId), true)
                 .SetIndex(index);
             if (EditArmyToggle.isOn) SetWeaponEditable(panel, true);
 
@@ -225,15 +225,15 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
             // The second argument is whether the cooldown is still running, i.e. the wait block is
             // visible.
-            var reply = Share.Client.Clan.RequestHelp(txt, WaitForRequestTimeoutBlock.activeSelf, RequestHelpCallback);
+            var reply = Share.Client.Clan.RequestHelp(txt, WaitForRequestTimeoutBlock.activeSelf, RequestHelpCallback, false);
             switch (reply)
             {
-                case Model.Clan.ClanReply.System:
+                case Model.Clan.ClanReply.Success:
                     Share.Client.Clan.RequestHelp(txt, WaitForRequestTimeoutBlock.activeSelf, RequestHelpCallback, true);
                     break;
                 case Model.Clan.ClanReply.NoResources:
                     // Shows what the immediate request would cost.
-                    MessageBoxLayer.ShowNotEnough(Share.City.Weapons.ImmediateRequestHelpCost());
+                    MessageBoxLayer.ShowNotEnough(Share.City.Weapons.ImmediateRequestHelpCost(), null);
                     break;
             }
             UpdateRequestButton();
@@ -281,14 +281,14 @@ namespace BelriNex.Unity.Game.Ui.Home
                         // becomes spell 12. Own weapons are destroyed with level 0.
                         WeaponType type = index < 10000 ? WeaponType.Unit : WeaponType.Spell;
                         Weapon w = new Weapon(type, index % 10000, 0, _removedCounts[index]);
-                        Share.Client.City.DestroyWeapon(w, false);
+                        Share.Client.City.DestroyWeapon(w, false, true);
                     }
                     else // clan
                     {
                         // Decodes the clan key, e.g. 20307 gives id 307 % 100 = 7 and level 307 /
                         // 100 = 3.
                         Weapon w = new Weapon(WeaponType.Unit, (index - 20000) % 100, (index - 20000) / 100, _removedCounts[index]);
-                        Share.Client.City.DestroyWeapon(w, true);
+                        Share.Client.City.DestroyWeapon(w, true, true);
                     }
                 }
                 Share.City.Weapons.Changed += UpdatePanel;
@@ -341,7 +341,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // Adds delta times the unit weight to the group bucket, e.g. 20307 / 10000 = 2 for
             // clan troops.
             _removedWeaponsWeights[index / 10000] += delta * Share.ConfigCity.WeaponWeight(w.Type, w.DescriptionId);
-            w.SetCount(newValue);
+            w.SetCount(newValue, true);
             UpdateTexts();
             // With nothing left, the hold is ended so it stops repeating.
             if (newValue <= 0)

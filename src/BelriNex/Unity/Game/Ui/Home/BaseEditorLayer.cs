@@ -82,7 +82,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             }
             else
             {
-                itemPanel = UiPool.GetFromPool(InventoryItemSample.gameObject, 3).GetComponent<InventoryItemPanel>();
+                itemPanel = Share.Pools.UiPool.GetFromPool(InventoryItemSample.gameObject, 3).GetComponent<InventoryItemPanel>();
                 itemPanel.gameObject.transform.SetParent(parent, false);
             }
 
@@ -110,7 +110,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
             // Rows from index i onward go back to the pool, so rows left over from a longer list
             // don't stay visible.
-            UiPool.TailChildrenToPool(InventoryContent, i);
+            Share.Pools.UiPool.TailChildrenToPool(InventoryContent, i);
         }
 
         public void OnRemoveAll()

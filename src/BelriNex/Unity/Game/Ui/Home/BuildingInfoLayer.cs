@@ -105,7 +105,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             if (reply1 == ChangeCityReply.Ok)
             {
                 MessageBoxLayer.Warning("Level has been changed from " + _bld.Level + " to " + (_bld.Level + 1));
-                editor.ChangeLevel(_bld.Index, _bld.Level + 1);
+                editor.ChangeLevel(_bld.Index, _bld.Level + 1, true);
                 // Rebinding refreshes the header and info after the change.
                 BindInfo(_bld);
             }
@@ -129,7 +129,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             if (reply1 == ChangeCityReply.Ok)
             {
                 MessageBoxLayer.Warning("Level has been changed from " + _bld.Level + " to " + (_bld.Level - 1));
-                editor.ChangeLevel(_bld.Index, _bld.Level - 1);
+                editor.ChangeLevel(_bld.Index, _bld.Level - 1, true);
                 BindInfo(_bld);
             }
             else
@@ -167,7 +167,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             if (reply1 == ChangeCityReply.Ok)
             {
                 MessageBoxLayer.Warning("The building has been removed");
-                editor.ChangeLevel(_bld.Index, -1);
+                editor.ChangeLevel(_bld.Index, -1, true);
                 Close();
             }
             else

@@ -65,7 +65,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                     Quest q = Share.ConfigCity.Quest[qid];
                     // Picks the taken quest with the lowest id that passes IsOk and is not yet
                     // complete.
-                    if((minTargetQuest == null || qid < minTargetQuest.Id) && !q.CompleteCondition(q, Share.Quests, true))
+                    if((minTargetQuest == null || qid < minTargetQuest.Id) && !q.CompleteCondition.Invoke(q, Share.Quests, true))
                     {
                         minTargetQuest = q;
                     }

@@ -26,7 +26,7 @@ namespace BelriNex.Unity.Game.Ui.Home
     private bool _selectionVisible;
 
     public HomeGridUnderBuildings(Transform parent)
-      : base(parent, isAlignToMiddleOfCell:false, layerOffsetZ:-0.3f)
+      : base(parent, emptyAsChessboard:false, yPos:-0.3f)
     {
       // Raises the obstacle and selection layers by 0.35 in local Y above the empty and border
       // layers.
@@ -50,7 +50,7 @@ namespace BelriNex.Unity.Game.Ui.Home
     {
       // The call passes to:false for the fade-in. OnAnimFinished treats an Anim.Value of zero or
       // less as the state after the fade-out.
-      StartAnim(to:false, duration:EnableGridDuration);
+      StartAnim(inverse:false, duration:EnableGridDuration);
       // Cancels any pending delayed hide, so a show always wins over an earlier AnimatedHide.
       _animTimeStartHide = 0;
     }
@@ -81,7 +81,7 @@ namespace BelriNex.Unity.Game.Ui.Home
       if (_animTimeStartHide > 0 && _animTimeStartHide <= Time.time)
       {
         _animTimeStartHide = 0;
-        StartAnim(to:true, duration:HideGridDuration);
+        StartAnim(inverse:true, duration:HideGridDuration);
       }
     }
 

@@ -415,14 +415,14 @@ namespace BelriNex.Unity.Game.Ui.Home
       }
       else if (Share.IsEditor)
       {
-        Share.PrimaryScenes.ShowBattleScene().PrepareForPve();
+        Share.PrimaryScenes.ShowBattleScene().PrepareForPve(null);
         // The city's JSON form goes through Json.Serialize and Json.Deserialize to produce the
         // Dictionary that Test takes.
         Share.Client.Editor.Test((Dictionary<string, object>) Json.Deserialize(Json.Serialize(Share.User.City.ToJson(), false)), Share.IsPveEditor);
       }
       else
       {
-        Share.PrimaryScenes.ShowPveScene();
+        Share.PrimaryScenes.ShowPveScene(false);
       }
     }
 
@@ -520,7 +520,7 @@ namespace BelriNex.Unity.Game.Ui.Home
     private void OnInfoUpdated()
     {
       User.SetUser(Share.Client.Auth.User);
-      User.SetInteractableForUser();
+      User.SetInteractableForUser(true);
       UpdateLeagueChanged();
       UpdateExperienceBar();
     }

@@ -203,7 +203,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 _journal.ScrollOptimizer.OnNewMessage();
             }
 
-            _journal.ScrollOptimizer.OnNewItems(toTop: false);
+            _journal.ScrollOptimizer.OnNewItems(forceScrollToTop: false);
         }
 
         private void Show(JournalTabs tab)

@@ -113,7 +113,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                     // UpdateProductionList gives them a warning button instead.
                     if (weaponDescription.ProducerLevel <= _bld.Level)
                     {
-                        script.EnablePressAndHold(OnUnitPressed, OnUnitReleased);
+                        script.EnablePressAndHold(OnUnitPressed, OnUnitReleased, TimeSpan.Zero);
                         var cost = weaponDescription.WeaponLevel(level).Cost;
                         script.SetCost(cost);
                     }
@@ -156,7 +156,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                     continue;
                 }
                 var isEnough = script.Cost.DoCheckEnough();
-                script.SetState(isEnough ? WeaponPanelState.Normal : WeaponPanelState.WarningCost);
+                script.SetState(isEnough ? WeaponPanelState.Active : WeaponPanelState.HighPrice);
             }
         }
 
@@ -198,12 +198,12 @@ namespace BelriNex.Unity.Game.Ui.Home
 
             // The reply for the full count is kept for the warning, even when a smaller count is
             // committed below.
-            var result = cnt == 0 ? ChangeCityReply.Success :  Share.Client.City.Produce(_bld.Index, desc, cnt);
+            var result = cnt == 0 ? ChangeCityReply.Success :  Share.Client.City.Produce(_bld.Index, desc, cnt, false);
 
             // Steps down to the largest count that gets Success, and only that count is then
             // passed with true. Example: the hold reached 7 with room for 4. result is a failure
             // reply, 4 units are committed and the warning still shows.
-            while (cnt > 0 && Share.Client.City.Produce(_bld.Index, desc, cnt) != ChangeCityReply.Success)
+            while (cnt > 0 && Share.Client.City.Produce(_bld.Index, desc, cnt, false) != ChangeCityReply.Success)
                 cnt--;
 
             _virtualItem = new QueuedProduction();
@@ -245,7 +245,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
             if (QuestsUtils.InTutorial())
                 Share.Statistic.SendEvent("order_1");
-            var result = Share.Client.City.Produce(_bld.Index, desc, cnt);
+            var result = Share.Client.City.Produce(_bld.Index, desc, cnt, false);
             if (result == ChangeCityReply.Success)
             {
                 var capUsed = Share.City.Weapons.ProducedWeight(_bld.ProduceType) + QueuesSum(withVirtual: false);
@@ -336,8 +336,8 @@ namespace BelriNex.Unity.Game.Ui.Home
                         GameObject panel = PoolUtils.GetFromUiPool(Share.PrefabLinks.UnitProductionPanelPrefab);
                         panel.transform.SetParent(Queue, false);
                         var script = panel.GetComponent<WeaponPanelScript>();
-                        script.Set(_bld.ProduceType, q[i].Description).SetIndex(i).SetCount(q[i].Count, false);
-                        script.EnablePressAndHold(OnDequeuePressed, (index, cnt) => DequeueReleased(index, cnt));
+                        script.Set(_bld.ProduceType, q[i].Description, Share.City.Research.LearnedLevel(_bld.ProduceType, q[i].Description), false).SetIndex(i).SetCount(q[i].Count, false);
+                        script.EnablePressAndHold(OnDequeuePressed, (index, cnt) => DequeueReleased(index, cnt), TimeSpan.Zero);
                         script.EnableMinus();
                         script.EnableExtendedClick();
                     }
@@ -368,7 +368,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             if (index != _virtualItem.Description) return false;
             if (_virtualItem.Count >= 0) return false;
 
-            while (cnt > 0 && Share.Client.City.Dequeue(_bld.Index, index, cnt) != ChangeCityReply.Success)
+            while (cnt > 0 && Share.Client.City.Dequeue(_bld.Index, index, cnt, false) != ChangeCityReply.Success)
                 cnt--;
 
             _virtualItem = new QueuedProduction();
@@ -394,7 +394,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             if (_virtualItem.Description != index && _virtualItem.Count < 0)
                 DequeueReleased(_virtualItem.Description, -_virtualItem.Count);
 
-            var result = Share.Client.City.Dequeue(_bld.Index, index, cnt);
+            var result = Share.Client.City.Dequeue(_bld.Index, index, cnt, false);
             if (result == ChangeCityReply.Success)
             {
                 // The queue length is recorded so OnSomethingUpdated can tell when the slots

@@ -220,7 +220,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 				if (panel.DescriptionId != w.DescriptionId)
 					panel.SetFromWeapon(w);
 				int count = Count(content, panelIndex);
-				panel.SetCount(count).SetIndex(panelIndex);
+				panel.SetCount(count, true).SetIndex(panelIndex);
                 panel.SetClan(clan);
 
 				// Clan panels look up _movedClan by the id + level * 100 key. Ship panels look up
@@ -233,7 +233,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 					panel.DisableRemove();
 					if (!panel.ThisButton.PressAndHold)
 					{
-						panel.EnablePressAndHold(hold, release);
+						panel.EnablePressAndHold(hold, release, TimeSpan.Zero);
 					}
 				}
 				else
@@ -347,7 +347,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			if (panel.DescriptionId != w.DescriptionId)
 				panel.SetFromWeapon(w);
             panel.SetClan(clan);
-			panel.SetCount(Count(BaseArmyContent, index)).SetIndex(index);
+			panel.SetCount(Count(BaseArmyContent, index), true).SetIndex(index);
             
 			// Checks
 			bool maxArmy = false;
