@@ -1,3 +1,4 @@
+using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Ui;
@@ -146,7 +147,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			var destroyedBuilding = _destroyedBuildings[index];
 			_destroyedBuildings.RemoveAt(index);
 
-			destroyedBuilding.Container.Remove(destroyedBuilding.Progress);
+			destroyedBuilding.Container.Remove(destroyedBuilding.Progress, true);
 
 			foreach (var restore in destroyedBuilding.Container.AllOf<IHomeRestore>())
 			{

@@ -636,7 +636,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 		{
 			var fvector = View.View2Model(point);
 			// Buildings take precedence over obstacles at the same point.
-			var nextIcityObject = _city.Buildings.At(fvector);
+			ICityObject nextIcityObject = _city.Buildings.At(fvector);
 			if (nextIcityObject != null)
 				return nextIcityObject;
 

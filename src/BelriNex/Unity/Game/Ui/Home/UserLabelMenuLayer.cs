@@ -173,7 +173,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 {
                     Share.Client.Clan.Dismiss(_userLabelScript.GetUserId(), reason, OnRemoveClanMemberReply);
                 };
-            MessageBoxLayer.ShowInputTextDialog(LangUtils.Lang<string>("MessageBox.RemoveClanMember.Question", _userLabelScript.GetUserName()), LangUtils.Lang("MessageBox.RemoveClanMember.Placeholder"), doYesNoAction, LangUtils.Lang("MessageBox.RemoveClanMember.ActionText"), MessageBoxLayer.TextInputType.Dialog);
+            MessageBoxLayer.ShowInputTextDialog(LangUtils.Lang<string>("MessageBox.RemoveClanMember.Question", _userLabelScript.GetUserName()), LangUtils.Lang("MessageBox.RemoveClanMember.Placeholder"), doYesNoAction, LangUtils.Lang("MessageBox.RemoveClanMember.ActionText"));
             CloseUserMenu();
         }
 
@@ -240,8 +240,8 @@ namespace BelriNex.Unity.Game.Ui.Home
                     // _clanMember.Rank is not updated here, so this names the rank that was
                     // requested.
                     msg = promotion
-                              ? LangUtils.Lang<string, string>("MessageBox.ChangeRank.Promoted", _userLabelScript.GetUserName(), GetRankText(_clanMember.Rank - 1))
-                              : LangUtils.Lang<string, string>("MessageBox.ChangeRank.Demoted", _userLabelScript.GetUserName(), GetRankText(_clanMember.Rank + 1));
+                              ? LangUtils.Lang("MessageBox.ChangeRank.Promoted", _userLabelScript.GetUserName(), GetRankText(_clanMember.Rank - 1))
+                              : LangUtils.Lang("MessageBox.ChangeRank.Demoted", _userLabelScript.GetUserName(), GetRankText(_clanMember.Rank + 1));
                     break;
                 case ClanReply.Denied:
                     msg = LangUtils.Lang("MessageBox.ChangeRank.Denied");

@@ -121,13 +121,13 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			{
                 // Waiting for previous battle to finish
                 Share.Client.Battle.OnFinishAction = ()=> {
-                    Share.UiEngine.Freezer.Unfreeze(FreezerLabel.Pve);
+                    Share.UiEngine.Freezer.Unfreeze((int)FreezeReason.WaitForBattleRelease);
                     if (Active)
                     {
                         battleStarter();
                     }
                 };
-                Share.UiEngine.Freezer.Freeze(FreezerLabel.Pve, true);
+                Share.UiEngine.Freezer.Freeze((int)FreezeReason.WaitForBattleRelease, true);
 			}
 			else
 			{

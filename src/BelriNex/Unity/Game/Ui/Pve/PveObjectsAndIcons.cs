@@ -459,7 +459,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 				while (toRemove-- > 0)
 				{
 					OldIcons oldIcon = _lastIcons[toRemove];
-					oldIcon.Container.Remove(oldIcon.Component);
+					oldIcon.Container.Remove(oldIcon.Component, true);
 				}
 				_lastIcons.Clear();
 			}
@@ -549,7 +549,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 
 		public void Visit(PveCampaign campaign)
 		{
-			Campaign mainCampaign = DescriptionsUtils.DescriptionByName(Share.User.Config.Campaign, campaign.Name);
+			Campaign mainCampaign = DescriptionsUtils.DescriptionByName(Share.User.Config.Campaign, campaign.Name, true);
 
 			// A campaign counts as completed only when every level has 3 stars, and one with no
 			// levels counts as completed. Completed campaigns show a stop sign on the static

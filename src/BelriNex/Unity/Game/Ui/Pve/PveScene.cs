@@ -123,13 +123,13 @@ namespace BelriNex.Unity.Game.Ui.Pve
 
             this._fogwar = new PveFogWar(
                 parent: gameObject,
-                fogMaterial: Share.PrefabLinks.PveLinks.PveFogMaterial,
-                fogToExploreMaterial: Share.PrefabLinks.PveLinks.PveFogToExploreMaterial,
-                fogExploredMaterial: Share.PrefabLinks.PveLinks.PveFogExploredMaterial,
-                fogPrefabLink: Share.PrefabLinks.PveLinks.PveFog2x2,
-                borderfogMaterial: Share.PrefabLinks.PveLinks.PveBorderFogMaterial,
-                outsidefogMaterial: Share.PrefabLinks.PveLinks.PveOutsideFogMaterial,
-                outSideCells: Share.PrefabLinks.PveLinks.OutsideCellsCount
+                pveFogMaterial: Share.PrefabLinks.PveLinks.PveFogMaterial,
+                pveFogToExploreMaterial: Share.PrefabLinks.PveLinks.PveFogToExploreMaterial,
+                pveFogExploredMaterial: Share.PrefabLinks.PveLinks.PveFogExploredMaterial,
+                fog2x2: Share.PrefabLinks.PveLinks.PveFog2x2,
+                pveBorderFogMaterial: Share.PrefabLinks.PveLinks.PveBorderFogMaterial,
+                pveOutsideFogMaterial: Share.PrefabLinks.PveLinks.PveOutsideFogMaterial,
+                outsideSize: Share.PrefabLinks.PveLinks.OutsideCellsCount
                 );
         }
 
@@ -161,7 +161,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
         public override void Update()
         {
             base.Update();
-            Share.Graphics.Fps.Frame(FpsController.Pve);
+            Share.Graphics.Fps.Frame((int)FpsSceneId.Pve);
             UpdateTutorialStuff();
 
             if (this._pveSceneLayer.Active)
@@ -443,7 +443,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
         {
             var path = this.Map.Path;
             var hideExploration = path.Status == PveStatus.Sail && !QuestsUtils.InTutorial();
-            var hideEasyways = path.Status == PveStatus.Home || this._pathView.HasNewPath;
+            var hideEasyways = path.AtHome || this._pathView.HasNewPath;
             // The stop button is shown exactly when the easy-way buttons are hidden.
             var hideStop = !hideEasyways;
             // Start is allowed only at home with no ship animation running.
@@ -547,7 +547,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
             Share.Graphics.Camera3D.StopMove();
             this._automoveCameraToShip = false;
             CameraMover.CameraRotateXMin = CampaignCameraRotateX;
-            Share.Graphics.Fps.Pause(FpsController.Pve);
+            Share.Graphics.Fps.Pause((int)FpsSceneId.Pve);
 
             Share.SoundManager.PauseAllSounds(this.Name, true);
             base.OnDeactivated();
@@ -583,8 +583,8 @@ namespace BelriNex.Unity.Game.Ui.Pve
                 scene: this,
                 checkInputStartDraw: this.CheckInputStartDraw,
                 inputDraw: this.InputDraw,
-                moveCamera: Share.Graphics.MakeCameraMover(QuestsUtils.InTutorial(), true),
-                click: this.OnInputClick
+                inputStateMove: Share.Graphics.MakeCameraMover(QuestsUtils.InTutorial(), true),
+                onCLick: this.OnInputClick
                 );
         }
 
@@ -776,7 +776,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
         private void DoStop()
         {
             // Nothing to stop while at home or exploring.
-            if (this.Map.Path.Status == PveStatus.Home || this.Map.Path.Status == PveStatus.Explore)
+            if (this.Map.Path.AtHome || this.Map.Path.Status == PveStatus.Explore)
             {
                 return;
             }
@@ -790,7 +790,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 
         private void AutoStartExploring()
         {
-            if (this.Map.Path.Status == PveStatus.Home)
+            if (this.Map.Path.AtHome)
             {
                 var pos = this.Map.Path.Position;
 

@@ -7,6 +7,7 @@ using TMPro;
 using Unity.GameEngine;
 using Unity.Localization;
 using UnityEngine;
+using Resources = BelriNex.Model.Types.Resources;
 
 namespace BelriNex.Unity.Game.Ui.Pve
 {
