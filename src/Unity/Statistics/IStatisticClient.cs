@@ -13,6 +13,11 @@ namespace Unity.Statistics
 		void SessionEnd();
 
 		/// <summary>
+		/// The player the following events belong to.
+		/// </summary>
+		void SetUserId(string userId);
+
+		/// <summary>
 		/// With once, an event already sent from this device is not sent again.
 		/// </summary>
 		void SendEvent(string name, bool once);
