@@ -82,7 +82,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				TimeIcon.color = color;
 
 				// Disabled buttons play the lock sound instead of the normal click.
-				Sound.Type = value ? AudioSounds.ButtonCick : AudioSounds.LockClick;
+				Sound.Type = value ? AudioSounds.ButtonClick : AudioSounds.DisabledButtonClick;
 			}
 		}
 
