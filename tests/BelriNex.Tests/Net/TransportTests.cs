@@ -210,7 +210,7 @@ namespace BelriNex.Tests.Net
             public INotificationContext CreateNotificationContext() => null;
         }
 
-        sealed class GameContext : Unity.Net.ClientContextBase
+        sealed class GameContext : global::Unity.Net.ClientContextBase
         {
             public GameContext(int port) : base(Log, new[] {"127.0.0.1"}, port, false) { }
 
