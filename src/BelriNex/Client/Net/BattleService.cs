@@ -38,6 +38,7 @@ namespace BelriNex.Client.Net
 		private long? _messageId;
 
 		private ObjectId _waitingReplay;
+		private Battle _lastBattle;
 		public Action OnFinishAction;
 		private bool _shipArmy;
 
@@ -259,6 +260,31 @@ namespace BelriNex.Client.Net
 			Info.RequestBattleProfile(battleId, battle => HandleBattleReplay(battleId, battle));
 		}
 
+		/// <summary>
+		/// Replays the battle last started here (kept after Close) from its recorded actions;
+		/// ReplayReceived hands the replay on as for a replay from the server.
+		/// </summary>
+		public void ReplayLastBattle()
+		{
+			if (_lastBattle == null)
+			{
+				_log.Warn("No battle to replay");
+				return;
+			}
+
+			Battle = new Battle(BattleSerialization, _lastBattle.Config, LogFactory, BattleMode.Replay)
+			{
+				Attacker = _lastBattle.Attacker,
+				Defender = _lastBattle.Defender,
+				Pve = _lastBattle.Pve
+			};
+			Battle.Actions.AddActions(_lastBattle.Actions.ActionsAfter(0));
+			Battle.Init();
+
+			if (ReplayReceived != null)
+				ReplayReceived(Battle);
+		}
+
 		public void Start()
 		{
 			Battle.Start();
@@ -364,6 +390,7 @@ namespace BelriNex.Client.Net
 			};
 
 			Battle.Init();
+			_lastBattle = Battle;
 
 			if (VictimFound != null)
 				VictimFound(Battle, _messageId != null);

@@ -36,6 +36,21 @@ namespace BelriNex.Model.Config
 		}
 		
 		/// <summary>
+		/// Fills every storage to its capacity, as a layout read from JSON holds no resources.
+		/// </summary>
+		public void FillResources(BuildingConfig config)
+		{
+			foreach (var building in Buildings)
+			{
+				var level = building.Level > 0 ? config[building.DescriptionId].Level(building.Level) as StorageLevel : null;
+				if (level == null)
+					continue;
+				foreach (var capacity in level.Capacities)
+					building.Resources[capacity.Resource] = capacity.Capacity;
+			}
+		}
+
+		/// <summary>
 		/// Only buildings whose level is a StorageLevel add capacity. Level() clamps out-of-range
 		/// levels, so bad saved levels still resolve.
 		/// </summary>

@@ -88,6 +88,10 @@ namespace BelriNex.Unity.Game
             set { PlayerPrefs.SetInt("EditorPve", value ? 1 : 0); }
         }
         public static bool IsDebug { get; private set; }
+        /// <summary>
+        /// A pre-release build: keeps the extra logging of debug builds. Off unless set.
+        /// </summary>
+        public static bool IsPre { get; set; }
         public static AuthMode AuthMode { get; private set; }
         public static string AppVersion { get; private set; }
         public static DateTime StartTime { get; private set; }
@@ -117,6 +121,15 @@ namespace BelriNex.Unity.Game
             }
 
             return userId.ToString();
+        }
+
+        /// <summary>
+        /// Drops a live session on purpose, so the game goes through its reconnect path.
+        /// </summary>
+        public static void PlannedDisconnect()
+        {
+            if (Client != null && Client.SessionActive)
+                Client.Disconnect();
         }
 
         /// <summary>

@@ -438,7 +438,7 @@ namespace BelriNex.Unity.Game.Common
 
 				var defender = Defender.FromJson(defaultConfigVillageJson);
 				defender.FillResources(city.Config.Building);
-				Share.BattleService.Test(attacker, defender, 0,ArmyTypeUtils.FakeLevel(CustomArmy.ArmyType),ArmyTypeUtils.FakeSetting(CustomArmy.ArmyType),true);
+				Share.BattleService.Test(attacker, defender, false);
 				// The handler removes itself, so each fight is watched once.
 				Share.BattleService.BattleStopped += OnTestFightStopped;
 			}
@@ -657,7 +657,7 @@ namespace BelriNex.Unity.Game.Common
 				return weapons.ToArray();
 			}
 
-			return Attacker.MakeWeapons(Share.City.Buildings, Share.City.Weapons, Share.City.Research, null);
+			return Attacker.MakeWeapons(Share.City.Weapons, Share.City.Research, null);
 		}
 
 		/// <summary>
@@ -1439,7 +1439,7 @@ namespace BelriNex.Unity.Game.Common
 				Tier = hqLevel;
 			}
 
-			public PlayerInfo(User u) : this(u.Id, u.HqLevel)
+			public PlayerInfo(User u) : this(u.Id, u.City.Buildings.HqLevel())
 			{
 
 			}
@@ -1580,19 +1580,23 @@ namespace BelriNex.Unity.Game.Common
 
 			/// <summary>
 			/// Every valid member is appended, so a player seen twice is stored twice. The list is
-			/// re-sorted by tier after each clan.
+			/// re-sorted by tier as each member's profile arrives.
 			/// </summary>
 			void OnClanProfile(BelriNex.Model.Clan.Clan clanProfile)
 			{
 				if (StoredData.PlayerInfos == null)
 					StoredData.PlayerInfos = new List<PlayerInfo>();
+				// The clan record carries no HQ level, so each member's profile is asked for it.
 				foreach (var user in clanProfile.Members)
 				{
-					var info = new PlayerInfo(user.User, user.HqLevel);
-					if(info.Valid)
-						StoredData.PlayerInfos.Add(info);
+					Share.Client.Info.RequestUserProfile(user.User, u =>
+					{
+						var info = new PlayerInfo(u);
+						if(info.Valid)
+							StoredData.PlayerInfos.Add(info);
+						StoredData.SortInfos();
+					});
 				}
-				StoredData.SortInfos();
 
 				if ((_clansToLoad -= 1) == 0)
 					Debug.LogFormat("loading done");

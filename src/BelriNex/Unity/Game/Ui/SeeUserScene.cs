@@ -127,6 +127,11 @@ namespace BelriNex.Unity.Game.Ui
             }
         }
 
+        /// <summary>
+        /// When false, the damage from offline attacks is not shown on the buildings.
+        /// </summary>
+        public bool WithDamages { get; set; } = true;
+
         public void SetUserProfile(ObjectId userId, User userProfile)
         {
             // Uses a profile already at hand, so no request is made and the preloader is not
@@ -377,7 +382,7 @@ namespace BelriNex.Unity.Game.Ui
             _borderGrid.RecreateFullBase(UserCity.Config.Building.CitySize, RectsAllBuildings);
 
             var events = _userProfile.OfflineEvents;
-            if (events != null && events.Count > 0)
+            if (WithDamages && events != null && events.Count > 0)
             {
                 ShowDestroyedBuildings(events.Damages);
             }

@@ -27,6 +27,16 @@ namespace BelriNex.Unity.Game.Ui.Pve
     }
 
     /// <summary>
+    /// Cell state of a cloud field (CloudBuilder): no cloud, a flat cloud, or a cloud with a hill.
+    /// </summary>
+    public enum FogState
+    {
+      Empty,
+      Cloud,
+      Hill,
+    }
+
+    /// <summary>
     /// Flags, so one opened cell can need borders on several sides at once.
     /// </summary>
     [Flags]
