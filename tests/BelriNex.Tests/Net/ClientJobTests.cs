@@ -13,13 +13,18 @@ using BelriNex.Model.Clan;
 using BelriNex.Model.Messages;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
+using BelriNex.Tests.Engine;
+using BelriNex.Unity.Game;
 using Client.Net;
 using Common.Geometry;
 using Common.Net;
 using Common.Net.RPC;
 using Common.Nexus;
 using Model.Messages;
+using Unity.GameEngine;
 using Unity.Net;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using Battle = BelriNex.Model.Battle.Battle;
 using GameClient = BelriNex.Client.Net.Client;
@@ -27,19 +32,38 @@ using GameClient = BelriNex.Client.Net.Client;
 namespace BelriNex.Tests.Net
 {
     /// <summary>
-    /// The network jobs through BelriNex.Client.Net.Client against the stand-in game server.
+    /// The network jobs through BelriNex.Client.Net.Client and the game's ClientContext, driven by
+    /// the engine's frames, against the stand-in game server.
     /// </summary>
-    [Collection("ClientContextBase.DataRoot")]
+    /// <remarks>
+    /// "Engine" holds every test class that touches static state: the engine stand-in, Share and
+    /// ClientContextBase.DataRoot.
+    /// </remarks>
+    [Collection("Engine")]
     public class ClientJobTests : IDisposable
     {
         static readonly LogMaker.Factory Log = name => LogMaker.GetClassLogger(null, name);
 
         readonly Server _server = Server.Start(IPAddress.Loopback, 0, Log);
         readonly string _root = Path.Combine(Path.GetTempPath(), "belrinex-" + Guid.NewGuid().ToString("N"));
-        readonly List<GameContext> _contexts = new List<GameContext>();
+        readonly UiEngine _ui;
+
+        /// <summary>
+        /// The UiEngine the game's ClientContext updates on, run each frame as Main does.
+        /// </summary>
+        public ClientJobTests()
+        {
+            UnityEngine.Engine.Reset();
+            var freezer = PlaceholderPrefab.Create<FreezeLayer>(true);
+            var root = UnityEngine.Object.Instantiate(PlaceholderPrefab.Create<UiCanvas>(true)).GetComponent<UiCanvas>();
+            new GameObject("Canvas").AddComponent<Canvas>().transform.SetParent(root.transform, false);
+            _ui = new UiEngine(Log, root, new GameObject("EventSystem").AddComponent<EventSystem>(), name => freezer, false);
+            new GameObject("Main").AddComponent<ScenesTests.UiDriver>().Ui = _ui;
+        }
 
         public void Dispose()
         {
+            SetShareClient(null);
             _server.Dispose();
             if (Directory.Exists(_root))
                 Directory.Delete(_root, true);
@@ -201,7 +225,7 @@ namespace BelriNex.Tests.Net
             stored.WriteInt64(999999);
             stored.WriteBytesWithLen(new byte[] {1});
             storage.Store("Credentials", stored.Data, 0, stored.Position);
-            var client = new GameClient(context);
+            var client = NewClient(context);
             var results = new List<AuthResult>();
             client.Auth.Authed += r => results.Add(r);
 
@@ -275,26 +299,41 @@ namespace BelriNex.Tests.Net
         /// </summary>
         GameClient NewDevice(string name)
         {
-            return new GameClient(NewContext(name));
+            return NewClient(NewContext(name));
         }
 
         GameClient NewClient()
         {
-            return new GameClient(NewContext(null));
+            return NewClient(NewContext(null));
+        }
+
+        /// <summary>
+        /// The newest client is the game's: ClientContext times and renders notifications through
+        /// Share.Client, which only Share.Init sets.
+        /// </summary>
+        static GameClient NewClient(ClientContext context)
+        {
+            var client = new GameClient(context);
+            SetShareClient(client);
+            return client;
+        }
+
+        static void SetShareClient(GameClient client)
+        {
+            typeof(Share).GetProperty("Client").SetValue(null, client);
         }
 
         /// <summary>
         /// DataRoot is read once per context, for the device id and the storage folder, so each is
         /// fixed here before the next context changes it. A null name reuses the last folder.
         /// </summary>
-        GameContext NewContext(string name)
+        ClientContext NewContext(string name)
         {
             if (name != null)
                 ClientContextBase.DataRoot = Path.Combine(_root, name);
-            var context = new GameContext(_server.EndPoint.Port);
+            var context = new ClientContext(_ui, Log, new[] {"127.0.0.1"}, false, true, "", _server.EndPoint.Port, false);
             Assert.NotNull(context.DeviceId);
             context.CreateStorage();
-            _contexts.Add(context);
             return context;
         }
 
@@ -308,31 +347,17 @@ namespace BelriNex.Tests.Net
         }
 
         /// <summary>
-        /// Runs every context's queued work, the way the game's frames do, until done holds.
+        /// Runs frames, in which every context handles its queued work, until done holds.
         /// </summary>
-        void Until(Func<bool> done)
+        static void Until(Func<bool> done)
         {
             var until = DateTime.UtcNow.AddSeconds(10);
             while (!done() && DateTime.UtcNow < until)
             {
-                foreach (var context in _contexts.ToArray())
-                    context.Update();
+                UnityEngine.Engine.RunFrames(1);
                 Thread.Sleep(2);
             }
             Assert.True(done());
-        }
-
-        sealed class GameContext : ClientContextBase, IClientContext
-        {
-            public GameContext(int port) : base(Log, new[] {"127.0.0.1"}, port, false) { }
-
-            public bool IsEditor => false;
-            public bool IsDebug => true;
-            public string RootKey => "";
-            public override bool Local => true;
-            public override string Add(int id, DateTime when, string text) => string.Empty;
-            public override void Remove(int id) { }
-            public override string Render(global::Common.Objects.INotification notification) => null;
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace BelriNex.Tests.Net
 {
-    [Collection("ClientContextBase.DataRoot")]
+    [Collection("Engine")] // sets ClientContextBase.DataRoot, which ClientJobTests shares with the engine state
     public class GameServerTests : IDisposable
     {
         static readonly LogMaker.Factory Log = name => LogMaker.GetClassLogger(null, name);
