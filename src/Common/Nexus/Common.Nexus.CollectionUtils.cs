@@ -41,6 +41,10 @@ namespace Common.Nexus {
 		/// <summary>
 		/// Random order (Fisher-Yates) from the shared Random.
 		/// </summary>
+		public static string Join<T>(this IEnumerable<T> items, string separator) {
+			return string.Join(separator, items);
+		}
+
 		public static void Shuffle<T>(this IList<T> list) {
 			for (var i = list.Count - 1; i > 0; i--) {
 				var j = Random.Next(i + 1);

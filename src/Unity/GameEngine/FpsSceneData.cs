@@ -23,6 +23,7 @@ namespace Unity.GameEngine
 
         private int _pauses;
         private int _frames;
+        public int Frames => _frames;
         private float _totalTime;
 
         internal void Update()

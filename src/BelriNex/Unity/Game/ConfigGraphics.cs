@@ -14,6 +14,11 @@ namespace BelriNex.Unity.Game
         /// <summary> Seconds between two resource-gathering effects of the same building. </summary>
         public const float ResourceGiveEffectDeltaTime = 0.3f;
 
+        /// <summary> Resource icons inside TextMeshPro text. </summary>
+        public const string GemsIconTextImage = "<sprite=\"TextImages\" name=\"gem\">";
+        public const string GoldIconTextImage = "<sprite=\"TextImages\" name=\"gold\">";
+        public const string SteamIconTextImage = "<sprite=\"TextImages\" name=\"steam\">";
+
         public static readonly Color UiIndicatorGreenColor = new Color32(0x6E, 0xC8, 0x2D, 0xFF);
         public static readonly Color UiIndicatorYellowColor = new Color32(0xF0, 0xC8, 0x28, 0xFF);
         public static readonly Color UiIndicatorGrayColor = new Color32(0x8C, 0x8C, 0x8C, 0xFF);

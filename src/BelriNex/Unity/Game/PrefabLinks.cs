@@ -50,6 +50,11 @@ namespace BelriNex.Unity.Game
         /// Indexed by (int)ResourceId, so the order must follow the ResourceId values.
         /// </summary>
         public Sprite[] UiResourceSprite;
+        /// <summary>
+        /// UI effects of resource icons flying to the resource panel, indexed like
+        /// UiResourceSprite.
+        /// </summary>
+        public GameObject[] UiResCollectPrefabs;
         public Sprite[] UiProduceActionSprite;
         public Sprite[] LeagueIcons;
         public Sprite[] LeagueRanks;
@@ -360,6 +365,11 @@ namespace BelriNex.Unity.Game
         public Sprite GetResourceSprite(ResourceId resource)
         {
             return UiResourceSprite == null ? null : UiResourceSprite[(int)resource];
+        }
+
+        public GameObject GetUiResCollectPrefab(ResourceId resource)
+        {
+            return UiResCollectPrefabs == null ? null : UiResCollectPrefabs[(int)resource];
         }
 
         /// <summary>
