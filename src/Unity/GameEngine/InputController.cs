@@ -25,6 +25,7 @@ namespace Unity.GameEngine
         /// -10..53, or the shift wraps onto other fingers' bits.
         /// </summary>
         private long _blockedFingers = 0;
+        private int _touchesBegun;
 
         /// <summary>
         /// Last touch (including mouse) or scroll
@@ -63,6 +64,8 @@ namespace Unity.GameEngine
             {
                 var touch = _tmpTouch[i];
                 hasAction = true;
+                if (touch.Phase == TouchPhase.Began)
+                    _touchesBegun++;
                 var mask = 1L << (touch.Finger + 10);
                 // UI is checked only on Began. A finger that starts on the scene keeps reaching it
                 // even after moving over UI.
@@ -109,6 +112,16 @@ namespace Unity.GameEngine
             {
                 scene.OnBackButton();
             }
+        }
+
+        /// <summary>
+        /// Touches begun (mouse presses included) since the previous call.
+        /// </summary>
+        internal int GetTouchesAndReset()
+        {
+            var touches = _touchesBegun;
+            _touchesBegun = 0;
+            return touches;
         }
 
         private bool TouchOverUi(Touch touch) => touch.ItsMouse ? _eventSystem.IsPointerOverGameObject() : _eventSystem.IsPointerOverGameObject(touch.Finger);

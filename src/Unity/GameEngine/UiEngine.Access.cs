@@ -95,6 +95,11 @@ namespace Unity.GameEngine
 			return _input.LastAction;
 		}
 
+		public int GetTouchesAndReset()
+		{
+			return _input.GetTouchesAndReset();
+		}
+
 		public void ApplicationFocus(bool focused)
 		{
 			// Losing focus drops the top scene's gesture so a half-finished one does not resume.

@@ -28,6 +28,31 @@ namespace BelriNex.Model.User
         /// </summary>
         public int Total { get { return BuildingsUtils.CountType(Buildings, Config.Building[SpecialBuilding.Builder]); } }
 
+        /// <summary>
+        /// Builders without a job; never below zero.
+        /// </summary>
+        public int Available { get { return Math.Max(0, Total - _active.Count); } }
+
+        /// <summary>
+        /// Time until a builder is free: zero while one is free or nothing is being worked on,
+        /// else until the earliest job ends.
+        /// </summary>
+        public TimeSpan NearestAvailable
+        {
+            get
+            {
+                if (Available > 0 || _active.Count == 0)
+                    return TimeSpan.Zero;
+                var first = DateTime.MaxValue;
+                foreach (var worker in _active)
+                {
+                    if (worker.FinishTime < first)
+                        first = worker.FinishTime;
+                }
+                return first > Now ? first - Now : TimeSpan.Zero;
+            }
+        }
+
         public override void CreateDefault1()
         {
         }

@@ -25,5 +25,31 @@ namespace BelriNex.Unity.Game
 			Vector3 cameraPos = View.Model2View (pos) - direction * (global::Unity.GameEngine.CameraMover.CameraHeightStart / Mathf.Abs (direction.y));
 			Share.Graphics.Camera3D.MoveTo (cameraPos,q);
 		}
+
+		/// <summary>
+		/// How far the camera is turned about the vertical from the default, as a share of a half
+		/// turn times scale: 45 degrees off with scale 10000 gives 2500.
+		/// </summary>
+		public static int DeltaRotationAbs(int scale){
+			var yaw = Mathf.DeltaAngle (GameGraphics.DefaultCameraRotation.eulerAngles.y, Share.Graphics.Camera3D.CameraTransform.localRotation.eulerAngles.y);
+			return (int)(Mathf.Abs (yaw) / 180f * scale);
+		}
+
+		/// <summary>
+		/// How far the camera is tilted from the default, as a share of a right angle times scale.
+		/// </summary>
+		public static int DeltaTiltAbs(int scale){
+			var pitch = Mathf.DeltaAngle (GameGraphics.DefaultCameraRotation.eulerAngles.x, Share.Graphics.Camera3D.CameraTransform.localRotation.eulerAngles.x);
+			return (int)(Mathf.Abs (pitch) / 90f * scale);
+		}
+
+		/// <summary>
+		/// The camera height against the start height, times scale: positive when zoomed out,
+		/// negative when zoomed in. Height 33 against 22 with scale 10000 gives 5000.
+		/// </summary>
+		public static int DeltaZoom(int scale){
+			var start = global::Unity.GameEngine.CameraMover.CameraHeightStart;
+			return (int)((Share.Graphics.Camera3D.CameraTransform.localPosition.y - start) / start * scale);
+		}
 	}
 }

@@ -26,6 +26,10 @@ namespace BelriNex.Unity.Game
         {
             return Share.ConfigCity.WeaponWeight(desc.Type, desc.Id);
         }
+        public static int Weight(this Weapon weapon)
+        {
+            return Share.ConfigCity.WeaponWeight(weapon.Type, weapon.DescriptionId);
+        }
         /// <summary>
         /// Research entry for the level after the learned one: learned 2 gives level 3.
         /// </summary>

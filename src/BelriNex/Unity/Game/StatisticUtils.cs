@@ -298,7 +298,7 @@ namespace BelriNex.Unity.Game
             }
         }
 
-        public static void Payment(Payment payment, int amount)
+        public static void Payment(Payment payment)
         {
             var dict = new Dictionary<string, string>();
             var good = Share.ConfigCity.Shop.FindGood(payment.ItemId);
