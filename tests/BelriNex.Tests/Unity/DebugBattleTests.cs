@@ -23,7 +23,7 @@ namespace BelriNex.Tests.Unity
     /// The debug battle harness: its army rules offline, its bot battles and the replay of the
     /// last battle with a client entered on the stand-in server.
     /// </summary>
-    [Collection("ClientContextBase.DataRoot")]
+    [Collection("Engine")]
     public class DebugBattleTests : IDisposable
     {
         static readonly LogMaker.Factory Log = name => LogMaker.GetClassLogger(null, name);

@@ -13,38 +13,6 @@ namespace BelriNex.Unity.Game
 			}
 		}
 
-		/// <summary>
-		/// How far the camera is turned from the default heading, in degrees (0 to 180), rounded to
-		/// 1/precision.
-		/// </summary>
-		public static float DeltaRotationAbs(int precision){
-			var euler = Share.Graphics.Camera3D.CameraTransform.localRotation.eulerAngles;
-			return Round (Mathf.Abs (Mathf.DeltaAngle (GameGraphics.DefaultCameraRotation.eulerAngles.y, euler.y)), precision);
-		}
-
-		/// <summary>
-		/// How far the camera is tilted from the default tilt, in degrees, rounded to 1/precision.
-		/// </summary>
-		public static float DeltaTiltAbs(int precision){
-			var euler = Share.Graphics.Camera3D.CameraTransform.localRotation.eulerAngles;
-			return Round (Mathf.Abs (Mathf.DeltaAngle (GameGraphics.DefaultCameraRotation.eulerAngles.x, euler.x)), precision);
-		}
-
-		/// <summary>
-		/// The camera's distance to the ground along its view less the distance ToDefault gives,
-		/// rounded to 1/precision: positive when zoomed out, negative when zoomed in.
-		/// </summary>
-		public static float DeltaZoom(int precision){
-			Transform camera = Share.Graphics.Camera3D.CameraTransform;
-			float start = global::Unity.GameEngine.CameraMover.CameraHeightStart / Mathf.Abs ((GameGraphics.DefaultCameraRotation * Vector3.forward).y);
-			float current = camera.position.y / Mathf.Abs (camera.forward.y);
-			return Round (current - start, precision);
-		}
-
-		private static float Round(float value, int precision){
-			return Mathf.Round (value * precision) / precision;
-		}
-
 		public static void ToDefault(){
 			Share.Graphics.Camera3D.MoveTo (GameGraphics.DefaultCameraRotation);
 		}
@@ -56,6 +24,32 @@ namespace BelriNex.Unity.Game
 			// drop equals CameraHeightStart. E.g. y = −0.5 and height 20 give 40 units.
 			Vector3 cameraPos = View.Model2View (pos) - direction * (global::Unity.GameEngine.CameraMover.CameraHeightStart / Mathf.Abs (direction.y));
 			Share.Graphics.Camera3D.MoveTo (cameraPos,q);
+		}
+
+		/// <summary>
+		/// How far the camera is turned about the vertical from the default, as a share of a half
+		/// turn times scale: 45 degrees off with scale 10000 gives 2500.
+		/// </summary>
+		public static int DeltaRotationAbs(int scale){
+			var yaw = Mathf.DeltaAngle (GameGraphics.DefaultCameraRotation.eulerAngles.y, Share.Graphics.Camera3D.CameraTransform.localRotation.eulerAngles.y);
+			return (int)(Mathf.Abs (yaw) / 180f * scale);
+		}
+
+		/// <summary>
+		/// How far the camera is tilted from the default, as a share of a right angle times scale.
+		/// </summary>
+		public static int DeltaTiltAbs(int scale){
+			var pitch = Mathf.DeltaAngle (GameGraphics.DefaultCameraRotation.eulerAngles.x, Share.Graphics.Camera3D.CameraTransform.localRotation.eulerAngles.x);
+			return (int)(Mathf.Abs (pitch) / 90f * scale);
+		}
+
+		/// <summary>
+		/// The camera height against the start height, times scale: positive when zoomed out,
+		/// negative when zoomed in. Height 33 against 22 with scale 10000 gives 5000.
+		/// </summary>
+		public static int DeltaZoom(int scale){
+			var start = global::Unity.GameEngine.CameraMover.CameraHeightStart;
+			return (int)((Share.Graphics.Camera3D.CameraTransform.localPosition.y - start) / start * scale);
 		}
 	}
 }
