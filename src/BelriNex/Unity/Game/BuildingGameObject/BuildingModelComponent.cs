@@ -1,12 +1,9 @@
 using System.Collections.Generic;
-using BuildingGameObject;
 using BelriNex.Unity.Game.Audio;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Battle;
 using Unity.Utils;
 using Common.Geometry;
-using Share;
-using Share.Graphics;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using Object = UnityEngine.Object;
@@ -32,7 +29,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject
         private bool _fillInited;
         private IBuildingChangeFill[] _fillSwitch;
 
-        public BuildingModelComponent(IBuilding building, bool forBattle, bool forPve)
+        public BuildingModelComponent(IBuilding building, bool forBattle = false, bool forPve = false)
             : base(building.ToString())
         {
             _forBattle = forBattle;
@@ -161,7 +158,7 @@ namespace BelriNex.Unity.Game.BuildingGameObject
                 // Walls play their own sound and do not shake the camera.
                 if (Building.Description.SpecialType != SpecialBuilding.Wall)
                 {
-                    Camera3D.Shake();
+                    Share.Graphics.Camera3D.Shake();
                     // building destroyed sound
                     AudioSoundExt.PlayEffect(AudioSounds.BldDestroyed, true);
                 }
@@ -233,10 +230,10 @@ namespace BelriNex.Unity.Game.BuildingGameObject
                 return null;
 
             return
-                PrefabLinks.Buildings.GetBuildingPrefab(building.Description, building.Level,
-                    forPve ? building.UnderConstruction ? BuildingDestination.BuildingUnderConstruction : BuildingDestination.PvE :
-                        forBattle ? building.UnderConstruction ? BuildingDestination.BuildingUnderConstruction : BuildingDestination.Battle :
-                            building.UnderConstruction ? BuildingDestination.CityUnderConstruction : BuildingDestination.CityReady);
+                Share.PrefabLinks.Buildings.GetBuildingPrefab(building.Description, building.Level,
+                    forPve ? building.UnderConstruction ? BuildingDestination.WarConstruction : BuildingDestination.Pve :
+                        forBattle ? building.UnderConstruction ? BuildingDestination.WarConstruction : BuildingDestination.War :
+                            building.UnderConstruction ? BuildingDestination.Construction : BuildingDestination.Home);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game.BuildingGameObject;
-using BelriNex.Unity.Game.Combat.BattleUI;
 using BelriNex.Unity.Game.Components;
 using Unity.Utils;
 using UnityEngine;
@@ -341,7 +340,7 @@ namespace BelriNex.Unity.Game.Islands
 			return x.Percent - y.Percent;
 		}
 
-		private static System.Random GetRandom(Common.Geometry.FVector position)
+		private static System.Random GetRandom(global::Common.Geometry.FVector position)
 		{
 			// Example: Y raw 2 and X raw 5 give seed 199.
 			return new System.Random(position.Y.RawValue * 97 + position.X.RawValue);

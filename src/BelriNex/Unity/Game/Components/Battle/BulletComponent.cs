@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using Unity.GameEngine;
 using BelriNex.Unity.Game.Audio;
-using BelriNex.Unity.Game.Configuration.Prefabs;
-using BelriNex.Unity.Utils.Animations;
+using Unity.Utils.Animations;
 using UnityEngine;
 using Unity.Utils;
 using BelriNex.Model.Battle;
@@ -125,7 +124,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 			{
 				// Without a MassEffectId, every bullet plays its impact. With one, NearbyCheck
 				// decides per landing position.
-				if (_effectAtTargetPos == BattlePoolManager.Effect.Invalid)
+				if (_effectAtTargetPos == BattlePoolManager.Effect.Undefined)
 					return false;
 				if (string.IsNullOrEmpty(MassEffectId))
 					return true;

@@ -1,7 +1,6 @@
 using BelriNex.Model.Battle;
 using UnityEngine;
 using Unity.Utils;
-using BelriNex.Unity.Utils.SimpleImages;
 
 namespace BelriNex.Unity.Game.Components.Battle
 {
@@ -13,7 +12,7 @@ namespace BelriNex.Unity.Game.Components.Battle
 
 		private ShoterUnityBase _shoter;
 
-		public ShoterComponent(string name, GameObject source) 
+		public ShoterComponent(string name, GameObject source = null) 
 			: base(name, source)
 		{
 			ModelUpdated += OnModelUpdated;

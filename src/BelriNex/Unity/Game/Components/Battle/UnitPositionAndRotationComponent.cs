@@ -1,10 +1,9 @@
 using Common.Geometry;
-using Game.Comp;
 using BelriNex.Model.Battle;
 using BelriNex.Unity.Game.Ui.Battle;
 using Unity.Utils;
 using UnityEngine;
-using ConfigGraphics = BelriNex.Unity.Config.ConfigGraphics;
+using ConfigGraphics = BelriNex.Unity.Game.ConfigGraphics;
 
 namespace BelriNex.Unity.Game.Components.Battle {
 
