@@ -15,7 +15,7 @@ namespace Unity.Net
 {
     /// <summary>
     /// The game's context for the network client. It connects over TCP to its endpoints in turn,
-    /// all on one port, and keeps local storage in files under DataRoot, one folder per
+    /// on one port unless an endpoint names its own, and keeps local storage in files under DataRoot, one folder per
     /// StoragePrefix. Connection events and the actions queued by Enqueue run on the thread that
     /// calls Update, the game's main thread, so the session needs no queueing of its own.
     /// </summary>
@@ -162,11 +162,13 @@ namespace Unity.Net
             {
                 foreach (var host in _endpoints)
                 {
-                    var endPoint = host + ":" + _port;
+                    // An endpoint may name its own port ("host:port").
+                    var endPoint = host.Contains(":") ? host : host + ":" + _port;
+                    var colon = endPoint.LastIndexOf(':');
                     try
                     {
                         var client = new TcpClient();
-                        client.Connect(host, _port);
+                        client.Connect(endPoint.Substring(0, colon), int.Parse(endPoint.Substring(colon + 1)));
                         var connection = new MainThreadConnection(this, new TcpConnection(client.Client, _logFactory.GetClassLogger(typeof(TcpConnection))));
                         Post(() => callback(connection, endPoint), DateTime.MinValue);
                         return;

@@ -34,6 +34,14 @@ namespace UnityEngine
             return root;
         }
 
+        /// <summary>Adds a component of the given type to an object and fills its fields as Create does: a link component on a scene object.</summary>
+        public static Component AddFilled(GameObject target, Type componentType)
+        {
+            var c = target.AddComponent(componentType);
+            Fill(c, target, target.transform is RectTransform);
+            return c;
+        }
+
         static GameObject NewObject(string name, bool rectTransform)
         {
             var go = new GameObject(name, false);

@@ -1,0 +1,36 @@
+using System;
+using BelriNex.Unity.Game;
+using UnityEngine;
+
+namespace BelriNex.Host
+{
+    /// <summary>
+    /// dotnet run --project host [frames] [server address[:port]]: builds the start scene, runs the
+    /// frames (600, ten seconds, by default) and quits. The address may also come from
+    /// BELRINEX_SERVER; it defaults to 127.0.0.1.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int frames = 600;
+            if (args.Length > 0 && !int.TryParse(args[0], out frames))
+            {
+                Console.Error.WriteLine("usage: host [frames] [server address[:port]]");
+                return 2;
+            }
+            var endpoint = args.Length > 1 ? args[1] : Environment.GetEnvironmentVariable("BELRINEX_SERVER");
+            if (string.IsNullOrEmpty(endpoint))
+                endpoint = "127.0.0.1";
+
+            StartScene.Build(endpoint);
+            StartScene.RunFrames(frames);
+            var top = Share.UiEngine != null ? Share.Scenes.TopScene : null;
+            Console.WriteLine("Host: {0} frames run, top scene {1}", frames, top != null ? top.Name : "none");
+
+            Application.Quit();
+            UnityEngine.Engine.Reset();
+            return 0;
+        }
+    }
+}
