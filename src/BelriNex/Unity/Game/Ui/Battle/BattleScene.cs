@@ -163,7 +163,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 
 		public CampaignLevel PveLevel { get; private set; }
 
-		public void PrepareForPve(CampaignLevel level) {
+		public void PrepareForPve(CampaignLevel level = null) {
 			PveLevel = level;
 			Clean();
 			ShareUtils.Push(_searchingVictimLayer);
@@ -472,7 +472,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 
 		protected override void OnActivated() {
 			base.OnActivated();
-			Share.Graphics.SwitchBackgroundTo(Battle != null && Battle.Pve ? BackgroundEnvironment.BackgroundType.Base : BackgroundEnvironment.BackgroundType.PveBattle);
+			Share.Graphics.SwitchBackgroundTo(Battle != null && Battle.Pve ? BackgroundEnvironment.BackgroundType.PveBattle : BackgroundEnvironment.BackgroundType.Base);
 			Share.Graphics.ResetCamera();
 			Share.SoundManager.PlayEnvironmentSounds(Share.PrefabLinks.AudioLinks.BattleScenePreset);
 			Share.SoundManager.PauseAllSounds(Name, false);
@@ -538,8 +538,8 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 				return;
 
 			var effect = res == ResourceId.Gold
-							 ? BattlePoolManager.Effect.GatheringCoin
-							 : BattlePoolManager.Effect.GatheringSteam;
+							 ? BattlePoolManager.Effect.GoldCollecting
+							 : BattlePoolManager.Effect.SteamCollecting;
 
 			float currTime = Time.realtimeSinceStartup;
 			float lasttime;
