@@ -3,9 +3,18 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Components;
+using BelriNex.Unity.Game.Components.Home;
+using BelriNex.Unity.Game.Components.Ui;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.Pve;
+using TMPro;
+using Unity.Utils.Animations;
 using Unity.GameEngine;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace BelriNex.Host
@@ -16,6 +25,11 @@ namespace BelriNex.Host
     /// </summary>
     public static class StartScene
     {
+        /// <summary>
+        /// UI prefabs get their widgets' own parts too (a header's text, a label's name field).
+        /// </summary>
+        private const int UiDepth = 3;
+
         /// <summary>
         /// The main camera, "Config" with the prefab links and "Main" with the UI canvas and the event
         /// system. The endpoint is the game server's address, optionally with ":port".
@@ -35,8 +49,22 @@ namespace BelriNex.Host
             var links = config.GetComponent<PrefabLinks>();
             links.UiLayerPrefabs = typeof(UiLayerBase).Assembly.GetTypes()
                 .Where(t => t.IsSubclassOf(typeof(UiLayerBase)) && !t.IsAbstract && !t.ContainsGenericParameters)
-                .Select(t => PlaceholderPrefab.Create(t, true))
+                .Select(t => WithNamedParts(PlaceholderPrefab.Create(t, true, UiDepth)))
                 .ToArray();
+            LinkLayerPrefabs(links.UiLayerPrefabs);
+            // Sprite lists are indexed by resource and league: four blank sprites cover the
+            // resources and the starter leagues.
+            foreach (var field in typeof(PrefabLinks).GetFields().Where(f => f.FieldType == typeof(Sprite[])))
+                field.SetValue(links, Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero)).ToArray());
+            links.UiSelectedBuildingNamePrefab = UiPrefab<SelectedBuildingNameAnimator>();
+            links.UiBuildProgressbarPrefab = UiPrefab<BuildingProgressBar>();
+            links.UiCollectGoldIconPrefab = UiPrefab<MineBuildingCollectIconSwitcher>();
+            links.UiCollectSteamIconPrefab = UiPrefab<MineBuildingCollectIconSwitcher>();
+            links.UiBarraksTimerPrefab = UiPrefab<BarracksTimer>();
+            links.UiSpellTimerPrefab = UiPrefab<BarracksTimer>();
+            links.UiLaboratoryTimerPrefab = UiPrefab<LaboratoryTimer>();
+            links.UiShipTimerPrefab = UiPrefab<PveShipTimer>();
+            links.UiAddResources = UiPrefab<AddResources>();
             links.UiBackgroundPrefab = PlaceholderPrefab.Create<BackingLayer>(true);
             links.MainScenePrefab = PlaceholderPrefab.Create<Transform>();
             links.MainScenePrefab.name = "MainScene";
@@ -45,10 +73,101 @@ namespace BelriNex.Host
 
             PlaceholderPrefab.AddFilled(config, typeof(BackgroundEnvironment));
             PlaceholderPrefab.AddFilled(config, typeof(FontsLinks));
-            foreach (var type in new[] { typeof(BuildingLinks), typeof(CreaturesLinks), typeof(UnitLinks), typeof(PveLinks), typeof(QuestLinks), typeof(PrefabBattleLinks), typeof(AudioLinks) })
-            {
-                Object.Instantiate(PlaceholderPrefab.Create(type)).transform.SetParent(config.transform, false);
-            }
+            var buildings = Link<BuildingLinks>(config);
+            buildings.ArrowPrefab = Prefab<SelectedBuildingArrowAnimator>(false);
+            buildings.ClanBunkerRuiner.HomePrefab = Prefab<Transform>(false);
+            Link<CreaturesLinks>(config);
+            var units = Link<UnitLinks>(config);
+            units.UnitBuilderPrefab = Prefab<BuilderAnimator>(false);
+            AddPart(units.UnitBuilderPrefab, "Propeller", typeof(RotateBySpeed));
+            Link<PveLinks>(config);
+            Link<QuestLinks>(config);
+            Link<PrefabBattleLinks>(config);
+            Link<AudioLinks>(config);
+        }
+
+        /// <summary>
+        /// A link component on its own child of Config.
+        /// </summary>
+        private static T Link<T>(GameObject config) where T : Component
+        {
+            var obj = Object.Instantiate(PlaceholderPrefab.Create<T>());
+            obj.transform.SetParent(config.transform, false);
+            return obj.GetComponent<T>();
+        }
+
+        /// <summary>
+        /// Fills the layers' prefab fields whose prefab must carry a component, which the blank fill
+        /// leaves out.
+        /// </summary>
+        private static void LinkLayerPrefabs(GameObject[] layers)
+        {
+            var chat = Layer<ChatLayer>(layers);
+            ChatList(chat.GlobalMessagesContent, chat.GlobalChat);
+            ChatList(chat.ClanMessagesContent, chat.ClanChat);
+            var shop = Layer<ShopLayer>(layers);
+            shop.ShopCategoryButtonPrefab = UiPrefab<ShopCategoryButton>();
+            shop.ShopButtonPrefab = UiPrefab<ShopButton>();
+            var home = Layer<HomeSceneLayer>(layers);
+            AddPart(home.UnseenLeagueChanged, "Indicator", typeof(UnseenNotifierIndicator));
+            AddPart(home.ShopButtonNotifier, "Indicator", typeof(UnseenNotifierIndicator));
+            AddPart(home.AchievementsBlock.UnseenObj, "Indicator", typeof(UnseenNotifierIndicator));
+            shop.CategoryContent.content = (RectTransform)AddPart(shop.CategoryContent.gameObject, "Content", typeof(FlexGridLayoutUnity)).transform;
+        }
+
+        /// <summary>
+        /// A chat tab: a scroll view whose content holds only the message panels.
+        /// </summary>
+        private static void ChatList(RectTransform content, GameObject tab)
+        {
+            var list = content.gameObject.AddComponent<ChatMessagesScrollOptimizer>();
+            list.Prefab = UiPrefab<ChatMessage>();
+            list.ScrollRect = tab.AddComponent<ScrollRect>();
+            list.ScrollRect.content = content;
+        }
+
+        private static T Layer<T>(GameObject[] layers) where T : UiLayerBase
+        {
+            return layers.First(l => l.name == typeof(T).Name).GetComponent<T>();
+        }
+
+        private static GameObject UiPrefab<T>() where T : Component
+        {
+            return Prefab<T>(true);
+        }
+
+        private static GameObject Prefab<T>(bool ui) where T : Component
+        {
+            return WithNamedParts(PlaceholderPrefab.Create(typeof(T), ui, UiDepth));
+        }
+
+        /// <summary>
+        /// Gives a placeholder the children its scripts look up by name rather than through fields.
+        /// </summary>
+        private static GameObject WithNamedParts(GameObject prefab)
+        {
+            foreach (var header in prefab.GetComponentsInChildren<WindowHeader>(true))
+                AddParts(header.gameObject, "Text", typeof(TextMeshProUGUI), "BackButton", typeof(Button), "CloseButton", typeof(Button), "Title", typeof(RectTransform));
+            foreach (var amount in prefab.GetComponentsInChildren<ResourceAmount>(true))
+                AddParts(amount.gameObject, "Amount", typeof(TextMeshProUGUI), "Icon", typeof(Image));
+            return prefab;
+        }
+
+        /// <summary>
+        /// Adds blank children to a placeholder: pairs of name and the component each carries.
+        /// </summary>
+        private static void AddParts(GameObject parent, params object[] parts)
+        {
+            for (int i = 0; i < parts.Length; i += 2)
+                AddPart(parent, (string)parts[i], (Type)parts[i + 1]);
+        }
+
+        private static GameObject AddPart(GameObject parent, string name, Type component)
+        {
+            var part = PlaceholderPrefab.Create(component, true, UiDepth);
+            part.name = name;
+            part.transform.SetParent(parent.transform, false);
+            return part;
         }
 
         private static Main BuildMain(string endpoint)

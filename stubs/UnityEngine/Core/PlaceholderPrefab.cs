@@ -23,14 +23,17 @@ namespace UnityEngine
         public static GameObject Create(Type componentType) { return Create(componentType, false); }
 
         /// <summary>A placeholder prefab named after the type; rectTransform gives it (and its blank children) RectTransforms, for UI prefabs.</summary>
-        public static GameObject Create(Type componentType, bool rectTransform)
+        public static GameObject Create(Type componentType, bool rectTransform) { return Create(componentType, rectTransform, 1); }
+
+        /// <summary>As Create, with the blank components' own fields filled too, down to depth levels (1: the prefab's component only).</summary>
+        public static GameObject Create(Type componentType, bool rectTransform, int depth)
         {
             var root = NewObject(componentType.Name, rectTransform);
             Component c = componentType == typeof(Transform) || componentType == typeof(RectTransform)
                 ? root.transform
                 : root.AttachComponent(componentType, false);
             if (c == null) return root;
-            Fill(c, root, rectTransform);
+            Fill(c, root, rectTransform, depth);
             return root;
         }
 
@@ -38,7 +41,7 @@ namespace UnityEngine
         public static Component AddFilled(GameObject target, Type componentType)
         {
             var c = target.AddComponent(componentType);
-            Fill(c, target, target.transform is RectTransform);
+            Fill(c, target, target.transform is RectTransform, 1);
             return c;
         }
 
@@ -49,18 +52,18 @@ namespace UnityEngine
             return go;
         }
 
-        static void Fill(Component c, GameObject root, bool rectTransform)
+        static void Fill(Component c, GameObject root, bool rectTransform, int depth)
         {
             foreach (var f in Cloner.SerializedFields(c.GetType()))
             {
                 if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                 if (f.GetValue(c) != null && !(f.GetValue(c) is Object && !(Object)f.GetValue(c))) continue;
-                object blank = Blank(f.FieldType, f.Name, root, rectTransform);
+                object blank = Blank(f.FieldType, f.Name, root, rectTransform, depth);
                 if (blank != null) f.SetValue(c, blank);
             }
         }
 
-        static object Blank(Type t, string name, GameObject root, bool rectTransform)
+        static object Blank(Type t, string name, GameObject root, bool rectTransform, int depth)
         {
             if (t == typeof(string)) return string.Empty;
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
@@ -77,7 +80,9 @@ namespace UnityEngine
                 var go = NewObject(name, rectTransform || t == typeof(RectTransform));
                 go.transform.SetParent(root.transform, false);
                 if (t == typeof(Transform) || t == typeof(RectTransform)) return go.transform;
-                return go.AttachComponent(t, false);
+                var c = go.AttachComponent(t, false);
+                if (c != null && depth > 1) Fill(c, go, rectTransform, depth - 1);
+                return c;
             }
             if (typeof(Object).IsAssignableFrom(t))
             {

@@ -92,7 +92,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             if (_unseenIndicator == null)
             {
                 // The indicator is looked up on first use.
-                _unseenIndicator = UnseenObj.GetComponentInChildren<UnseenNotifierIndicator>();
+                _unseenIndicator = UnseenObj.GetComponentInChildren<UnseenNotifierIndicator>(true);
             }
             _unseenIndicator.SetCount(total);
         }

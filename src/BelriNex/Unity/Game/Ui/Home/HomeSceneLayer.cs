@@ -486,7 +486,7 @@ namespace BelriNex.Unity.Game.Ui.Home
       // Looked up on first use, then cached.
       if (_buildingsAvailableIndicator == null)
       {
-        _buildingsAvailableIndicator = ShopButtonNotifier.GetComponentInChildren<UnseenNotifierIndicator>();
+        _buildingsAvailableIndicator = ShopButtonNotifier.GetComponentInChildren<UnseenNotifierIndicator>(true);
       }
       _buildingsAvailableIndicator.SetCount(buildingsAvailable);
     }
@@ -496,7 +496,7 @@ namespace BelriNex.Unity.Game.Ui.Home
     {
       if (_unseenLeagueChangedIndicator == null)
       {
-        _unseenLeagueChangedIndicator = UnseenLeagueChanged.GetComponentInChildren<UnseenNotifierIndicator>();
+        _unseenLeagueChangedIndicator = UnseenLeagueChanged.GetComponentInChildren<UnseenNotifierIndicator>(true);
       }
       _unseenLeagueChangedIndicator.SetCount(Share.User.UnseenLeagueChange ? 1 : 0);
     }
