@@ -1,5 +1,4 @@
 using System;
-using BelriNex.Unity.Game;
 using UnityEngine;
 
 namespace BelriNex.Host
@@ -25,8 +24,7 @@ namespace BelriNex.Host
 
             StartScene.Build(endpoint);
             StartScene.RunFrames(frames);
-            var top = Share.UiEngine != null ? Share.Scenes.TopScene : null;
-            Console.WriteLine("Host: {0} frames run, top scene {1}", frames, top != null ? top.Name : "none");
+            Console.WriteLine("Host: {0} frames run", frames);
 
             Application.Quit();
             UnityEngine.Engine.Reset();

@@ -188,16 +188,23 @@ namespace BelriNex.Host
 
         /// <summary>
         /// Runs up to count frames, each lasting at least Engine.FrameDuration of real time so the
-        /// network keeps pace, and stops early once until gives true. Returns the frames run.
+        /// network keeps pace, and stops early once until gives true. Logs each change of the top
+        /// scene. Returns the frames run.
         /// </summary>
         public static int RunFrames(int count, Func<bool> until = null)
         {
             var clock = Stopwatch.StartNew();
+            SceneBase top = null;
             for (int i = 0; i < count; i++)
             {
                 if (until != null && until())
                     return i;
                 UnityEngine.Engine.RunFrames(1);
+                if (Share.UiEngine != null && Share.Scenes.TopScene != top)
+                {
+                    top = Share.Scenes.TopScene;
+                    UnityEngine.Debug.Log("Host: top scene " + (top != null ? top.Name : "none") + " at frame " + Time.frameCount);
+                }
                 var ahead = TimeSpan.FromSeconds((i + 1) * UnityEngine.Engine.FrameDuration) - clock.Elapsed;
                 if (ahead > TimeSpan.Zero)
                     Thread.Sleep(ahead);

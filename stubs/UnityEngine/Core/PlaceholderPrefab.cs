@@ -12,7 +12,7 @@ namespace UnityEngine
     /// given type. Its serialized reference fields (public or [SerializeField]) of engine-object types are filled one
     /// level deep, as the engine's loading would leave them: GameObject and component fields with blank child objects
     /// named after the field, other engine objects (Sprite, Material, ...) with blank instances; arrays and lists
-    /// become empty, strings empty and serializable classes new instances. Instantiate it to get a live copy.
+    /// become empty, strings empty and serializable classes new instances (their own strings, arrays and classes filled the same way). Instantiate it to get a live copy.
     /// </summary>
     public static class PlaceholderPrefab
     {
@@ -93,8 +93,27 @@ namespace UnityEngine
                 return o;
             }
             if (!t.IsValueType && Cloner.IsSerializableType(t, 0) && t.GetConstructor(Type.EmptyTypes) != null)
-                return Activator.CreateInstance(t);
+                return NewPlain(t, 0);
             return null;
+        }
+
+        /// <summary>A serializable class as the engine loads it: strings empty, arrays and lists empty, nested classes new; engine object references stay null.</summary>
+        static object NewPlain(Type t, int level)
+        {
+            var o = Activator.CreateInstance(t);
+            if (level >= 7) return o;
+            foreach (var f in Cloner.SerializedFields(t))
+            {
+                if (f.GetValue(o) != null) continue;
+                var ft = f.FieldType;
+                object v = null;
+                if (ft == typeof(string)) v = string.Empty;
+                else if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
+                else if (!ft.IsValueType && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) v = NewPlain(ft, level + 1);
+                if (v != null) f.SetValue(o, v);
+            }
+            return o;
         }
     }
 }

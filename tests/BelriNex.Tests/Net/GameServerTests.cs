@@ -51,7 +51,7 @@ namespace BelriNex.Tests.Net
             Assert.Equal(users[0], users[1]);
         }
 
-        sealed class GameContext : Unity.Net.ClientContextBase
+        sealed class GameContext : global::Unity.Net.ClientContextBase
         {
             public GameContext(int port) : base(Log, new[] {"127.0.0.1"}, port, false) { }
 
