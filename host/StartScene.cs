@@ -108,11 +108,11 @@ namespace BelriNex.Host
             var shop = Layer<ShopLayer>(layers);
             shop.ShopCategoryButtonPrefab = UiPrefab<ShopCategoryButton>();
             shop.ShopButtonPrefab = UiPrefab<ShopButton>();
+            shop.CategoryContent.content = (RectTransform)AddPart(shop.CategoryContent.gameObject, "Content", typeof(FlexGridLayoutUnity)).transform;
             var home = Layer<HomeSceneLayer>(layers);
             AddPart(home.UnseenLeagueChanged, "Indicator", typeof(UnseenNotifierIndicator));
             AddPart(home.ShopButtonNotifier, "Indicator", typeof(UnseenNotifierIndicator));
             AddPart(home.AchievementsBlock.UnseenObj, "Indicator", typeof(UnseenNotifierIndicator));
-            shop.CategoryContent.content = (RectTransform)AddPart(shop.CategoryContent.gameObject, "Content", typeof(FlexGridLayoutUnity)).transform;
         }
 
         /// <summary>
