@@ -1,0 +1,215 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Components;
+using BelriNex.Unity.Game.Components.Home;
+using BelriNex.Unity.Game.Components.Ui;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.Pve;
+using TMPro;
+using Unity.Utils.Animations;
+using Unity.GameEngine;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace BelriNex.Host
+{
+    /// <summary>
+    /// Builds in code what the engine loads from the start scene, with placeholder prefabs, and runs
+    /// its frames.
+    /// </summary>
+    public static class StartScene
+    {
+        /// <summary>
+        /// UI prefabs get their widgets' own parts too (a header's text, a label's name field).
+        /// </summary>
+        private const int UiDepth = 3;
+
+        /// <summary>
+        /// The main camera, "Config" with the prefab links and "Main" with the UI canvas and the event
+        /// system. The endpoint is the game server's address, optionally with ":port".
+        /// </summary>
+        public static Main Build(string endpoint)
+        {
+            var camera = new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
+            camera.tag = "MainCamera";
+            BuildConfig();
+            return BuildMain(endpoint);
+        }
+
+        private static void BuildConfig()
+        {
+            var config = Object.Instantiate(PlaceholderPrefab.Create<PrefabLinks>());
+            config.name = "Config";
+            var links = config.GetComponent<PrefabLinks>();
+            links.UiLayerPrefabs = typeof(UiLayerBase).Assembly.GetTypes()
+                .Where(t => t.IsSubclassOf(typeof(UiLayerBase)) && !t.IsAbstract && !t.ContainsGenericParameters)
+                .Select(t => WithNamedParts(PlaceholderPrefab.Create(t, true, UiDepth)))
+                .ToArray();
+            LinkLayerPrefabs(links.UiLayerPrefabs);
+            // Sprite lists are indexed by resource and league: four blank sprites cover the
+            // resources and the starter leagues.
+            foreach (var field in typeof(PrefabLinks).GetFields().Where(f => f.FieldType == typeof(Sprite[])))
+                field.SetValue(links, Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero)).ToArray());
+            links.UiSelectedBuildingNamePrefab = UiPrefab<SelectedBuildingNameAnimator>();
+            links.UiBuildProgressbarPrefab = UiPrefab<BuildingProgressBar>();
+            links.UiCollectGoldIconPrefab = UiPrefab<MineBuildingCollectIconSwitcher>();
+            links.UiCollectSteamIconPrefab = UiPrefab<MineBuildingCollectIconSwitcher>();
+            links.UiBarraksTimerPrefab = UiPrefab<BarracksTimer>();
+            links.UiSpellTimerPrefab = UiPrefab<BarracksTimer>();
+            links.UiLaboratoryTimerPrefab = UiPrefab<LaboratoryTimer>();
+            links.UiShipTimerPrefab = UiPrefab<PveShipTimer>();
+            links.UiAddResources = UiPrefab<AddResources>();
+            links.UiBackgroundPrefab = PlaceholderPrefab.Create<BackingLayer>(true);
+            links.MainScenePrefab = PlaceholderPrefab.Create<Transform>();
+            links.MainScenePrefab.name = "MainScene";
+            links.UiModelCamera = PlaceholderPrefab.Create<Camera>();
+            links.UiModelCamera.GetComponent<Camera>().targetTexture = new RenderTexture(256, 256, 24);
+
+            PlaceholderPrefab.AddFilled(config, typeof(BackgroundEnvironment));
+            PlaceholderPrefab.AddFilled(config, typeof(FontsLinks));
+            var buildings = Link<BuildingLinks>(config);
+            buildings.ArrowPrefab = Prefab<SelectedBuildingArrowAnimator>(false);
+            buildings.ClanBunkerRuiner.HomePrefab = Prefab<Transform>(false);
+            Link<CreaturesLinks>(config);
+            var units = Link<UnitLinks>(config);
+            units.UnitBuilderPrefab = Prefab<BuilderAnimator>(false);
+            AddPart(units.UnitBuilderPrefab, "Propeller", typeof(RotateBySpeed));
+            Link<PveLinks>(config);
+            Link<QuestLinks>(config);
+            Link<PrefabBattleLinks>(config);
+            Link<AudioLinks>(config);
+        }
+
+        /// <summary>
+        /// A link component on its own child of Config.
+        /// </summary>
+        private static T Link<T>(GameObject config) where T : Component
+        {
+            var obj = Object.Instantiate(PlaceholderPrefab.Create<T>());
+            obj.transform.SetParent(config.transform, false);
+            return obj.GetComponent<T>();
+        }
+
+        /// <summary>
+        /// Fills the layers' prefab fields whose prefab must carry a component, which the blank fill
+        /// leaves out.
+        /// </summary>
+        private static void LinkLayerPrefabs(GameObject[] layers)
+        {
+            var chat = Layer<ChatLayer>(layers);
+            ChatList(chat.GlobalMessagesContent, chat.GlobalChat);
+            ChatList(chat.ClanMessagesContent, chat.ClanChat);
+            var shop = Layer<ShopLayer>(layers);
+            shop.ShopCategoryButtonPrefab = UiPrefab<ShopCategoryButton>();
+            shop.ShopButtonPrefab = UiPrefab<ShopButton>();
+            shop.CategoryContent.content = (RectTransform)AddPart(shop.CategoryContent.gameObject, "Content", typeof(FlexGridLayoutUnity)).transform;
+            var home = Layer<HomeSceneLayer>(layers);
+            AddPart(home.UnseenLeagueChanged, "Indicator", typeof(UnseenNotifierIndicator));
+            AddPart(home.ShopButtonNotifier, "Indicator", typeof(UnseenNotifierIndicator));
+            AddPart(home.AchievementsBlock.UnseenObj, "Indicator", typeof(UnseenNotifierIndicator));
+        }
+
+        /// <summary>
+        /// A chat tab: a scroll view whose content holds only the message panels.
+        /// </summary>
+        private static void ChatList(RectTransform content, GameObject tab)
+        {
+            var list = content.gameObject.AddComponent<ChatMessagesScrollOptimizer>();
+            list.Prefab = UiPrefab<ChatMessage>();
+            list.ScrollRect = tab.AddComponent<ScrollRect>();
+            list.ScrollRect.content = content;
+        }
+
+        private static T Layer<T>(GameObject[] layers) where T : UiLayerBase
+        {
+            return layers.First(l => l.name == typeof(T).Name).GetComponent<T>();
+        }
+
+        private static GameObject UiPrefab<T>() where T : Component
+        {
+            return Prefab<T>(true);
+        }
+
+        private static GameObject Prefab<T>(bool ui) where T : Component
+        {
+            return WithNamedParts(PlaceholderPrefab.Create(typeof(T), ui, UiDepth));
+        }
+
+        /// <summary>
+        /// Gives a placeholder the children its scripts look up by name rather than through fields.
+        /// </summary>
+        private static GameObject WithNamedParts(GameObject prefab)
+        {
+            foreach (var header in prefab.GetComponentsInChildren<WindowHeader>(true))
+                AddParts(header.gameObject, "Text", typeof(TextMeshProUGUI), "BackButton", typeof(Button), "CloseButton", typeof(Button), "Title", typeof(RectTransform));
+            foreach (var amount in prefab.GetComponentsInChildren<ResourceAmount>(true))
+                AddParts(amount.gameObject, "Amount", typeof(TextMeshProUGUI), "Icon", typeof(Image));
+            return prefab;
+        }
+
+        /// <summary>
+        /// Adds blank children to a placeholder: pairs of name and the component each carries.
+        /// </summary>
+        private static void AddParts(GameObject parent, params object[] parts)
+        {
+            for (int i = 0; i < parts.Length; i += 2)
+                AddPart(parent, (string)parts[i], (Type)parts[i + 1]);
+        }
+
+        private static GameObject AddPart(GameObject parent, string name, Type component)
+        {
+            var part = PlaceholderPrefab.Create(component, true, UiDepth);
+            part.name = name;
+            part.transform.SetParent(parent.transform, false);
+            return part;
+        }
+
+        private static Main BuildMain(string endpoint)
+        {
+            var obj = new GameObject("Main");
+            var canvas = Object.Instantiate(PlaceholderPrefab.Create<UiCanvas>(true));
+            canvas.name = "UiCanvas";
+            canvas.AddComponent<Canvas>();
+            canvas.transform.SetParent(obj.transform, false);
+            new GameObject("EventSystem", typeof(EventSystem)).transform.SetParent(obj.transform, false);
+
+            var main = obj.AddComponent<Main>();
+            main.Endpoints = new[] { endpoint };
+            main.GameMode = GameMode.Debug;
+            main.AuthMode = AuthMode.Default;
+            return main;
+        }
+
+        /// <summary>
+        /// Runs up to count frames, each lasting at least Engine.FrameDuration of real time so the
+        /// network keeps pace, and stops early once until gives true. Logs each change of the top
+        /// scene. Returns the frames run.
+        /// </summary>
+        public static int RunFrames(int count, Func<bool> until = null)
+        {
+            var clock = Stopwatch.StartNew();
+            SceneBase top = null;
+            for (int i = 0; i < count; i++)
+            {
+                if (until != null && until())
+                    return i;
+                UnityEngine.Engine.RunFrames(1);
+                if (Share.UiEngine != null && Share.Scenes.TopScene != top)
+                {
+                    top = Share.Scenes.TopScene;
+                    UnityEngine.Debug.Log("Host: top scene " + (top != null ? top.Name : "none") + " at frame " + Time.frameCount);
+                }
+                var ahead = TimeSpan.FromSeconds((i + 1) * UnityEngine.Engine.FrameDuration) - clock.Elapsed;
+                if (ahead > TimeSpan.Zero)
+                    Thread.Sleep(ahead);
+            }
+            return count;
+        }
+    }
+}
