@@ -163,8 +163,9 @@ namespace BelriNex.Unity.Game.Ui.Pve
       foreach (Vector v in PveMapConfig.Neighbors)
       {
         Vector pos = cursorPosition + v;
-        // Only closed neighbours that the path allows to explore are marked.
-        if (LastMap[pos.X, pos.Y] == FogCellType.Closed && path.ShouldExplore(pos))
+        // Only closed neighbours that the path allows to explore are marked; ShouldExplore also
+        // keeps out the cells beyond the map's edge.
+        if (path.ShouldExplore(pos) && LastMap[pos.X, pos.Y] == FogCellType.Closed)
         {
           hashCode = unchecked(hashCode*314159 + (pos.Y*100 + pos.X));
           LastMap[pos.X, pos.Y] = FogCellType.Exploring;
