@@ -108,11 +108,11 @@ namespace BelriNex.Host
             var shop = Layer<ShopLayer>(layers);
             shop.ShopCategoryButtonPrefab = UiPrefab<ShopCategoryButton>();
             shop.ShopButtonPrefab = UiPrefab<ShopButton>();
+            shop.CategoryContent.content = (RectTransform)AddPart(shop.CategoryContent.gameObject, "Content", typeof(FlexGridLayoutUnity)).transform;
             var home = Layer<HomeSceneLayer>(layers);
             AddPart(home.UnseenLeagueChanged, "Indicator", typeof(UnseenNotifierIndicator));
             AddPart(home.ShopButtonNotifier, "Indicator", typeof(UnseenNotifierIndicator));
             AddPart(home.AchievementsBlock.UnseenObj, "Indicator", typeof(UnseenNotifierIndicator));
-            shop.CategoryContent.content = (RectTransform)AddPart(shop.CategoryContent.gameObject, "Content", typeof(FlexGridLayoutUnity)).transform;
         }
 
         /// <summary>
@@ -188,16 +188,23 @@ namespace BelriNex.Host
 
         /// <summary>
         /// Runs up to count frames, each lasting at least Engine.FrameDuration of real time so the
-        /// network keeps pace, and stops early once until gives true. Returns the frames run.
+        /// network keeps pace, and stops early once until gives true. Logs each change of the top
+        /// scene. Returns the frames run.
         /// </summary>
         public static int RunFrames(int count, Func<bool> until = null)
         {
             var clock = Stopwatch.StartNew();
+            SceneBase top = null;
             for (int i = 0; i < count; i++)
             {
                 if (until != null && until())
                     return i;
                 UnityEngine.Engine.RunFrames(1);
+                if (Share.UiEngine != null && Share.Scenes.TopScene != top)
+                {
+                    top = Share.Scenes.TopScene;
+                    UnityEngine.Debug.Log("Host: top scene " + (top != null ? top.Name : "none") + " at frame " + Time.frameCount);
+                }
                 var ahead = TimeSpan.FromSeconds((i + 1) * UnityEngine.Engine.FrameDuration) - clock.Elapsed;
                 if (ahead > TimeSpan.Zero)
                     Thread.Sleep(ahead);
