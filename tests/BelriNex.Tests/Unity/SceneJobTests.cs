@@ -24,10 +24,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// ClientContextBase.DataRoot and the engine stand-in are process-wide: the engine tests that start
-// clients ("Engine") and the network tests ("ClientContextBase.DataRoot") must not run side by side.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace BelriNex.Tests.Unity
 {
     /// <summary>
