@@ -166,7 +166,7 @@ namespace Client.Net
 		
 		public void Upsert(ObjectId id, byte[] data)
 		{
-			if (data != null)
+			if (data != null && data.Length > 0)
 			{
 				var reader = ThisThread.Reader(data);
 				var info = _read(reader);
@@ -175,7 +175,7 @@ namespace Client.Net
 			else
 			{
 				_log.Warn("No info for: {0}", id);
-				// Null data means the server has no such object: it is marked missing and waiters
+				// Null data (empty on the wire) means the server has no such object: it is marked missing and waiters
 				// get default(TInfo).
 				_missing.Add(id);
 				var info = default(TInfo);

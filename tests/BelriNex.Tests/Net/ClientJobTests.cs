@@ -165,6 +165,12 @@ namespace BelriNex.Tests.Net
 
             Until(() => info != null);
             Assert.Equal(other.Auth.User, info.Value.Id);
+
+            var answered = false;
+            client.Info.User.Fetch(new ObjectId(999999), i => { answered = true; info = i; });
+
+            Until(() => answered);
+            Assert.False(info.Value.Valid());
         }
 
         [Fact]
