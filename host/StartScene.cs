@@ -23,7 +23,7 @@ namespace BelriNex.Host
     /// Builds in code what the engine loads from the start scene, with placeholder prefabs, and runs
     /// its frames.
     /// </summary>
-    public static class StartScene
+    public static partial class StartScene
     {
         /// <summary>
         /// UI prefabs get their widgets' own parts too (a header's text, a label's name field).
@@ -84,7 +84,21 @@ namespace BelriNex.Host
             Link<QuestLinks>(config);
             Link<PrefabBattleLinks>(config);
             Link<AudioLinks>(config);
+            LinkCity(links);
+            LinkArmy(links);
+            LinkSeaMap(links);
+            LinkBattle(links);
+            LinkSocial(links);
+            LinkSettings(links);
         }
+
+        // What each group of screens looks up beyond the shared parts, in StartScene.<Group>.cs.
+        static partial void LinkCity(PrefabLinks links);
+        static partial void LinkArmy(PrefabLinks links);
+        static partial void LinkSeaMap(PrefabLinks links);
+        static partial void LinkBattle(PrefabLinks links);
+        static partial void LinkSocial(PrefabLinks links);
+        static partial void LinkSettings(PrefabLinks links);
 
         /// <summary>
         /// A link component on its own child of Config.

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using BelriNex.GameServer;
+using BelriNex.Host;
+using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui.Home;
+using Unity.Net;
+using UnityEngine;
+using Xunit;
+
+namespace BelriNex.Tests.Host
+{
+    /// <summary>
+    /// A player's jobs from the host's start scene against the stand-in server started in-process.
+    /// Each player has a data folder and a PlayerPrefs file of its own; one client runs at a time.
+    /// </summary>
+    [Collection("Engine")]
+    public abstract class HostJobs : IDisposable
+    {
+        protected Server Server = Server.Start(IPAddress.Loopback, 0);
+        protected readonly List<string> Errors = new List<string>();
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "belrinex-" + Guid.NewGuid().ToString("N"));
+
+        protected HostJobs()
+        {
+            UnityEngine.Engine.Reset();
+            UsePlayer("a");
+            Application.logMessageReceived += OnLog;
+        }
+
+        /// <summary>
+        /// Points the client's data folder and PlayerPrefs at the named player's.
+        /// </summary>
+        protected void UsePlayer(string player)
+        {
+            ClientContextBase.DataRoot = Path.Combine(_root, player);
+            Directory.CreateDirectory(ClientContextBase.DataRoot);
+            PlayerPrefs.UseFile(Path.Combine(ClientContextBase.DataRoot, "playerprefs.txt"));
+        }
+
+        private void OnLog(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                Errors.Add(message + "\n" + stackTrace);
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            UnityEngine.Engine.Reset();
+            PlayerPrefs.UseFile(null);
+            Server.Dispose();
+            if (Directory.Exists(_root))
+                Directory.Delete(_root, true);
+        }
+
+        /// <summary>
+        /// Starts the client from the host's start scene as the named player (a restart when that player
+        /// ran before) and runs frames until the home scene is on top.
+        /// </summary>
+        protected void Start(string player = "a")
+        {
+            UnityEngine.Engine.Reset();
+            UsePlayer(player);
+            StartScene.Build("127.0.0.1:" + Server.EndPoint.Port);
+            RunUntil(() => Share.UiEngine != null && Share.Scenes.TopScene is HomeScene);
+            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+        }
+
+        /// <summary>
+        /// Runs paced frames until the condition holds (20 s at most); false when it never did.
+        /// </summary>
+        protected static bool RunUntil(Func<bool> condition)
+        {
+            return StartScene.RunFrames(20 * 60, condition) < 20 * 60 || condition();
+        }
+
+        protected static void RunFrames(int count)
+        {
+            StartScene.RunFrames(count);
+        }
+
+        /// <summary>
+        /// A tap at a screen point: pressed for one frame, released in the next.
+        /// </summary>
+        protected static void Tap(Vector2 screen)
+        {
+            Touch(screen, TouchPhase.Began);
+            Touch(screen, TouchPhase.Ended);
+        }
+
+        /// <summary>
+        /// A tap on the point of the ground that the main camera shows there.
+        /// </summary>
+        protected static void TapWorld(Vector3 world)
+        {
+            Tap(Camera.main.WorldToScreenPoint(world));
+        }
+
+        /// <summary>
+        /// One finger in the given phase for one frame.
+        /// </summary>
+        protected static void Touch(Vector2 screen, TouchPhase phase)
+        {
+            UnityEngine.Input.InjectTouches(true, new UnityEngine.Touch {fingerId = 0, position = screen, phase = phase, tapCount = 1});
+            RunFrames(1);
+        }
+    }
+}
