@@ -35,6 +35,7 @@ namespace BelriNex.GameServer
         private readonly ChatChannel _chat;
         private readonly InformerChannel _informer;
         private readonly LeagueChannel _league;
+        private readonly MailChannel _mail;
         private volatile bool _stopped;
 
         private Server(IPAddress address, int port, LogMaker.Factory logFactory)
@@ -50,6 +51,7 @@ namespace BelriNex.GameServer
             _chat = new ChatChannel(this);
             _informer = new InformerChannel(this);
             _league = new LeagueChannel(this);
+            _mail = new MailChannel(this);
             _listener = new TcpListener(address, port);
         }
 
@@ -215,6 +217,11 @@ namespace BelriNex.GameServer
         internal ChatChannel Chat
         {
             get { return _chat; }
+        }
+
+        internal MailChannel Mail
+        {
+            get { return _mail; }
         }
 
         /// <summary>

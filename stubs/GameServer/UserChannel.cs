@@ -70,6 +70,9 @@ namespace BelriNex.GameServer
                 case 13: // CancelAttack(int requestId)
                     _server.Battles.Finish(peer, args.Read7BitEncodedInt(), null);
                     break;
+                case 10: // RemoveMail(long id)
+                    _server.Mail.Remove(peer.Account, args.Read7BitEncodedLong());
+                    break;
                 case 18: // SetRating(int rating)
                     peer.Account.Rating = args.Read7BitEncodedInt();
                     break;
@@ -77,7 +80,7 @@ namespace BelriNex.GameServer
                     break;
                 default:
                     // Notifications, purchases (answered by nothing: the store stays unpaid),
-                    // mail, debug and graves change nothing the server keeps.
+                    // debug and graves change nothing the server keeps.
                     _log.Debug("IUser#{0} from {1}", method, peer);
                     break;
             }
@@ -131,6 +134,7 @@ namespace BelriNex.GameServer
                 w.Write7BitEncodedInt(account.Seed);
                 ByteViewUtils.WriteByteView(w, view);
             });
+            _server.Mail.Enter(peer, data.Mail);
             peer.Event(S2CCode.User, EnteredEvent);
         }
 

@@ -8,6 +8,7 @@ using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Config;
 using BelriNex.Model.User;
+using Model.Messages;
 
 namespace BelriNex.GameServer
 {
@@ -29,6 +30,10 @@ namespace BelriNex.GameServer
         public string Name = "";
         public int Country;
         public int AttackVictories;
+        /// <summary>
+        /// The mail the server keeps for the user, oldest first (MailChannel).
+        /// </summary>
+        public readonly List<StoredMessage> Mail = new List<StoredMessage>();
 
         public UserInfo Info
         {
