@@ -60,7 +60,13 @@ namespace BelriNex.GameServer
             }
             else if (credentials.Type == UserCredentialsType.Admin)
             {
-                result = AuthResult.UnknownCredentials;
+                // The admin enters the victim's account with the login and password of
+                // BELRINEX_ADMIN_LOGIN and BELRINEX_ADMIN_PASSWORD.
+                var reader = new ByteReader(credentials.Data);
+                if (reader.ReadString() == Environment.GetEnvironmentVariable("BELRINEX_ADMIN_LOGIN")
+                    && reader.ReadString() == Environment.GetEnvironmentVariable("BELRINEX_ADMIN_PASSWORD"))
+                    account = World.Find(credentials.Id);
+                result = account != null ? AuthResult.Success : AuthResult.UnknownCredentials;
             }
             else
             {
