@@ -61,6 +61,9 @@ namespace UnityEngine
         /// <summary>Holds a mouse button (0 left, 1 right, 2 middle) down or releases it from the next frame on.</summary>
         public static void InjectMouseButton(int button, bool down) { s_MouseInjected[button] = down; }
 
+        /// <summary>Turns the mouse wheel by delta ("Mouse ScrollWheel" axis) for the next frame.</summary>
+        public static void InjectMouseScroll(float delta) { mouseScrollDelta = new Vector2(0, delta); }
+
         /// <summary>Holds a key down or releases it from the next frame on.</summary>
         public static void InjectKey(KeyCode key, bool down)
         {
@@ -95,6 +98,7 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
+            mouseScrollDelta = Vector2.zero;
             if (s_ClearTouchesAfterFrame)
             {
                 s_Touches = new Touch[0];
@@ -145,8 +149,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>No axes are wired up: always 0.</summary>
-        public static float GetAxis(string axisName) { return 0f; }
+        /// <summary>Only the injected mouse wheel is wired up; other axes give 0.</summary>
+        public static float GetAxis(string axisName) { return axisName == "Mouse ScrollWheel" ? mouseScrollDelta.y : 0f; }
         public static float GetAxisRaw(string axisName) { return 0f; }
         public static bool GetButton(string buttonName) { return false; }
         public static bool GetButtonDown(string buttonName) { return false; }

@@ -62,6 +62,7 @@ namespace BelriNex.Unity.Game
 
 		public void Scroll(float scroll)
 		{
+			MouseCameraMover.Zoom(Camera3D, scroll);
 		}
         public CameraMover MakeCameraMover(bool locked = false)
         {
