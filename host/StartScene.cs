@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Components.Ui;
@@ -32,14 +34,16 @@ namespace BelriNex.Host
 
         /// <summary>
         /// The main camera, "Config" with the prefab links and "Main" with the UI canvas and the event
-        /// system. The endpoint is the game server's address, optionally with ":port".
+        /// system. The endpoint is the game server's address, optionally with ":port". Each setting
+        /// "Field=value" sets a field of Main as the engine player's inspector does (GameMode, AuthMode,
+        /// AdminLogin, AdminPassword, AdminVictimId).
         /// </summary>
-        public static Main Build(string endpoint)
+        public static Main Build(string endpoint, params string[] settings)
         {
             var camera = new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
             camera.tag = "MainCamera";
             BuildConfig();
-            return BuildMain(endpoint);
+            return BuildMain(endpoint, settings);
         }
 
         private static void BuildConfig()
@@ -184,7 +188,7 @@ namespace BelriNex.Host
             return part;
         }
 
-        private static Main BuildMain(string endpoint)
+        private static Main BuildMain(string endpoint, string[] settings)
         {
             var obj = new GameObject("Main");
             var canvas = Object.Instantiate(PlaceholderPrefab.Create<UiCanvas>(true));
@@ -197,6 +201,15 @@ namespace BelriNex.Host
             main.Endpoints = new[] { endpoint };
             main.GameMode = GameMode.Debug;
             main.AuthMode = AuthMode.Default;
+            foreach (var setting in settings)
+            {
+                var pair = setting.Split(new[] { '=' }, 2);
+                var field = typeof(Main).GetField(pair[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field == null)
+                    throw new ArgumentException("Main has no field " + pair[0]);
+                field.SetValue(main, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, pair[1], true) : pair[1]);
+            }
+            obj.AddComponent<DebugHotkeys>();
             return main;
         }
 

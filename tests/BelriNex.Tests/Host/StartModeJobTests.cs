@@ -1,0 +1,87 @@
+using System;
+using BelriNex.Host;
+using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Home;
+using Unity.GameEngine;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace BelriNex.Tests.Host
+{
+    public class StartModeJobTests : HostJobs
+    {
+        [Fact]
+        public void AdminEntryEntersTheVictimAndRefusesAWrongPasswordOrVictim()
+        {
+            Start();
+            var victim = Share.Client.Auth.User;
+            Environment.SetEnvironmentVariable("BELRINEX_ADMIN_LOGIN", "root");
+            Environment.SetEnvironmentVariable("BELRINEX_ADMIN_PASSWORD", "secret");
+
+            StartIn("b", "GameMode=AdminEnter", "AdminLogin=root", "AdminPassword=secret", "AdminVictimId=" + victim);
+            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+            Assert.Equal(victim, Share.Client.Auth.User);
+
+            StartIn("b", "GameMode=AdminEnter", "AdminLogin=root", "AdminPassword=wrong", "AdminVictimId=" + victim);
+            Assert.Equal("Connection failed", Object.FindObjectOfType<ReconnectLayer>().MessageText.text);
+            StartIn("b", "GameMode=AdminEnter", "AdminLogin=root", "AdminPassword=secret", "AdminVictimId=x");
+            Assert.Equal("Connection failed", Object.FindObjectOfType<ReconnectLayer>().MessageText.text);
+        }
+
+        [Fact]
+        public void WheelAndKeysZoomTheCameraWithinItsLimits()
+        {
+            Start();
+            var camera = Camera.main;
+            var start = camera.DistanceToPlane();
+
+            UnityEngine.Input.InjectMouseScroll(0.1f);
+            RunFrames(1);
+            var closer = camera.DistanceToPlane();
+            PressKey(KeyCode.Minus);
+            Assert.True(closer < start && camera.DistanceToPlane() > closer);
+
+            for (int i = 0; i < 30; i++)
+                PressKey(KeyCode.Equals);
+            RunFrames(60);
+            Assert.InRange(camera.DistanceToPlane(), 11.9f, closer);
+        }
+
+        [Fact]
+        public void HotkeysSlowPauseAndHideTheUi()
+        {
+            Start();
+
+            PressKey(KeyCode.S);
+            Assert.Equal(0.1f, Time.timeScale);
+            PressKey(KeyCode.P);
+            Assert.Equal(0f, Time.timeScale);
+            PressKey(KeyCode.H);
+            Assert.Null(Object.FindObjectOfType<UiCanvas>());
+        }
+
+        /// <summary>
+        /// A key pressed for one frame and released in the next.
+        /// </summary>
+        private static void PressKey(KeyCode key)
+        {
+            UnityEngine.Input.InjectKey(key, true);
+            RunFrames(1);
+            UnityEngine.Input.InjectKey(key, false);
+            RunFrames(1);
+        }
+
+        /// <summary>
+        /// Starts the client with the given Main settings and runs until home or the reconnect prompt.
+        /// </summary>
+        private void StartIn(string player, params string[] settings)
+        {
+            UnityEngine.Engine.Reset();
+            UsePlayer(player);
+            StartScene.Build("127.0.0.1:" + Server.EndPoint.Port, settings);
+            RunUntil(() => Share.UiEngine != null && (Share.Scenes.TopScene is HomeScene || Object.FindObjectOfType<ReconnectLayer>() != null));
+        }
+    }
+}
