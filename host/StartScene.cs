@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -7,6 +8,7 @@ using BelriNex.Unity.Game.Components;
 using BelriNex.Unity.Game.Components.Home;
 using BelriNex.Unity.Game.Components.Ui;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Pve;
 using TMPro;
@@ -54,9 +56,16 @@ namespace BelriNex.Host
             LinkLayerPrefabs(links.UiLayerPrefabs);
             // Sprite lists are indexed by resource and league: four blank sprites cover the
             // resources and the starter leagues.
-            foreach (var field in typeof(PrefabLinks).GetFields().Where(f => f.FieldType == typeof(Sprite[])))
-                field.SetValue(links, Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero)).ToArray());
+            Sprites(links, 4);
             links.UiSelectedBuildingNamePrefab = UiPrefab<SelectedBuildingNameAnimator>();
+            links.UiSelectedBuildingNamePrefab.AddComponent<CanvasGroup>();
+            links.BuildingHitPointsBarPrefab = HitPointsBarPrefab();
+            links.UnitHitPointsBarPrefab = HitPointsBarPrefab();
+            links.UnitPanelWithHeaderPrefab = UiPrefab<WeaponPanelScript>();
+            links.UnitPanelWithHeaderPrefab.AddComponent<Toggle>();
+            var panel = links.UnitPanelWithHeaderPrefab.GetComponent<WeaponPanelScript>();
+            panel.LevelPanel.AddComponent<Image>();
+            panel.RequirementText.AddComponent<TextMeshProUGUI>();
             links.UiBuildProgressbarPrefab = UiPrefab<BuildingProgressBar>();
             links.UiCollectGoldIconPrefab = UiPrefab<MineBuildingCollectIconSwitcher>();
             links.UiCollectSteamIconPrefab = UiPrefab<MineBuildingCollectIconSwitcher>();
@@ -72,7 +81,10 @@ namespace BelriNex.Host
             links.UiModelCamera.GetComponent<Camera>().targetTexture = new RenderTexture(256, 256, 24);
 
             PlaceholderPrefab.AddFilled(config, typeof(BackgroundEnvironment));
-            PlaceholderPrefab.AddFilled(config, typeof(FontsLinks));
+            // Text styles: UI text prefabs.
+            var fonts = PlaceholderPrefab.AddFilled(config, typeof(FontsLinks));
+            foreach (var field in typeof(FontsLinks).GetFields().Where(f => f.FieldType == typeof(GameObject)))
+                field.SetValue(fonts, UiPrefab<TextMeshProUGUI>());
             var buildings = Link<BuildingLinks>(config);
             buildings.ArrowPrefab = Prefab<SelectedBuildingArrowAnimator>(false);
             buildings.ClanBunkerRuiner.HomePrefab = Prefab<Transform>(false);
@@ -80,6 +92,8 @@ namespace BelriNex.Host
             var units = Link<UnitLinks>(config);
             units.UnitBuilderPrefab = Prefab<BuilderAnimator>(false);
             AddPart(units.UnitBuilderPrefab, "Propeller", typeof(RotateBySpeed));
+            units.UnitMelee = new[] {Prefab<Transform>(false)};
+            units.UnitArcher = new[] {Prefab<Transform>(false)};
             Link<PveLinks>(config);
             Link<QuestLinks>(config);
             Link<PrefabBattleLinks>(config);
@@ -123,10 +137,37 @@ namespace BelriNex.Host
             shop.ShopCategoryButtonPrefab = UiPrefab<ShopCategoryButton>();
             shop.ShopButtonPrefab = UiPrefab<ShopButton>();
             shop.CategoryContent.content = (RectTransform)AddPart(shop.CategoryContent.gameObject, "Content", typeof(FlexGridLayoutUnity)).transform;
+            // Sprites are read by index: six cover the longest list (the resource lots).
+            Sprites(shop, 6);
+            AddPart(Layer<MessageBoxLayer>(layers).CancelButton, "Text", typeof(TextMeshProUGUI));
+            Layer<PveTutorialFingerLayer>(layers).Finger.AddComponent<PveFingerAnimationController>();
+            var journal = Layer<JournalLayer>(layers).ScrollOptimizer;
+            journal.MessageViewPrefabs = new[] {UiPrefab<JournalBattlePanelElements>(), UiPrefab<JournalClanInvitePanelElements>(), UiPrefab<JournalMessagePanelElements>()};
+            foreach (var row in journal.MessageViewPrefabs)
+                AddPart(row, "NewMessageLabel", typeof(RectTransform));
+            journal.ScrollRect = journal.gameObject.AddComponent<ScrollRect>();
+            journal.ScrollRect.content = (RectTransform)AddPart(journal.gameObject, "Content", typeof(RectTransform)).transform;
             var home = Layer<HomeSceneLayer>(layers);
             AddPart(home.UnseenLeagueChanged, "Indicator", typeof(UnseenNotifierIndicator));
             AddPart(home.ShopButtonNotifier, "Indicator", typeof(UnseenNotifierIndicator));
             AddPart(home.AchievementsBlock.UnseenObj, "Indicator", typeof(UnseenNotifierIndicator));
+        }
+
+        /// <summary>
+        /// Fills the sprite lists of a component with count blank sprites.
+        /// </summary>
+        private static void Sprites(Component owner, int count)
+        {
+            foreach (var field in owner.GetType().GetFields().Where(f => f.FieldType == typeof(Sprite[])))
+                field.SetValue(owner, Enumerable.Range(0, count).Select(i => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero)).ToArray());
+        }
+
+        /// <summary>A hit points bar: a slider whose fill is an image.</summary>
+        private static GameObject HitPointsBarPrefab()
+        {
+            var bar = UiPrefab<HitPointsBar>();
+            bar.GetComponent<Slider>().fillRect = (RectTransform)AddPart(bar, "Fill", typeof(Image)).transform;
+            return bar;
         }
 
         /// <summary>
@@ -164,7 +205,39 @@ namespace BelriNex.Host
                 AddParts(header.gameObject, "Text", typeof(TextMeshProUGUI), "BackButton", typeof(Button), "CloseButton", typeof(Button), "Title", typeof(RectTransform));
             foreach (var amount in prefab.GetComponentsInChildren<ResourceAmount>(true))
                 AddParts(amount.gameObject, "Amount", typeof(TextMeshProUGUI), "Icon", typeof(Image));
+            foreach (var cost in prefab.GetComponentsInChildren<CostButton>(true))
+                AddParts(cost.gameObject, "Cost", typeof(TextMeshProUGUI), "Icon", typeof(Image), "Button", typeof(Image));
+            foreach (var time in prefab.GetComponentsInChildren<TimeAgoScript>(true))
+                if (time.GetComponent<TextMeshProUGUI>() == null)
+                    time.gameObject.AddComponent<TextMeshProUGUI>();
+            // Parts whose code hides their parent sit in a row of their own.
+            foreach (var row in Rows)
+                foreach (var owner in prefab.GetComponentsInChildren(row.Key, true))
+                    foreach (var name in row.Value)
+                        InRow(owner, name);
             return prefab;
+        }
+
+        private static readonly Dictionary<Type, string[]> Rows = new Dictionary<Type, string[]>
+        {
+            {typeof(ShopButton), new[] {"BuiltText", "BuildTime", "Cooldown", "Available"}},
+            {typeof(ShopCategoryButton), new[] {"CategoryAvailableItemsText"}},
+            {typeof(AchievementPanel), new[] {"Reward"}},
+            {typeof(ProducerViewScript), new[] {"NowButton"}},
+            {typeof(BuildingInfoScript), new[] {"UpgradeNeedTime", "UpgradeNeedHQ", "ListHeader", "Range", "TrapRange", "Favorite"}},
+            {typeof(MessageBoxLayer), new[] {"InputField"}},
+        };
+
+        /// <summary>
+        /// Moves the owner's part, when a child of the owner's object, into a row object of its own.
+        /// </summary>
+        private static void InRow(Component owner, string name)
+        {
+            var part = owner.GetType().GetField(name).GetValue(owner);
+            var transform = part is GameObject ? ((GameObject)part).transform : (part as Component)?.transform;
+            if (transform == null || transform.parent != owner.transform)
+                return;
+            transform.SetParent(AddPart(owner.gameObject, name + "Row", typeof(RectTransform)).transform, false);
         }
 
         /// <summary>

@@ -5,5 +5,7 @@ namespace Unity.Utils
 	/// </summary>
 	public interface IUiCacheable
 	{
+		/// <summary>Readies a reused item to be filled again.</summary>
+		void Reinit();
 	}
 }

@@ -6,7 +6,7 @@ namespace Unity.Utils
 {
 	/// <summary>
 	/// Reuses UI items across refills: LoopBegin starts a pass, LoopGet hands out the next item
-	/// (made by the factory when the cache runs short), LoopEnd hides the items the pass left
+	/// (made by the factory when the cache runs short) re-initialised, LoopEnd hides the items the pass left
 	/// unused. Count is the number handed out in the pass.
 	/// </summary>
 	public class PlainUiCache<T> where T : Component, IUiCacheable
@@ -32,6 +32,7 @@ namespace Unity.Utils
 				_items.Add(_create(Count));
 			var item = _items[Count++];
 			item.gameObject.SetActive(true);
+			item.Reinit();
 			return item;
 		}
 

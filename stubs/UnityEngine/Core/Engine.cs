@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Plays the engine player's part. The host and the tests call <see cref="RunFrames"/>; each frame runs, in order:
-    /// pending Start calls, Update, coroutines (null, WaitForSeconds, Coroutine, AsyncOperation), LateUpdate,
+    /// pending Start calls, OnApplicationFocus(true) in the first frame, Update, coroutines (null, WaitForSeconds, Coroutine, AsyncOperation), LateUpdate,
     /// WaitForEndOfFrame coroutines and the destruction of objects given to Object.Destroy. Time advances by
     /// <see cref="FrameDuration"/> seconds (times Time.timeScale for scaled time) at the start of each frame.
     /// </summary>
@@ -77,6 +77,8 @@ namespace UnityEngine
                 }
                 if (!any) break;
             }
+            // The player has focus from its first frame on.
+            if (Time.frameCount == 1) SendToAll("OnApplicationFocus", true);
 
             CallOnStarted("Update");
             RunCoroutines(false);

@@ -181,16 +181,16 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        // Depth-first over this object and its children; inactive objects are skipped unless asked for.
+        // Depth-first over this object and its children; inactive children are skipped unless asked for, this object
+        // is searched even when inactive.
         void Collect(Type type, bool includeInactive, List<Component> results, bool firstOnly)
         {
-            if (!includeInactive && !activeInHierarchy) return;
-            CollectRec(type, includeInactive, results, firstOnly);
+            CollectRec(type, includeInactive, results, firstOnly, includeInactive || activeInHierarchy);
         }
 
-        bool CollectRec(Type type, bool includeInactive, List<Component> results, bool firstOnly)
+        bool CollectRec(Type type, bool includeInactive, List<Component> results, bool firstOnly, bool children = true)
         {
-            if (!includeInactive && !m_ActiveSelf) return false;
+            if (!includeInactive && !m_ActiveSelf && children) return false;
             foreach (var c in m_Components)
             {
                 if (type.IsInstanceOfType(c) && !c.m_Destroyed)
@@ -199,7 +199,7 @@ namespace UnityEngine
                     if (firstOnly) return true;
                 }
             }
-            for (int i = 0; i < m_Transform.childCount; i++)
+            for (int i = 0; children && i < m_Transform.childCount; i++)
             {
                 if (m_Transform.GetChild(i).gameObject.CollectRec(type, includeInactive, results, firstOnly) && firstOnly) return true;
             }

@@ -57,6 +57,8 @@ namespace UnityEngine
             foreach (var f in Cloner.SerializedFields(c.GetType()))
             {
                 if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                // A toggle belongs to no group unless the editor gave it one.
+                if (f.FieldType == typeof(UI.ToggleGroup)) continue;
                 if (f.GetValue(c) != null && !(f.GetValue(c) is Object && !(Object)f.GetValue(c))) continue;
                 object blank = Blank(f.FieldType, f.Name, root, rectTransform, depth);
                 if (blank != null) f.SetValue(c, blank);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using BelriNex.Common.Net;
 using BelriNex.GameServer;
@@ -17,11 +16,9 @@ using BelriNex.Unity.Game.Ui.Pve;
 using Client.Net;
 using Common.Geometry;
 using Common.Nexus;
-using TMPro;
 using Unity.GameEngine;
 using Unity.Net;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace BelriNex.Tests.Unity
@@ -48,22 +45,11 @@ namespace BelriNex.Tests.Unity
         }
 
         /// <summary>
-        /// What the blank placeholders leave out and these scenes read: the parts that scripts find
-        /// by name, prefabs that must carry a component, and the sea map's link lists (one ship
-        /// level, the starter config's monster, a treasure).
+        /// What the blank placeholders leave out and these scenes read: the sea map's link lists (one
+        /// ship level, the starter config's monster, a treasure).
         /// </summary>
         private static void LinkPrefabs(PrefabLinks prefabs)
         {
-            Layer<PveTutorialFingerLayer>(prefabs).Finger.AddComponent<PveFingerAnimationController>();
-            prefabs.BuildingHitPointsBarPrefab = HitPointsBarPrefab();
-            prefabs.UnitHitPointsBarPrefab = HitPointsBarPrefab();
-            prefabs.UnitPanelWithHeaderPrefab = PlaceholderPrefab.Create<WeaponPanelScript>(true);
-            var panel = prefabs.UnitPanelWithHeaderPrefab.GetComponent<WeaponPanelScript>();
-            panel.LevelPanel.AddComponent<Image>();
-            Part<TextMeshProUGUI>(panel.Cost.gameObject, "Amount");
-            Part<Image>(panel.Cost.gameObject, "Icon");
-            prefabs.UnitLinks.UnitMelee = new[] {PlaceholderPrefab.Create<Transform>()};
-            prefabs.UnitLinks.UnitArcher = new[] {PlaceholderPrefab.Create<Transform>()};
             var links = prefabs.PveLinks;
             links.ShipIconPrefab = PlaceholderPrefab.Create<PveShipIcon>(true);
             links.WorkPrefab = PlaceholderPrefab.Create<PveIconWork>(true);
@@ -72,26 +58,6 @@ namespace BelriNex.Tests.Unity
             links.ShipsByLevel = new[] {new PveShipLink {NormalPrefab = PlaceholderPrefab.Create<PveShipAnimation2>(), FightPrefab = PlaceholderPrefab.Create<PveShipAnimation2>()}};
             links.Treasures = new[] {PlaceholderPrefab.Create<Transform>()};
             links.Monsters = new[] {new MonsterLink {Id = StarterConfig.Crab, Prefab = PlaceholderPrefab.Create<Transform>()}};
-        }
-
-        /// <summary>A hit points bar: a slider whose fill is an image.</summary>
-        private static GameObject HitPointsBarPrefab()
-        {
-            var bar = PlaceholderPrefab.Create<HitPointsBar>(true);
-            bar.GetComponent<Slider>().fillRect = Part<Image>(bar, "Fill").rectTransform;
-            return bar;
-        }
-
-        private static T Part<T>(GameObject parent, string name) where T : Component
-        {
-            var part = new GameObject(name, typeof(RectTransform), typeof(T));
-            part.transform.SetParent(parent.transform, false);
-            return part.GetComponent<T>();
-        }
-
-        private static T Layer<T>(PrefabLinks prefabs) where T : Component
-        {
-            return prefabs.UiLayerPrefabs.Single(l => l.name == typeof(T).Name).GetComponent<T>();
         }
 
         /// <summary>
