@@ -2,6 +2,7 @@ using System;
 using BelriNex.Host;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
 using Unity.GameEngine;
 using UnityEngine;
@@ -13,9 +14,23 @@ namespace BelriNex.Tests.Host
     public class StartModeJobTests : HostJobs
     {
         [Fact]
+        public void EditorModeStartsATestBattleOnTheOwnBase()
+        {
+            StartIn("a", "GameMode=Editor");
+            Assert.False(QuestsUtils.InTutorial());
+
+            Object.FindObjectOfType<HomeSceneLayer>().OnBattle();
+            RunFrames(2);
+
+            Assert.IsType<BattleScene>(Share.Scenes.TopScene);
+            Assert.Equal(Share.User.City.Buildings.Count, Share.Client.Battle.Battle.Defender.Buildings.Length);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void AdminEntryEntersTheVictimAndRefusesAWrongPasswordOrVictim()
         {
-            Start();
+            StartIn("a");
             var victim = Share.Client.Auth.User;
             Environment.SetEnvironmentVariable("BELRINEX_ADMIN_LOGIN", "root");
             Environment.SetEnvironmentVariable("BELRINEX_ADMIN_PASSWORD", "secret");
@@ -33,7 +48,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void WheelAndKeysZoomTheCameraWithinItsLimits()
         {
-            Start();
+            StartIn("a");
             var camera = Camera.main;
             var start = camera.DistanceToPlane();
 
@@ -52,7 +67,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void HotkeysSlowPauseAndHideTheUi()
         {
-            Start();
+            StartIn("a");
 
             PressKey(KeyCode.S);
             Assert.Equal(0.1f, Time.timeScale);
@@ -74,13 +89,16 @@ namespace BelriNex.Tests.Host
         }
 
         /// <summary>
-        /// Starts the client with the given Main settings and runs until home or the reconnect prompt.
+        /// Starts the client as the player with the given Main settings and runs until home or the
+        /// reconnect prompt.
         /// </summary>
         private void StartIn(string player, params string[] settings)
         {
             UnityEngine.Engine.Reset();
             UsePlayer(player);
             StartScene.Build("127.0.0.1:" + Server.EndPoint.Port, settings);
+            // Share keeps the last test's scenes until Main starts on the first frame.
+            RunFrames(1);
             RunUntil(() => Share.UiEngine != null && (Share.Scenes.TopScene is HomeScene || Object.FindObjectOfType<ReconnectLayer>() != null));
         }
     }
