@@ -65,6 +65,8 @@ namespace BelriNex.Tests.Host
             UnityEngine.Engine.Reset();
             UsePlayer(player);
             StartScene.Build("127.0.0.1:" + Server.EndPoint.Port);
+            // Main.Start sets Share up anew in the first frame; until then Share holds the last client.
+            RunFrames(1);
             RunUntil(() => Share.UiEngine != null && Share.Scenes.TopScene is HomeScene);
             Assert.IsType<HomeScene>(Share.Scenes.TopScene);
         }
