@@ -11,12 +11,13 @@ namespace BelriNex.GameServer
 {
     /// <summary>
     /// Builds the twelve config items with the project's own config classes. Building ids start at
-    /// 1, because a defender layout ends its building list with id 0.
+    /// 1, because a defender layout ends its building list with id 0; the client names the laboratory
+    /// 5 and the ship 12.
     /// </summary>
     public static class StarterConfig
     {
-        public const int Hq = 1, Builder = 2, GoldMine = 3, SteamMine = 4, GoldStorage = 5, SteamStorage = 6,
-            Barracks = 7, SpellFactory = 8, ArmyCamp = 9, Laboratory = 10, ClanBunker = 11, ShipDock = 12,
+        public const int Hq = 1, Builder = 2, GoldMine = 3, SteamMine = 4, GoldStorage = 10, SteamStorage = 6,
+            Barracks = 7, SpellFactory = 8, ArmyCamp = 9, Laboratory = 5, ClanBunker = 11, ShipDock = 12,
             Mortar = 13, Trap = 14, Wall = 15;
         public const int Warrior = 1, Archer = 2;
         public const int Lightning = 1;

@@ -15,7 +15,7 @@ namespace BelriNex.Unity.Game.Ui
     {
         public float RepeatInterval = 0.1f;
 
-        public bool PressAndHold { get; set; }
+        public bool PressAndHold;
         public TimeSpan Pause { get; set; }
         public bool SoundsDisabled { get; set; }
 
@@ -70,7 +70,7 @@ namespace BelriNex.Unity.Game.Ui
             _pressed = true;
             _count = 0;
             Step();
-            _nextStepTime = Time.unscaledTime + (float)Pause.TotalSeconds;
+            _nextStepTime = Time.unscaledTime + (float)Pause.TotalSeconds + RepeatInterval;
         }
 
         public void OnPointerUp(PointerEventData eventData)
