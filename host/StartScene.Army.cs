@@ -28,7 +28,7 @@ namespace BelriNex.Host
             producer.BigMinus.PressAndHold = true;
             var viewport = AddPart(AddPart(producer.gameObject, "QueueScroll", typeof(ScrollRect)), "Viewport", typeof(RectTransform));
             producer.Queue.SetParent(viewport.transform, false);
-            producer.NowButton.transform.SetParent(producer.ButtonBlock.transform, false);
+            producer.NowButton.transform.parent.SetParent(producer.ButtonBlock.transform, false);
             ResearchUnder(army.UnitInfoPanel);
 
             var lab = Layer<LabLayer>(links.UiLayerPrefabs);

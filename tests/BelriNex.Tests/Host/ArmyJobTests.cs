@@ -1,5 +1,4 @@
 using System.Linq;
-using Common.Geometry;
 using BelriNex.GameServer;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
@@ -9,6 +8,7 @@ using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
 using Unity.Localization;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -27,26 +27,195 @@ namespace BelriNex.Tests.Host
             Press(Panel(army, StarterConfig.Warrior), 1);
             Press(Panel(army, StarterConfig.Archer), 1);
             Assert.Equal(new[] {1, 1}, Queued(barracks));
-            Assert.Equal(150, Share.City.Resources.Value[ResourceId.Steam]);
+            Assert.Equal(150, Steam);
             Press(Panel(army, StarterConfig.Warrior), 20);
             Assert.InRange(Queued(barracks)[2], 3, 8);
-            Press(Panel(army, StarterConfig.Archer), 120);
-            Assert.True(Share.City.Resources.Value[ResourceId.Steam] < 25);
+            Press(Panel(army, StarterConfig.Archer), 40);
+            Assert.True(Steam < 25);
             var queued = Queued(barracks);
             Press(Panel(army, StarterConfig.Warrior), 1);
             Assert.Equal(queued, Queued(barracks));
             Assert.True(Shown(LangUtils.Lang("MessageBox.NotEnoughSteam.Header")));
+
+            army.Header.OnClose();
+            RunFrames(1);
+            Assert.Contains(Object.FindObjectsOfType<BarracksTimer>(), t => t.NormalContainer.activeSelf);
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void RemoveUnitsFromTheQueueRefundsThem()
+        {
+            var barracks = StartWithArmyBuildings();
+            var army = OpenArmy(barracks);
+            Press(Panel(army, StarterConfig.Warrior), 1);
+            Press(Panel(army, StarterConfig.Archer), 1);
+            Press(Panel(army, StarterConfig.Archer), 1);
+            Assert.Equal(new[] {1, 2}, Queued(barracks));
+
+            Press(army.ProducerView.Queue.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton, 1);
+            Assert.Equal(new[] {1, 1}, Queued(barracks));
+            Press(army.ProducerView.BigMinus, 1);
+            Assert.Equal(new[] {1}, Queued(barracks));
+            Assert.Equal(475, Steam);
+            Assert.Empty(Errors);
+
+            Restart();
+            Assert.Equal(new[] {1}, Queued(Share.City.Buildings.OfType<ProducerBuilding>().First()));
+            Assert.Equal(475, Steam);
+        }
+
+        [Fact]
+        public void FinishTrainingNowWithGems()
+        {
+            var army = OpenArmy(StartWithArmyBuildings());
+            Press(Panel(army, StarterConfig.Warrior), 1);
+            Press(Panel(army, StarterConfig.Archer), 1);
+            var gems = Share.City.Resources.Value[ResourceId.Gems];
+
+            army.ProducerView.NowButton.OnClick();
+            RunFrames(1);
+
+            Assert.True(Share.City.Resources.Value[ResourceId.Gems] < gems);
+            Assert.Equal(3, Share.City.Weapons.ProducedWeight(WeaponType.Unit));
+            Assert.False(army.ProducerView.ButtonBlock.activeSelf);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void BrewSpellsOnTheSpellTabUntilTheQueueIsFull()
+        {
+            var army = OpenArmy(StartWithArmyBuildings());
+            army.OnNext();
+            RunFrames(1);
+            var factory = (ProducerBuilding)Share.City.Buildings.First(b => b.DescriptionId == StarterConfig.SpellFactory);
+
+            Press(Panel(army, StarterConfig.Lightning), 1);
+            Press(Panel(army, StarterConfig.Lightning), 1);
+            Assert.Equal(new[] {2}, Queued(factory));
+            Press(Panel(army, StarterConfig.Lightning), 1);
+            Assert.Equal(new[] {2}, Queued(factory));
+            Assert.True(Shown("The queue is full"));
+            Assert.Equal(200, Steam);
+
+            army.OnPrev();
+            RunFrames(1);
+            Assert.NotNull(Panel(army, StarterConfig.Archer));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void UnitInfoCardAndBack()
+        {
+            var army = OpenArmy(StartWithArmyBuildings());
+
+            Panel(army, StarterConfig.Archer).OnInfo();
+            RunFrames(1);
+            Assert.True(army.UnitInfoPanel.gameObject.activeSelf);
+            Assert.False(army.ProductionPanel.activeSelf);
+            Assert.Equal("25", army.UnitInfoPanel.TrainingCost.text);
+
+            army.Header.OnBack();
+            RunFrames(1);
+            Assert.False(army.UnitInfoPanel.gameObject.activeSelf);
+            Assert.True(army.ProductionPanel.activeSelf);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ArmyOverviewDisbandsUnitsAndAsksNoClanForTroops()
+        {
+            var army = OpenArmy(StartWithArmyBuildings());
+            Press(Panel(army, StarterConfig.Warrior), 1);
+            Press(Panel(army, StarterConfig.Warrior), 1);
+            army.ProducerView.NowButton.OnClick();
+            army.Header.OnClose();
+            RunFrames(1);
+
+            Share.PrimaryScenes.HomeScene.Layer.OnArmyOverview();
+            RunFrames(1);
+            var overview = army.ArmyOverviewPanel;
+            Assert.True(overview.gameObject.activeSelf);
+            var warriors = overview.Troops.GetComponentsInChildren<WeaponPanelScript>().Single();
+            Assert.Equal(2, warriors.GetCount());
+            overview.EditArmyToggle.isOn = true;
+            overview.OnEditArmyButtonValueChanged(true);
+            Press(warriors.ThisButton, 1);
+            overview.OnConfirmEditButtonClick();
+            RunFrames(1);
+            Assert.Equal(1, Share.City.Weapons.ProducedWeight(WeaponType.Unit));
+
+            overview.OnRequestTroopsButtonClick();
+            RunFrames(1);
+            Assert.True(Shown(LangUtils.Lang("MessageBox.ClanHelp.NoClan")));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ResearchInTheLaboratoryBuysMissingSteamAndFinishesNow()
+        {
+            StartWithArmyBuildings();
+            Assert.Equal(ChangeCityReply.Success, Share.CityService.Upgrade(Share.City.Buildings.First(b => b.DescriptionId == StarterConfig.GoldMine).Index, true));
+            var laboratory = Share.City.Buildings.OfType<LaboratoryBuilding>().Single();
+            Act(laboratory, true);
+            var lab = Object.FindObjectOfType<LabLayer>();
+
+            Research(lab, 0);
+            Assert.Equal(0, Steam);
+            var gems = Share.City.Resources.Value[ResourceId.Gems];
+            lab.FinishButton.OnClick();
+            RunFrames(1);
+            Assert.True(Share.City.Resources.Value[ResourceId.Gems] < gems);
+            Assert.Equal(2, Share.City.Research.LearnedLevel(WeaponType.Unit, StarterConfig.Warrior));
+
+            Research(lab, 1);
+            Assert.True(Shown(LangUtils.Lang("MessageBox.NotEnoughSteam.Header")));
+            Object.FindObjectOfType<MessageBoxLayer>().CostButton.OnClick();
+            RunFrames(1);
+            Assert.True(laboratory.Busy);
+            Assert.True(lab.CurrentResearch.activeSelf);
+            Assert.Empty(Errors);
+
+            Restart();
+            Assert.Equal(2, Share.City.Research.LearnedLevel(WeaponType.Unit, StarterConfig.Warrior));
+            Assert.True(Share.City.Buildings.OfType<LaboratoryBuilding>().Single().Busy);
+        }
+
+        /// <summary>
+        /// Picks the unit at the given place of the laboratory's list and presses Research.
+        /// </summary>
+        private static void Research(LabLayer lab, int index)
+        {
+            lab.WeaponList.GetComponentsInChildren<WeaponPanelScript>().First(p => p.Index == index).OnButton();
+            RunFrames(1);
+            lab.UnitInfo.ResearchButton.OnClick();
+            RunFrames(1);
+        }
+
+        private static int Steam
+        {
+            get { return Share.City.Resources.Value[ResourceId.Steam]; }
+        }
+
+        /// <summary>
+        /// Start checks for the home scene before the first frame, so after a client that ran
+        /// before in this process it returns at once: one frame starts the new client, which then
+        /// runs until home.
+        /// </summary>
+        private void Restart()
+        {
+            Start();
+            RunFrames(1);
+            Assert.True(RunUntil(() => Share.Scenes.TopScene is HomeScene));
         }
 
         /// <summary>
         /// A new player's city (with its army camp) with the barracks, the spell factory and the
-        /// laboratory built and finished at once, which leaves 300 gold and 500 steam; returns the
-        /// barracks.
+        /// laboratory bought in the shop, which leaves 300 gold and 500 steam; returns the barracks.
         /// </summary>
         private ProducerBuilding StartWithArmyBuildings()
         {
-            Start();
+            Restart();
             var barracks = Build(StarterConfig.Barracks);
             Build(StarterConfig.SpellFactory);
             Build(StarterConfig.Laboratory);
@@ -55,25 +224,49 @@ namespace BelriNex.Tests.Host
         }
 
         /// <summary>
-        /// A building placed and finished at once with gems, through the client's city calls as
-        /// the shop's Build and finish-now buttons make them.
+        /// A building bought in the shop's army category, placed where the shop puts it and
+        /// finished at once (a minute's work costs no gems).
         /// </summary>
         private static Building Build(int id)
         {
-            var description = Share.ConfigCity.Building[id];
-            var place = BuildingsUtils.FindRandomFreePlace(Share.City, description, Rotation.R0).Value;
-            Assert.Equal(ChangeCityReply.Success, Share.CityService.Build(description, place, Rotation.R0, true));
-            var building = Share.City.Buildings.Last();
-            Assert.Equal(ChangeCityReply.Success, Share.CityService.ImmediateBuild(BuildingUtils.Worker(building).Owner.FindIndex(building), true));
+            Share.PrimaryScenes.HomeScene.Layer.OnShop();
             RunFrames(1);
+            Object.FindObjectsOfType<ShopCategoryButton>().First(b => b.CategoryName == "army").OnClick();
+            var content = Object.FindObjectOfType<ShopLayer>().CategoryContent.content;
+            content.GetChild(System.Array.IndexOf(Share.ConfigCity.Shop.Categories["army"], id)).GetComponent<ShopButton>().OnClick();
+            RunFrames(1);
+            var selection = Object.FindObjectOfType<SelectionLayer>();
+            Click(selection.BuildButton.Button);
+            Click(selection.ImmediateButton.Button);
+            var building = Share.City.Buildings.Last();
+            Assert.False(building.UnderConstruction);
             return building;
+        }
+
+        /// <summary>
+        /// Selects the building by a tap (unless it is selected already: a tap would then deselect
+        /// it) and presses Research or Produce.
+        /// </summary>
+        private static void Act(Building building, bool research)
+        {
+            var selection = Object.FindObjectOfType<SelectionLayer>();
+            var button = research ? selection.ResearchButton : selection.ProduceButton;
+            if (!button.gameObject.activeSelf)
+                TapWorld(View.Model2View(building.Rect().Center));
+            Click(button.Button);
         }
 
         private static ArmyLayer OpenArmy(ProducerBuilding producer)
         {
-            Share.PrimaryScenes.ShowArmy(producer);
-            RunFrames(2);
+            Act(producer, false);
+            Assert.IsType<ArmyScene>(Share.Scenes.TopScene);
             return Share.PrimaryScenes.ArmyScene.Layer;
+        }
+
+        private static void Click(Button button)
+        {
+            button.OnPointerClick(new PointerEventData(EventSystem.current));
+            RunFrames(1);
         }
 
         private static WeaponPanelScript Panel(ArmyLayer army, int id)
@@ -89,16 +282,21 @@ namespace BelriNex.Tests.Host
             return producer.Queue.Select(q => q.Count).ToArray();
         }
 
-        /// <summary>
-        /// A finger on the panel's button for the given frames, then lifted.
-        /// </summary>
         private static void Press(WeaponPanelScript panel, int frames)
         {
+            Press(panel.ThisButton, frames);
+        }
+
+        /// <summary>
+        /// A finger on the button for the given frames, then lifted.
+        /// </summary>
+        private static void Press(PressAndHoldButton button, int frames)
+        {
             var data = new PointerEventData(EventSystem.current);
-            panel.ThisButton.OnPointerDown(data);
+            button.OnPointerDown(data);
             RunFrames(frames);
-            panel.ThisButton.OnPointerUp(data);
-            panel.ThisButton.OnPointerClick(data);
+            button.OnPointerUp(data);
+            button.OnPointerClick(data);
             RunFrames(1);
         }
 
