@@ -30,7 +30,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void AdminEntryEntersTheVictimAndRefusesAWrongPasswordOrVictim()
         {
-            StartIn("a");
+            Start();
             var victim = Share.Client.Auth.User;
             Environment.SetEnvironmentVariable("BELRINEX_ADMIN_LOGIN", "root");
             Environment.SetEnvironmentVariable("BELRINEX_ADMIN_PASSWORD", "secret");
@@ -48,7 +48,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void WheelAndKeysZoomTheCameraWithinItsLimits()
         {
-            StartIn("a");
+            Start();
             var camera = Camera.main;
             var start = camera.DistanceToPlane();
 
@@ -67,7 +67,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void HotkeysSlowPauseAndHideTheUi()
         {
-            StartIn("a");
+            Start();
 
             PressKey(KeyCode.S);
             Assert.Equal(0.1f, Time.timeScale);
@@ -97,7 +97,7 @@ namespace BelriNex.Tests.Host
             UnityEngine.Engine.Reset();
             UsePlayer(player);
             StartScene.Build("127.0.0.1:" + Server.EndPoint.Port, settings);
-            // Share keeps the last test's scenes until Main starts on the first frame.
+            // Main.Start sets Share up anew in the first frame.
             RunFrames(1);
             RunUntil(() => Share.UiEngine != null && (Share.Scenes.TopScene is HomeScene || Object.FindObjectOfType<ReconnectLayer>() != null));
         }
