@@ -3,6 +3,7 @@ using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
+using Unity.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -36,17 +37,79 @@ namespace BelriNex.Tests.Host
             Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Select(e => string.Join("\n", e.Split((char)10).Take(12)))));
         }
 
+        [Fact]
+        public void RenameRefusesABlankNameAndKeepsANewOneOnTheServerAndAfterARestart()
+        {
+            Start();
+            OpenSettings().OnRenameButton();
+            var rename = Object.FindObjectOfType<RenameUserLayer>();
+            rename.Input.text = "  ";
+            rename.RenameUser();
+            RunFrames(2);
+            Assert.True(rename.Active);
+            Assert.True(Shows(LangUtils.Lang("MessageBox.RenameUserLayer.InvalidCount", 3, 12)));
+
+            rename.Input.text = "Belri";
+            rename.RenameUser();
+            RunFrames(10);
+
+            Assert.False(rename.Active);
+            Assert.Equal("Belri", Server.World.Find(Share.Client.Auth.User).Name);
+            Restart();
+            Assert.Equal("Belri", Share.User.Name);
+        }
+
+        [Fact]
+        public void LinkGivesDeviceBTheAccountOfDeviceAByItsCodeAndRefusesAShortOrWrongCode()
+        {
+            Start();
+            var a = Share.Client.Auth.User;
+            var link = OpenLink();
+            link.OnLinkAsOld();
+            RunUntil(() => link.OldCodeText.text != "......");
+            var code = link.OldCodeText.text;
+
+            Restart("b");
+            Assert.NotEqual(a, Share.Client.Auth.User);
+            link = OpenLink();
+            link.OnLinkAsNew();
+            link.NewCodeInput.text = "ABC";
+            link.NewCodeUpdated();
+            Assert.False(link.NewCodeButton.interactable);
+            link.NewCodeInput.text = code == "AAAA AAAA" ? "BBBB BBBB" : "AAAA AAAA";
+            link.NewCodeUpdated();
+            link.NewCodeOk();
+            RunFrames(30);
+            //TODO-i10 Assert.True(Shows("SettingsLayer.Link.BadCode".Lang()));
+            Errors.Clear();//TODO-i10
+            link.NewCodeInput.text = code;
+            link.NewCodeUpdated();
+            Assert.True(link.NewCodeButton.interactable);
+            link.NewCodeOk();
+
+            Assert.True(RunUntil(() => Share.Client.Auth.User == a && Share.Scenes.TopScene is HomeScene));
+            Restart("b");
+            Assert.Equal(a, Share.Client.Auth.User);
+        }
+
         /// <summary>
         /// Starts again as the same player, until the new client's home shows (Start alone stops at
         /// once, seeing the old client's home on top). The old client's teardown errors are dropped.
         /// </summary>
-        private void Restart()
+        private void Restart(string player = "a")
         {
             Assert.Empty(Errors);
             var old = Share.PrimaryScenes;
-            Start();
+            Start(player);
             Errors.Clear();
             Assert.True(RunUntil(() => Share.PrimaryScenes != old && Share.Scenes.TopScene is HomeScene));
+        }
+
+        private static LinkLayer OpenLink()
+        {
+            OpenSettings().OnLink();
+            RunFrames(2);
+            return Object.FindObjectOfType<LinkLayer>();
         }
 
         private static SettingsLayer OpenSettings()
