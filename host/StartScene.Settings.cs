@@ -1,5 +1,6 @@
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
 using UnityEngine.UI;
 
@@ -15,6 +16,9 @@ namespace BelriNex.Host
             var settings = Layer<SettingsLayer>(links.UiLayerPrefabs);
             foreach (var button in new[] { settings.Music, settings.Sound, settings.Facebook, settings.Googleplay, settings.FullScreen, settings.PveBaseButton })
                 LabelledButton(button);
+            var achievements = Layer<AchievementsLayer>(links.UiLayerPrefabs);
+            achievements.AchievementPrefab = UiPrefab<AchievementPanel>();
+            achievements.BaseQuestPrefab = UiPrefab<BaseQuestPanel>();
         }
 
         /// <summary>

@@ -254,12 +254,18 @@ namespace BelriNex.GameServer
 
         private static void FillAchievements(AchievementConfig config)
         {
-            // Indexed by AchievementId; level 0 of each is the starting state. The Units
-            // achievement counts unit ids unlocked by the barracks.
+            // Indexed by AchievementId; level 0 of each is the starting state, then the three tiers
+            // that the achievements screen shows. The Units achievement counts unit ids unlocked by
+            // the barracks.
             var ids = EnumUtils.MapSize<AchievementId>();
             config.Achievements = new AchievementLevel[ids][];
             for (var i = 0; i != ids; ++i)
-                config.Achievements[i] = new[] {new AchievementLevel(), new AchievementLevel {Value = 1, Gems = 5, Exp = 10}};
+                config.Achievements[i] = new[]
+                {
+                    new AchievementLevel(), new AchievementLevel {Value = 1, Gems = 5, Exp = 10},
+                    new AchievementLevel {Value = 2, Gems = 10, Exp = 20},
+                    new AchievementLevel {Value = i == (int)AchievementId.Units ? Archer : 3, Gems = 20, Exp = 30},
+                };
         }
 
         private static void FillQuests(QuestConfig config)

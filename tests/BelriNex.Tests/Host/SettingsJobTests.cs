@@ -1,5 +1,7 @@
 using System.Linq;
+using BelriNex.Model.Config;
 using BelriNex.Unity.Game;
+using Common.Nexus;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
@@ -90,6 +92,34 @@ namespace BelriNex.Tests.Host
             Assert.True(RunUntil(() => Share.Client.Auth.User == a && Share.Scenes.TopScene is HomeScene));
             Restart("b");
             Assert.Equal(a, Share.Client.Auth.User);
+        }
+
+        [Fact]
+        public void AchievementsListAndACompletedOnesRewardIsClaimedOnce()
+        {
+            Start();
+            Share.CityService.RemoveObstacle(0, true);
+            OpenSettings().OnSkip10s();
+            RunFrames(5);
+            var counter = Share.PrimaryScenes.HomeScene.Layer.AchievementsBlock.UnseenObj.GetComponentInChildren<UnseenNotifierIndicator>();
+            Assert.Equal("1", counter.Count.text);
+            Share.Scenes.TopScene.Close();
+            Share.PrimaryScenes.HomeScene.Layer.OnAchievements();
+            RunFrames(2);
+            var panels = Object.FindObjectsOfType<AchievementPanel>();
+            Assert.Equal(EnumUtils.MapSize<AchievementId>() - 1, panels.Length);
+            var gems = Share.User.City.Resources.Value.Gems;
+
+            panels.First(p => p.Id == AchievementId.Hq).OnGetRewardButton();
+            Assert.True(Shows("Achievements.Collect.NotAvailable".Lang()));
+            var obstacles = panels.First(p => p.Id == AchievementId.Obstacles);
+            obstacles.OnGetRewardButton();
+            RunFrames(2);
+
+            Assert.Equal(gems + 5, Share.User.City.Resources.Value.Gems);
+            Assert.Equal("0", counter.Count.text);
+            Assert.Equal("0/2", obstacles.CurrentStateBarValue.text);
+            Assert.Empty(Errors);
         }
 
         /// <summary>
