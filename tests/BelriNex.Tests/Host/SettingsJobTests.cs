@@ -18,21 +18,21 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void SettingsSwitchMusicSoundAndFullScreenAndKeepTheSoundAfterARestart()
         {
-            Start();
+            Begin();
             var settings = OpenSettings();
             Assert.Equal("Off", Label(settings.Music));
             Assert.Equal("On", Label(settings.Sound));
 
             settings.OnMusicChanged();
             settings.OnSoundChanged();
-            //TODO-i10 settings.OnLang();
+            settings.OnLang();
             var fullScreen = Label(settings.FullScreen);
             settings.OnFullScreenChanged();
             RunFrames(2);
 
             Assert.NotEqual(fullScreen, Label(settings.FullScreen));
-            //TODO-i10 Assert.True(Shows("Игра ещё не переведена"));
-            Restart();
+            Assert.True(Shows("Игра ещё не переведена"));
+            Begin();
             settings = OpenSettings();
             Assert.Equal("On", Label(settings.Music));
             Assert.Equal("Off", Label(settings.Sound));
@@ -42,7 +42,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void RenameRefusesABlankNameAndKeepsANewOneOnTheServerAndAfterARestart()
         {
-            Start();
+            Begin();
             OpenSettings().OnRenameButton();
             var rename = Object.FindObjectOfType<RenameUserLayer>();
             rename.Input.text = "  ";
@@ -57,21 +57,21 @@ namespace BelriNex.Tests.Host
 
             Assert.False(rename.Active);
             Assert.Equal("Belri", Server.World.Find(Share.Client.Auth.User).Name);
-            Restart();
+            Begin();
             Assert.Equal("Belri", Share.User.Name);
         }
 
         [Fact]
         public void LinkGivesDeviceBTheAccountOfDeviceAByItsCodeAndRefusesAShortOrWrongCode()
         {
-            Start();
+            Begin();
             var a = Share.Client.Auth.User;
             var link = OpenLink();
             link.OnLinkAsOld();
             RunUntil(() => link.OldCodeText.text != "......");
             var code = link.OldCodeText.text;
 
-            Restart("b");
+            Begin("b");
             Assert.NotEqual(a, Share.Client.Auth.User);
             link = OpenLink();
             link.OnLinkAsNew();
@@ -82,26 +82,25 @@ namespace BelriNex.Tests.Host
             link.NewCodeUpdated();
             link.NewCodeOk();
             RunFrames(30);
-            //TODO-i10 Assert.True(Shows("SettingsLayer.Link.BadCode".Lang()));
-            Errors.Clear();//TODO-i10
+            Assert.True(Shows("SettingsLayer.Link.BadCode".Lang()));
             link.NewCodeInput.text = code;
             link.NewCodeUpdated();
             Assert.True(link.NewCodeButton.interactable);
             link.NewCodeOk();
 
             Assert.True(RunUntil(() => Share.Client.Auth.User == a && Share.Scenes.TopScene is HomeScene));
-            Restart("b");
+            Begin("b");
             Assert.Equal(a, Share.Client.Auth.User);
         }
 
         [Fact]
         public void AchievementsListAndACompletedOnesRewardIsClaimedOnce()
         {
-            Start();
+            Begin();
             Share.CityService.RemoveObstacle(0, true);
             OpenSettings().OnSkip10s();
             RunFrames(5);
-            var counter = Share.PrimaryScenes.HomeScene.Layer.AchievementsBlock.UnseenObj.GetComponentInChildren<UnseenNotifierIndicator>();
+            var counter = Share.PrimaryScenes.HomeScene.Layer.AchievementsBlock.UnseenObj.GetComponentInChildren<UnseenNotifierIndicator>(true);
             Assert.Equal("1", counter.Count.text);
             Share.Scenes.TopScene.Close();
             Share.PrimaryScenes.HomeScene.Layer.OnAchievements();
@@ -117,16 +116,17 @@ namespace BelriNex.Tests.Host
             RunFrames(2);
 
             Assert.Equal(gems + 5, Share.User.City.Resources.Value.Gems);
-            Assert.Equal("0", counter.Count.text);
-            Assert.Equal("0/2", obstacles.CurrentStateBarValue.text);
+            // The experience gained updates the info, which completes the rating one's tiers.
+            Assert.Equal(Share.User.Achievements.States.Sum(a => a.Level - a.Collected).ToString(), counter.Count.text);
+            Assert.False(obstacles.GetRewardButton.activeSelf);
             Assert.Empty(Errors);
         }
 
         /// <summary>
-        /// Starts again as the same player, until the new client's home shows (Start alone stops at
-        /// once, seeing the old client's home on top). The old client's teardown errors are dropped.
+        /// Starts as the player until the new client's home shows: Start alone stops at once when an
+        /// earlier client's home is still on top. The earlier client's teardown errors are dropped.
         /// </summary>
-        private void Restart(string player = "a")
+        private void Begin(string player = "a")
         {
             Assert.Empty(Errors);
             var old = Share.PrimaryScenes;
