@@ -122,6 +122,40 @@ namespace BelriNex.Tests.Host
             Assert.Empty(Errors);
         }
 
+        [Fact]
+        public void BaseEditorRefusesAnEmptyLayoutSavesOneForLaterAndAppliesIt()
+        {
+            Begin();
+            var editor = OpenBaseEditor();
+            editor.OnRemoveAll();
+            Assert.NotEqual(0, editor.InventoryContent.childCount);
+            editor.OnApply();
+            Assert.True(Shows("EditMode.Warning.InvalidCount".Lang()));
+
+            editor = OpenBaseEditor();
+            editor.OnAsBase();
+            editor.OnMove();
+            Assert.True(editor.MoveButtons.activeSelf);
+            for (var i = 0; i < 50 && !Shows("EditMode.Warning.CantMoveBound".Lang()); i++)
+                editor.OnDown();
+            Assert.True(Shows("EditMode.Warning.CantMoveBound".Lang()));
+            editor.OnMoveOk();
+            editor.OnLater();
+            var planned = Share.City.Layouts[0].Position.ToArray();
+            Assert.NotEqual(planned, Share.City.Buildings.Select(b => b.Position));
+
+            Begin();
+            Assert.Equal(planned, Share.City.Layouts[0].Position);
+            OpenBaseEditor().OnCancel();
+            RunFrames(2);
+            Object.FindObjectOfType<MessageBoxLayer>().OnAction();
+            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+            OpenBaseEditor().OnApply();
+            Assert.Equal(planned, Share.City.Buildings.Select(b => b.Position));
+            Assert.True(Shows("EditMode.Warning.Saved".Lang()));
+            Assert.Empty(Errors);
+        }
+
         /// <summary>
         /// Starts as the player until the new client's home shows: Start alone stops at once when an
         /// earlier client's home is still on top. The earlier client's teardown errors are dropped.
@@ -133,6 +167,13 @@ namespace BelriNex.Tests.Host
             Start(player);
             Errors.Clear();
             Assert.True(RunUntil(() => Share.PrimaryScenes != old && Share.Scenes.TopScene is HomeScene));
+        }
+
+        private static BaseEditorLayer OpenBaseEditor()
+        {
+            Share.PrimaryScenes.HomeScene.Layer.OnBaseEditor();
+            RunFrames(2);
+            return Object.FindObjectOfType<BaseEditorLayer>();
         }
 
         private static LinkLayer OpenLink()

@@ -456,6 +456,7 @@ namespace BelriNex.Client.Net {
         User.City.Layouts.Add(new Layout());
       }
       User.City.Layouts[index] = layout;
+      User.SetModified(UserBlock.Layouts);
       _city.UpdateLayout(PushCommand(), Now, index, layout);
     }
 
