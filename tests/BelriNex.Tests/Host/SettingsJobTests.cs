@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game;
@@ -154,6 +155,34 @@ namespace BelriNex.Tests.Host
             Assert.Equal(planned, Share.City.Buildings.Select(b => b.Position));
             Assert.True(Shows("EditMode.Warning.Saved".Lang()));
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void RateMeIsNotOfferedToANewPlayerAndLaterPostponesItUntilTheRate()
+        {
+            Begin();
+            Assert.False(RateMeOffered());
+            Share.User.Registered -= TimeSpan.FromHours(1);
+            Assert.True(RateMeOffered());
+            Object.FindObjectOfType<RateMeLayer>().Later();
+            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+            Assert.False(RateMeOffered());
+            Share.User.Registered -= TimeSpan.FromDays(3);
+            Assert.True(RateMeOffered());
+            Object.FindObjectOfType<RateMeLayer>().Good();
+            Assert.False(RateMeOffered());
+            Assert.Empty(Errors);
+        }
+
+        /// <summary>
+        /// Whether the rate-me prompt comes up at home after a won battle.
+        /// </summary>
+        private static bool RateMeOffered()
+        {
+            Share.PrimaryScenes.HomeScene.SetGoodTimeForRateMe();
+            OpenSettings().Scene.Close();
+            UnityEngine.Engine.RunFrames(6 * 60);
+            return Share.Scenes.TopScene == Share.PrimaryScenes.RateMeScene;
         }
 
         /// <summary>
