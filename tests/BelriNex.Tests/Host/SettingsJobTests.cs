@@ -174,6 +174,21 @@ namespace BelriNex.Tests.Host
             Assert.Empty(Errors);
         }
 
+        [Fact]
+        public void GemsBoughtWithMoneyAreNotGrantedForTheStoreBillingNeverPays()
+        {
+            Begin();
+            var gems = Share.User.City.Resources.Value.Gems;
+            Share.PrimaryScenes.HomeScene.Layer.GemsController.OnClick();
+            RunFrames(2);
+            Assert.Equal(Share.PrimaryScenes.ShopScene, Share.Scenes.TopScene);
+            var pack = Object.FindObjectsOfType<ShopButton>().First(b => b.gameObject.activeInHierarchy);
+            pack.OnClick();
+            RunFrames(30);
+            Assert.Equal(gems, Share.User.City.Resources.Value.Gems);
+            Assert.Empty(Errors);
+        }
+
         /// <summary>
         /// Whether the rate-me prompt comes up at home after a won battle.
         /// </summary>
