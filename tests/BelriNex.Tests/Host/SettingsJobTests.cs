@@ -1,10 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BelriNex.Model.Config;
 using BelriNex.Unity.Game;
-using Common.Nexus;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
+using Common.Nexus;
 using TMPro;
 using Unity.Localization;
 using UnityEngine;
@@ -37,7 +38,7 @@ namespace BelriNex.Tests.Host
             settings = OpenSettings();
             Assert.Equal("On", Label(settings.Music));
             Assert.Equal("Off", Label(settings.Sound));
-            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Select(e => string.Join("\n", e.Split((char)10).Take(12)))));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -82,7 +83,9 @@ namespace BelriNex.Tests.Host
             link.NewCodeInput.text = code == "AAAA AAAA" ? "BBBB BBBB" : "AAAA AAAA";
             link.NewCodeUpdated();
             link.NewCodeOk();
+            Assert.True(Share.UiEngine.Freezer.Freezed());
             RunFrames(30);
+            Assert.False(Share.UiEngine.Freezer.Freezed());
             Assert.True(Shows("SettingsLayer.Link.BadCode".Lang()));
             link.NewCodeInput.text = code;
             link.NewCodeUpdated();
@@ -95,7 +98,7 @@ namespace BelriNex.Tests.Host
         }
 
         [Fact]
-        public void AchievementsListAndACompletedOnesRewardIsClaimedOnce()
+        public void AchievementsListClaimsACompletedOnesRewardAndRefusesAnUncompletedOne()
         {
             Begin();
             Share.CityService.RemoveObstacle(0, true);
@@ -187,6 +190,26 @@ namespace BelriNex.Tests.Host
             RunFrames(30);
             Assert.Equal(gems, Share.User.City.Resources.Value.Gems);
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ALoggedErrorIsReportedAndALagShowsTheLagLayer()
+        {
+            Begin();
+            var logs = new List<string>();
+            Application.LogCallback log = (message, stack, type) => logs.Add(message);
+            Application.logMessageReceived += log;
+            Debug.LogError("broken");
+            Application.logMessageReceived -= log;
+            Errors.Clear();
+            Assert.Contains(logs, l => l.Contains("bug_report") && l.Contains("message=broken"));
+
+            Share.Client.Ping.External(DateTime.UtcNow - TimeSpan.FromSeconds(6));
+            RunFrames(1);
+            Assert.True(LagLayer.Instance().Active);
+            Share.Client.Ping.External(DateTime.UtcNow);
+            RunFrames(1);
+            Assert.False(LagLayer.Instance().Active);
         }
 
         /// <summary>
