@@ -20,7 +20,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void SettingsSwitchMusicSoundAndFullScreenAndKeepTheSoundAfterARestart()
         {
-            Begin();
+            Start();
             var settings = OpenSettings();
             Assert.Equal("Off", Label(settings.Music));
             Assert.Equal("On", Label(settings.Sound));
@@ -34,7 +34,7 @@ namespace BelriNex.Tests.Host
 
             Assert.NotEqual(fullScreen, Label(settings.FullScreen));
             Assert.True(Shows("Игра ещё не переведена"));
-            Begin();
+            Restart();
             settings = OpenSettings();
             Assert.Equal("On", Label(settings.Music));
             Assert.Equal("Off", Label(settings.Sound));
@@ -44,7 +44,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void RenameRefusesABlankNameAndKeepsANewOneOnTheServerAndAfterARestart()
         {
-            Begin();
+            Start();
             OpenSettings().OnRenameButton();
             var rename = Object.FindObjectOfType<RenameUserLayer>();
             rename.Input.text = "  ";
@@ -59,21 +59,21 @@ namespace BelriNex.Tests.Host
 
             Assert.False(rename.Active);
             Assert.Equal("Belri", Server.World.Find(Share.Client.Auth.User).Name);
-            Begin();
+            Restart();
             Assert.Equal("Belri", Share.User.Name);
         }
 
         [Fact]
         public void LinkGivesDeviceBTheAccountOfDeviceAByItsCodeAndRefusesAShortOrWrongCode()
         {
-            Begin();
+            Start();
             var a = Share.Client.Auth.User;
             var link = OpenLink();
             link.OnLinkAsOld();
             RunUntil(() => link.OldCodeText.text != "......");
             var code = link.OldCodeText.text;
 
-            Begin("b");
+            Restart("b");
             Assert.NotEqual(a, Share.Client.Auth.User);
             link = OpenLink();
             link.OnLinkAsNew();
@@ -93,14 +93,14 @@ namespace BelriNex.Tests.Host
             link.NewCodeOk();
 
             Assert.True(RunUntil(() => Share.Client.Auth.User == a && Share.Scenes.TopScene is HomeScene));
-            Begin("b");
+            Restart("b");
             Assert.Equal(a, Share.Client.Auth.User);
         }
 
         [Fact]
         public void AchievementsListClaimsACompletedOnesRewardAndRefusesAnUncompletedOne()
         {
-            Begin();
+            Start();
             Share.CityService.RemoveObstacle(0, true);
             OpenSettings().OnSkip10s();
             RunFrames(5);
@@ -129,7 +129,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void BaseEditorRefusesAnEmptyLayoutSavesOneForLaterAndAppliesIt()
         {
-            Begin();
+            Start();
             var editor = OpenBaseEditor();
             editor.OnRemoveAll();
             Assert.NotEqual(0, editor.InventoryContent.childCount);
@@ -148,7 +148,7 @@ namespace BelriNex.Tests.Host
             var planned = Share.City.Layouts[0].Position.ToArray();
             Assert.NotEqual(planned, Share.City.Buildings.Select(b => b.Position));
 
-            Begin();
+            Restart();
             Assert.Equal(planned, Share.City.Layouts[0].Position);
             OpenBaseEditor().OnCancel();
             RunFrames(2);
@@ -163,7 +163,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void RateMeIsNotOfferedToANewPlayerAndLaterPostponesItUntilTheRate()
         {
-            Begin();
+            Start();
             Assert.False(RateMeOffered());
             Share.User.Registered -= TimeSpan.FromHours(1);
             Assert.True(RateMeOffered());
@@ -180,7 +180,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void GemsBoughtWithMoneyAreNotGrantedForTheStoreBillingNeverPays()
         {
-            Begin();
+            Start();
             var gems = Share.User.City.Resources.Value.Gems;
             Share.PrimaryScenes.HomeScene.Layer.GemsController.OnClick();
             RunFrames(2);
@@ -195,7 +195,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void ALoggedErrorIsReportedAndALagShowsTheLagLayer()
         {
-            Begin();
+            Start();
             var logs = new List<string>();
             Application.LogCallback log = (message, stack, type) => logs.Add(message);
             Application.logMessageReceived += log;
@@ -224,16 +224,15 @@ namespace BelriNex.Tests.Host
         }
 
         /// <summary>
-        /// Starts as the player until the new client's home shows: Start alone stops at once when an
-        /// earlier client's home is still on top. The earlier client's teardown errors are dropped.
+        /// The player quits the game and starts it again, or another player's: a new process, so
+        /// the quitting flag that Main sets is clear again.
         /// </summary>
-        private void Begin(string player = "a")
+        private void Restart(string player = "a")
         {
-            Assert.Empty(Errors);
-            var old = Share.PrimaryScenes;
+            Application.Quit();
+            UnityEngine.Engine.Reset();
+            Share.ApplicationIsQuiting = false;
             Start(player);
-            Errors.Clear();
-            Assert.True(RunUntil(() => Share.PrimaryScenes != old && Share.Scenes.TopScene is HomeScene));
         }
 
         private static BaseEditorLayer OpenBaseEditor()
