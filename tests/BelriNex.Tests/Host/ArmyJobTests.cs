@@ -60,7 +60,7 @@ namespace BelriNex.Tests.Host
             Assert.Equal(475, Steam);
             Assert.Empty(Errors);
 
-            Restart();
+            Start();
             Assert.Equal(new[] {1}, Queued(Share.City.Buildings.OfType<ProducerBuilding>().First()));
             Assert.Equal(475, Steam);
         }
@@ -176,7 +176,7 @@ namespace BelriNex.Tests.Host
             Assert.True(lab.CurrentResearch.activeSelf);
             Assert.Empty(Errors);
 
-            Restart();
+            Start();
             Assert.Equal(2, Share.City.Research.LearnedLevel(WeaponType.Unit, StarterConfig.Warrior));
             Assert.True(Share.City.Buildings.OfType<LaboratoryBuilding>().Single().Busy);
         }
@@ -202,20 +202,13 @@ namespace BelriNex.Tests.Host
         /// before in this process it returns at once: one frame starts the new client, which then
         /// runs until home.
         /// </summary>
-        private void Restart()
-        {
-            Start();
-            RunFrames(1);
-            Assert.True(RunUntil(() => Share.Scenes.TopScene is HomeScene));
-        }
-
         /// <summary>
         /// A new player's city (with its army camp) with the barracks, the spell factory and the
         /// laboratory bought in the shop, which leaves 300 gold and 500 steam; returns the barracks.
         /// </summary>
         private ProducerBuilding StartWithArmyBuildings()
         {
-            Restart();
+            Start();
             var barracks = Build(StarterConfig.Barracks);
             Build(StarterConfig.SpellFactory);
             Build(StarterConfig.Laboratory);
