@@ -62,7 +62,10 @@ namespace BelriNex.Tests.Host
         /// </summary>
         protected void Start(string player = "a")
         {
+            // The last client quits as the host's does; a start is a new process, whose quitting flag is clear.
+            Application.Quit();
             UnityEngine.Engine.Reset();
+            Share.ApplicationIsQuiting = false;
             UsePlayer(player);
             StartScene.Build("127.0.0.1:" + Server.EndPoint.Port);
             // Main.Start sets Share up anew in the first frame; until then Share holds the last client.

@@ -34,7 +34,7 @@ namespace BelriNex.Tests.Host
 
             Assert.NotEqual(fullScreen, Label(settings.FullScreen));
             Assert.True(Shows("Игра ещё не переведена"));
-            Restart();
+            Start();
             settings = OpenSettings();
             Assert.Equal("On", Label(settings.Music));
             Assert.Equal("Off", Label(settings.Sound));
@@ -59,7 +59,7 @@ namespace BelriNex.Tests.Host
 
             Assert.False(rename.Active);
             Assert.Equal("Belri", Server.World.Find(Share.Client.Auth.User).Name);
-            Restart();
+            Start();
             Assert.Equal("Belri", Share.User.Name);
         }
 
@@ -73,7 +73,7 @@ namespace BelriNex.Tests.Host
             RunUntil(() => link.OldCodeText.text != "......");
             var code = link.OldCodeText.text;
 
-            Restart("b");
+            Start("b");
             Assert.NotEqual(a, Share.Client.Auth.User);
             link = OpenLink();
             link.OnLinkAsNew();
@@ -93,7 +93,7 @@ namespace BelriNex.Tests.Host
             link.NewCodeOk();
 
             Assert.True(RunUntil(() => Share.Client.Auth.User == a && Share.Scenes.TopScene is HomeScene));
-            Restart("b");
+            Start("b");
             Assert.Equal(a, Share.Client.Auth.User);
         }
 
@@ -148,7 +148,7 @@ namespace BelriNex.Tests.Host
             var planned = Share.City.Layouts[0].Position.ToArray();
             Assert.NotEqual(planned, Share.City.Buildings.Select(b => b.Position));
 
-            Restart();
+            Start();
             Assert.Equal(planned, Share.City.Layouts[0].Position);
             OpenBaseEditor().OnCancel();
             RunFrames(2);
@@ -221,18 +221,6 @@ namespace BelriNex.Tests.Host
             OpenSettings().Scene.Close();
             UnityEngine.Engine.RunFrames(6 * 60);
             return Share.Scenes.TopScene == Share.PrimaryScenes.RateMeScene;
-        }
-
-        /// <summary>
-        /// The player quits the game and starts it again, or another player's: a new process, so
-        /// the quitting flag that Main sets is clear again.
-        /// </summary>
-        private void Restart(string player = "a")
-        {
-            Application.Quit();
-            UnityEngine.Engine.Reset();
-            Share.ApplicationIsQuiting = false;
-            Start(player);
         }
 
         private static BaseEditorLayer OpenBaseEditor()
