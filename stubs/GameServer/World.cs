@@ -123,8 +123,8 @@ namespace BelriNex.GameServer
         public User MakeDefaultUser(ObjectId id)
         {
             var user = new User(_logFactory, Serialization, Config, id);
-            user.MakeDefault();
             user.ResetNow(DateTime.UtcNow);
+            user.MakeDefault();
             return user;
         }
 

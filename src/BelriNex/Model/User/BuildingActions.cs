@@ -418,13 +418,13 @@ namespace BelriNex.Model.User {
           reply |= ChangeCityReply.NoResources;
         if (doIt && reply == ChangeCityReply.Success) {
           city.Resources.Take(cost, ResourceChangeReason.ReloadTrap);
-          user.SetModified(modifies.Value);
           foreach (var building in city.Buildings.ConstructedBuildings<TrapBuilding>()) {
             if (building.Disarmed) {
               building.Disarmed = false;
               city.Buildings.NotifyChanged(building, BuildingChangeReason.Reloaded);
             }
           }
+          user.SetModified(modifies.Value);
         }
         return reply;
       }
