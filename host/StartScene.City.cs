@@ -28,8 +28,6 @@ namespace BelriNex.Host
                 AddParts(bar.gameObject, "Label", typeof(TextMeshProUGUI), "Icon", typeof(Image), "MainBar", typeof(Image), "UpgradeBar", typeof(Image));
             info.ScrollArea.content = (RectTransform)AddPart(info.ScrollArea.gameObject, "Content", typeof(HorizontalLayoutWithAspect)).transform;
             info.UpgradeButton.transform.SetParent(info.UpgradeBlock.transform, false);
-            foreach (var text in new[] {info.ListHeader, info.UpgradeNeedTime, info.UpgradeNeedHQ, info.Range, info.TrapRange, info.Favorite})
-                text.transform.SetParent(AddPart(info.gameObject, text.name + "Row", typeof(RectTransform)).transform, false);
         }
     }
 }
