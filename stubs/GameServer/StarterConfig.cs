@@ -141,7 +141,11 @@ namespace BelriNex.GameServer
             {
                 {ShieldLength, new ShieldInfo {Price = 100, Cooldown = TimeSpan.FromDays(2)}},
             };
-            config.Treasure = new[] {new TreasureInfo {Percent = 10, Resource = ResourceId.Gold}};
+            config.Treasure = new[]
+            {
+                new TreasureInfo {Percent = 10, Resource = ResourceId.Gold},
+                new TreasureInfo {Percent = 10, Resource = ResourceId.Steam},
+            };
             config.ResourcePrices = new[]
             {
                 new ResourcePrice {Count = 100, Price = 1},

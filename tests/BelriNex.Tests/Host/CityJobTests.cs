@@ -43,7 +43,7 @@ namespace BelriNex.Tests.Host
             Assert.Equal("MessageBox.AllWorkersBusy.Header", HeaderText(Box));
             Assert.DoesNotContain(Share.City.Buildings, b => b.DescriptionId == StarterConfig.Barracks);
             Assert.Equal(400, Res(ResourceId.Gold));
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -68,7 +68,7 @@ namespace BelriNex.Tests.Host
             Assert.True(Selection.GotoPveButton.gameObject.activeSelf);
             TapAt(Find(StarterConfig.ClanBunker).Position);
             Assert.Equal("Selection.Repair", Selection.UpgradeButton.Label.text);
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -97,7 +97,7 @@ namespace BelriNex.Tests.Host
             Press(Selection.RotateLineButton);
             var line = Share.City.Buildings.Where(b => b.DescriptionId == StarterConfig.Wall).Select(b => b.Position).ToArray();
             Assert.All(line, p => Assert.Equal(30.5f, p.X.ToFloat()));
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            Assert.Empty(Errors);
 
             Start();
 
@@ -142,7 +142,145 @@ namespace BelriNex.Tests.Host
 
             Assert.Equal(2, mine.Level);
             Assert.InRange(Res(ResourceId.Gems), 0, gems - 1);
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            Assert.Empty(Errors);
+
+            Start();
+
+            Assert.Equal(2, Find(StarterConfig.Hq).Level);
+            Assert.Equal(2, Find(StarterConfig.GoldMine).Level);
+        }
+
+        [Fact]
+        public void ANewMineStartsEmptyAndItsCollectButtonTakesWhatTheBoostedMineMade()
+        {
+            Start();
+            TapAt(Find(StarterConfig.GoldMine).Position);
+            Assert.False(Selection.CollectButton.Button.interactable);
+            Press(Selection.BoostButton);
+            Assert.Equal(495, Res(ResourceId.Gems));
+
+            Assert.True(RunUntil(() => Selection.CollectButton.Button.interactable));
+            Press(Selection.CollectButton);
+
+            var gold = Res(ResourceId.Gold);
+            Assert.InRange(gold, 1001, 1010);
+            Assert.False(Selection.CollectButton.Button.interactable);
+            Assert.Empty(Errors);
+            Start();
+            Assert.Equal(gold, Res(ResourceId.Gold));
+        }
+
+        [Fact]
+        public void AnObstacleIsRemovedForItsRewardAndDisarmedTrapsReloadOneOrAllForGood()
+        {
+            Start();
+            TapAt(Share.City.Obstacles[0].Position);
+            Press(Selection.RemoveObstacle);
+            Assert.Equal(900, Res(ResourceId.Gold));
+            Press(Selection.ImmediateButton);
+            Box.CostButton.OnClick();
+            RunFrames(2);
+            Assert.Empty(Share.City.Obstacles);
+            Assert.Equal(500 - 1 + 2, Res(ResourceId.Gems));
+
+            Home.OnBeginBuild(Share.ConfigCity.Building[StarterConfig.Trap]);
+            RunFrames(2);
+            Press(Selection.BuildButton);
+            Press(Selection.BuildButton);
+            var traps = Share.City.Buildings.Where(b => b.DescriptionId == StarterConfig.Trap).ToArray();
+            Assert.Equal(2, traps.Length);
+            Assert.Equal(1000 - 100 - 2 * 100, Res(ResourceId.Gold));
+            DisarmTraps();
+            TapAt(new FVector(35, 35));
+            TapAt(traps[0].Position);
+            Press(Selection.ReloadButton);
+            Assert.Equal(650, Res(ResourceId.Gold));
+            DisarmTraps();
+            TapAt(new FVector(35, 35));
+            TapAt(traps[1].Position);
+            Press(Selection.ReloadAllButton);
+            Assert.Equal(550, Res(ResourceId.Gold));
+            Assert.Empty(Errors);
+
+            Start();
+
+            TapAt(Find(StarterConfig.Trap).Position);
+            Assert.False(Selection.ReloadButton.gameObject.activeSelf);
+            Assert.Equal(550, Res(ResourceId.Gold));
+        }
+
+        [Fact]
+        public void TheSelectionsInfoAndTheShopItemsInfoButtonShowTheBuildingsNumbers()
+        {
+            Start();
+            TapAt(Find(StarterConfig.Hq).Position);
+            Press(Selection.InfoButton);
+
+            var layer = Object.FindObjectOfType<BuildingInfoLayer>();
+            var info = layer.GetComponentInChildren<BuildingInfoScript>();
+            Assert.Equal("Building.hq (level 1)", HeaderText(layer));
+            Assert.Equal("Hitpoints: 100", Text(info.Bars[0], "Label"));
+            layer.Close();
+            RunFrames(2);
+            ShopButton("defence", StarterConfig.Mortar).InfoButton.OnPointerClick(null);
+            RunFrames(2);
+
+            Assert.IsType<BuildingInfoScene>(Share.Scenes.TopScene);
+            Assert.Equal("Building.t_-_mortir", HeaderText(layer));
+            Assert.Equal("Damage per second: 1", Text(info.Bars[1], "Label"));
+            Assert.True(info.Parameters.activeInHierarchy);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void GemsBuyGoldSteamAndAShieldInTheShop()
+        {
+            Start();
+            Home.Layer.GoldController.OnClick();
+            BuyLot(ResourceId.Gold);
+            Home.Layer.SteamController.OnClick();
+            BuyLot(ResourceId.Steam);
+            Assert.Equal(1500, Res(ResourceId.Gold));
+            Assert.Equal(1500, Res(ResourceId.Steam));
+            Assert.Equal(494, Res(ResourceId.Gems));
+            Home.Layer.ShieldController.OnClick();
+            RunFrames(2);
+            Object.FindObjectsOfType<ShopButton>().Single().OnClick();
+            RunFrames(2);
+            Assert.Equal(394, Res(ResourceId.Gems));
+            Assert.True(Share.User.Shield > System.DateTime.UtcNow.AddHours(23));
+            Assert.Empty(Errors);
+
+            Start();
+
+            Assert.Equal(1500, Res(ResourceId.Steam));
+            Assert.True(Share.User.Shield > System.DateTime.UtcNow.AddHours(23));
+        }
+
+        [Fact]
+        public void TheCameraTurnedByTwoFingersResetsToItsStart()
+        {
+            Start();
+            var start = Camera.main.transform.rotation;
+            var center = Screen(new FVector(35, 35));
+            for (var i = 0; i <= 10; i++)
+            {
+                var turn = Quaternion.Euler(0, 0, 6 * i) * new Vector3(100, 0, 0);
+                var phase = i == 0 ? TouchPhase.Began : i == 10 ? TouchPhase.Ended : TouchPhase.Moved;
+                UnityEngine.Input.InjectTouches(true,
+                    new UnityEngine.Touch {fingerId = 0, position = center + (Vector2)turn, phase = phase},
+                    new UnityEngine.Touch {fingerId = 1, position = center - (Vector2)turn, phase = phase});
+                RunFrames(1);
+            }
+            RunFrames(10);
+            Assert.NotEqual(45, Camera.main.transform.rotation.eulerAngles.y, 1);
+            Assert.True(Home.Layer.ResetCamera.activeSelf);
+            Home.Layer.OnResetCamera();
+            RunFrames(60);
+
+            Assert.Equal(start.eulerAngles.y, Camera.main.transform.rotation.eulerAngles.y, 1);
+            Assert.False(Home.Layer.ResetCamera.activeSelf);
+            Assert.Empty(Errors);
         }
 
         // Helpers: what the player taps and sees.
@@ -175,7 +313,12 @@ namespace BelriNex.Tests.Host
 
         private static string HeaderText(UiLayerWithFrame layer)
         {
-            return layer.Header.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.name == "Text").text;
+            return Text(layer.Header, "Text");
+        }
+
+        private static string Text(Component owner, string name)
+        {
+            return owner.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.name == name).text;
         }
 
         private static void Press(SelectionButtonScript button)
@@ -235,6 +378,21 @@ namespace BelriNex.Tests.Host
             Press(Selection.UpgradeButton);
             Assert.IsType<BuildingInfoScene>(Share.Scenes.TopScene);
             Object.FindObjectOfType<BuildingInfoScript>().UpgradeButton.OnClick();
+            RunFrames(2);
+        }
+
+        /// <summary>What the debug settings' first button does: disarms every trap, as a defence would.</summary>
+        private static void DisarmTraps()
+        {
+            Share.CityService.DisarmTraps();
+            RunFrames(2);
+        }
+
+        /// <summary>Taps the shop's lot of the resource.</summary>
+        private static void BuyLot(ResourceId resource)
+        {
+            RunFrames(2);
+            Object.FindObjectsOfType<ShopButton>().Single(b => b.TreasureCount.gameObject.activeInHierarchy && b.TreasureCount.Resource == resource).OnClick();
             RunFrames(2);
         }
 
