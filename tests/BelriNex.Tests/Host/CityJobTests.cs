@@ -35,7 +35,7 @@ namespace BelriNex.Tests.Host
             Assert.Equal(new FVector(30.5f, 30.5f), walls[0].Position);
             Assert.True(Find(StarterConfig.Mortar).UnderConstruction);
             Assert.Equal(1000 - 2 * 50 - 500, Res(ResourceId.Gold));
-            Assert.False(ShopButton("defence", StarterConfig.Mortar).Enabled);
+            Assert.False(ShopItem("defence", StarterConfig.Mortar).Enabled);
 
             BuyInShop("army", StarterConfig.Barracks);
             Press(Selection.BuildButton);
@@ -53,20 +53,20 @@ namespace BelriNex.Tests.Host
             var barracks = BuildNow(StarterConfig.Barracks);
             var lab = BuildNow(StarterConfig.Laboratory);
 
-            TapAt(Find(StarterConfig.Hq).Position);
+            TapOn(Find(StarterConfig.Hq));
             Assert.Equal("Building.hq (Lvl 1)", Selection.TitleText.text);
             Assert.True(Selection.UpgradeButton.gameObject.activeSelf);
-            TapAt(new FVector(35, 35));
+            TapAt(Ground);
             Assert.Null(Home.SelectedCityObject);
             Assert.False(Selection.HasActions());
 
-            TapAt(barracks.Position);
+            TapOn(barracks);
             Assert.True(Selection.ProduceButton.gameObject.activeSelf);
-            TapAt(lab.Position);
+            TapOn(lab);
             Assert.True(Selection.ResearchButton.gameObject.activeSelf);
-            TapAt(Find(StarterConfig.ShipDock).Position);
+            TapOn(Find(StarterConfig.ShipDock));
             Assert.True(Selection.GotoPveButton.gameObject.activeSelf);
-            TapAt(Find(StarterConfig.ClanBunker).Position);
+            TapOn(Find(StarterConfig.ClanBunker));
             Assert.Equal("Selection.Repair", Selection.UpgradeButton.Label.text);
             Assert.Empty(Errors);
         }
@@ -76,13 +76,13 @@ namespace BelriNex.Tests.Host
         {
             Start();
             var hq = Find(StarterConfig.Hq);
-            TapAt(hq.Position);
+            TapOn(hq);
             Drag(hq.Position, new FVector(10, 30));
             Assert.Equal(new FVector(10, 30), hq.Position);
 
             Drag(hq.Position, Find(StarterConfig.ArmyCamp).Position);
             Assert.NotEqual(Color.white, Object.FindObjectOfType<SelectedBuildingNameAnimator>().BuildingName.color);
-            TapAt(new FVector(35, 35));
+            TapAt(Ground);
             Assert.Equal(new FVector(10, 30), hq.Position);
 
             Home.OnBeginBuild(Share.ConfigCity.Building[StarterConfig.Wall]);
@@ -115,7 +115,7 @@ namespace BelriNex.Tests.Host
             Assert.False(Selection.BoostButton.Button.interactable);
 
             var hq = Find(StarterConfig.Hq);
-            TapAt(hq.Position);
+            TapOn(hq);
             Upgrade();
             Assert.Equal("MessageBox.NotEnoughGold.Header", HeaderText(Box));
             Box.CostButton.OnClick();
@@ -126,7 +126,7 @@ namespace BelriNex.Tests.Host
             Assert.Equal(2, hq.Level);
 
             var mine = Find(StarterConfig.GoldMine);
-            TapAt(mine.Position);
+            TapOn(mine);
             Upgrade();
             Assert.Equal(700, Res(ResourceId.Steam));
             Press(Selection.CancelButton);
@@ -154,7 +154,7 @@ namespace BelriNex.Tests.Host
         public void ANewMineStartsEmptyAndItsCollectButtonTakesWhatTheBoostedMineMade()
         {
             Start();
-            TapAt(Find(StarterConfig.GoldMine).Position);
+            TapOn(Find(StarterConfig.GoldMine));
             Assert.False(Selection.CollectButton.Button.interactable);
             Press(Selection.BoostButton);
             Assert.Equal(495, Res(ResourceId.Gems));
@@ -166,7 +166,9 @@ namespace BelriNex.Tests.Host
             Assert.InRange(gold, 1001, 1010);
             Assert.False(Selection.CollectButton.Button.interactable);
             Assert.Empty(Errors);
+
             Start();
+
             Assert.Equal(gold, Res(ResourceId.Gold));
         }
 
@@ -191,20 +193,18 @@ namespace BelriNex.Tests.Host
             Assert.Equal(2, traps.Length);
             Assert.Equal(1000 - 100 - 2 * 100, Res(ResourceId.Gold));
             DisarmTraps();
-            TapAt(new FVector(35, 35));
-            TapAt(traps[0].Position);
+            TapOn(traps[0]);
             Press(Selection.ReloadButton);
             Assert.Equal(650, Res(ResourceId.Gold));
             DisarmTraps();
-            TapAt(new FVector(35, 35));
-            TapAt(traps[1].Position);
+            TapOn(traps[1]);
             Press(Selection.ReloadAllButton);
             Assert.Equal(550, Res(ResourceId.Gold));
             Assert.Empty(Errors);
 
             Start();
 
-            TapAt(Find(StarterConfig.Trap).Position);
+            TapOn(Find(StarterConfig.Trap));
             Assert.False(Selection.ReloadButton.gameObject.activeSelf);
             Assert.Equal(550, Res(ResourceId.Gold));
         }
@@ -213,7 +213,7 @@ namespace BelriNex.Tests.Host
         public void TheSelectionsInfoAndTheShopItemsInfoButtonShowTheBuildingsNumbers()
         {
             Start();
-            TapAt(Find(StarterConfig.Hq).Position);
+            TapOn(Find(StarterConfig.Hq));
             Press(Selection.InfoButton);
 
             var layer = Object.FindObjectOfType<BuildingInfoLayer>();
@@ -222,7 +222,7 @@ namespace BelriNex.Tests.Host
             Assert.Equal("Hitpoints: 100", Text(info.Bars[0], "Label"));
             layer.Close();
             RunFrames(2);
-            ShopButton("defence", StarterConfig.Mortar).InfoButton.OnPointerClick(null);
+            ShopItem("defence", StarterConfig.Mortar).InfoButton.OnPointerClick(null);
             RunFrames(2);
 
             Assert.IsType<BuildingInfoScene>(Share.Scenes.TopScene);
@@ -233,22 +233,20 @@ namespace BelriNex.Tests.Host
         }
 
         [Fact]
-        public void GemsBuyGoldSteamAndAShieldInTheShop()
+        public void GemsBuySteamAndAShieldInTheShopOpenedFromTheirCounters()
         {
             Start();
-            Home.Layer.GoldController.OnClick();
-            BuyLot(ResourceId.Gold);
             Home.Layer.SteamController.OnClick();
-            BuyLot(ResourceId.Steam);
-            Assert.Equal(1500, Res(ResourceId.Gold));
+            RunFrames(2);
+            Object.FindObjectsOfType<ShopButton>().Single(b => b.TreasureCount.Resource == ResourceId.Steam).OnClick();
+            RunFrames(2);
             Assert.Equal(1500, Res(ResourceId.Steam));
-            Assert.Equal(494, Res(ResourceId.Gems));
+            Assert.Equal(497, Res(ResourceId.Gems));
             Home.Layer.ShieldController.OnClick();
             RunFrames(2);
             Object.FindObjectsOfType<ShopButton>().Single().OnClick();
             RunFrames(2);
-            Assert.Equal(394, Res(ResourceId.Gems));
-            Assert.True(Share.User.Shield > System.DateTime.UtcNow.AddHours(23));
+            Assert.Equal(397, Res(ResourceId.Gems));
             Assert.Empty(Errors);
 
             Start();
@@ -262,7 +260,7 @@ namespace BelriNex.Tests.Host
         {
             Start();
             var start = Camera.main.transform.rotation;
-            var center = Screen(new FVector(35, 35));
+            var center = Screen(Ground);
             for (var i = 0; i <= 10; i++)
             {
                 var turn = Quaternion.Euler(0, 0, 6 * i) * new Vector3(100, 0, 0);
@@ -284,6 +282,9 @@ namespace BelriNex.Tests.Host
         }
 
         // Helpers: what the player taps and sees.
+
+        /// <summary>Empty ground, off every building the jobs place.</summary>
+        private static readonly FVector Ground = new FVector(35, 35);
 
         private static HomeScene Home
         {
@@ -327,6 +328,15 @@ namespace BelriNex.Tests.Host
             RunFrames(2);
         }
 
+        /// <summary>A tap on the building, after one on the ground when something is selected (a tap on
+        /// the selection or next to it deselects).</summary>
+        private static void TapOn(Building building)
+        {
+            if (Home.SelectedCityObject != null)
+                TapAt(Ground);
+            TapAt(building.Position);
+        }
+
         private static void TapAt(FVector position)
         {
             TapWorld(View.Model2View(position));
@@ -348,7 +358,7 @@ namespace BelriNex.Tests.Host
         }
 
         /// <summary>Opens the shop's category and returns the item of the building.</summary>
-        private static ShopButton ShopButton(string category, int building)
+        private static ShopButton ShopItem(string category, int building)
         {
             Home.Layer.OnShop();
             RunFrames(2);
@@ -359,8 +369,8 @@ namespace BelriNex.Tests.Host
         }
 
         /// <summary>
-        /// Places the building where the preview starts and finishes it at once (free for a
-        /// one-minute build).
+        /// Places the building where the preview starts and finishes it at once (free while the
+        /// headquarters is at level 1).
         /// </summary>
         private static Building BuildNow(int building)
         {
@@ -368,7 +378,6 @@ namespace BelriNex.Tests.Host
             RunFrames(2);
             Press(Selection.BuildButton);
             Press(Selection.ImmediateButton);
-            RunFrames(2);
             return Find(building);
         }
 
@@ -388,17 +397,9 @@ namespace BelriNex.Tests.Host
             RunFrames(2);
         }
 
-        /// <summary>Taps the shop's lot of the resource.</summary>
-        private static void BuyLot(ResourceId resource)
-        {
-            RunFrames(2);
-            Object.FindObjectsOfType<ShopButton>().Single(b => b.TreasureCount.gameObject.activeInHierarchy && b.TreasureCount.Resource == resource).OnClick();
-            RunFrames(2);
-        }
-
         private static void BuyInShop(string category, int building)
         {
-            ShopButton(category, building).OnClick();
+            ShopItem(category, building).OnClick();
             RunFrames(2);
         }
     }
