@@ -97,12 +97,12 @@ namespace BelriNex.Tests.Host
             Press(Selection.RotateLineButton);
             var line = Share.City.Buildings.Where(b => b.DescriptionId == StarterConfig.Wall).Select(b => b.Position).ToArray();
             Assert.All(line, p => Assert.Equal(30.5f, p.X.ToFloat()));
-            Assert.Empty(Errors);
 
             Start();
 
             Assert.Equal(new FVector(10, 30), Find(StarterConfig.Hq).Position);
             Assert.Equal(line, Share.City.Buildings.Where(b => b.DescriptionId == StarterConfig.Wall).Select(b => b.Position));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -142,12 +142,12 @@ namespace BelriNex.Tests.Host
 
             Assert.Equal(2, mine.Level);
             Assert.InRange(Res(ResourceId.Gems), 0, gems - 1);
-            Assert.Empty(Errors);
 
             Start();
 
             Assert.Equal(2, Find(StarterConfig.Hq).Level);
             Assert.Equal(2, Find(StarterConfig.GoldMine).Level);
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -165,11 +165,11 @@ namespace BelriNex.Tests.Host
             var gold = Res(ResourceId.Gold);
             Assert.InRange(gold, 1001, 1010);
             Assert.False(Selection.CollectButton.Button.interactable);
-            Assert.Empty(Errors);
 
             Start();
 
             Assert.Equal(gold, Res(ResourceId.Gold));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -200,13 +200,13 @@ namespace BelriNex.Tests.Host
             TapOn(traps[1]);
             Press(Selection.ReloadAllButton);
             Assert.Equal(550, Res(ResourceId.Gold));
-            Assert.Empty(Errors);
 
             Start();
 
             TapOn(Find(StarterConfig.Trap));
             Assert.False(Selection.ReloadButton.gameObject.activeSelf);
             Assert.Equal(550, Res(ResourceId.Gold));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -247,12 +247,12 @@ namespace BelriNex.Tests.Host
             Object.FindObjectsOfType<ShopButton>().Single().OnClick();
             RunFrames(2);
             Assert.Equal(397, Res(ResourceId.Gems));
-            Assert.Empty(Errors);
 
             Start();
 
             Assert.Equal(1500, Res(ResourceId.Steam));
             Assert.True(Share.User.Shield > System.DateTime.UtcNow.AddHours(23));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -390,10 +390,14 @@ namespace BelriNex.Tests.Host
             RunFrames(2);
         }
 
-        /// <summary>What the debug settings' first button does: disarms every trap, as a defence would.</summary>
+        /// <summary>The debug settings' first button disarms every trap, as a defence would.</summary>
         private static void DisarmTraps()
         {
-            Share.CityService.DisarmTraps();
+            Home.Layer.OnSettings();
+            RunFrames(2);
+            var settings = Object.FindObjectOfType<SettingsLayer>();
+            settings.OnDebug1();
+            settings.Header.OnClose();
             RunFrames(2);
         }
 
