@@ -1325,7 +1325,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             var reply = Share.CityService.ReloadTrap(-1, out nedded, false);
             if (reply == ChangeCityReply.NoResources)
             {
-                MessageBoxLayer.ShowNotEnough(nedded, ActionReload);
+                MessageBoxLayer.ShowNotEnough(nedded, ActionReloadAll);
             }
             else if (reply == ChangeCityReply.Success)
             {
