@@ -1,9 +1,12 @@
 using System;
+using System.Linq;
 using BelriNex.Host;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
+using TMPro;
 using Unity.GameEngine;
 using UnityEngine;
 using Xunit;
@@ -14,16 +17,27 @@ namespace BelriNex.Tests.Host
     public class StartModeJobTests : HostJobs
     {
         [Fact]
-        public void EditorModeStartsATestBattleOnTheOwnBase()
+        public void EditorModeChangesALevelSavesItAndTestsTheBase()
         {
             StartIn("a", "GameMode=Editor");
-            Assert.False(QuestsUtils.InTutorial());
+            var hq = Share.User.City.Buildings.Hq();
+            TapWorld(View.Model2View(hq.Position));
+            Object.FindObjectOfType<SelectionLayer>().InfoButton.Button.OnPointerClick(null);
+            var info = Object.FindObjectOfType<BuildingInfoLayer>();
+            info.PlusLevel();
+            Assert.Equal(2, hq.Level);
+            Assert.Contains(Object.FindObjectsOfType<TextMeshProUGUI>(), t => t.text == "Level has been changed from 1 to 2");
+            info.Close();
 
+            Object.FindObjectOfType<HomeSceneLayer>().OnSettings();
+            Object.FindObjectOfType<SettingsLayer>().OnSave();
+            Assert.Equal(new[] { Share.User.Name }, Share.Client.Editor.ListLevels());
+            Share.Scenes.TopScene.OnBackButton();
             Object.FindObjectOfType<HomeSceneLayer>().OnBattle();
             RunFrames(2);
 
             Assert.IsType<BattleScene>(Share.Scenes.TopScene);
-            Assert.Equal(Share.User.City.Buildings.Count, Share.Client.Battle.Battle.Defender.Buildings.Length);
+            Assert.Equal(2, Share.Client.Battle.Battle.Defender.Buildings.Single(b => b.DescriptionId == hq.Description.Id).Level);
             Assert.Empty(Errors);
         }
 
@@ -94,7 +108,9 @@ namespace BelriNex.Tests.Host
         /// </summary>
         private void StartIn(string player, params string[] settings)
         {
+            Application.Quit();
             UnityEngine.Engine.Reset();
+            Share.ApplicationIsQuiting = false;
             UsePlayer(player);
             StartScene.Build("127.0.0.1:" + Server.EndPoint.Port, settings);
             // Main.Start sets Share up anew in the first frame.
