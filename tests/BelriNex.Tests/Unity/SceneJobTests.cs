@@ -49,8 +49,7 @@ namespace BelriNex.Tests.Unity
 
         /// <summary>
         /// What the blank placeholders leave out and these scenes read: the parts that scripts find
-        /// by name, prefabs that must carry a component, and the sea map's link lists (one ship
-        /// level, the starter config's monster, a treasure).
+        /// by name and prefabs that must carry a component.
         /// </summary>
         private static void LinkPrefabs(PrefabLinks prefabs)
         {
@@ -64,14 +63,6 @@ namespace BelriNex.Tests.Unity
             Part<Image>(panel.Cost.gameObject, "Icon");
             prefabs.UnitLinks.UnitMelee = new[] {PlaceholderPrefab.Create<Transform>()};
             prefabs.UnitLinks.UnitArcher = new[] {PlaceholderPrefab.Create<Transform>()};
-            var links = prefabs.PveLinks;
-            links.ShipIconPrefab = PlaceholderPrefab.Create<PveShipIcon>(true);
-            links.WorkPrefab = PlaceholderPrefab.Create<PveIconWork>(true);
-            links.CampaignPrefab = PlaceholderPrefab.Create<PveIcon>(true);
-            links.DisplayPath.Arrows = PlaceholderPrefab.Create<PveArrows>();
-            links.ShipsByLevel = new[] {new PveShipLink {NormalPrefab = PlaceholderPrefab.Create<PveShipAnimation2>(), FightPrefab = PlaceholderPrefab.Create<PveShipAnimation2>()}};
-            links.Treasures = new[] {PlaceholderPrefab.Create<Transform>()};
-            links.Monsters = new[] {new MonsterLink {Id = StarterConfig.Crab, Prefab = PlaceholderPrefab.Create<Transform>()}};
         }
 
         /// <summary>A hit points bar: a slider whose fill is an image.</summary>

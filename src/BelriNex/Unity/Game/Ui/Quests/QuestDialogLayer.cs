@@ -180,8 +180,9 @@ namespace BelriNex.Unity.Game.Ui.Quests
 
 		public static bool HasDialog(QuestEventType type, int quest)
 		{
-			// True when the dialog has an Items list, even an empty one.
-			return Dialog( type, quest ).Items != null;
+			// The wire carries a missing list as an empty one.
+			var items = Dialog( type, quest ).Items;
+			return items != null && items.Count > 0;
 		}
 
 		public bool IsLastPosition()
