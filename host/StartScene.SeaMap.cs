@@ -35,8 +35,6 @@ namespace BelriNex.Host
             isle.Position = new[] {new PveMapElement.MapElementCoord(1, 3)};
 
             var layers = links.UiLayerPrefabs;
-            // TEMP until issue 10
-            Layer<PveTutorialFingerLayer>(layers).Finger.AddComponent<PveFingerAnimationController>();
             Layer<PveTutorialFingerLayer>(layers).Finger.AddComponent<Animator>();
             var quests = Layer<PveSceneLayer>(layers);
             quests.QuestButtonPrefab = UiPrefab<PveQuestButton>();

@@ -54,6 +54,19 @@ namespace BelriNex.Tests.Host
             Assert.Equal(ChangeCityReply.Success, city.ImmediateComplete(barracks, true));
         }
 
+        /// <summary>
+        /// Back to the city through the map's home button. A test that ends elsewhere leaves its home
+        /// scene in Share, and the next test's Start would stop on it.
+        /// </summary>
+        private static void GoHome()
+        {
+            while (!(Share.Scenes.TopScene is PveScene))
+                Share.Scenes.TopScene.Close();
+            Layer<PveSceneLayer>().OnClickButtonGoHome();
+            RunFrames(2);
+            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+        }
+
         private static T Layer<T>() where T : UiLayerBase
         {
             return Object.FindObjectOfType<T>();
@@ -70,6 +83,7 @@ namespace BelriNex.Tests.Host
             Assert.True(Share.User.Pve.Map.Path.AtHome);
             Assert.IsType<LayeredScene<PveArmyPickerLayer>>(Share.Scenes.TopScene);
             Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+            GoHome();
         }
     }
 }

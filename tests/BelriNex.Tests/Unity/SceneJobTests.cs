@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using BelriNex.Common.Net;
 using BelriNex.GameServer;
@@ -17,11 +16,9 @@ using BelriNex.Unity.Game.Ui.Pve;
 using Client.Net;
 using Common.Geometry;
 using Common.Nexus;
-using TMPro;
 using Unity.GameEngine;
 using Unity.Net;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace BelriNex.Tests.Unity
@@ -42,47 +39,8 @@ namespace BelriNex.Tests.Unity
             PlayerPrefs.UseFile(null);
             // Nothing listens on port 1: the client stays offline.
             StartScene.Build("127.0.0.1:1");
-            LinkPrefabs(GameObject.Find("Config").GetComponent<PrefabLinks>());
             UnityEngine.Engine.RunFrames(1);
             Enter();
-        }
-
-        /// <summary>
-        /// What the blank placeholders leave out and these scenes read: the parts that scripts find
-        /// by name and prefabs that must carry a component.
-        /// </summary>
-        private static void LinkPrefabs(PrefabLinks prefabs)
-        {
-            Layer<PveTutorialFingerLayer>(prefabs).Finger.AddComponent<PveFingerAnimationController>();
-            prefabs.BuildingHitPointsBarPrefab = HitPointsBarPrefab();
-            prefabs.UnitHitPointsBarPrefab = HitPointsBarPrefab();
-            prefabs.UnitPanelWithHeaderPrefab = PlaceholderPrefab.Create<WeaponPanelScript>(true);
-            var panel = prefabs.UnitPanelWithHeaderPrefab.GetComponent<WeaponPanelScript>();
-            panel.LevelPanel.AddComponent<Image>();
-            Part<TextMeshProUGUI>(panel.Cost.gameObject, "Amount");
-            Part<Image>(panel.Cost.gameObject, "Icon");
-            prefabs.UnitLinks.UnitMelee = new[] {PlaceholderPrefab.Create<Transform>()};
-            prefabs.UnitLinks.UnitArcher = new[] {PlaceholderPrefab.Create<Transform>()};
-        }
-
-        /// <summary>A hit points bar: a slider whose fill is an image.</summary>
-        private static GameObject HitPointsBarPrefab()
-        {
-            var bar = PlaceholderPrefab.Create<HitPointsBar>(true);
-            bar.GetComponent<Slider>().fillRect = Part<Image>(bar, "Fill").rectTransform;
-            return bar;
-        }
-
-        private static T Part<T>(GameObject parent, string name) where T : Component
-        {
-            var part = new GameObject(name, typeof(RectTransform), typeof(T));
-            part.transform.SetParent(parent.transform, false);
-            return part.GetComponent<T>();
-        }
-
-        private static T Layer<T>(PrefabLinks prefabs) where T : Component
-        {
-            return prefabs.UiLayerPrefabs.Single(l => l.name == typeof(T).Name).GetComponent<T>();
         }
 
         /// <summary>
