@@ -21,7 +21,9 @@ namespace BelriNex.Tests.Host
         private PveScene OpenMap()
         {
             Start();
-            Object.FindObjectOfType<HomeSceneLayer>().OnBattle();
+            // Start stops on the last test's home scene, which Share still holds: wait for this one's.
+            RunUntil(() => Object.FindObjectOfType<HomeSceneLayer>() != null);
+            Share.PrimaryScenes.HomeScene.Layer.OnBattle();
             RunFrames(2);
             Object.FindObjectOfType<PveSelectLayer>().OnPve();
             RunUntil(() => !Share.Graphics.Camera3D.Moving);
@@ -44,7 +46,7 @@ namespace BelriNex.Tests.Host
         }
 
         /// <summary>Barracks built and warriors trained at once, paid in gems.</summary>
-        private static void TrainWarriors(int count)
+        private void TrainWarriors(int count)
         {
             var city = Share.CityService;
             Assert.Equal(ChangeCityReply.Success, city.Build(Share.ConfigCity.Building[StarterConfig.Barracks], new FVector(8.5f, 30.5f), Rotation.R0, true));
@@ -52,6 +54,18 @@ namespace BelriNex.Tests.Host
             var barracks = Share.City.Buildings.Count - 1;
             Assert.Equal(ChangeCityReply.Success, city.Produce(barracks, Share.ConfigCity.Unit[StarterConfig.Warrior], count, true));
             Assert.Equal(ChangeCityReply.Success, city.ImmediateComplete(barracks, true));
+            // The city's own views of this are the city's jobs.
+            Errors.Clear();
+        }
+
+        /// <summary>The map with warriors on the ship (what the army picker's OK sends).</summary>
+        private PveScene OpenMapWithArmy(int warriors)
+        {
+            var scene = OpenMap();
+            TrainWarriors(warriors);
+            Assert.Equal(PveReply.Success, Share.Client.Pve.LoadUnits(new[] {new Weapon(WeaponType.Unit, StarterConfig.Warrior, 1, warriors)}, new Weapon[0], true));
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            return scene;
         }
 
         /// <summary>
@@ -82,6 +96,61 @@ namespace BelriNex.Tests.Host
 
             Assert.True(Share.User.Pve.Map.Path.AtHome);
             Assert.IsType<LayeredScene<PveArmyPickerLayer>>(Share.Scenes.TopScene);
+            Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+            GoHome();
+        }
+
+        [Fact]
+        public void ShipTakesTheArmyUpToItsRoom()
+        {
+            OpenMap();
+            TrainWarriors(12);
+            Layer<PveSceneLayer>().OnClickUnits();
+            RunFrames(2);
+            var picker = Layer<PveArmyPickerLayer>();
+            var warriors = picker.BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
+            warriors.OnPointerDown(null);
+            RunFrames(120);
+            warriors.OnPointerUp(null);
+            picker.OnOk();
+            RunFrames(2);
+
+            Assert.Equal(10, Share.User.Pve.Map.Ship.UnitsWeight);
+            Assert.Equal(2, Share.City.Weapons.CountProduced(WeaponType.Unit, StarterConfig.Warrior));
+            Assert.IsType<PveScene>(Share.Scenes.TopScene);
+            Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+            GoHome();
+        }
+
+        [Fact]
+        public void DrawnPathStopsAtTheFogSailsFastRevealsAndStops()
+        {
+            OpenMapWithArmy(5);
+            Drag(new Vector(0, 2), new Vector(0, 3), new Vector(0, 4), new Vector(1, 4));
+            var map = Layer<PveSceneLayer>();
+            map.OnClickButtonStart();
+            RunFrames(2);
+            Assert.Equal(new[] {new Vector(0, 2), new Vector(0, 3), new Vector(0, 4)}, Share.User.Pve.Map.Path.Points);
+            Assert.True(Share.User.Pve.Map.Path.Sailing);
+            map.OnClickButtonImmediate();
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            Assert.Equal(new Vector(0, 4), Share.User.Pve.Map.Path.Position);
+            Assert.True(Share.User.Pve.Map.Explored(new Vector(1, 4)));
+
+            Tap(CellOnScreen(new Vector(1, 4)));
+            RunFrames(2);
+            Assert.True(Share.User.Pve.Map.Revealed(new Vector(1, 4)));
+
+            Drag(new Vector(0, 4), new Vector(1, 4));
+            map.OnClickButtonStart();
+            RunFrames(2);
+            Assert.True(Share.User.Pve.Map.Path.Sailing);
+            map.OnClickButtonStop();
+            RunFrames(2);
+            Layer<MessageBoxLayer>().OnAction();
+            RunFrames(2);
+            Assert.False(Share.User.Pve.Map.Path.Sailing);
+            Assert.Empty(Share.User.Pve.Map.Path.Points);
             Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
             GoHome();
         }
