@@ -18,7 +18,7 @@ namespace BelriNex.Host
             var pve = links.PveLinks;
             pve.ShipsByLevel = new[] {new PveShipLink {NormalPrefab = Prefab<PveShipAnimation2>(false), FightPrefab = Prefab<PveShipAnimation2>(false)}};
             pve.Treasures = new[] {Prefab<Transform>(false)};
-            pve.Monsters = new[] {new MonsterLink {Prefab = Prefab<Transform>(false)}};
+            pve.Monsters = new[] {new MonsterLink {Prefab = Prefab<PveFightMobAnimator>(false)}};
             pve.ShipIconPrefab = UiPrefab<PveShipIcon>();
             pve.WorkPrefab = UiPrefab<PveIconWork>();
             pve.CampaignPrefab = UiPrefab<PveIcon>();

@@ -154,5 +154,46 @@ namespace BelriNex.Tests.Host
             Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
             GoHome();
         }
+
+        /// <summary>Draws the path, starts it and finishes it at once with the fast button.</summary>
+        private static void SailFast(params Vector[] cells)
+        {
+            Drag(cells);
+            Layer<PveSceneLayer>().OnClickButtonStart();
+            RunFrames(2);
+            Layer<PveSceneLayer>().OnClickButtonImmediate();
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode || Share.PrimaryScenes.PveScene.FightResultLayer.Active));
+        }
+
+        [Fact]
+        public void TreasureAndMonsterShowTheirInfoTheShipTakesOneAndFightsTheOtherAndUnloadsAtHome()
+        {
+            var scene = OpenMapWithArmy(10);
+            var map = Share.User.Pve.Map;
+            Tap(CellOnScreen(StarterConfig.TreasureCell));
+            Assert.True(Layer<PveTreasureInfoLayer>().Active);
+
+            SailFast(StarterConfig.MapHq, new Vector(1, 2), StarterConfig.TreasureCell);
+            Assert.Equal(200, map.Ship.Hold.Gold);
+            Tap(CellOnScreen(StarterConfig.MonsterCell));
+            RunFrames(2);
+            Assert.True(map.Revealed(StarterConfig.MonsterCell));
+            Tap(CellOnScreen(StarterConfig.MonsterCell));
+            Assert.True(Layer<PveMonsterInfoLayer>().Active);
+
+            SailFast(StarterConfig.TreasureCell, StarterConfig.MonsterCell);
+            Assert.True(scene.FightResultLayer.Active);
+            Assert.Equal(230, map.Ship.Hold.Gold);
+            scene.FightResultLayer.Active = false;
+            SailFast(StarterConfig.MonsterCell, StarterConfig.TreasureCell, new Vector(1, 2), StarterConfig.MapHq);
+            Assert.True(map.Path.AtHome);
+            var gold = Share.City.Resources.Value.Gold;
+            Object.FindObjectOfType<PveShipIcon>().OnClickButtonUnloadHold();
+            RunFrames(2);
+            Assert.Equal(gold + 230, Share.City.Resources.Value.Gold);
+            Assert.Equal(0, map.Ship.Hold.Gold);
+            Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+            GoHome();
+        }
     }
 }
