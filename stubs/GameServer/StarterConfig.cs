@@ -11,12 +11,13 @@ namespace BelriNex.GameServer
 {
     /// <summary>
     /// Builds the twelve config items with the project's own config classes. Building ids start at
-    /// 1, because a defender layout ends its building list with id 0.
+    /// 1, because a defender layout ends its building list with id 0; the client names the laboratory
+    /// 5 and the ship 12.
     /// </summary>
     public static class StarterConfig
     {
-        public const int Hq = 1, Builder = 2, GoldMine = 3, SteamMine = 4, GoldStorage = 5, SteamStorage = 6,
-            Barracks = 7, SpellFactory = 8, ArmyCamp = 9, Laboratory = 10, ClanBunker = 11, ShipDock = 12,
+        public const int Hq = 1, Builder = 2, GoldMine = 3, SteamMine = 4, GoldStorage = 10, SteamStorage = 6,
+            Barracks = 7, SpellFactory = 8, ArmyCamp = 9, Laboratory = 5, ClanBunker = 11, ShipDock = 12,
             Mortar = 13, Trap = 14, Wall = 15;
         public const int Warrior = 1, Archer = 2;
         public const int Lightning = 1;
@@ -141,7 +142,11 @@ namespace BelriNex.GameServer
             {
                 {ShieldLength, new ShieldInfo {Price = 100, Cooldown = TimeSpan.FromDays(2)}},
             };
-            config.Treasure = new[] {new TreasureInfo {Percent = 10, Resource = ResourceId.Gold}};
+            config.Treasure = new[]
+            {
+                new TreasureInfo {Percent = 10, Resource = ResourceId.Gold},
+                new TreasureInfo {Percent = 10, Resource = ResourceId.Steam},
+            };
             config.ResourcePrices = new[]
             {
                 new ResourcePrice {Count = 100, Price = 1},
@@ -254,12 +259,18 @@ namespace BelriNex.GameServer
 
         private static void FillAchievements(AchievementConfig config)
         {
-            // Indexed by AchievementId; level 0 of each is the starting state. The Units
-            // achievement counts unit ids unlocked by the barracks.
+            // Indexed by AchievementId; level 0 of each is the starting state, then the three tiers
+            // that the achievements screen shows. The Units achievement counts unit ids unlocked by
+            // the barracks.
             var ids = EnumUtils.MapSize<AchievementId>();
             config.Achievements = new AchievementLevel[ids][];
             for (var i = 0; i != ids; ++i)
-                config.Achievements[i] = new[] {new AchievementLevel(), new AchievementLevel {Value = 1, Gems = 5, Exp = 10}};
+                config.Achievements[i] = new[]
+                {
+                    new AchievementLevel(), new AchievementLevel {Value = 1, Gems = 5, Exp = 10},
+                    new AchievementLevel {Value = 2, Gems = 10, Exp = 20},
+                    new AchievementLevel {Value = i == (int)AchievementId.Units ? Archer : 3, Gems = 20, Exp = 30},
+                };
         }
 
         private static void FillQuests(QuestConfig config)
