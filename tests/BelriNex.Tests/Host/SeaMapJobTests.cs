@@ -4,7 +4,6 @@ using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
-using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Pve;
 using Common.Geometry;
 using Common.Nexus;
@@ -21,8 +20,6 @@ namespace BelriNex.Tests.Host
         private PveScene OpenMap()
         {
             Start();
-            // Start stops on the last test's home scene, which Share still holds: wait for this one's.
-            RunUntil(() => Object.FindObjectOfType<HomeSceneLayer>() != null);
             Share.PrimaryScenes.HomeScene.Layer.OnBattle();
             RunFrames(2);
             Object.FindObjectOfType<PveSelectLayer>().OnPve();
@@ -68,19 +65,6 @@ namespace BelriNex.Tests.Host
             return scene;
         }
 
-        /// <summary>
-        /// Back to the city through the map's home button. A test that ends elsewhere leaves its home
-        /// scene in Share, and the next test's Start would stop on it.
-        /// </summary>
-        private static void GoHome()
-        {
-            while (!(Share.Scenes.TopScene is PveScene))
-                Share.Scenes.TopScene.Close();
-            Layer<PveSceneLayer>().OnClickButtonGoHome();
-            RunFrames(2);
-            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
-        }
-
         private static T Layer<T>() where T : UiLayerBase
         {
             return Object.FindObjectOfType<T>();
@@ -97,7 +81,6 @@ namespace BelriNex.Tests.Host
             Assert.True(Share.User.Pve.Map.Path.AtHome);
             Assert.IsType<LayeredScene<PveArmyPickerLayer>>(Share.Scenes.TopScene);
             Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
-            GoHome();
         }
 
         [Fact]
@@ -119,7 +102,6 @@ namespace BelriNex.Tests.Host
             Assert.Equal(2, Share.City.Weapons.CountProduced(WeaponType.Unit, StarterConfig.Warrior));
             Assert.IsType<PveScene>(Share.Scenes.TopScene);
             Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
-            GoHome();
         }
 
         [Fact]
@@ -152,7 +134,6 @@ namespace BelriNex.Tests.Host
             Assert.False(Share.User.Pve.Map.Path.Sailing);
             Assert.Empty(Share.User.Pve.Map.Path.Points);
             Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
-            GoHome();
         }
 
         /// <summary>Draws the path, starts it and finishes it at once with the fast button.</summary>
@@ -193,7 +174,6 @@ namespace BelriNex.Tests.Host
             Assert.Equal(gold + 230, Share.City.Resources.Value.Gold);
             Assert.Equal(0, map.Ship.Hold.Gold);
             Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
-            GoHome();
         }
     }
 }
