@@ -5,9 +5,11 @@ using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Pve;
+using BelriNex.Model.Config;
 using Common.Geometry;
 using Common.Nexus;
 using Unity.GameEngine;
+using Unity.Localization;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -174,6 +176,33 @@ namespace BelriNex.Tests.Host
             Assert.Equal(gold + 230, Share.City.Resources.Value.Gold);
             Assert.Equal(0, map.Ship.Hold.Gold);
             Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+        }
+
+        [Fact]
+        public void WorkTooFarIsRefusedNearbyItStartsTheFastButtonCollectsItAndARestartKeepsIt()
+        {
+            OpenMapWithArmy(1);
+            Object.FindObjectOfType<PveIconWork>().OnClickButton();
+            RunFrames(2);
+            var info = Layer<PveWorkInfoLayer>();
+            Assert.True(info.Active);
+            Assert.Equal(LangUtils.Lang("Pve.ErrorToFar"), info.Error.text);
+            Assert.False(info.Button.activeSelf);
+
+            SailFast(StarterConfig.MapHq, new Vector(1, 2));
+            Object.FindObjectOfType<PveIconWork>().OnClickButton();
+            RunFrames(2);
+            info.OnButton();
+            RunFrames(2);
+            Assert.Equal(PveStatus.Work, Share.User.Pve.Map.Path.Status);
+            Layer<PveSceneLayer>().OnClickButtonImmediate();
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            Assert.Equal(50, Share.User.Pve.Map.Ship.Hold.Gold);
+            Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+
+            Start();
+            Assert.Equal(50, Share.User.Pve.Map.Ship.Hold.Gold);
+            Assert.Equal(new Vector(1, 2), Share.User.Pve.Map.Path.Position);
         }
     }
 }
