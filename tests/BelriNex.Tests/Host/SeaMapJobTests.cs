@@ -4,6 +4,8 @@ using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Battle;
+using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
 using BelriNex.Model.Config;
 using Common.Geometry;
@@ -82,7 +84,7 @@ namespace BelriNex.Tests.Host
 
             Assert.True(Share.User.Pve.Map.Path.AtHome);
             Assert.IsType<LayeredScene<PveArmyPickerLayer>>(Share.Scenes.TopScene);
-            Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -103,7 +105,7 @@ namespace BelriNex.Tests.Host
             Assert.Equal(10, Share.User.Pve.Map.Ship.UnitsWeight);
             Assert.Equal(2, Share.City.Weapons.CountProduced(WeaponType.Unit, StarterConfig.Warrior));
             Assert.IsType<PveScene>(Share.Scenes.TopScene);
-            Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -135,7 +137,7 @@ namespace BelriNex.Tests.Host
             RunFrames(2);
             Assert.False(Share.User.Pve.Map.Path.Sailing);
             Assert.Empty(Share.User.Pve.Map.Path.Points);
-            Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+            Assert.Empty(Errors);
         }
 
         /// <summary>Draws the path, starts it and finishes it at once with the fast button.</summary>
@@ -175,7 +177,7 @@ namespace BelriNex.Tests.Host
             RunFrames(2);
             Assert.Equal(gold + 230, Share.City.Resources.Value.Gold);
             Assert.Equal(0, map.Ship.Hold.Gold);
-            Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -198,11 +200,43 @@ namespace BelriNex.Tests.Host
             Layer<PveSceneLayer>().OnClickButtonImmediate();
             Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
             Assert.Equal(50, Share.User.Pve.Map.Ship.Hold.Gold);
-            Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
+            Assert.Empty(Errors);
 
             Start();
             Assert.Equal(50, Share.User.Pve.Map.Ship.Hold.Gold);
             Assert.Equal(new Vector(1, 2), Share.User.Pve.Map.Path.Position);
+        }
+
+        [Fact]
+        public void CampaignIconOpensItsLevelsAndAnAttackWithTheBaseArmyOpensTheBattle()
+        {
+            var scene = OpenMap();
+            TrainWarriors(5);
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            Object.FindObjectOfType<PveIcon>().OnClickButton();
+            Assert.True(RunUntil(() => scene.CampaignLayer.Active));
+            Object.FindObjectOfType<OPveLevel>().Pressed();
+            RunFrames(2);
+            Layer<PveWhatArmyLayer>().OnBaseButton();
+            Assert.True(RunUntil(() => Share.Scenes.TopScene is BattleScene));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void QuestEventsOnTheMapPassWithoutADialogAndTheFinishedQuestsButtonLeaves()
+        {
+            OpenMap();
+            var quests = Layer<PveSceneLayer>().Quests;
+            Assert.Empty(quests.GetComponentsInChildren<PveQuestButton>(true));
+
+            // The barracks take the starter quest and complete it: both events play on the map.
+            TrainWarriors(1);
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            var button = Assert.Single(quests.GetComponentsInChildren<PveQuestButton>(true));
+            Assert.Equal(StarterConfig.BuildQuest, button.Quest);
+            Assert.True(button.Removed);
+            Assert.False(Share.PrimaryScenes.QuestDialog.Active);
+            Assert.Empty(Errors);
         }
     }
 }
