@@ -10,8 +10,9 @@ namespace BelriNex.Host
     public static partial class StartScene
     {
         /// <summary>
-        /// The sea map's links: one ship level, a treasure, a monster (any id falls back to it), the map icons, the
-        /// path's pieces, the quest buttons, the campaign maps and the quest dialog's NPC panels.
+        /// The sea map's links: one ship level, a treasure, a monster (any id falls back to it), the
+        /// map icons, the path's pieces, the campaign island, the tutorial finger's animator, the
+        /// quest buttons, the campaign maps and the quest dialog's NPC panels.
         /// </summary>
         static partial void LinkSeaMap(PrefabLinks links)
         {

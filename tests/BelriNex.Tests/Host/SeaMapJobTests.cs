@@ -1,5 +1,6 @@
 using System.Linq;
 using BelriNex.GameServer;
+using BelriNex.Model.Config;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
@@ -7,7 +8,6 @@ using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
-using BelriNex.Model.Config;
 using Common.Geometry;
 using Common.Nexus;
 using Unity.GameEngine;
@@ -47,7 +47,7 @@ namespace BelriNex.Tests.Host
         }
 
         /// <summary>Barracks built and warriors trained at once, paid in gems.</summary>
-        private void TrainWarriors(int count)
+        private static void TrainWarriors(int count)
         {
             var city = Share.CityService;
             Assert.Equal(ChangeCityReply.Success, city.Build(Share.ConfigCity.Building[StarterConfig.Barracks], new FVector(8.5f, 30.5f), Rotation.R0, true));
@@ -55,8 +55,6 @@ namespace BelriNex.Tests.Host
             var barracks = Share.City.Buildings.Count - 1;
             Assert.Equal(ChangeCityReply.Success, city.Produce(barracks, Share.ConfigCity.Unit[StarterConfig.Warrior], count, true));
             Assert.Equal(ChangeCityReply.Success, city.ImmediateComplete(barracks, true));
-            // The city's own views of this are the city's jobs.
-            Errors.Clear();
         }
 
         /// <summary>The map with warriors on the ship (what the army picker's OK sends).</summary>
