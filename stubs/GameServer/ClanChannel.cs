@@ -1,24 +1,27 @@
 // The stand-in game server: IClan calls (ClanProxy) and the IClanEvents ClanEventsHandler reads.
 using System;
+using System.Linq;
 using Common.Nexus;
 using Model.Messages;
 using BelriNex.Common.Net;
 using BelriNex.Model.Clan;
+using BelriNex.Model.Config;
 using BelriNex.Model.Messages;
 
 namespace BelriNex.GameServer
 {
     /// <summary>
     /// Clans live in memory: creating one makes the user its leader, an open clan takes anyone who
-    /// joins, a closed one those it invited; leaders and vice leaders manage members. Every call
-    /// with a serial gets ActionReply; membership changes are pushed to the members concerned. No
-    /// mail carries invitations and no join or help requests are kept, so calls answering them
-    /// fail with NoSuchRequest.
+    /// joins, a closed one those it invited (by mail) and asks the others for a join request in
+    /// its chat; leaders and vice leaders manage members. Every call with a serial gets ActionReply;
+    /// membership and rank changes are pushed to the members concerned, and a member who joins or
+    /// enters gets the clan chat. Help requests are chat messages that members' donations fill up
+    /// to the bunker's unit capacity.
     /// </summary>
     internal sealed class ClanChannel
     {
-        private const int ActionReplyEvent = 1, DismissEvent = 2, ClanChangedEvent = 3, ChatEvent = 5,
-            RankChangedEvent = 7, MemberRemovedEvent = 9;
+        private const int ActionReplyEvent = 1, DismissEvent = 2, ClanChangedEvent = 3, HistoryEvent = 4, ChatEvent = 5,
+            ChatDeleteEvent = 6, RankChangedEvent = 7, ReceivedHelpEvent = 8, MemberRemovedEvent = 9, MemberChangedEvent = 10;
 
         private readonly Server _server;
 
@@ -96,16 +99,20 @@ namespace BelriNex.GameServer
                 case 3: // Dismiss(serial, ObjectId user, string reason)
                 {
                     var victim = World.Find(args.ReadObjectId());
+                    var reason = args.ReadString();
                     if (clan == null || victim == null || !clan.Members.Contains(victim))
                         return ClanReply.NoSuchMember;
                     if (victim != account && (!manager || victim.ClanRank <= account.ClanRank))
                         return ClanReply.Denied;
+                    if (victim != account)
+                        _server.Mail.Send(victim, account.Id, (int)MessageType.MailYouDismissed, reason, ChatChannel.ObjectIdBytes(clan.Id));
                     Leave(clan, victim);
                     return ClanReply.Success;
                 }
                 case 4: // Invite(serial, ObjectId user, string message)
                 {
                     var invited = World.Find(args.ReadObjectId());
+                    var message = args.ReadString();
                     if (clan == null)
                         return ClanReply.Denied;
                     if (invited == null)
@@ -114,21 +121,43 @@ namespace BelriNex.GameServer
                         return ClanReply.InOtherClan;
                     if (!clan.Invited.Add(invited))
                         return ClanReply.AlreadyInvited;
+                    _server.Mail.Send(invited, account.Id, (int)MessageType.MailInvitation, message, ChatChannel.ObjectIdBytes(clan.Id));
                     return ClanReply.Success;
                 }
                 case 5: // Join(serial, DateTime, ObjectId clan, long invitation)
                 {
                     args.ReadDateTime();
                     var target = World.FindClan(args.ReadObjectId());
+                    var invitation = args.Read7BitEncodedLong();
                     if (clan != null)
                         return ClanReply.InOtherClan;
                     if (target == null)
                         return ClanReply.NoSuchRequest;
                     if (!target.Options.Open && !target.Invited.Contains(account))
+                    {
+                        if (target.Chat.Any(m => m.Type == (int)MessageType.ClanChatJoinRequest && m.From == account.Id))
+                            return ClanReply.RequestAlreadySent;
+                        Chat(target, account, MessageType.ClanChatJoinRequest, "", ChatChannel.ObjectIdBytes(target.Id));
                         return ClanReply.InvitationRequired;
+                    }
                     if (account.Rating < target.Options.MinRating)
                         return ClanReply.LowRating;
+                    _server.Mail.Remove(account, invitation);
                     Join(target, account, ClanRank.Newbie);
+                    return ClanReply.Success;
+                }
+                case 6: // RejectInvite(serial, long invitation)
+                {
+                    var mail = account.Mail.Find(m => m.Id == args.Read7BitEncodedLong() && m.Type == (int)MessageType.MailInvitation);
+                    if (mail == null)
+                        return ClanReply.NoSuchRequest;
+                    var target = World.FindClan(new ByteReader(mail.Body).ReadObjectId());
+                    if (target != null)
+                        target.Invited.Remove(account);
+                    _server.Mail.Remove(account, mail.Id);
+                    var inviter = World.Find(mail.From);
+                    if (inviter != null)
+                        _server.Mail.Send(inviter, account.Id, (int)MessageType.MailInviteRejected, "", mail.Body);
                     return ClanReply.Success;
                 }
                 case 7: // ChangeRank(serial, ObjectId victim, ClanRank)
@@ -142,14 +171,151 @@ namespace BelriNex.GameServer
                     victim.ClanRank = rank;
                     foreach (var other in _server.PeersOf(victim))
                         other.Event(S2CCode.Clan, RankChangedEvent, w => w.Write7BitEncodedInt((int)rank));
+                    ToMembers(clan, MemberChangedEvent, w => w.WriteClanMember(ServerClan.Member(victim)));
+                    return ClanReply.Success;
+                }
+                case 8: // AnswerJoin(serial, long request, bool accept)
+                {
+                    var id = args.Read7BitEncodedLong();
+                    var accept = args.ReadBool();
+                    if (clan == null || !account.ClanRank.CanInvite())
+                        return ClanReply.Denied;
+                    // An answered request names who answered it after the clan.
+                    var request = clan.Chat.Find(m => m.Id == id && m.Type == (int)MessageType.ClanChatJoinRequest && m.Body.Length == ChatChannel.ObjectIdBytes(clan.Id).Length);
+                    var requester = request != null ? World.Find(request.From) : null;
+                    if (requester == null)
+                        return ClanReply.NoSuchRequest;
+                    if (accept && requester.Clan.Valid)
+                        return ClanReply.InOtherClan;
+                    if (accept)
+                    {
+                        clan.Chat.Remove(request);
+                        ToMembers(clan, ChatDeleteEvent, w => w.Write7BitEncodedLong(id));
+                        Join(clan, requester, ClanRank.Newbie);
+                    }
+                    else
+                    {
+                        request.Body = ClanBody(clan, w => w.WriteObjectId(account.Id));
+                        ToMembers(clan, ChatEvent, w => w.WriteStoredMessage(request));
+                    }
                     return ClanReply.Success;
                 }
                 case 11: // RequestHelp(serial, DateTime, string, bool)
+                {
+                    args.ReadDateTime();
+                    var text = args.ReadString();
+                    if (clan == null)
+                        return ClanReply.Denied;
+                    // The stand-in asks for what a bunker of level 1 holds.
+                    var total = ((ClanBunkerLevel)World.Config.Building[SpecialBuilding.ClanBunker].Level(1)).UnitCapacity;
+                    var request = Chat(clan, account, MessageType.ClanChatHelpRequest, text, HelpBody(clan, 0, total));
+                    clan.Help.Add(request.Id, new HelpRequest(request.Id, account.Id, total, 0));
+                    return ClanReply.Success;
+                }
+                case 12: // SendHelp(serial, DateTime, long message, int descriptionId)
+                {
+                    args.ReadDateTime();
+                    var id = args.Read7BitEncodedLong();
+                    var unit = args.Read7BitEncodedInt();
+                    HelpRequest help;
+                    if (clan == null || !clan.Help.TryGetValue(id, out help))
+                        return ClanReply.NoSuchRequest;
+                    var weight = World.Config.Unit[unit].Weight;
+                    if (help.Target == account.Id)
+                        return ClanReply.Denied;
+                    if (!help.Lock(account.Id, weight))
+                        return ClanReply.NoSpace;
+                    help.Commit(weight);
+                    if (help.Used >= help.Total)
+                        clan.Help.Remove(id);
+                    var request = clan.Chat.Find(m => m.Id == id);
+                    request.Body = HelpBody(clan, help.Used, help.Total);
+                    ToMembers(clan, ChatEvent, w => w.WriteStoredMessage(request));
+                    var level = account.City.City.Research.UnitLevel(unit);
+                    foreach (var other in _server.PeersOf(World.Find(help.Target)))
+                    {
+                        other.Event(S2CCode.Clan, ReceivedHelpEvent, w =>
+                        {
+                            w.WriteObjectId(account.Id);
+                            w.Write7BitEncodedInt(unit);
+                            w.Write7BitEncodedInt(level);
+                        });
+                    }
+                    return ClanReply.Success;
+                }
                 case 14: // MailMessage(serial, string)
-                    return clan != null ? ClanReply.Success : ClanReply.Denied;
+                {
+                    var text = args.ReadString();
+                    if (clan == null || !account.ClanRank.CanSendMail())
+                        return ClanReply.Denied;
+                    foreach (var member in clan.Members)
+                        _server.Mail.Send(member, account.Id, (int)MessageType.MailClan, text, ChatChannel.ObjectIdBytes(clan.Id));
+                    return ClanReply.Success;
+                }
                 default:
-                    // RejectInvite#6, AnswerJoin#8, SendHelp#12.
                     return ClanReply.NoSuchRequest;
+            }
+        }
+
+        /// <summary>
+        /// At Enter: a clan the client keeps and the server no longer (kicked while away) is
+        /// dismissed; the member of a clan gets it and the chat messages after the last it holds.
+        /// </summary>
+        public void Enter(Peer peer, ObjectId lastClan, long lastMessage)
+        {
+            var account = peer.Account;
+            if (lastClan.Valid && lastClan != account.Clan)
+                peer.Event(S2CCode.Clan, DismissEvent, w => w.WriteObjectId(lastClan));
+            var clan = World.FindClan(account.Clan);
+            if (clan == null)
+                return;
+            if (lastClan != clan.Id)
+                ClanChanged(account, clan);
+            History(peer, clan, lastClan == clan.Id ? lastMessage : 0);
+        }
+
+        private void History(Peer peer, ServerClan clan, long after)
+        {
+            var messages = clan.Chat.Where(m => m.Id > after).ToList();
+            var help = clan.Help.Values.Select(h => new System.Collections.Generic.KeyValuePair<long, int>(h.Id, h.Used)).ToList();
+            peer.Event(S2CCode.Clan, HistoryEvent, w =>
+            {
+                w.Write7BitEncodedLong(clan.Chat.Count > 0 ? clan.Chat[0].Id : 0);
+                w.WriteList(messages, (x, m) => x.WriteStoredMessage(m));
+                w.WriteList(help, (x, h) =>
+                {
+                    x.Write7BitEncodedLong(h.Key);
+                    x.Write7BitEncodedInt(h.Value);
+                });
+            });
+        }
+
+        private static byte[] ClanBody(ServerClan clan, Action<ByteWriter> rest)
+        {
+            var w = new ByteWriter(32, 64);
+            w.WriteObjectId(clan.Id);
+            rest(w);
+            return w.MakeData(0, w.Position);
+        }
+
+        /// <summary>
+        /// A help request's body as MessageBodyReader reads it: the clan, the used and the total count.
+        /// </summary>
+        private static byte[] HelpBody(ServerClan clan, int used, int total)
+        {
+            return ClanBody(clan, w =>
+            {
+                w.Write7BitEncodedInt(used);
+                w.Write7BitEncodedInt(total);
+            });
+        }
+
+        private void ToMembers(ServerClan clan, int method, Action<ByteWriter> args)
+        {
+            foreach (var member in clan.Members)
+            {
+                foreach (var peer in _server.PeersOf(member))
+                    peer.Event(S2CCode.Clan, method, args);
             }
         }
 
@@ -159,7 +325,10 @@ namespace BelriNex.GameServer
             clan.Invited.Remove(account);
             account.Clan = clan.Id;
             account.ClanRank = rank;
+            account.ClanJoined = DateTime.UtcNow;
             ClanChanged(account, clan);
+            foreach (var peer in _server.PeersOf(account))
+                History(peer, clan, 0);
         }
 
         private void Leave(ServerClan clan, Account account)
@@ -169,11 +338,7 @@ namespace BelriNex.GameServer
             account.ClanRank = ClanRank.Newbie;
             foreach (var peer in _server.PeersOf(account))
                 peer.Event(S2CCode.Clan, DismissEvent, w => w.WriteObjectId(clan.Id));
-            foreach (var member in clan.Members)
-            {
-                foreach (var peer in _server.PeersOf(member))
-                    peer.Event(S2CCode.Clan, MemberRemovedEvent, w => w.WriteObjectId(account.Id));
-            }
+            ToMembers(clan, MemberRemovedEvent, w => w.WriteObjectId(account.Id));
             if (clan.Members.Count == 0)
                 World.Clans.Remove(clan.Id);
         }
@@ -194,7 +359,7 @@ namespace BelriNex.GameServer
             }
         }
 
-        private void Chat(ServerClan clan, Account from, MessageType type, string text, byte[] body)
+        private StoredMessage Chat(ServerClan clan, Account from, MessageType type, string text, byte[] body)
         {
             var message = new StoredMessage
             {
@@ -205,11 +370,9 @@ namespace BelriNex.GameServer
                 Text = text,
                 Body = body,
             };
-            foreach (var member in clan.Members)
-            {
-                foreach (var peer in _server.PeersOf(member))
-                    peer.Event(S2CCode.Clan, ChatEvent, w => w.WriteStoredMessage(message));
-            }
+            clan.Chat.Add(message);
+            ToMembers(clan, ChatEvent, w => w.WriteStoredMessage(message));
+            return message;
         }
     }
 }

@@ -12,20 +12,23 @@ namespace BelriNex.GameServer
 {
     /// <summary>
     /// GetInfo answers with the short info of a known user or clan, and with no bytes for anything
-    /// else. A user's profile is the city the server keeps; clans and battles have no profile here.
-    /// Clan searches look through the clans in memory. Events: Info 1, UserProfile 2, FindResult 5.
+    /// else. A user's profile is the city the server keeps, a clan's its options and members;
+    /// battles have no profile here. Clan searches look through the clans in memory. Events: Info 1,
+    /// UserProfile 2, ClanProfile 3, FindResult 5.
     /// </summary>
     internal sealed class InformerChannel
     {
-        private const int InfoEvent = 1, UserProfileEvent = 2, FindResultEvent = 5;
+        private const int InfoEvent = 1, UserProfileEvent = 2, ClanProfileEvent = 3, FindResultEvent = 5;
 
         private readonly Server _server;
         private readonly ILogger _log;
+        private readonly ClanSerialization _clans;
 
         public InformerChannel(Server server)
         {
             _server = server;
             _log = LogMaker.GetClassLogger(server.LogFactory, typeof(InformerChannel));
+            _clans = new ClanSerialization(server.LogFactory, true, false);
         }
 
         private World World
@@ -55,6 +58,18 @@ namespace BelriNex.GameServer
                     var kind = (ObjectKind)args.Read7BitEncodedInt();
                     var id = args.ReadObjectId();
                     var account = kind == ObjectKind.User ? World.Find(id) : null;
+                    var found = kind == ObjectKind.Clan ? World.FindClan(id) : null;
+                    if (found != null)
+                    {
+                        var data = new ByteWriter(1024, int.MaxValue);
+                        _clans.WriteAll(found.Profile(_clans), data);
+                        peer.Event(S2CCode.Informer, ClanProfileEvent, w =>
+                        {
+                            w.WriteObjectId(id);
+                            ByteViewUtils.WriteByteView(w, new ByteView(data));
+                        });
+                        break;
+                    }
                     if (account == null || account.City == null)
                     {
                         _log.Warn("No profile of {0} {1}", kind, id);

@@ -43,11 +43,16 @@ namespace BelriNex.GameServer
         }
 
         /// <summary>
-        /// Removes a mail from the account's store (IUser.RemoveMail); false when it held none.
+        /// Removes a mail from the account's store (IUser.RemoveMail, an answered invitation) and
+        /// from its connections; false when it held none.
         /// </summary>
         public bool Remove(Account account, long id)
         {
-            return account.Mail.RemoveAll(m => m.Id == id) > 0;
+            if (account.Mail.RemoveAll(m => m.Id == id) == 0)
+                return false;
+            foreach (var peer in _server.PeersOf(account))
+                Packet(peer, new[] {id}, new StoredMessage[0]);
+            return true;
         }
 
         /// <summary>

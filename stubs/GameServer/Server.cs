@@ -219,6 +219,11 @@ namespace BelriNex.GameServer
             get { return _chat; }
         }
 
+        internal ClanChannel Clans
+        {
+            get { return _clan; }
+        }
+
         internal MailChannel Mail
         {
             get { return _mail; }

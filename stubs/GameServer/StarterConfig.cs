@@ -167,7 +167,15 @@ namespace BelriNex.GameServer
             config.Leagues = new[]
             {
                 new LeagueInfo {Name = "none", Min = 0, Max = 399, Reward = 0},
-                new LeagueInfo {Name = "bronze", Min = 400, Max = 100000, Reward = 50},
+                new LeagueInfo {Name = "bronze3", Min = 400, Max = 799, Reward = 50},
+                new LeagueInfo {Name = "bronze2", Min = 800, Max = 1199, Reward = 60},
+                new LeagueInfo {Name = "bronze1", Min = 1200, Max = 1599, Reward = 70},
+                new LeagueInfo {Name = "silver3", Min = 1600, Max = 1999, Reward = 80},
+                new LeagueInfo {Name = "silver2", Min = 2000, Max = 2399, Reward = 90},
+                new LeagueInfo {Name = "silver1", Min = 2400, Max = 2799, Reward = 100},
+                new LeagueInfo {Name = "gold3", Min = 2800, Max = 3199, Reward = 110},
+                new LeagueInfo {Name = "gold2", Min = 3200, Max = 3599, Reward = 120},
+                new LeagueInfo {Name = "super", Min = 3600, Max = 100000, Reward = 150},
             };
             config.RatingGain = new RatingGain {Damage = 50, Hq = 10, Rating = 30};
             config.RevengeMultiplier = 1.5f;

@@ -10,7 +10,7 @@ namespace BelriNex.GameServer
 {
     /// <summary>
     /// Enter sends every config item whose hash differs from the client's, chat Options, the City
-    /// view and Entered. The server keeps the city it gave a user and never replays commands on it:
+    /// view, the mail and clan the client lacks and Entered. The server keeps the city it gave a user and never replays commands on it:
     /// a client that enters with city hashes while the server holds a city gets an empty view and
     /// keeps its own.
     /// </summary>
@@ -135,6 +135,7 @@ namespace BelriNex.GameServer
                 ByteViewUtils.WriteByteView(w, view);
             });
             _server.Mail.Enter(peer, data.Mail);
+            _server.Clans.Enter(peer, data.LastClan, data.LastClanChatMessage);
             peer.Event(S2CCode.User, EnteredEvent);
         }
 

@@ -24,6 +24,7 @@ namespace BelriNex.GameServer
         public int Seed;
         public ObjectId Clan;
         public ClanRank ClanRank = ClanRank.Newbie;
+        public DateTime ClanJoined;
         public int Rating;
         public int League;
         public int LeagueIndex;
@@ -57,10 +58,31 @@ namespace BelriNex.GameServer
         public ClanOptions Options;
         public readonly List<Account> Members = new List<Account>();
         public readonly HashSet<Account> Invited = new HashSet<Account>();
+        /// <summary>
+        /// The clan chat, oldest first, and the open help requests by their chat message id.
+        /// </summary>
+        public readonly List<StoredMessage> Chat = new List<StoredMessage>();
+        public readonly Dictionary<long, HelpRequest> Help = new Dictionary<long, HelpRequest>();
 
         public ClanInfo Info
         {
             get { return new ClanInfo {Id = Id, Name = Options.Name, Icon = Options.Icon, Members = Members.Count}; }
+        }
+
+        /// <summary>
+        /// The profile the informer sends: options and members.
+        /// </summary>
+        public Clan Profile(ClanSerialization serialization)
+        {
+            var clan = new Clan(serialization) {Options = Options};
+            foreach (var member in Members)
+                clan.AddMember(Member(member), false, DateTime.UtcNow);
+            return clan;
+        }
+
+        public static ClanMember Member(Account account)
+        {
+            return new ClanMember(account.Id, account.ClanRank, account.Rating, account.ClanJoined);
         }
     }
 

@@ -69,8 +69,8 @@ namespace BelriNex.Unity.Game.Ui
             var from = _message.Value.Header.From;
             bool my = from == Share.User.Id;
             // Every non-null message body must be a ClanMessageBody. Any other body type throws
-            // here, before the type switch.
-            var clanId = ((ClanMessageBody)_message.Value.Body).Clan;
+            // here, before the type switch; a chat message from a player without a clan has none.
+            var clanId = _message.Value.Body != null ? ((ClanMessageBody)_message.Value.Body).Clan : ObjectId.None;
             // In clan chat the clan block is replaced by the rank block. In the general chat the
             // clan block appears only when the sender has a valid clan.
             ClanInfoBlock.SetActive(!Clan && clanId.Valid);

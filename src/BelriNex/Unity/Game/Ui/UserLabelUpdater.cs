@@ -59,7 +59,7 @@ namespace BelriNex.Unity.Game.Ui
             {
                 AddLabel(_clanLabels, id, label);
                 ClanInfo info = Share.Client.Info.Clan.Get(id, true);
-                if (info.Valid())
+                if (info != null && info.Valid())
                     label.ShowInfo(new UserInfo(), info);
             }
         }

@@ -90,7 +90,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             ObjectId cId = ((ClanMessageBody)_message.Body).Clan;
             ClanInfo info = Share.Client.Info.Clan.Get(cId);
             // Falls back to an empty name when the clan info is not valid.
-            string clanName = info.Valid() ? info.Name : string.Empty;
+            string clanName = info != null && info.Valid() ? info.Name : string.Empty;
             MessageBoxLayer.ShowJoinClanReply(joinClanReply, clanName);
         }
 
@@ -111,7 +111,7 @@ namespace BelriNex.Unity.Game.Ui.Home
                 case ClanReply.Success:
                     ObjectId cId = ((ClanMessageBody) _message.Body).Clan;
                     ClanInfo info = Share.Client.Info.Clan.Get(cId);
-                    string clanName = info.Valid() ? info.Name : string.Empty;
+                    string clanName = info != null && info.Valid() ? info.Name : string.Empty;
                     text = LangUtils.Lang<string>("Journal.RejectInvite.Success", clanName);
                     warning = false;
                     break;
