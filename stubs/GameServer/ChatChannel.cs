@@ -11,15 +11,16 @@ using BelriNex.Model.Messages;
 namespace BelriNex.GameServer
 {
     /// <summary>
-    /// A message goes back to everyone in the sender's room, the sender too. Events: Options 1,
-    /// Message 2, Muted 3, ComplaintReply 4.
+    /// A message goes back to everyone in the sender's room, the sender too; who enters a room gets
+    /// its last messages. Events: Options 1, Message 2, Muted 3, ComplaintReply 4.
     /// </summary>
     internal sealed class ChatChannel
     {
-        private const int MessageEvent = 2, MutedEvent = 3, ComplaintReplyEvent = 4;
+        private const int MessageEvent = 2, MutedEvent = 3, ComplaintReplyEvent = 4, RoomHistory = 50;
 
         private readonly Server _server;
         private readonly HashSet<KeyValuePair<ObjectId, ObjectId>> _complaints = new HashSet<KeyValuePair<ObjectId, ObjectId>>();
+        private readonly Dictionary<int, List<StoredMessage>> _rooms = new Dictionary<int, List<StoredMessage>>();
 
         public ChatChannel(Server server)
         {
@@ -42,8 +43,30 @@ namespace BelriNex.GameServer
                 // The body names the sender's clan, if any.
                 Body = account.Clan.Valid ? ObjectIdBytes(account.Clan) : null,
             };
+            var history = History(peer.Room);
+            history.Add(message);
+            if (history.Count > RoomHistory)
+                history.RemoveAt(0);
             foreach (var other in InRoom(peer.Room))
                 other.Event(S2CCode.Chat, MessageEvent, w => w.WriteStoredMessage(message));
+        }
+
+        /// <summary>
+        /// IUser.EnterChat: the room's last messages.
+        /// </summary>
+        public void Enter(Peer peer, int room)
+        {
+            peer.Room = room;
+            foreach (var message in History(room))
+                peer.Event(S2CCode.Chat, MessageEvent, w => w.WriteStoredMessage(message));
+        }
+
+        private List<StoredMessage> History(int room)
+        {
+            List<StoredMessage> history;
+            if (!_rooms.TryGetValue(room, out history))
+                _rooms.Add(room, history = new List<StoredMessage>());
+            return history;
         }
 
         public void Mute(Peer peer, ObjectId victim, DateTime expires)

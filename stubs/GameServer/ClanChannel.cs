@@ -1,5 +1,6 @@
 // The stand-in game server: IClan calls (ClanProxy) and the IClanEvents ClanEventsHandler reads.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Common.Nexus;
 using Model.Messages;
@@ -16,7 +17,7 @@ namespace BelriNex.GameServer
     /// its chat; leaders and vice leaders manage members. Every call with a serial gets ActionReply;
     /// membership and rank changes are pushed to the members concerned, and a member who joins or
     /// enters gets the clan chat. Help requests are chat messages that members' donations fill up
-    /// to the bunker's unit capacity.
+    /// to the bunker's unit capacity; the units reach the receiver at once or at its next Enter.
     /// </summary>
     internal sealed class ClanChannel
     {
@@ -24,6 +25,10 @@ namespace BelriNex.GameServer
             ChatDeleteEvent = 6, RankChangedEvent = 7, ReceivedHelpEvent = 8, MemberRemovedEvent = 9, MemberChangedEvent = 10;
 
         private readonly Server _server;
+        /// <summary>
+        /// Donated units not yet given to the receiver's client, which keeps its city itself.
+        /// </summary>
+        private readonly Dictionary<Account, List<Action<ByteWriter>>> _received = new Dictionary<Account, List<Action<ByteWriter>>>();
 
         public ClanChannel(Server server)
         {
@@ -232,15 +237,13 @@ namespace BelriNex.GameServer
                     request.Body = HelpBody(clan, help.Used, help.Total);
                     ToMembers(clan, ChatEvent, w => w.WriteStoredMessage(request));
                     var level = account.City.City.Research.UnitLevel(unit);
-                    foreach (var other in _server.PeersOf(World.Find(help.Target)))
+                    Received(World.Find(help.Target)).Add(w =>
                     {
-                        other.Event(S2CCode.Clan, ReceivedHelpEvent, w =>
-                        {
-                            w.WriteObjectId(account.Id);
-                            w.Write7BitEncodedInt(unit);
-                            w.Write7BitEncodedInt(level);
-                        });
-                    }
+                        w.WriteObjectId(account.Id);
+                        w.Write7BitEncodedInt(unit);
+                        w.Write7BitEncodedInt(level);
+                    });
+                    SendReceived(World.Find(help.Target));
                     return ClanReply.Success;
                 }
                 case 14: // MailMessage(serial, string)
@@ -272,6 +275,25 @@ namespace BelriNex.GameServer
             if (lastClan != clan.Id)
                 ClanChanged(account, clan);
             History(peer, clan, lastClan == clan.Id ? lastMessage : 0);
+            SendReceived(account);
+        }
+
+        private List<Action<ByteWriter>> Received(Account account)
+        {
+            List<Action<ByteWriter>> received;
+            if (!_received.TryGetValue(account, out received))
+                _received.Add(account, received = new List<Action<ByteWriter>>());
+            return received;
+        }
+
+        private void SendReceived(Account account)
+        {
+            var peers = _server.PeersOf(account).ToList();
+            if (peers.Count == 0)
+                return;
+            foreach (var args in Received(account))
+                peers.ForEach(p => p.Event(S2CCode.Clan, ReceivedHelpEvent, args));
+            Received(account).Clear();
         }
 
         private void History(Peer peer, ServerClan clan, long after)

@@ -36,7 +36,7 @@ namespace BelriNex.GameServer
             switch (method)
             {
                 case 1: // EnterChat(int room)
-                    peer.Room = args.Read7BitEncodedInt();
+                    _server.Chat.Enter(peer, args.Read7BitEncodedInt());
                     break;
                 case 2: // Mute(ObjectId victim, DateTime expires)
                     _server.Chat.Mute(peer, args.ReadObjectId(), args.ReadDateTime());

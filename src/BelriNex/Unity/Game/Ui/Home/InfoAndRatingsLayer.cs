@@ -26,7 +26,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         /// <summary>
         /// PanelType.None maps to null, which is why BindPanel skips null entries.
         /// </summary>
-        private static readonly Dictionary<PanelType, WindowContentPanel> Type2Panel = new Dictionary<PanelType, WindowContentPanel>
+        private readonly Dictionary<PanelType, WindowContentPanel> Type2Panel = new Dictionary<PanelType, WindowContentPanel>
         {
             { PanelType.None, null }
         };
