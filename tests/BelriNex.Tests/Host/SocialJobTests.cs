@@ -281,23 +281,19 @@ namespace BelriNex.Tests.Host
             Assert.Empty(Errors);
         }
 
-        /// <summary>
-        /// Start, then frames until the new client's own home is on top: right after a restart the
-        /// previous client's scenes still answer.
-        /// </summary>
         private void Play(string player)
         {
-            var previous = Share.PrimaryScenes;
             Start(player);
-            RunUntil(() => Share.PrimaryScenes != previous && Share.Scenes.TopScene is HomeScene);
+            UserLabelUpdater.Instance.Clear();
             FollowInfo(UserLabelUpdater.Instance, Share.Client.Info.User, "UserUpdated");
             FollowInfo(UserLabelUpdater.Instance, Share.Client.Info.Clan, "ClanUpdated");
             Errors.Clear();
         }
 
         /// <summary>
-        /// The label updater follows the info caches of the process's first client only; a client
-        /// started again here is a new one, whose caches it must follow as well.
+        /// The label updater lives as long as the process and follows its first client's info
+        /// caches; a start here stands for a new process, so the updater forgets the last client's
+        /// labels and follows the new client's caches.
         /// </summary>
         private static void FollowInfo<TInfo>(object updater, KindCache<TInfo> cache, string handler) where TInfo : IObjectInfo
         {
