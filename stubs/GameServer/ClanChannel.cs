@@ -140,7 +140,7 @@ namespace BelriNex.GameServer
                         return ClanReply.NoSuchRequest;
                     if (!target.Options.Open && !target.Invited.Contains(account))
                     {
-                        if (target.Chat.Any(m => m.Type == (int)MessageType.ClanChatJoinRequest && m.From == account.Id))
+                        if (target.Chat.Any(m => OpenJoinRequest(m) && m.From == account.Id))
                             return ClanReply.RequestAlreadySent;
                         Chat(target, account, MessageType.ClanChatJoinRequest, "", ChatChannel.ObjectIdBytes(target.Id));
                         return ClanReply.InvitationRequired;
@@ -185,8 +185,7 @@ namespace BelriNex.GameServer
                     var accept = args.ReadBool();
                     if (clan == null || !account.ClanRank.CanInvite())
                         return ClanReply.Denied;
-                    // An answered request names who answered it after the clan.
-                    var request = clan.Chat.Find(m => m.Id == id && m.Type == (int)MessageType.ClanChatJoinRequest && m.Body.Length == ChatChannel.ObjectIdBytes(clan.Id).Length);
+                    var request = clan.Chat.Find(m => m.Id == id && OpenJoinRequest(m));
                     var requester = request != null ? World.Find(request.From) : null;
                     if (requester == null)
                         return ClanReply.NoSuchRequest;
@@ -299,7 +298,7 @@ namespace BelriNex.GameServer
         private void History(Peer peer, ServerClan clan, long after)
         {
             var messages = clan.Chat.Where(m => m.Id > after).ToList();
-            var help = clan.Help.Values.Select(h => new System.Collections.Generic.KeyValuePair<long, int>(h.Id, h.Used)).ToList();
+            var help = clan.Help.Values.Select(h => new KeyValuePair<long, int>(h.Id, h.Used)).ToList();
             peer.Event(S2CCode.Clan, HistoryEvent, w =>
             {
                 w.Write7BitEncodedLong(clan.Chat.Count > 0 ? clan.Chat[0].Id : 0);
@@ -310,6 +309,18 @@ namespace BelriNex.GameServer
                     x.Write7BitEncodedInt(h.Value);
                 });
             });
+        }
+
+        /// <summary>
+        /// A join request not answered yet: its body names the clan only; an answer adds who gave it.
+        /// </summary>
+        private static bool OpenJoinRequest(StoredMessage message)
+        {
+            if (message.Type != (int)MessageType.ClanChatJoinRequest)
+                return false;
+            var body = new ByteReader(message.Body);
+            body.ReadObjectId();
+            return body.Left == 0;
         }
 
         private static byte[] ClanBody(ServerClan clan, Action<ByteWriter> rest)
