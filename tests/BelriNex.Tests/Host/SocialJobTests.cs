@@ -220,13 +220,14 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void HelpRequestedFromTheBunkerIsFilledByAMembersDonation()
         {
-            var clan = CrewJoinedByA();
+            CrewJoinedByA();
             SelectBunker().RequestTroopsButton.Button.onClick.Invoke();
             Box().InputField.text = "need archers";
             Box().OnAction();
             Say();
             Assert.True(RunUntil(() => Rows().Length == 1 && Rows()[0].TroopsDonated.text == "0/10"));
             Play("b");
+            // Two warriors stand ready in b's army (training them is the army's job).
             Share.City.Weapons.Change(WeaponType.Unit, BelriNex.GameServer.StarterConfig.Warrior, 2, null, false);
             Say();
             RunUntil(() => Rows().Any(r => r.TroopsDonated.text == "0/10"));
