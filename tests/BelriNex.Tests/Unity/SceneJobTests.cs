@@ -39,25 +39,8 @@ namespace BelriNex.Tests.Unity
             PlayerPrefs.UseFile(null);
             // Nothing listens on port 1: the client stays offline.
             StartScene.Build("127.0.0.1:1");
-            LinkPrefabs(GameObject.Find("Config").GetComponent<PrefabLinks>());
             UnityEngine.Engine.RunFrames(1);
             Enter();
-        }
-
-        /// <summary>
-        /// What the blank placeholders leave out and these scenes read: the sea map's link lists (one
-        /// ship level, the starter config's monster, a treasure).
-        /// </summary>
-        private static void LinkPrefabs(PrefabLinks prefabs)
-        {
-            var links = prefabs.PveLinks;
-            links.ShipIconPrefab = PlaceholderPrefab.Create<PveShipIcon>(true);
-            links.WorkPrefab = PlaceholderPrefab.Create<PveIconWork>(true);
-            links.CampaignPrefab = PlaceholderPrefab.Create<PveIcon>(true);
-            links.DisplayPath.Arrows = PlaceholderPrefab.Create<PveArrows>();
-            links.ShipsByLevel = new[] {new PveShipLink {NormalPrefab = PlaceholderPrefab.Create<PveShipAnimation2>(), FightPrefab = PlaceholderPrefab.Create<PveShipAnimation2>()}};
-            links.Treasures = new[] {PlaceholderPrefab.Create<Transform>()};
-            links.Monsters = new[] {new MonsterLink {Id = StarterConfig.Crab, Prefab = PlaceholderPrefab.Create<Transform>()}};
         }
 
         /// <summary>
