@@ -58,20 +58,28 @@ namespace BelriNex.Tests.Host
 
         /// <summary>
         /// Starts the client from the host's start scene as the named player (a restart when that player
-        /// ran before) and runs frames until the home scene is on top.
+        /// ran before), with the host's Field=value settings, and runs frames until the home scene is on top.
         /// </summary>
-        protected void Start(string player = "a")
+        protected void Start(string player = "a", params string[] settings)
+        {
+            Launch(player, settings);
+            RunUntil(() => Share.Scenes.TopScene is HomeScene);
+            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+        }
+
+        /// <summary>
+        /// Starts the client as Start does and runs its first frame only.
+        /// </summary>
+        protected void Launch(string player, params string[] settings)
         {
             // The last client quits as the host's does; a start is a new process, whose quitting flag is clear.
             Application.Quit();
             UnityEngine.Engine.Reset();
             Share.ApplicationIsQuiting = false;
             UsePlayer(player);
-            StartScene.Build("127.0.0.1:" + Server.EndPoint.Port);
+            StartScene.Build("127.0.0.1:" + Server.EndPoint.Port, settings);
             // Main.Start sets Share up anew in the first frame; until then Share holds the last client.
             RunFrames(1);
-            RunUntil(() => Share.UiEngine != null && Share.Scenes.TopScene is HomeScene);
-            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
         }
 
         /// <summary>

@@ -108,14 +108,8 @@ namespace BelriNex.Tests.Host
         /// </summary>
         private void StartIn(string player, params string[] settings)
         {
-            Application.Quit();
-            UnityEngine.Engine.Reset();
-            Share.ApplicationIsQuiting = false;
-            UsePlayer(player);
-            StartScene.Build("127.0.0.1:" + Server.EndPoint.Port, settings);
-            // Main.Start sets Share up anew in the first frame.
-            RunFrames(1);
-            RunUntil(() => Share.UiEngine != null && (Share.Scenes.TopScene is HomeScene || Object.FindObjectOfType<ReconnectLayer>() != null));
+            Launch(player, settings);
+            RunUntil(() => Share.Scenes.TopScene is HomeScene || Object.FindObjectOfType<ReconnectLayer>() != null);
         }
     }
 }
