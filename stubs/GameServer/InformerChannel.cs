@@ -12,12 +12,13 @@ namespace BelriNex.GameServer
 {
     /// <summary>
     /// GetInfo answers with the short info of a known user or clan, and with no bytes for anything
-    /// else. A user's profile is the city the server keeps; clans and battles have no profile here.
-    /// Clan searches look through the clans in memory. Events: Info 1, UserProfile 2, FindResult 5.
+    /// else. A user's profile is the city the server keeps, a battle's the battle the server kept;
+    /// clans have no profile here. Clan searches look through the clans in memory. Events: Info 1,
+    /// UserProfile 2, BattleData 4, FindResult 5.
     /// </summary>
     internal sealed class InformerChannel
     {
-        private const int InfoEvent = 1, UserProfileEvent = 2, FindResultEvent = 5;
+        private const int InfoEvent = 1, UserProfileEvent = 2, BattleDataEvent = 4, FindResultEvent = 5;
 
         private readonly Server _server;
         private readonly ILogger _log;
@@ -54,6 +55,16 @@ namespace BelriNex.GameServer
                 {
                     var kind = (ObjectKind)args.Read7BitEncodedInt();
                     var id = args.ReadObjectId();
+                    var battle = kind == ObjectKind.Battle ? _server.Battles.BattleData(id) : null;
+                    if (battle != null)
+                    {
+                        peer.Event(S2CCode.Informer, BattleDataEvent, w =>
+                        {
+                            w.WriteObjectId(id);
+                            ByteViewUtils.WriteByteView(w, new ByteView(battle));
+                        });
+                        break;
+                    }
                     var account = kind == ObjectKind.User ? World.Find(id) : null;
                     if (account == null || account.City == null)
                     {

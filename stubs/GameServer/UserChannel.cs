@@ -12,7 +12,8 @@ namespace BelriNex.GameServer
     /// Enter sends every config item whose hash differs from the client's, chat Options, the City
     /// view and Entered. The server keeps the city it gave a user and never replays commands on it:
     /// a client that enters with city hashes while the server holds a city gets an empty view and
-    /// keeps its own.
+    /// keeps its own, but for the defences recorded since its last Enter (the OfflineEvents block),
+    /// which the server then forgets.
     /// </summary>
     internal sealed class UserChannel
     {
@@ -125,7 +126,10 @@ namespace BelriNex.GameServer
                 account.League = account.City.League;
                 account.LeagueIndex = account.City.LeagueIndex;
             }
-            var view = keep ? new ByteView(new byte[0]) : CityView(world, account.City, data.CityHash);
+            var defences = account.City.OfflineEvents.Count > 0;
+            var view = keep && !defences ? new ByteView(new byte[0]) : CityView(world, account.City, keep ? null : data.CityHash, keep);
+            if (defences)
+                account.City.OfflineEvents.Clear();
             var now = DateTime.UtcNow;
             peer.Event(S2CCode.User, CityEvent, w =>
             {
@@ -139,13 +143,16 @@ namespace BelriNex.GameServer
         }
 
         /// <summary>
-        /// [u8 block][Int32 length][bytes] for each block whose CRC32 differs from the client's.
+        /// [u8 block][Int32 length][bytes] for each block whose CRC32 differs from the client's, or
+        /// for the OfflineEvents block alone.
         /// </summary>
-        private static ByteView CityView(World world, User user, uint[] clientHashes)
+        private static ByteView CityView(World world, User user, uint[] clientHashes, bool offlineEvents)
         {
             var view = new ByteWriter(4096, int.MaxValue);
             foreach (var id in world.Serialization.Blocks)
             {
+                if (offlineEvents && id != (int)UserBlock.OfflineEvents)
+                    continue;
                 var block = new ByteWriter(1024, int.MaxValue);
                 if (!world.Serialization.WriteBlock(user, id, block))
                     continue;

@@ -1,0 +1,27 @@
+using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui.Battle;
+using UnityEngine;
+
+namespace BelriNex.Host
+{
+    public static partial class StartScene
+    {
+        /// <summary>
+        /// The battle screens: the background plane behind battle popups, and four weapon slots as
+        /// the first children of the weapons panel of the battle and replay layers.
+        /// </summary>
+        static partial void LinkBattle(PrefabLinks links)
+        {
+            links.UiBackground3DPrefab = Prefab<MeshRenderer>(false);
+            WeaponSlots(Layer<BattleLayer>(links.UiLayerPrefabs));
+            WeaponSlots(Layer<ReplayLayer>(links.UiLayerPrefabs));
+        }
+
+        private static void WeaponSlots(BattleLayerBase layer)
+        {
+            layer.WeaponSlots = new Transform[4];
+            for (int i = 0; i < layer.WeaponSlots.Length; i++)
+                layer.WeaponSlots[i] = AddPart(layer.ContentPanel.gameObject, "Slot" + i, typeof(RectTransform)).transform;
+        }
+    }
+}
