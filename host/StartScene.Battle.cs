@@ -1,6 +1,7 @@
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui.Battle;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace BelriNex.Host
 {
@@ -8,7 +9,8 @@ namespace BelriNex.Host
     {
         /// <summary>
         /// The battle screens: the background plane behind battle popups, and four weapon slots as
-        /// the first children of the weapons panel of the battle and replay layers.
+        /// the first children of the weapons panel of the battle and replay layers, whose toggles
+        /// share a group.
         /// </summary>
         static partial void LinkBattle(PrefabLinks links)
         {
@@ -19,6 +21,7 @@ namespace BelriNex.Host
 
         private static void WeaponSlots(BattleLayerBase layer)
         {
+            layer.WeaponsToggleGroup = layer.ContentPanel.gameObject.AddComponent<ToggleGroup>();
             layer.WeaponSlots = new Transform[4];
             for (int i = 0; i < layer.WeaponSlots.Length; i++)
                 layer.WeaponSlots[i] = AddPart(layer.ContentPanel.gameObject, "Slot" + i, typeof(RectTransform)).transform;
