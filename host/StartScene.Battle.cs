@@ -1,4 +1,6 @@
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.Battle;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,13 +10,16 @@ namespace BelriNex.Host
     public static partial class StartScene
     {
         /// <summary>
-        /// The battle screens: the background plane behind battle popups, and four weapon slots as
-        /// the first children of the weapons panel of the battle and replay layers, whose toggles
-        /// share a group.
+        /// The battle screens: the background plane behind battle popups, four weapon slots as the
+        /// first children of the weapons panel of the battle and replay layers, whose toggles share
+        /// a group, and the attacker and time of a row of the defences while away.
         /// </summary>
         static partial void LinkBattle(PrefabLinks links)
         {
             links.UiBackground3DPrefab = Prefab<MeshRenderer>(false);
+            var defence = Layer<AttackedGreetingsLayer>(links.UiLayerPrefabs).ListElement;
+            AddParts(defence, "Attacker", typeof(UserLabelScript), "Time", typeof(TimeAgoScript));
+            WithNamedParts(defence);
             WeaponSlots(Layer<BattleLayer>(links.UiLayerPrefabs));
             WeaponSlots(Layer<ReplayLayer>(links.UiLayerPrefabs));
         }

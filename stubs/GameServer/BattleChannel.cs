@@ -187,11 +187,13 @@ namespace BelriNex.GameServer
         {
             var battle = open.Battle;
             var id = _server.World.NewId();
-            // The summary the client reports, read in as its block.
+            // The summary the client reports, read in as its block and stamped with the config the
+            // battle was fought on, as a replay needs.
             var block = new ByteWriter(256, int.MaxValue);
             block.Write7BitEncodedInt(BattleSerialization.Version);
             block.WriteBattleSummary(summary);
             _serialization.ReadBlock(battle, (int)BattleBlock.Summary, new ByteReader(block.MakeData(0, block.Position)));
+            battle.UpdateConfig(battle.Config);
             _battles.Add(id, battle);
             var body = new BattleSummaryEx
             {
@@ -199,7 +201,7 @@ namespace BelriNex.GameServer
                 Flags = open.Revenge ? BattleFlags.Revenge : BattleFlags.None,
                 Attacker = attacker.Id,
                 Defender = battle.Defender.Id,
-                Summary = summary,
+                Summary = battle.Summary,
             };
             var w = new ByteWriter(256, int.MaxValue);
             w.WriteBattleSummaryEx(body);

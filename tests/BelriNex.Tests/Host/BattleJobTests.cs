@@ -1,5 +1,7 @@
 using System.Linq;
 using BelriNex.GameServer;
+using BelriNex.Host;
+using BelriNex.Model.Battle;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
@@ -7,7 +9,7 @@ using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
 using Common.Geometry;
-using TMPro;
+using Common.Nexus;
 using Unity.GameEngine;
 using Unity.Localization;
 using UnityEngine;
@@ -48,13 +50,14 @@ namespace BelriNex.Tests.Host
             var gold = Share.City.Resources.Value.Gold;
 
             var layer = Attack();
-            Assert.Equal(other, Share.BattleService.Battle.Defender.Id);
-            Assert.True(layer.NextVictimButton.activeSelf);
+            Assert.Equal(other, layer.Victim.GetUserId());
+            Assert.True(layer.RatingBlock.activeSelf && layer.DefeatRatingBlock.activeSelf && layer.NextVictimButton.activeSelf);
+            Assert.Equal(LangUtils.Lang("Battle.StartsIn"), layer.TimeLeftTitle.text);
             Assert.True(gold > Share.City.Resources.Value.Gold);
             gold = Share.City.Resources.Value.Gold;
             layer.OnNextVictim();
-            RunUntil(() => Share.BattleService.Battle != null && Share.BattleService.Battle.Defender.Id != other);
-            Assert.NotEqual(other, Share.BattleService.Battle.Defender.Id);
+            RunUntil(() => layer.Victim.GetUserId() != other);
+            Assert.NotEqual(other, layer.Victim.GetUserId());
             Assert.True(gold > Share.City.Resources.Value.Gold);
             layer.OnEndBattle();
             RunUntil(() => Share.Scenes.TopScene is HomeScene);
@@ -65,7 +68,7 @@ namespace BelriNex.Tests.Host
             RunFrames(30);
             Assert.IsType<HomeScene>(Share.Scenes.TopScene);
             Assert.False(Share.BattleService.HasRequest);
-            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+            NoErrors();
         }
 
         [Fact]
@@ -86,7 +89,7 @@ namespace BelriNex.Tests.Host
                 TapWorld(View.Model2View(Landings[i]));
             }
             Assert.Equal(new[] {5, 0}, Share.BattleService.Battle.Weapons.Select(w => w.Count));
-            var complete = FightToEnd(layer);
+            var complete = FightToEnd();
             var summary = Share.BattleService.Battle.Summary;
             Assert.True(summary.Resources.Gold > 0 && summary.AttackerRatingChange != 0);
             Assert.Equal(summary.Stars > 0, complete.Victory.activeSelf);
@@ -96,19 +99,155 @@ namespace BelriNex.Tests.Host
 
             Assert.Equal(gold + summary.Resources.Gold, Share.City.Resources.Value.Gold);
             Assert.Equal(rating + summary.AttackerRatingChange, Share.User.Rating);
-            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+            NoErrors();
             Start();
             Assert.Equal(gold + summary.Resources.Gold, Share.City.Resources.Value.Gold);
             Assert.Equal(rating + summary.AttackerRatingChange, Share.User.Rating);
         }
 
-        /// <summary>
-        /// Holds the fast button and runs the fight to its end; returns the results screen once the
-        /// server has released the battle.
-        /// </summary>
-        private static BattleCompleteLayer FightToEnd(BattleLayer layer)
+        [Fact]
+        public void JournalTabsListThePlayersAttacksAndDefences()
         {
-            layer.OnFastDown();
+            var victim = Raid();
+
+            var rows = Journal(layer => layer.OnAttack(true));
+            Assert.Equal(victim, Assert.Single(rows).UserLabel.GetUserId());
+            Object.FindObjectOfType<JournalLayer>().OnCloseClick();
+            Start("b");
+            rows = Journal(layer => layer.OnDefence(true));
+            Assert.Single(rows);
+            Assert.True(rows[0].RevengeButton.gameObject.activeSelf);
+            NoErrors();
+            Object.FindObjectOfType<JournalLayer>().OnCloseClick();
+            RunFrames(5);
+        }
+
+        [Fact]
+        public void ReplayFromTheJournalPlaysToItsEndAndAgainThenGoesBackToTheJournal()
+        {
+            Raid();
+            var row = Journal(layer => layer.OnAttack(true))[0];
+            Assert.True(row.ReplayButton.gameObject.activeSelf);
+
+            row.OnReplay();
+            Assert.IsType<LayeredScene<LoadingReplayLayer>>(Share.Scenes.TopScene);
+            var complete = WatchReplay();
+            complete.OnReplayClick();
+            Assert.Equal(0, Share.BattleService.Battle.CurrentTick);
+            complete = WatchReplay();
+            complete.OnCloseClick();
+            RunFrames(5);
+
+            Assert.IsType<JournalScene>(Share.Scenes.TopScene);
+            NoErrors();
+            Object.FindObjectOfType<JournalLayer>().OnCloseClick();
+            RunFrames(5);
+        }
+
+        [Fact]
+        public void RevengeFromADefenceAttacksTheAttacker()
+        {
+            Raid();
+            var attacker = Share.Client.Auth.User;
+            Start("b");
+            Object.FindObjectOfType<AttackedGreetingsLayer>().Close();
+            Train();
+
+            Journal(layer => layer.OnDefence(true))[0].OnRevenge();
+            RunUntil(() => Share.BattleService.Battle != null && Share.Scenes.TopScene is BattleScene);
+
+            var layer = Object.FindObjectOfType<BattleLayer>();
+            Assert.Equal(attacker, layer.Victim.GetUserId());
+            Assert.True(Share.BattleService.Battle.Attacker.Revenge);
+            Assert.False(layer.NextVictimButton.activeSelf);
+            layer.OnEndBattle();
+            RunFrames(5);
+        }
+
+        [Fact]
+        public void AttackedPlayerSeesTheDefencesAtTheNextStart()
+        {
+            Raid();
+            var attacker = Share.Client.Auth.User;
+            var change = ((BattleSummaryEx)Share.Client.Mail.Attacks[0].Body).Summary.DefenderRatingChange;
+
+            Start("b");
+            var greetings = Object.FindObjectOfType<AttackedGreetingsLayer>();
+            Assert.True(greetings.Active);
+            Assert.Equal(change.ToString("+#;-#;0"), greetings.RatingChange.text);
+            Assert.Equal(attacker, Assert.Single(greetings.List.GetComponentsInChildren<UserLabelScript>()).GetUserId());
+            NoErrors();
+            greetings.Close();
+            RunFrames(5);
+        }
+
+        private void NoErrors()
+        {
+            Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+        }
+
+        /// <summary>Runs the replay in view to its end; returns its results screen.</summary>
+        private static ReplayBattleCompleteLayer WatchReplay()
+        {
+            RunUntil(() => Share.Scenes.TopScene is BattleScene && Share.BattleService.Fighting);
+            while (Share.BattleService.Fighting)
+                UnityEngine.Engine.RunFrames(1);
+            RunFrames(5);
+            return Assert.IsType<LayeredScene<ReplayBattleCompleteLayer>>(Share.Scenes.TopScene).Layer;
+        }
+
+        /// <summary>
+        /// Player b enters once; player a trains, attacks b, lets the countdown run out, gives up
+        /// after its first unit and goes back home once its attack mail is in. Returns b's id.
+        /// </summary>
+        private ObjectId Raid()
+        {
+            Start("b");
+            var victim = Share.Client.Auth.User;
+            Start();
+            Train();
+            var layer = Attack();
+            while (!Share.BattleService.Fighting)
+                UnityEngine.Engine.RunFrames(1);
+            TapWorld(View.Model2View(Landings[0]));
+            layer.OnEndBattle();
+            RunUntil(() => Share.Scenes.TopScene is LayeredScene<BattleCompleteLayer> && !Share.BattleService.WaitingForFinish);
+            Object.FindObjectOfType<BattleCompleteLayer>().OnCloseClick();
+            RunUntil(() => Share.Scenes.TopScene is HomeScene && Share.Client.Mail.Attacks.Count == 1);
+            return victim;
+        }
+
+        /// <summary>
+        /// HostJobs.Start, waiting for the new client (the last one's scenes can still read as home
+        /// after it is gone); only the new start's errors count.
+        /// </summary>
+        private new void Start(string player = "a")
+        {
+            var last = Share.Client;
+            UnityEngine.Engine.Reset();
+            Errors.Clear();
+            UsePlayer(player);
+            StartScene.Build("127.0.0.1:" + Server.EndPoint.Port);
+            RunUntil(() => Share.Client != last && Share.UiEngine != null && Share.Scenes.TopScene is HomeScene);
+            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+        }
+
+        /// <summary>Opens the journal from the home screen on a tab; returns its battle rows.</summary>
+        private static JournalBattlePanelElements[] Journal(System.Action<JournalLayer> tab)
+        {
+            Share.PrimaryScenes.HomeScene.Layer.OnJournal();
+            RunFrames(2);
+            tab(Object.FindObjectOfType<JournalLayer>());
+            RunFrames(30);
+            return Object.FindObjectsOfType<JournalBattlePanelElements>().Where(r => r.gameObject.activeInHierarchy).ToArray();
+        }
+
+        /// <summary>
+        /// Runs the fight to its end; returns the results screen once the server has released the
+        /// battle.
+        /// </summary>
+        private static BattleCompleteLayer FightToEnd()
+        {
             for (var i = 0; i < 20000 && Share.BattleService.Fighting; i++)
                 UnityEngine.Engine.RunFrames(1);
             RunUntil(() => Share.Scenes.TopScene is LayeredScene<BattleCompleteLayer> && !Share.BattleService.WaitingForFinish);
