@@ -1,6 +1,5 @@
 using System.Linq;
 using BelriNex.GameServer;
-using BelriNex.Host;
 using BelriNex.Model.Battle;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
@@ -218,18 +217,13 @@ namespace BelriNex.Tests.Host
         }
 
         /// <summary>
-        /// HostJobs.Start, waiting for the new client (the last one's scenes can still read as home
-        /// after it is gone); only the new start's errors count.
+        /// HostJobs.Start after the last client is gone: only the new start's errors count.
         /// </summary>
         private new void Start(string player = "a")
         {
-            var last = Share.Client;
             UnityEngine.Engine.Reset();
             Errors.Clear();
-            UsePlayer(player);
-            StartScene.Build("127.0.0.1:" + Server.EndPoint.Port);
-            RunUntil(() => Share.Client != last && Share.UiEngine != null && Share.Scenes.TopScene is HomeScene);
-            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+            base.Start(player);
         }
 
         /// <summary>Opens the journal from the home screen on a tab; returns its battle rows.</summary>
