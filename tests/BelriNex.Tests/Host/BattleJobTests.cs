@@ -216,16 +216,6 @@ namespace BelriNex.Tests.Host
             return victim;
         }
 
-        /// <summary>
-        /// HostJobs.Start after the last client is gone: only the new start's errors count.
-        /// </summary>
-        private new void Start(string player = "a")
-        {
-            UnityEngine.Engine.Reset();
-            Errors.Clear();
-            base.Start(player);
-        }
-
         /// <summary>Opens the journal from the home screen on a tab; returns its battle rows.</summary>
         private static JournalBattlePanelElements[] Journal(System.Action<JournalLayer> tab)
         {
