@@ -7,6 +7,7 @@ using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
+using BelriNex.Unity.Game.Ui.Pve;
 using Common.Geometry;
 using Common.Nexus;
 using Unity.GameEngine;
@@ -36,7 +37,7 @@ namespace BelriNex.Tests.Host
 
             Assert.Equal(LangUtils.Lang("MessageBox.ZeroUnits.Message"), Object.FindObjectOfType<MessageBoxLayer>().MessageText.text);
             Assert.False(Share.BattleService.HasRequest);
-            Assert.IsType<HomeScene>(Share.Scenes.TopScene);
+            Assert.IsType<PveScene>(Share.Scenes.TopScene);
         }
 
         [Fact]
@@ -256,7 +257,9 @@ namespace BelriNex.Tests.Host
         /// <summary>The PvP choice of the sea map scene that the home screen's battle button opens.</summary>
         private static void Pvp()
         {
-            StartPvp.StartPvpBattle();
+            Share.PrimaryScenes.HomeScene.Layer.OnBattle();
+            RunFrames(2);
+            Object.FindObjectOfType<PveSelectLayer>().OnPvp();
             RunFrames(2);
         }
 

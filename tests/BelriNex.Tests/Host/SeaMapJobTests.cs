@@ -1,0 +1,240 @@
+using System.Linq;
+using BelriNex.GameServer;
+using BelriNex.Model.Config;
+using BelriNex.Model.Types;
+using BelriNex.Model.User;
+using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
+using BelriNex.Unity.Game.Ui.Battle;
+using BelriNex.Unity.Game.Ui.OPve;
+using BelriNex.Unity.Game.Ui.Pve;
+using Common.Geometry;
+using Common.Nexus;
+using Unity.GameEngine;
+using Unity.Localization;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace BelriNex.Tests.Host
+{
+    public class SeaMapJobTests : HostJobs
+    {
+        /// <summary>Home's battle button, then the explore choice: the sea map with the ship at home.</summary>
+        private PveScene OpenMap()
+        {
+            Start();
+            Share.PrimaryScenes.HomeScene.Layer.OnBattle();
+            RunFrames(2);
+            Object.FindObjectOfType<PveSelectLayer>().OnPve();
+            RunUntil(() => !Share.Graphics.Camera3D.Moving);
+            RunFrames(2);
+            return Assert.IsType<PveScene>(Share.Scenes.TopScene);
+        }
+
+        private static Vector2 CellOnScreen(Vector cell)
+        {
+            return Share.Graphics.Camera3D.CameraRaw.WorldToScreenPoint(ViewPve.CellCenter2View(cell));
+        }
+
+        /// <summary>A finger drawn from the first cell through the others.</summary>
+        private static void Drag(params Vector[] cells)
+        {
+            Touch(CellOnScreen(cells[0]), TouchPhase.Began);
+            foreach (var cell in cells.Skip(1))
+                Touch(CellOnScreen(cell), TouchPhase.Moved);
+            Touch(CellOnScreen(cells.Last()), TouchPhase.Ended);
+        }
+
+        /// <summary>Barracks built and warriors trained at once, paid in gems.</summary>
+        private static void TrainWarriors(int count)
+        {
+            var city = Share.CityService;
+            Assert.Equal(ChangeCityReply.Success, city.Build(Share.ConfigCity.Building[StarterConfig.Barracks], new FVector(8.5f, 30.5f), Rotation.R0, true));
+            Assert.Equal(ChangeCityReply.Success, city.ImmediateBuild(0, true));
+            var barracks = Share.City.Buildings.Count - 1;
+            Assert.Equal(ChangeCityReply.Success, city.Produce(barracks, Share.ConfigCity.Unit[StarterConfig.Warrior], count, true));
+            Assert.Equal(ChangeCityReply.Success, city.ImmediateComplete(barracks, true));
+        }
+
+        /// <summary>The map with warriors on the ship (what the army picker's OK sends).</summary>
+        private PveScene OpenMapWithArmy(int warriors)
+        {
+            var scene = OpenMap();
+            TrainWarriors(warriors);
+            Assert.Equal(PveReply.Success, Share.Client.Pve.LoadUnits(new[] {new Weapon(WeaponType.Unit, StarterConfig.Warrior, 1, warriors)}, new Weapon[0], true));
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            return scene;
+        }
+
+        private static T Layer<T>() where T : UiLayerBase
+        {
+            return Object.FindObjectOfType<T>();
+        }
+
+        [Fact]
+        public void EmptyShipIsRefusedAndTheArmyPickerOpens()
+        {
+            OpenMap();
+            Drag(Share.User.Pve.Map.Path.Position, new Vector(1, 2));
+            Layer<PveSceneLayer>().OnClickButtonStart();
+            RunFrames(2);
+
+            Assert.True(Share.User.Pve.Map.Path.AtHome);
+            Assert.IsType<LayeredScene<PveArmyPickerLayer>>(Share.Scenes.TopScene);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ShipTakesTheArmyUpToItsRoom()
+        {
+            OpenMap();
+            TrainWarriors(12);
+            Layer<PveSceneLayer>().OnClickUnits();
+            RunFrames(2);
+            var picker = Layer<PveArmyPickerLayer>();
+            var warriors = picker.BaseArmyContent.GetChild(0).GetComponent<WeaponPanelScript>().ThisButton;
+            warriors.OnPointerDown(null);
+            RunFrames(120);
+            warriors.OnPointerUp(null);
+            picker.OnOk();
+            RunFrames(2);
+
+            Assert.Equal(10, Share.User.Pve.Map.Ship.UnitsWeight);
+            Assert.Equal(2, Share.City.Weapons.CountProduced(WeaponType.Unit, StarterConfig.Warrior));
+            Assert.IsType<PveScene>(Share.Scenes.TopScene);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void DrawnPathStopsAtTheFogSailsFastRevealsAndStops()
+        {
+            OpenMapWithArmy(5);
+            Drag(new Vector(0, 2), new Vector(0, 3), new Vector(0, 4), new Vector(1, 4));
+            var map = Layer<PveSceneLayer>();
+            map.OnClickButtonStart();
+            RunFrames(2);
+            Assert.Equal(new[] {new Vector(0, 2), new Vector(0, 3), new Vector(0, 4)}, Share.User.Pve.Map.Path.Points);
+            Assert.True(Share.User.Pve.Map.Path.Sailing);
+            map.OnClickButtonImmediate();
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            Assert.Equal(new Vector(0, 4), Share.User.Pve.Map.Path.Position);
+            Assert.True(Share.User.Pve.Map.Explored(new Vector(1, 4)));
+
+            Tap(CellOnScreen(new Vector(1, 4)));
+            RunFrames(2);
+            Assert.True(Share.User.Pve.Map.Revealed(new Vector(1, 4)));
+
+            Drag(new Vector(0, 4), new Vector(1, 4));
+            map.OnClickButtonStart();
+            RunFrames(2);
+            Assert.True(Share.User.Pve.Map.Path.Sailing);
+            map.OnClickButtonStop();
+            RunFrames(2);
+            Layer<MessageBoxLayer>().OnAction();
+            RunFrames(2);
+            Assert.False(Share.User.Pve.Map.Path.Sailing);
+            Assert.Empty(Share.User.Pve.Map.Path.Points);
+            Assert.Empty(Errors);
+        }
+
+        /// <summary>Draws the path, starts it and finishes it at once with the fast button.</summary>
+        private static void SailFast(params Vector[] cells)
+        {
+            Drag(cells);
+            Layer<PveSceneLayer>().OnClickButtonStart();
+            RunFrames(2);
+            Layer<PveSceneLayer>().OnClickButtonImmediate();
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode || Share.PrimaryScenes.PveScene.FightResultLayer.Active));
+        }
+
+        [Fact]
+        public void TreasureAndMonsterShowTheirInfoTheShipTakesOneAndFightsTheOtherAndUnloadsAtHome()
+        {
+            var scene = OpenMapWithArmy(10);
+            var map = Share.User.Pve.Map;
+            Tap(CellOnScreen(StarterConfig.TreasureCell));
+            Assert.True(Layer<PveTreasureInfoLayer>().Active);
+
+            SailFast(StarterConfig.MapHq, new Vector(1, 2), StarterConfig.TreasureCell);
+            Assert.Equal(200, map.Ship.Hold.Gold);
+            Tap(CellOnScreen(StarterConfig.MonsterCell));
+            RunFrames(2);
+            Assert.True(map.Revealed(StarterConfig.MonsterCell));
+            Tap(CellOnScreen(StarterConfig.MonsterCell));
+            Assert.True(Layer<PveMonsterInfoLayer>().Active);
+
+            SailFast(StarterConfig.TreasureCell, StarterConfig.MonsterCell);
+            Assert.True(scene.FightResultLayer.Active);
+            Assert.Equal(230, map.Ship.Hold.Gold);
+            scene.FightResultLayer.Active = false;
+            SailFast(StarterConfig.MonsterCell, StarterConfig.TreasureCell, new Vector(1, 2), StarterConfig.MapHq);
+            Assert.True(map.Path.AtHome);
+            var gold = Share.City.Resources.Value.Gold;
+            Object.FindObjectOfType<PveShipIcon>().OnClickButtonUnloadHold();
+            RunFrames(2);
+            Assert.Equal(gold + 230, Share.City.Resources.Value.Gold);
+            Assert.Equal(0, map.Ship.Hold.Gold);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void WorkTooFarIsRefusedNearbyItStartsTheFastButtonCollectsItAndARestartKeepsIt()
+        {
+            OpenMapWithArmy(1);
+            Object.FindObjectOfType<PveIconWork>().OnClickButton();
+            RunFrames(2);
+            var info = Layer<PveWorkInfoLayer>();
+            Assert.True(info.Active);
+            Assert.Equal(LangUtils.Lang("Pve.ErrorToFar"), info.Error.text);
+            Assert.False(info.Button.activeSelf);
+
+            SailFast(StarterConfig.MapHq, new Vector(1, 2));
+            Object.FindObjectOfType<PveIconWork>().OnClickButton();
+            RunFrames(2);
+            info.OnButton();
+            RunFrames(2);
+            Assert.Equal(PveStatus.Work, Share.User.Pve.Map.Path.Status);
+            Layer<PveSceneLayer>().OnClickButtonImmediate();
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            Assert.Equal(50, Share.User.Pve.Map.Ship.Hold.Gold);
+            Assert.Empty(Errors);
+
+            Start();
+            Assert.Equal(50, Share.User.Pve.Map.Ship.Hold.Gold);
+            Assert.Equal(new Vector(1, 2), Share.User.Pve.Map.Path.Position);
+        }
+
+        [Fact]
+        public void CampaignIconOpensItsLevelsAndAnAttackWithTheBaseArmyOpensTheBattle()
+        {
+            var scene = OpenMap();
+            TrainWarriors(5);
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            Object.FindObjectOfType<PveIcon>().OnClickButton();
+            Assert.True(RunUntil(() => scene.CampaignLayer.Active));
+            Object.FindObjectOfType<OPveLevel>().Pressed();
+            RunFrames(2);
+            Layer<PveWhatArmyLayer>().OnBaseButton();
+            Assert.True(RunUntil(() => Share.Scenes.TopScene is BattleScene));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void QuestEventsOnTheMapPassWithoutADialogAndTheFinishedQuestsButtonLeaves()
+        {
+            OpenMap();
+            var quests = Layer<PveSceneLayer>().Quests;
+            Assert.Empty(quests.GetComponentsInChildren<PveQuestButton>(true));
+
+            // The barracks take the starter quest and complete it: both events play on the map.
+            TrainWarriors(1);
+            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            var button = Assert.Single(quests.GetComponentsInChildren<PveQuestButton>(true));
+            Assert.Equal(StarterConfig.BuildQuest, button.Quest);
+            Assert.True(button.Removed);
+            Assert.False(Share.PrimaryScenes.QuestDialog.Active);
+            Assert.Empty(Errors);
+        }
+    }
+}
