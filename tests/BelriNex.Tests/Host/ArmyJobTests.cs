@@ -212,7 +212,6 @@ namespace BelriNex.Tests.Host
             var barracks = Build(StarterConfig.Barracks);
             Build(StarterConfig.SpellFactory);
             Build(StarterConfig.Laboratory);
-            Errors.Clear();
             return (ProducerBuilding)barracks;
         }
 

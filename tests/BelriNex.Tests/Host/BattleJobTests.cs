@@ -251,7 +251,6 @@ namespace BelriNex.Tests.Host
             city.Produce(barracks.Index, Share.ConfigCity.Unit[StarterConfig.Archer], 2, true);
             city.ImmediateComplete(barracks.Index, true);
             RunFrames(5);
-            Errors.Clear();
         }
 
         /// <summary>The PvP choice of the sea map scene that the home screen's battle button opens.</summary>

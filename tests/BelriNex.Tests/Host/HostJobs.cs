@@ -2,9 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Reflection;
+using Client.Net;
+using Common.Nexus;
+using Model.Types;
 using BelriNex.GameServer;
 using BelriNex.Host;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using Unity.Net;
 using UnityEngine;
@@ -80,6 +85,28 @@ namespace BelriNex.Tests.Host
             StartScene.Build("127.0.0.1:" + Server.EndPoint.Port, settings);
             // Main.Start sets Share up anew in the first frame; until then Share holds the last client.
             RunFrames(1);
+            if (Share.Client != null)
+                RenewLabelUpdater();
+        }
+
+        /// <summary>
+        /// The label updater follows the info caches of the process's first client for good; a start
+        /// here stands for a new process, so it forgets the last client's labels and follows this one's.
+        /// </summary>
+        private static void RenewLabelUpdater()
+        {
+            UserLabelUpdater.Instance.Clear();
+            Follow(Share.Client.Info.User, "UserUpdated");
+            Follow(Share.Client.Info.Clan, "ClanUpdated");
+        }
+
+        private static void Follow<TInfo>(KindCache<TInfo> cache, string handler) where TInfo : IObjectInfo
+        {
+            var updater = UserLabelUpdater.Instance;
+            var method = updater.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
+            var follow = (Action<ObjectId, TInfo>)Delegate.CreateDelegate(typeof(Action<ObjectId, TInfo>), updater, method);
+            cache.Updated -= follow;
+            cache.Updated += follow;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Client.Net;
 using Common.Nexus;
 using Model.Types;
@@ -25,9 +24,9 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void GlobalChatShowsTheMessagesSentAndAnotherPlayers()
         {
-            Play("b");
+            Start("b");
             Say("hi from b");
-            Play("a");
+            Start("a");
             Say("", "one", "two");
 
             Assert.True(RunUntil(() => Rows().Length == 3));
@@ -38,9 +37,9 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void APlayerIsReportedAndMutedFromTheirChatRow()
         {
-            Play("b");
+            Start("b");
             Say("spam");
-            Play("a");
+            Start("a");
             Say();
             RunUntil(() => Rows().Length == 1);
 
@@ -58,7 +57,7 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void AClanIsCreatedWithANameAndGemsForTheMissingGold()
         {
-            Play("a");
+            Start("a");
             RepairBunker();
             OpenClanSearch();
             Search().OnCreateClanButtonClick();
@@ -81,9 +80,9 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void ClansAreFoundByNameOrRecommendedAndTheirPageOpens()
         {
-            Play("b");
+            Start("b");
             CreateClan("Crew");
-            Play("a");
+            Start("a");
             OpenClanSearch();
             Assert.True(RunUntil(() => ClanRows().Length == 1));
 
@@ -103,9 +102,9 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void APlayerJoinsAClanOnceTheBunkerStandsAndLeavesIt()
         {
-            Play("b");
+            Start("b");
             var clan = CreateClan("Crew");
-            Play("a");
+            Start("a");
             Share.PrimaryScenes.ShowClanInfo(clan);
             RunUntil(() => Page()?.ClanName.text.StartsWith("Crew") == true);
             Page().OnClanAffiliationButton();
@@ -125,15 +124,15 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void ClanChatReachesTheMembersAndShowsTheEarlierMessagesOnJoinAndRestart()
         {
-            Play("b");
+            Start("b");
             var clan = CreateClan("Crew");
             Say("welcome");
-            Play("a");
+            Start("a");
             Join(clan);
             Say();
             Assert.True(RunUntil(() => Rows().Length == 1));
             Say("thanks");
-            Play("b");
+            Start("b");
             Say();
 
             Assert.True(RunUntil(() => Rows().Length == 2));
@@ -145,14 +144,14 @@ namespace BelriNex.Tests.Host
         public void ClanMailReachesTheMembersJournal()
         {
             var clan = CrewJoinedByA();
-            Play("b");
+            Start("b");
             Share.PrimaryScenes.ShowClanInfo(clan);
             RunUntil(() => Page()?.ClanMailButton.activeSelf == true);
             Page().OnClanMailButton();
             Box().InputField.text = "war at noon";
             Box().OnAction();
             Assert.True(Sees("MessageBox.ClanMail.Success"));
-            Play("a");
+            Start("a");
             OpenMail();
 
             Assert.True(Sees("war at noon"));
@@ -163,7 +162,7 @@ namespace BelriNex.Tests.Host
         public void TheLeaderPromotesAndKicksAMemberAndEditsTheClan()
         {
             var clan = CrewJoinedByA();
-            Play("b");
+            Start("b");
             Share.PrimaryScenes.ShowClanInfo(clan);
             RunUntil(() => MemberRows().Length == 2 && OtherMember().UserLabelScript.ClanInfo != null);
             OtherMember().OnClanMemberClick();
@@ -182,7 +181,7 @@ namespace BelriNex.Tests.Host
             change.OnCreateButtonClick();
             Share.PrimaryScenes.ShowClanInfo(clan);
             Assert.True(RunUntil(() => Page()?.Description.text == "only the best" && Page().HonorRequired.text == "100"));
-            Play("a");
+            Start("a");
 
             Assert.False(Share.User.Clan.Valid);
             Assert.Empty(Errors);
@@ -191,24 +190,24 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void AnInvitedPlayerDeclinesAndThenAcceptsInTheJournal()
         {
-            Play("a");
+            Start("a");
             RepairBunker();
             Say("looking for a clan");
-            Play("b");
+            Start("b");
             CreateClan("Crew");
             InviteFromGlobalChat();
             Assert.True(Sees("MessageBox.InviteUser.Success"));
             InviteFromGlobalChat();
             Assert.True(Sees("MessageBox.InviteUser.AlreadyInvited"));
-            Play("a");
+            Start("a");
             OpenMail();
             RunUntil(() => Invitations().Length == 1);
             Invitations()[0].OnReject();
             Assert.True(RunUntil(() => Shown("Journal.RejectInvite.Success") && Invitations().Length == 0));
-            Play("b");
+            Start("b");
             InviteFromGlobalChat();
             Assert.True(Sees("MessageBox.InviteUser.Success"));
-            Play("a");
+            Start("a");
             OpenMail();
             RunUntil(() => Invitations().Length == 1);
             Invitations()[0].OnAccept();
@@ -226,7 +225,7 @@ namespace BelriNex.Tests.Host
             Box().OnAction();
             Say();
             Assert.True(RunUntil(() => Rows().Length == 1 && Rows()[0].TroopsDonated.text == "0/10"));
-            Play("b");
+            Start("b");
             // Two warriors stand ready in b's army (training them is the army's job).
             Share.City.Weapons.Change(WeaponType.Unit, BelriNex.GameServer.StarterConfig.Warrior, 2, null, false);
             Say();
@@ -236,7 +235,7 @@ namespace BelriNex.Tests.Host
             donate.Content.GetComponentInChildren<WeaponPanelScript>().OnButton();
 
             Assert.True(RunUntil(() => Rows().Any(r => r.TroopsDonated.text == "1/10")));
-            Play("a");
+            Start("a");
             Assert.True(Share.City.Weapons.ClanUnits.Weight > 0);
             Assert.Empty(Errors);
         }
@@ -244,9 +243,9 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void RatingsShowMyLeagueTopPlayersTopClansAndFriends()
         {
-            Play("b");
+            Start("b");
             CreateClan("Crew");
-            Play("a");
+            Start("a");
             Share.PrimaryScenes.HomeScene.Layer.OnRatings();
             var board = Object.FindObjectOfType<LeaderboardPanel>();
             board.OnMyLeagueTabChanged(true);
@@ -264,9 +263,9 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void AnotherPlayersInfoShowsAndTheirBaseIsVisited()
         {
-            Play("b");
+            Start("b");
             Say("visit me");
-            Play("a");
+            Start("a");
             Say();
             RunUntil(() => Rows().Length == 1);
             var label = Rows()[0].UserLabelScript;
@@ -282,29 +281,8 @@ namespace BelriNex.Tests.Host
             Assert.Empty(Errors);
         }
 
-        private void Play(string player)
-        {
-            Start(player);
-            UserLabelUpdater.Instance.Clear();
-            FollowInfo(UserLabelUpdater.Instance, Share.Client.Info.User, "UserUpdated");
-            FollowInfo(UserLabelUpdater.Instance, Share.Client.Info.Clan, "ClanUpdated");
-            Errors.Clear();
-        }
-
         /// <summary>
-        /// The label updater lives as long as the process and follows its first client's info
-        /// caches; a start here stands for a new process, so the updater forgets the last client's
-        /// labels and follows the new client's caches.
-        /// </summary>
-        private static void FollowInfo<TInfo>(object updater, KindCache<TInfo> cache, string handler) where TInfo : IObjectInfo
-        {
-            var method = updater.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
-            cache.Updated += (Action<ObjectId, TInfo>)Delegate.CreateDelegate(typeof(Action<ObjectId, TInfo>), updater, method);
-        }
-
-        /// <summary>
-        /// Repairs the clan bunker at once with gems; the construction effect is the city's, so
-        /// errors count from here on.
+        /// Repairs the clan bunker at once with gems.
         /// </summary>
         private void RepairBunker()
         {
@@ -312,7 +290,6 @@ namespace BelriNex.Tests.Host
             Share.CityService.Upgrade(bunker, true);
             Share.CityService.ImmediateBuild(Share.City.Workers.Count - 1, true);
             RunFrames(2);
-            Errors.Clear();
         }
 
         /// <summary>
@@ -346,9 +323,9 @@ namespace BelriNex.Tests.Host
         /// </summary>
         private ObjectId CrewJoinedByA()
         {
-            Play("b");
+            Start("b");
             var clan = CreateClan("Crew");
-            Play("a");
+            Start("a");
             Join(clan);
             return clan;
         }
