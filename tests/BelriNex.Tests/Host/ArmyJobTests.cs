@@ -35,7 +35,7 @@ namespace BelriNex.Tests.Host
             var queued = Queued(barracks);
             Press(Panel(army, StarterConfig.Warrior), 1);
             Assert.Equal(queued, Queued(barracks));
-            Assert.True(Shown(LangUtils.Lang("MessageBox.NotEnoughSteam.Header")));
+            Assert.True(Shows(LangUtils.Lang("MessageBox.NotEnoughSteam.Header")));
 
             army.Header.OnClose();
             RunFrames(1);
@@ -95,7 +95,7 @@ namespace BelriNex.Tests.Host
             Assert.Equal(new[] {2}, Queued(factory));
             Press(Panel(army, StarterConfig.Lightning), 1);
             Assert.Equal(new[] {2}, Queued(factory));
-            Assert.True(Shown("The queue is full"));
+            Assert.True(Shows("The queue is full"));
             Assert.Equal(200, Steam);
 
             army.OnPrev();
@@ -147,7 +147,7 @@ namespace BelriNex.Tests.Host
 
             overview.OnRequestTroopsButtonClick();
             RunFrames(1);
-            Assert.True(Shown(LangUtils.Lang("MessageBox.ClanHelp.NoClan")));
+            Assert.True(Shows(LangUtils.Lang("MessageBox.ClanHelp.NoClan")));
             Assert.Empty(Errors);
         }
 
@@ -169,7 +169,7 @@ namespace BelriNex.Tests.Host
             Assert.Equal(2, Share.City.Research.LearnedLevel(WeaponType.Unit, StarterConfig.Warrior));
 
             Research(lab, 1);
-            Assert.True(Shown(LangUtils.Lang("MessageBox.NotEnoughSteam.Header")));
+            Assert.True(Shows(LangUtils.Lang("MessageBox.NotEnoughSteam.Header")));
             Object.FindObjectOfType<MessageBoxLayer>().CostButton.OnClick();
             RunFrames(1);
             Assert.True(laboratory.Busy);
@@ -290,11 +290,6 @@ namespace BelriNex.Tests.Host
             button.OnPointerUp(data);
             button.OnPointerClick(data);
             RunFrames(1);
-        }
-
-        private static bool Shown(string text)
-        {
-            return Object.FindObjectsOfType<TextMeshProUGUI>().Any(t => t.text == text);
         }
     }
 }

@@ -302,11 +302,6 @@ namespace BelriNex.Tests.Host
             get { return Object.FindObjectsOfType<MessageBoxLayer>().FirstOrDefault(b => b.Active); }
         }
 
-        private static int Res(ResourceId resource)
-        {
-            return Share.City.Resources.Value[resource];
-        }
-
         private static Building Find(int description)
         {
             return Share.City.Buildings.Last(b => b.DescriptionId == description);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using Client.Net;
@@ -8,12 +9,15 @@ using Common.Nexus;
 using Model.Types;
 using BelriNex.GameServer;
 using BelriNex.Host;
+using BelriNex.Model.Types;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
+using TMPro;
 using Unity.Net;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace BelriNex.Tests.Host
 {
@@ -115,6 +119,19 @@ namespace BelriNex.Tests.Host
         protected static bool RunUntil(Func<bool> condition)
         {
             return StartScene.RunFrames(20 * 60, condition) < 20 * 60 || condition();
+        }
+
+        protected static int Res(ResourceId resource)
+        {
+            return Share.City.Resources.Value[resource];
+        }
+
+        /// <summary>
+        /// Whether a text shows on the screen.
+        /// </summary>
+        protected static bool Shows(string text)
+        {
+            return Object.FindObjectsOfType<TextMeshProUGUI>().Any(t => t.text == text && t.gameObject.activeInHierarchy);
         }
 
         protected static void RunFrames(int count)

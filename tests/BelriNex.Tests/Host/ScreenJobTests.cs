@@ -18,11 +18,6 @@ namespace BelriNex.Tests.Host
     /// </summary>
     public class ScreenJobTests : HostJobs
     {
-        private static int Res(ResourceId resource)
-        {
-            return Share.City.Resources.Value[resource];
-        }
-
         [Fact]
         public void MessageBoxShowsWarningsYesNoQuestionsAndCostDialogs()
         {

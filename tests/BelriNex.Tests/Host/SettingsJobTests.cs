@@ -248,13 +248,5 @@ namespace BelriNex.Tests.Host
         {
             return button.GetComponentInChildren<TextMeshProUGUI>().text;
         }
-
-        /// <summary>
-        /// Whether a text on screen reads the given one.
-        /// </summary>
-        private static bool Shows(string text)
-        {
-            return Object.FindObjectsOfType<TextMeshProUGUI>().Any(t => t.text == text && t.gameObject.activeInHierarchy);
-        }
     }
 }
