@@ -1,9 +1,11 @@
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Components.Pve;
+using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
 using BelriNex.Unity.Game.Ui.Quests;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace BelriNex.Host
 {
@@ -11,8 +13,9 @@ namespace BelriNex.Host
     {
         /// <summary>
         /// The sea map's links: one ship level, a treasure, a monster (any id falls back to it), the
-        /// map icons, the path's pieces, the campaign island, the tutorial finger's animator, the
-        /// quest buttons, the campaign maps and the quest dialog's NPC panels.
+        /// map icons and quest points, the path's pieces, the campaign island, the tutorial finger's
+        /// animator, the quest buttons, the campaign maps and the quest dialog's click catcher and NPC
+        /// panels.
         /// </summary>
         static partial void LinkSeaMap(PrefabLinks links)
         {
@@ -24,6 +27,7 @@ namespace BelriNex.Host
             pve.WorkPrefab = UiPrefab<PveIconWork>();
             pve.CampaignPrefab = UiPrefab<PveIcon>();
             pve.ExploringPrefab = UiPrefab<PveIconExploreCell>();
+            pve.QuestPointPrefab = UiPrefab<Button>();
             var path = pve.DisplayPath;
             path.Arrows = Prefab<PveArrows>(false);
             foreach (var pieces in new[] {path.Planned, path.OverSmall, path.OverBig, path.Done, path.Back})
@@ -46,6 +50,7 @@ namespace BelriNex.Host
             AddPart(AddPart(map, "Levels", typeof(RectTransform)), "Level", typeof(OPveLevel));
             campaign.CampaignPrefabs = new[] {map, map};
             var dialog = Layer<QuestDialogLayer>(layers);
+            dialog.gameObject.AddComponent<NonDrawingGraphic>();
             foreach (var field in typeof(QuestDialogLayer).GetFields())
                 if (field.FieldType == typeof(GameObject) && field.Name != "Dark")
                 {

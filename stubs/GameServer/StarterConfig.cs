@@ -24,14 +24,14 @@ namespace BelriNex.GameServer
         public const int Stone = 2;
         public const int Crab = 1;
         public const int Campaign = 1, CampaignLevel = 1;
-        public const int BuildQuest = 1;
+        public const int BuildQuest = 1, SailQuest = 100001;
         public const string CampaignName = "first";
         public const string WorkName = "fishing";
         public static readonly TimeSpan ShieldLength = TimeSpan.FromDays(1);
         /// <summary>PvE map cells (x, y); the map is 5 by 5, the ship's home is at (0, 2).</summary>
         public static readonly Vector MapHq = new Vector(0, 2), MineCell = new Vector(0, 0),
             WorkCell = new Vector(1, 1), CampaignCell = new Vector(1, 3), TreasureCell = new Vector(2, 2),
-            MonsterCell = new Vector(3, 2);
+            MonsterCell = new Vector(3, 2), SailFrom = new Vector(0, 1);
 
         /// <summary>
         /// The whole config with every item's DataSource filled: the bytes the server sends for
@@ -281,8 +281,18 @@ namespace BelriNex.GameServer
                 {
                     Id = BuildQuest, Name = "build_barracks", Icon = "barracks", Points = new Vector[0],
                     CompleteCondition = new BuildCondition(new[] {Barracks}, 1, 1),
-                    StartDialogue = Dialog(), EndDialogue = Dialog(), ExtraDialog = Dialog(), ExtraData = "",
+                    StartDialogue = Dialog("Build barracks to train an army.", "Your ship takes it to sea."),
+                    EndDialogue = Dialog(), ExtraDialog = Dialog(), ExtraData = "",
                     Reward = Res(gold: 100), RewardType = RewardType.Base, Descendants = new int[0],
+                },
+                // A tutorial quest on the map: taken when the ship stops at SailFrom, the finger then
+                // draws the path to the mine (cell A5), and setting sail there completes it.
+                new Quest
+                {
+                    Id = SailQuest, Name = "sail", Icon = "ship", Points = new[] {SailFrom, MineCell},
+                    StartCondition = StayCondition.Instance, CompleteCondition = SailingCondition.Instance,
+                    StartDialogue = Dialog(), EndDialogue = Dialog(), ExtraDialog = Dialog("Sail to the mine."), ExtraData = "(pve)(pathto A5)",
+                    Reward = Res(gold: 0), RewardType = RewardType.Fake, Descendants = new int[0],
                 },
             };
             config.TutorialVersion = 1;
@@ -397,9 +407,10 @@ namespace BelriNex.GameServer
             return new Resources {Gold = (CryptoInt) gold};
         }
 
-        private static Dialog Dialog()
+        /// <summary>The helper NPC says the lines one after another.</summary>
+        private static Dialog Dialog(params string[] lines)
         {
-            return new Dialog {Items = new List<DialogItem>()};
+            return new Dialog {Items = Array.ConvertAll(lines, line => new DialogItem("helper", line, "", false))};
         }
     }
 }

@@ -6,6 +6,7 @@ using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
+using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui.OPve;
 using BelriNex.Unity.Game.Ui.Pve;
 using Common.Geometry;
@@ -57,13 +58,28 @@ namespace BelriNex.Tests.Host
             Assert.Equal(ChangeCityReply.Success, city.ImmediateComplete(barracks, true));
         }
 
-        /// <summary>The map with warriors on the ship (what the army picker's OK sends).</summary>
+        /// <summary>Warriors trained and put on the ship (what the army picker's OK sends).</summary>
+        private static void LoadWarriors(int warriors)
+        {
+            TrainWarriors(warriors);
+            Assert.Equal(PveReply.Success, Share.Client.Pve.LoadUnits(new[] {new Weapon(WeaponType.Unit, StarterConfig.Warrior, 1, warriors)}, new Weapon[0], true));
+        }
+
+        /// <summary>Taps through the quest dialogs that show until the map can be edited again.</summary>
+        private static void ReadDialogs()
+        {
+            var dialog = Share.PrimaryScenes.QuestDialog;
+            while (RunUntil(() => dialog.Active || Share.PveAnimator.EditMode) && dialog.Active)
+                dialog.OnClick();
+            Assert.True(Share.PveAnimator.EditMode);
+        }
+
+        /// <summary>The map with warriors on the ship, the barracks' quest dialog read.</summary>
         private PveScene OpenMapWithArmy(int warriors)
         {
             var scene = OpenMap();
-            TrainWarriors(warriors);
-            Assert.Equal(PveReply.Success, Share.Client.Pve.LoadUnits(new[] {new Weapon(WeaponType.Unit, StarterConfig.Warrior, 1, warriors)}, new Weapon[0], true));
-            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            LoadWarriors(warriors);
+            ReadDialogs();
             return scene;
         }
 
@@ -210,7 +226,7 @@ namespace BelriNex.Tests.Host
         {
             var scene = OpenMap();
             TrainWarriors(5);
-            Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
+            ReadDialogs();
             Object.FindObjectOfType<PveIcon>().OnClickButton();
             Assert.True(RunUntil(() => scene.CampaignLayer.Active));
             Object.FindObjectOfType<OPveLevel>().Pressed();
@@ -221,19 +237,46 @@ namespace BelriNex.Tests.Host
         }
 
         [Fact]
-        public void QuestEventsOnTheMapPassWithoutADialogAndTheFinishedQuestsButtonLeaves()
+        public void ShipOpensTheMapTheQuestDialogStepsAndClosesAndTheTutorialFingerShowsThePath()
         {
-            OpenMap();
+            // The ship's own action opens the map without the PvP-or-explore choice.
+            Start();
+            var ship = Share.City.Buildings.First(b => b.Description.SpecialType == SpecialBuilding.Ship);
+            TapWorld(View.Model2View(ship.Rect().Center));
+            Object.FindObjectOfType<SelectionLayer>().GotoPveButton.Button.OnPointerClick(null);
+            RunFrames(2);
+            Assert.IsType<PveScene>(Share.Scenes.TopScene);
+            Assert.Null(Layer<PveSelectLayer>());
             var quests = Layer<PveSceneLayer>().Quests;
             Assert.Empty(quests.GetComponentsInChildren<PveQuestButton>(true));
 
-            // The barracks take the starter quest and complete it: both events play on the map.
-            TrainWarriors(1);
+            // The barracks take the starter quest and complete it: its dialog steps line by line and closes.
+            LoadWarriors(1);
+            var dialog = Share.PrimaryScenes.QuestDialog;
+            Assert.True(RunUntil(() => dialog.Active));
+            var helper = dialog.Helper.GetComponent<QuestDialogLayerElement>();
+            var lines = Share.ConfigCity.Quest[StarterConfig.BuildQuest].StartDialogue.Items;
+            Assert.True(helper.gameObject.activeSelf);
+            Assert.Equal(lines[0].Text, helper.Text.text);
+            dialog.OnClick();
+            Assert.Equal(lines[1].Text, helper.Text.text);
+            dialog.OnClick();
+            Assert.False(dialog.Active);
             Assert.True(RunUntil(() => Share.PveAnimator.EditMode));
             var button = Assert.Single(quests.GetComponentsInChildren<PveQuestButton>(true));
             Assert.Equal(StarterConfig.BuildQuest, button.Quest);
             Assert.True(button.Removed);
-            Assert.False(Share.PrimaryScenes.QuestDialog.Active);
+
+            // A stop at SailFrom takes the tutorial quest: the finger shows the path to the mine until the ship sails there.
+            SailFast(StarterConfig.MapHq, StarterConfig.SailFrom);
+            var finger = Layer<PveTutorialFingerLayer>();
+            Assert.True(RunUntil(() => finger.Active && finger.Finger.activeSelf));
+            Assert.Equal(StarterConfig.MineCell, finger.PathTo);
+            Drag(StarterConfig.SailFrom, StarterConfig.MineCell);
+            Layer<PveSceneLayer>().OnClickButtonStart();
+            RunFrames(2);
+            Assert.True(Share.Quests.IsComplete(StarterConfig.SailQuest));
+            Assert.False(finger.Active);
             Assert.Empty(Errors);
         }
     }
