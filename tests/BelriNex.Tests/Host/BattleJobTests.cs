@@ -46,7 +46,7 @@ namespace BelriNex.Tests.Host
             Start("b");
             var other = Share.Client.Auth.User;
             Start();
-            Train();
+            Train(6, 2);
             var gold = Share.City.Resources.Value.Gold;
 
             var layer = Attack();
@@ -75,7 +75,7 @@ namespace BelriNex.Tests.Host
         public void AttackDropsUnitsByTapsFightsToTheEndAndBringsLootAndRatingHome()
         {
             Start();
-            Train();
+            Train(6, 2);
             var layer = Attack();
             var gold = Share.City.Resources.Value.Gold;
             var rating = Share.User.Rating;
@@ -151,7 +151,7 @@ namespace BelriNex.Tests.Host
             var attacker = Share.Client.Auth.User;
             Start("b");
             Object.FindObjectOfType<AttackedGreetingsLayer>().Close();
-            Train();
+            Train(6, 2);
 
             Journal(layer => layer.OnDefence(true))[0].OnRevenge();
             RunUntil(() => Share.BattleService.Battle != null && Share.Scenes.TopScene is BattleScene);
@@ -205,7 +205,7 @@ namespace BelriNex.Tests.Host
             Start("b");
             var victim = Share.Client.Auth.User;
             Start();
-            Train();
+            Train(6, 2);
             var layer = Attack();
             while (!Share.BattleService.Fighting)
                 UnityEngine.Engine.RunFrames(1);
@@ -240,18 +240,6 @@ namespace BelriNex.Tests.Host
             return Object.FindObjectOfType<BattleCompleteLayer>();
         }
 
-        /// <summary>Builds barracks and trains six warriors and two archers at once, for gems.</summary>
-        private void Train()
-        {
-            var city = Share.Client.City;
-            city.Build(Share.ConfigCity.Building[StarterConfig.Barracks], new FVector(8.5f, 30.5f), Rotation.R0, true);
-            var barracks = Share.City.Buildings.FindBarracks();
-            city.ImmediateBuild(barracks.Worker().Owner.FindIndex(barracks), true);
-            city.Produce(barracks.Index, Share.ConfigCity.Unit[StarterConfig.Warrior], 6, true);
-            city.Produce(barracks.Index, Share.ConfigCity.Unit[StarterConfig.Archer], 2, true);
-            city.ImmediateComplete(barracks.Index, true);
-            RunFrames(5);
-        }
 
         /// <summary>The PvP choice of the sea map scene that the home screen's battle button opens.</summary>
         private static void Pvp()

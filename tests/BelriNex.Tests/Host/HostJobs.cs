@@ -10,6 +10,8 @@ using Model.Types;
 using BelriNex.GameServer;
 using BelriNex.Host;
 using BelriNex.Model.Types;
+using BelriNex.Model.User;
+using Common.Geometry;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
@@ -119,6 +121,23 @@ namespace BelriNex.Tests.Host
         protected static bool RunUntil(Func<bool> condition)
         {
             return StartScene.RunFrames(20 * 60, condition) < 20 * 60 || condition();
+        }
+
+        /// <summary>
+        /// Barracks built and finished at once, and warriors and archers trained in them at once, as
+        /// the barracks' screens have it done.
+        /// </summary>
+        protected static void Train(int warriors, int archers = 0)
+        {
+            var city = Share.CityService;
+            var config = Share.ConfigCity;
+            Assert.Equal(ChangeCityReply.Success, city.Build(config.Building[StarterConfig.Barracks], new FVector(8.5f, 30.5f), Rotation.R0, true));
+            var barracks = Share.City.Buildings.FindBarracks();
+            Assert.Equal(ChangeCityReply.Success, city.ImmediateBuild(barracks.Worker().Owner.FindIndex(barracks), true));
+            Assert.Equal(ChangeCityReply.Success, city.Produce(barracks.Index, config.Unit[StarterConfig.Warrior], warriors, true));
+            if (archers > 0)
+                Assert.Equal(ChangeCityReply.Success, city.Produce(barracks.Index, config.Unit[StarterConfig.Archer], archers, true));
+            Assert.Equal(ChangeCityReply.Success, city.ImmediateComplete(barracks.Index, true));
         }
 
         protected static int Res(ResourceId resource)

@@ -47,21 +47,11 @@ namespace BelriNex.Tests.Host
             Touch(CellOnScreen(cells.Last()), TouchPhase.Ended);
         }
 
-        /// <summary>Barracks built and warriors trained at once, paid in gems.</summary>
-        private static void TrainWarriors(int count)
-        {
-            var city = Share.CityService;
-            Assert.Equal(ChangeCityReply.Success, city.Build(Share.ConfigCity.Building[StarterConfig.Barracks], new FVector(8.5f, 30.5f), Rotation.R0, true));
-            Assert.Equal(ChangeCityReply.Success, city.ImmediateBuild(0, true));
-            var barracks = Share.City.Buildings.Count - 1;
-            Assert.Equal(ChangeCityReply.Success, city.Produce(barracks, Share.ConfigCity.Unit[StarterConfig.Warrior], count, true));
-            Assert.Equal(ChangeCityReply.Success, city.ImmediateComplete(barracks, true));
-        }
 
         /// <summary>Warriors trained and put on the ship (what the army picker's OK sends).</summary>
         private static void LoadWarriors(int warriors)
         {
-            TrainWarriors(warriors);
+            Train(warriors);
             Assert.Equal(PveReply.Success, Share.Client.Pve.LoadUnits(new[] {new Weapon(WeaponType.Unit, StarterConfig.Warrior, 1, warriors)}, new Weapon[0], true));
         }
 
@@ -105,7 +95,7 @@ namespace BelriNex.Tests.Host
         public void ShipTakesTheArmyUpToItsRoom()
         {
             OpenMap();
-            TrainWarriors(12);
+            Train(12);
             Layer<PveSceneLayer>().OnClickUnits();
             RunFrames(2);
             var picker = Layer<PveArmyPickerLayer>();
@@ -225,7 +215,7 @@ namespace BelriNex.Tests.Host
         public void CampaignIconOpensItsLevelsAndAnAttackWithTheBaseArmyOpensTheBattle()
         {
             var scene = OpenMap();
-            TrainWarriors(5);
+            Train(5);
             ReadDialogs();
             Object.FindObjectOfType<PveIcon>().OnClickButton();
             Assert.True(RunUntil(() => scene.CampaignLayer.Active));
