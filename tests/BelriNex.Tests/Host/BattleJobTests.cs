@@ -89,6 +89,12 @@ namespace BelriNex.Tests.Host
                 TapWorld(View.Model2View(Landings[i]));
             }
             Assert.Equal(new[] {5, 0}, Share.BattleService.Battle.Weapons.Select(w => w.Count));
+            var held = Camera.main.WorldToScreenPoint(View.Model2View(Landings[2]));
+            Touch(held, TouchPhase.Began);
+            for (var f = 0; f < 60; f++)
+                Touch(held, TouchPhase.Stationary);
+            Touch(held, TouchPhase.Ended);
+            Assert.True(Share.BattleService.Battle.Weapons[0].Count < 4);
             var complete = FightToEnd();
             var summary = Share.BattleService.Battle.Summary;
             Assert.True(summary.Resources.Gold > 0 && summary.AttackerRatingChange != 0);

@@ -683,7 +683,7 @@ namespace BelriNex.Unity.Game.Ui.Battle {
 								 _activeUnit >= 0 && _activeUnit < Battle.Weapons.Length;
 			var fireHandler = new FireWeapon(_activeUnit, Battle.Weapons[_activeUnit].Type, UseWeapon);
 			return new InputStateSwitcher(this, fireHandler.Fire, Share.Graphics.MakeCameraMover(QuestsUtils.InTutorial()),
-				clickSupported ? SingleFingerInputUtils.WrapSingleFinger(fireHandler) : null);
+				clickSupported ? SingleFingerInputUtils.WrapSingleFinger(fireHandler) : null, .15f);
 		}
 
 		internal void StopSpawn(bool v) {
