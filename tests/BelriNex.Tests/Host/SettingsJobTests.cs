@@ -123,6 +123,7 @@ namespace BelriNex.Tests.Host
             // The experience gained updates the info, which completes the rating one's tiers.
             Assert.Equal(Share.User.Achievements.States.Sum(a => a.Level - a.Collected).ToString(), counter.Count.text);
             Assert.False(obstacles.GetRewardButton.activeSelf);
+            Assert.True(obstacles.CurrentStateArea.activeSelf);
             Assert.Empty(Errors);
         }
 

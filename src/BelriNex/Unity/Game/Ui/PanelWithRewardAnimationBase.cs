@@ -26,6 +26,8 @@ namespace BelriNex.Unity.Game.Ui
 
 			if(RewardAnimator != null) {
 				RewardAnimator.enabled = true;
+			} else {
+				EndRewardAnimation();
 			}
 		}
 
