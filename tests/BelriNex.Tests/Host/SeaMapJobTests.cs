@@ -267,6 +267,7 @@ namespace BelriNex.Tests.Host
             RunFrames(2);
             Assert.True(Share.Quests.IsComplete(StarterConfig.SailQuest));
             Assert.False(finger.Active);
+            Assert.True(Layer<PveSceneLayer>().HomeButton.activeSelf);
             Assert.Empty(Errors);
         }
     }

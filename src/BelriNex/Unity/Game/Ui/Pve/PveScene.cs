@@ -323,16 +323,13 @@ namespace BelriNex.Unity.Game.Ui.Pve
         {
             var tutorialQuest = QuestsUtils.TutorialQuest();
             // With no tutorial quest, this runs one more time to reset the block to Any and hide
-            // the finger. After that it returns early until OnActivated clears
+            // the finger. After that it returns early until a tutorial quest or OnActivated clears
             // _lastTimeWasNoTutorial.
-            if (tutorialQuest == 0)
+            if (tutorialQuest == 0 && this._lastTimeWasNoTutorial)
             {
-                if (this._lastTimeWasNoTutorial)
-                {
-                    return;
-                }
-                this._lastTimeWasNoTutorial = true;
+                return;
             }
+            this._lastTimeWasNoTutorial = tutorialQuest == 0;
 
             // Every frame starts fully unblocked, and the branches below narrow it to one action.
             this._tutorialUnblocked = UnblockedAction.Any;
