@@ -1,10 +1,16 @@
+using System;
+using System.Collections.Generic;
 using System.Net;
+using System.Reflection;
 using BelriNex.GameServer;
 using BelriNex.Host;
+using BelriNex.Model;
+using BelriNex.Model.User;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui.Home;
 using BelriNex.Unity.Game.Ui;
 using UnityEngine;
+using UTNotifications;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -18,6 +24,9 @@ namespace BelriNex.Tests.Host
             Start();
 
             Assert.True(Share.PrimaryScenes.HomeScene.Layer.Active);
+            // The new-season reminder is set for the next season's start, also on a season's first day.
+            var scheduled = (Dictionary<int, DateTime>)typeof(Manager).GetField("_scheduled", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.Instance);
+            Assert.Equal(League.SeasonEnd(DateTime.UtcNow), scheduled[(int)NotificationType.NewSeason << 16].ToUniversalTime(), TimeSpan.FromSeconds(1));
             Assert.Empty(Errors);
         }
 

@@ -26,11 +26,6 @@ namespace BelriNex.Client.Net
     internal class Mediator : global::Client.Net.MediatorBase, IUserEvents
     {
         private const int Version = 52;
-        /// <summary>
-        /// League seasons are SeasonDays long and counted from Model.League.ZeroTime. Entered uses
-        /// this to schedule the NewSeason reminder.
-        /// </summary>
-        private const int SeasonDays = 14;
 
         private readonly ILogger _log;
 
@@ -221,11 +216,9 @@ namespace BelriNex.Client.Net
 
             Notification.Schedule(new SimpleNotification(NotificationType.Obstacle, ServerTime + TimeSpan.FromHours(48)));
 
-            // Rounds the whole days since ZeroTime up to a multiple of SeasonDays. After 20 days,
-            // (20 + 13) / 14 = 2, so the next start is day 28. After exactly 28 days the result is
-            // still 2, which gives day 28 itself.
-            var passedPeriods = ((int)(ServerTime - Model.League.ZeroTime).TotalDays + SeasonDays - 1)/SeasonDays;
-            var nextStart = Model.League.ZeroTime + TimeSpan.FromDays(passedPeriods*SeasonDays);
+            // The next season's start: after 20 days since ZeroTime it is day 28, and after exactly
+            // 28 days it is day 42.
+            var nextStart = Model.League.SeasonEnd(ServerTime);
             // nextStart is in server time, so _timeDelta is subtracted to put the reminder on the
             // client clock.
             Notification.Schedule(new SimpleNotification(NotificationType.NewSeason, nextStart - _timeDelta));
