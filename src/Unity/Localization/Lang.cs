@@ -9,7 +9,8 @@ namespace Unity.Localization
 {
 	/// <summary>
 	/// The texts of one language by key. Keys are dotted, "Section.Name"; a key with no text shows
-	/// as the key itself. The English table is the en.txt shipped inside the assembly.
+	/// as the key itself, followed by the values given for its text. The English table is the
+	/// en.txt shipped inside the assembly.
 	/// </summary>
 	public class Lang
 	{
@@ -81,7 +82,7 @@ namespace Unity.Localization
 
 		/// <summary>
 		/// Formats the text of section.key with args. A section with no such key gives way to its
-		/// parents: "A.B.C" is tried, then "A.B", then "A".
+		/// parents: "A.B.C" is tried, then "A.B", then "A"; with none, section.key followed by args.
 		/// </summary>
 		public string FormatP(string section, string key, params object[] args)
 		{
@@ -92,7 +93,7 @@ namespace Unity.Localization
 					return Format(text, args);
 				var dot = s.LastIndexOf('.');
 				if(dot < 0)
-					return section + "." + key;
+					return KeyWithArgs(section + "." + key, args);
 				s = s.Substring(0, dot);
 			}
 		}
@@ -107,6 +108,17 @@ namespace Unity.Localization
 			Parse(reader, _texts);
 			if(LanguageChanged != null)
 				LanguageChanged();
+		}
+
+		/// <summary>
+		/// What a key with no text shows: the key followed by args, as "Army.Units 5".
+		/// </summary>
+		public static string KeyWithArgs(string key, object[] args)
+		{
+			if(args != null)
+				foreach(var arg in args)
+					key += " " + arg;
+			return key;
 		}
 
 		/// <summary>

@@ -15,7 +15,7 @@ namespace BelriNex.Tests.Engine
         [Fact]
         public void MissingKeyShowsTheKey()
         {
-            Assert.Equal("No.Such.Key", "No.Such.Key".Lang(7));
+            Assert.Equal("No.Such.Key 7", "No.Such.Key".Lang(7));
             Assert.Equal("No.Such", Lang.Instance["No", "Such"]);
         }
 
