@@ -10,8 +10,8 @@ namespace BelriNex.Host
     public static partial class StartScene
     {
         /// <summary>
-        /// The army and laboratory screens: the tab toggles, the production panel, the queue's
-        /// scroll view and the parents that the screens hide and show.
+        /// The army and laboratory screens: the tab toggles of one group, the production panel, the
+        /// queue's scroll view and the parents that the screens hide and show.
         /// </summary>
         static partial void LinkArmy(PrefabLinks links)
         {
@@ -21,6 +21,7 @@ namespace BelriNex.Host
             panel.RequirementText.AddComponent<TextMeshProUGUI>();
 
             var army = Layer<ArmyLayer>(links.UiLayerPrefabs);
+            army.TabsBackground.AddComponent<ToggleGroup>();
             army.SummaryTabButton = ArmyTab(army.TabsBackground);
             army.FactoryTabButtons = new[] {ArmyTab(army.TabsBackground), ArmyTab(army.TabsBackground), ArmyTab(army.TabsBackground), ArmyTab(army.TabsBackground)};
             army.SpellsTabButtons = new[] {ArmyTab(army.TabsBackground), ArmyTab(army.TabsBackground)};
@@ -38,11 +39,12 @@ namespace BelriNex.Host
         }
 
         /// <summary>
-        /// An army tab: a touch toggle with the parts ArmyLayer colours.
+        /// An army tab: a touch toggle of the bar's group with the parts ArmyLayer colours.
         /// </summary>
         private static GameObject ArmyTab(GameObject parent)
         {
             var tab = AddPart(parent, "Tab", typeof(TouchToggle));
+            tab.GetComponent<TouchToggle>().group = parent.GetComponent<ToggleGroup>();
             AddParts(tab, "Background", typeof(Image), "Shadow", typeof(RectTransform), "Image", typeof(Image), "Status", typeof(Image));
             return tab;
         }

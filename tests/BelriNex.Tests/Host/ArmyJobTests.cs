@@ -101,6 +101,9 @@ namespace BelriNex.Tests.Host
             army.OnPrev();
             RunFrames(1);
             Assert.NotNull(Panel(army, StarterConfig.Archer));
+            army.SpellsTabButtons[0].GetComponent<TouchToggle>().OnPointerDown(new PointerEventData(EventSystem.current));
+            RunFrames(1);
+            Assert.True(Shows(Share.ConfigCity.Building[StarterConfig.SpellFactory].DisplayName()));
             Assert.Empty(Errors);
         }
 
