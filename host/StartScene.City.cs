@@ -1,5 +1,6 @@
 using System.Linq;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.BuildingGameObject;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Home;
 using TMPro;
@@ -11,8 +12,8 @@ namespace BelriNex.Host
     public static partial class StartScene
     {
         /// <summary>
-        /// The city jobs: the building info and upgrade window, the mortar's damage rings and the
-        /// finished-building effects (one per building size).
+        /// The city jobs: the building info and upgrade window, the mortar's damage rings, the
+        /// finished-building effects (one per building size) and the wall's model with its joiner.
         /// </summary>
         static partial void LinkCity(PrefabLinks links)
         {
@@ -20,6 +21,7 @@ namespace BelriNex.Host
             buildings.DamageRadiusInner = new BuildingLinks.DamageRadius {Radius = 1, Prefab = Prefab<Transform>(false)};
             buildings.DamageRadiusOuter = new[] {buildings.DamageRadiusInner};
             buildings.ConstructDoneEffects = Enumerable.Range(0, 5).Select(i => Prefab<Transform>(false)).ToArray();
+            buildings.Wall = new[] {new BuildingLinks.BuildingLink {HomePrefab = Prefab<WallJoiner>(false)}};
 
             var info = UiPrefab<BuildingInfoScript>().GetComponent<BuildingInfoScript>();
             info.transform.SetParent(Layer<BuildingInfoLayer>(links.UiLayerPrefabs).transform, false);

@@ -229,6 +229,11 @@ namespace BelriNex.Tests.Host
             Assert.Equal("Building.t_-_mortir", HeaderText(layer));
             Assert.Equal("Damage per second: 1", Text(info.Bars[1], "Label"));
             Assert.True(info.Parameters.activeInHierarchy);
+            layer.Close();
+            RunFrames(2);
+            ShopItem("defence", StarterConfig.Wall).InfoButton.OnPointerClick(null);
+            RunFrames(2);
+            Assert.Equal("Building.wall", HeaderText(layer));
             Assert.Empty(Errors);
         }
 
