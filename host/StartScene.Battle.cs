@@ -12,7 +12,8 @@ namespace BelriNex.Host
         /// <summary>
         /// The battle screens: the background plane behind battle popups, four weapon slots as the
         /// first children of the weapons panel of the battle and replay layers, whose toggles share
-        /// a group, and the attacker and time of a row of the defences while away.
+        /// a group, the attacker and time of a row of the defences while away, and the three stars of
+        /// the results screens.
         /// </summary>
         static partial void LinkBattle(PrefabLinks links)
         {
@@ -22,6 +23,8 @@ namespace BelriNex.Host
             WithNamedParts(defence);
             WeaponSlots(Layer<BattleLayer>(links.UiLayerPrefabs));
             WeaponSlots(Layer<ReplayLayer>(links.UiLayerPrefabs));
+            foreach (var complete in new BattleCompleteLayerBase[] {Layer<BattleCompleteLayer>(links.UiLayerPrefabs), Layer<ReplayBattleCompleteLayer>(links.UiLayerPrefabs)})
+                AddParts(complete.Stars, "Star1", typeof(Image), "Star2", typeof(Image), "Star3", typeof(Image));
         }
 
         private static void WeaponSlots(BattleLayerBase layer)

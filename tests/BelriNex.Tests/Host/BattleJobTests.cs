@@ -93,6 +93,7 @@ namespace BelriNex.Tests.Host
             var summary = Share.BattleService.Battle.Summary;
             Assert.True(summary.Resources.Gold > 0 && summary.AttackerRatingChange != 0);
             Assert.Equal(summary.Stars > 0, complete.Victory.activeSelf);
+            Assert.Equal(summary.Stars, complete.Stars.transform.Cast<Transform>().Count(s => s.gameObject.activeSelf));
             Assert.Equal(summary.Resources.Gold.ToString(), complete.GainGold.text);
             complete.OnCloseClick();
             RunUntil(() => Share.Scenes.TopScene is HomeScene);
