@@ -101,7 +101,13 @@ namespace BelriNex.Host
             Link<PveLinks>(config);
             Link<QuestLinks>(config);
             Link<PrefabBattleLinks>(config);
-            Link<AudioLinks>(config);
+            // A tenth of a second of silence for each UI sound, and track names for the home and
+            // battle scenes (no track file ships: the sound engine's download of each logs a warning).
+            var audio = Link<AudioLinks>(config);
+            audio.Ui.Entries = Enum.GetValues(typeof(AudioSounds)).Cast<AudioSounds>().Where(s => s != AudioSounds.None)
+                .Select(s => new BelriNex.Unity.Game.Audio.AudioUiEntry {Type = s, Clip = AudioClip.Create(s.ToString(), 4410, 1, 44100, false)}).ToArray();
+            SoundPreset(audio.HomeScenePreset, "home");
+            SoundPreset(audio.BattleScenePreset, "battle");
             LinkCity(links);
             LinkArmy(links);
             LinkSeaMap(links);
@@ -126,6 +132,18 @@ namespace BelriNex.Host
             var obj = Object.Instantiate(PlaceholderPrefab.Create<T>());
             obj.transform.SetParent(config.transform, false);
             return obj.GetComponent<T>();
+        }
+
+        /// <summary>
+        /// A scene's sounds: track names for its sky, land and music, at full volume, as its effects.
+        /// </summary>
+        private static void SoundPreset(global::Unity.Sounds.EnvironmentSoundsPreset preset, string scene)
+        {
+            preset.SkySoundPath = scene + "_sky";
+            preset.LandSoundPath = scene + "_land";
+            preset.EnvironmentMusicPath = scene + "_music";
+            preset.MinSkySoundVolume = preset.MaxSkySoundVolume = preset.MinLandSoundVolume = preset.MaxLandSoundVolume = 1;
+            preset.EnvironmentVolume = preset.MinEffectsVolume = preset.MaxEffectsVolume = 1;
         }
 
         /// <summary>

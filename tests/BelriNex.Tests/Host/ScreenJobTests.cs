@@ -67,6 +67,8 @@ namespace BelriNex.Tests.Host
 
             Assert.Same(hq, Share.PrimaryScenes.HomeScene.SelectedCityObject);
             Assert.Equal(hq.Description.DisplayName(), Object.FindObjectOfType<SelectedBuildingNameAnimator>().BuildingName.text);
+            // The selection's sound is played on the UI source that the sound engine adds to the listener.
+            Assert.NotNull(Camera.main.GetComponent<AudioSource>());
             Assert.Empty(Errors);
         }
 
