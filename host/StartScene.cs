@@ -102,7 +102,7 @@ namespace BelriNex.Host
             Link<QuestLinks>(config);
             Link<PrefabBattleLinks>(config);
             // A tenth of a second of silence for each UI sound, and track names for the home and
-            // battle scenes (no track file ships: the sound engine's download of each logs a warning).
+            // battle scenes, whose blank track files ship in StreamingAssets/music.
             var audio = Link<AudioLinks>(config);
             audio.Ui.Entries = Enum.GetValues(typeof(AudioSounds)).Cast<AudioSounds>().Where(s => s != AudioSounds.None)
                 .Select(s => new BelriNex.Unity.Game.Audio.AudioUiEntry {Type = s, Clip = AudioClip.Create(s.ToString(), 4410, 1, 44100, false)}).ToArray();

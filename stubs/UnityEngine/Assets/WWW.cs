@@ -6,7 +6,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// Done on construction. A readable local file gives its bytes and text; anything else leaves an
-    /// error. Images and sounds are not decoded: texture and GetAudioClip give nothing.
+    /// error. Images and sounds are not decoded: texture gives nothing, and GetAudioClip gives a silent
+    /// clip named after the file when the file was read.
     /// </summary>
     public class WWW : CustomYieldInstruction
     {
@@ -65,7 +66,9 @@ namespace UnityEngine
 
         public AudioClip GetAudioClip(bool threeD, bool stream)
         {
-            return null;
+            if (_bytes == null)
+                return null;
+            return AudioClip.Create(Path.GetFileNameWithoutExtension(LocalFiles.PathOf(_url)), 0, 1, 44100, stream);
         }
     }
 }

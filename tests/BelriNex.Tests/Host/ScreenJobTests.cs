@@ -69,6 +69,8 @@ namespace BelriNex.Tests.Host
             Assert.Equal(hq.Description.DisplayName(), Object.FindObjectOfType<SelectedBuildingNameAnimator>().BuildingName.text);
             // The selection's sound is played on the UI source that the sound engine adds to the listener.
             Assert.NotNull(Camera.main.GetComponent<AudioSource>());
+            // The home scene's music is the host's placeholder track.
+            Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.clip != null && s.clip.name == "home_music");
             Assert.Empty(Errors);
         }
 
