@@ -153,7 +153,8 @@ namespace BelriNex.GameServer
                 }
                 case 6: // RejectInvite(serial, long invitation)
                 {
-                    var mail = account.Mail.Find(m => m.Id == args.Read7BitEncodedLong() && m.Type == (int)MessageType.MailInvitation);
+                    var id = args.Read7BitEncodedLong();
+                    var mail = account.Mail.Find(m => m.Id == id && m.Type == (int)MessageType.MailInvitation);
                     if (mail == null)
                         return ClanReply.NoSuchRequest;
                     var target = World.FindClan(new ByteReader(mail.Body).ReadObjectId());

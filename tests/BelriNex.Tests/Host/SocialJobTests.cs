@@ -159,7 +159,7 @@ namespace BelriNex.Tests.Host
         }
 
         [Fact]
-        public void TheLeaderPromotesAndKicksAMemberAndEditsTheClan()
+        public void TheLeaderPromotesKicksAMemberAndEditsTheClanAndTheKickedPlayerDeclinesAnInvitation()
         {
             var clan = CrewJoinedByA();
             Start("b");
@@ -184,6 +184,14 @@ namespace BelriNex.Tests.Host
             Start("a");
 
             Assert.False(Share.User.Clan.Valid);
+            Say("looking again");
+            Start("b");
+            InviteFromGlobalChat();
+            Start("a");
+            OpenMail();
+            RunUntil(() => Invitations().Length == 1);
+            Invitations()[0].OnReject();
+            Assert.True(RunUntil(() => Shown("Journal.RejectInvite.Success") && Invitations().Length == 0));
             Assert.Empty(Errors);
         }
 
