@@ -11,6 +11,7 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Messages;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
+using Model.Messages;
 
 namespace BelriNex.GameServer
 {
@@ -21,7 +22,8 @@ namespace BelriNex.GameServer
     /// own defender. A new search replaces an open PvP request whose battle has not started. The
     /// battle's Finish or a CancelAttack releases the attacker with BattleFinished, after adding the
     /// rating change the client reports for a PvP battle; a finished PvP battle is kept for replays
-    /// and mailed to both sides, and the victim's defence waits for its next Enter.
+    /// and mailed to both sides, and the victim's defence waits for its next Enter. A revenge's start
+    /// marks the defence mail it answers Revenged.
     /// </summary>
     internal sealed class BattleChannel
     {
@@ -36,7 +38,10 @@ namespace BelriNex.GameServer
             public int RequestId;
             public bool Pve;
             public bool Started;
-            public bool Revenge;
+            /// <summary>
+            /// The attacker's defence mail that a revenge answers.
+            /// </summary>
+            public StoredMessage Revenge;
             public Battle Battle;
             public Account Victim;
         }
@@ -65,7 +70,11 @@ namespace BelriNex.GameServer
             Open open;
             _pending.TryGetValue(peer, out open);
             if (method == 1 && open != null)
+            {
                 open.Started = true;
+                if (open.Revenge != null)
+                    Revenged(open.Revenge);
+            }
             else if (method == 2 && open != null)
                 open.Battle.Actions.AddActions(ByteViewUtils.ReadByteView(args));
             else if (method == 3)
@@ -123,7 +132,7 @@ namespace BelriNex.GameServer
             };
             var defender = DefenderUtils.Make(victim.Id, hq, victimHq, info.League, info.Rating, victim.City, Weapon.EmptyWeapons);
             _pending[peer].Victim = found;
-            _pending[peer].Revenge = revenge != null;
+            _pending[peer].Revenge = revenge;
             Victim(peer, requestId, victim.Id, attacker, defender, info, false);
         }
 
@@ -198,7 +207,7 @@ namespace BelriNex.GameServer
             var body = new BattleSummaryEx
             {
                 Id = id,
-                Flags = open.Revenge ? BattleFlags.Revenge : BattleFlags.None,
+                Flags = open.Revenge != null ? BattleFlags.Revenge : BattleFlags.None,
                 Attacker = attacker.Id,
                 Defender = battle.Defender.Id,
                 Summary = battle.Summary,
@@ -211,6 +220,20 @@ namespace BelriNex.GameServer
                 return;
             _server.Mail.Send(open.Victim, attacker.Id, (int)MessageType.MailDefence, "", bytes);
             open.Victim.City.OfflineEvents.AddDefence(attacker.Id, summary.DefenderRatingChange, when, damage);
+        }
+
+        /// <summary>
+        /// Marks a defence mail Revenged, as the client does when its revenge starts, with a new
+        /// hash so that the next Enter sends it again.
+        /// </summary>
+        private static void Revenged(StoredMessage defence)
+        {
+            var body = new ByteReader(defence.Body).ReadBattleSummaryEx();
+            body.Flags |= BattleFlags.Revenged;
+            var w = new ByteWriter(256, int.MaxValue);
+            w.WriteBattleSummaryEx(body);
+            defence.Body = w.MakeData(0, w.Position);
+            defence.Hash = Hashing.Crc32(defence.Body);
         }
 
         public void Closed(Peer peer)

@@ -56,14 +56,16 @@ namespace BelriNex.GameServer
         }
 
         /// <summary>
-        /// At Enter: the mail the client lacks, and the removal of what it keeps and the server does not.
+        /// At Enter: the mail the client lacks or holds with another hash, and the removal of what it
+        /// keeps and the server does not.
         /// </summary>
         public void Enter(Peer peer, MailEntry[] known)
         {
             var mail = peer.Account.Mail;
-            var ids = new HashSet<long>((known ?? new MailEntry[0]).Select(e => e.Id));
+            var entries = known ?? new MailEntry[0];
+            var ids = new HashSet<long>(entries.Select(e => e.Id));
             var gone = ids.Where(id => mail.All(m => m.Id != id)).ToArray();
-            var missing = mail.Where(m => !ids.Contains(m.Id)).ToArray();
+            var missing = mail.Where(m => !entries.Any(e => e.Id == m.Id && e.Hash == m.Hash)).ToArray();
             if (gone.Length > 0 || missing.Length > 0)
                 Packet(peer, gone, missing);
         }

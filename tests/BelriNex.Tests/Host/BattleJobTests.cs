@@ -145,7 +145,7 @@ namespace BelriNex.Tests.Host
         }
 
         [Fact]
-        public void RevengeFromADefenceAttacksTheAttacker()
+        public void RevengeFromADefenceAttacksTheAttackerAndIsNotOfferedAgainAfterARestart()
         {
             Raid();
             var attacker = Share.Client.Auth.User;
@@ -160,8 +160,12 @@ namespace BelriNex.Tests.Host
             Assert.Equal(attacker, layer.Victim.GetUserId());
             Assert.True(Share.BattleService.Battle.Attacker.Revenge);
             Assert.False(layer.NextVictimButton.activeSelf);
+            while (!Share.BattleService.Fighting)
+                UnityEngine.Engine.RunFrames(1);
             layer.OnEndBattle();
             RunFrames(5);
+            Start("b");
+            Assert.False(Journal(j => j.OnDefence(true))[0].RevengeButton.gameObject.activeSelf);
         }
 
         [Fact]
