@@ -23,7 +23,8 @@ namespace BelriNex.GameServer
     /// battle's Finish or a CancelAttack releases the attacker with BattleFinished, after adding the
     /// rating change the client reports for a PvP battle; a finished PvP battle is kept for replays
     /// and mailed to both sides, and the victim's defence waits for its next Enter. A revenge's start
-    /// marks the defence mail it answers Revenged.
+    /// marks the defence mail it answers Revenged. A campaign level's defender holds only the loot
+    /// that the account's earlier battles on the level (their Finish) have not taken.
     /// </summary>
     internal sealed class BattleChannel
     {
@@ -37,6 +38,7 @@ namespace BelriNex.GameServer
         {
             public int RequestId;
             public bool Pve;
+            public CampaignLevel Level;
             public bool Started;
             /// <summary>
             /// The attacker's defence mail that a revenge answers.
@@ -161,7 +163,8 @@ namespace BelriNex.GameServer
                 ClanUnits = Weapon.EmptyWeapons,
             };
             _pending[peer].Pve = true;
-            Victim(peer, requestId, ObjectId.None, attacker, campaignLevel.Defender, new BelriNex.Model.User.UserInfo {Name = ""}, true);
+            _pending[peer].Level = campaignLevel;
+            Victim(peer, requestId, ObjectId.None, attacker, Untaken(account, campaignLevel), new BelriNex.Model.User.UserInfo {Name = ""}, true);
         }
 
         /// <summary>
@@ -183,6 +186,12 @@ namespace BelriNex.GameServer
                 account.Rating = System.Math.Max(0, account.Rating + summary.AttackerRatingChange);
                 if (summary.AttackerWon)
                     account.AttackVictories++;
+            }
+            else if (summary != null)
+            {
+                Resources taken;
+                account.Taken.TryGetValue(pending.Level, out taken);
+                account.Taken[pending.Level] = taken + summary.Resources;
             }
             _server.UserEvents.BattleFinished(peer);
             return true;
@@ -234,6 +243,31 @@ namespace BelriNex.GameServer
             w.WriteBattleSummaryEx(body);
             defence.Body = w.MakeData(0, w.Position);
             defence.Hash = Hashing.Crc32(defence.Body);
+        }
+
+        /// <summary>
+        /// A copy of the level's defender whose buildings, in their order, hold only the loot the
+        /// account has not taken from the level yet.
+        /// </summary>
+        private static Defender Untaken(Account account, CampaignLevel level)
+        {
+            Resources taken;
+            account.Taken.TryGetValue(level, out taken);
+            var defender = level.Defender;
+            defender.Buildings = defender.Buildings.Select(b => new DefenderBuilding
+            {
+                DescriptionId = b.DescriptionId, Level = b.Level, Position = b.Position, Rotation = b.Rotation, Flags = b.Flags, Resources = b.Resources,
+            }).ToArray();
+            foreach (var resource in Resources.All)
+            {
+                foreach (var building in defender.Buildings)
+                {
+                    var take = System.Math.Min(taken[resource], building.Resources[resource]);
+                    building.Resources[resource] -= take;
+                    taken[resource] -= take;
+                }
+            }
+            return defender;
         }
 
         public void Closed(Peer peer)

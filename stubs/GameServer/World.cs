@@ -7,6 +7,7 @@ using Common.Nexus;
 using BelriNex.Common.Net.RPC;
 using BelriNex.Model.Clan;
 using BelriNex.Model.Config;
+using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Model.Messages;
 
@@ -35,6 +36,10 @@ namespace BelriNex.GameServer
         /// The mail the server keeps for the user, oldest first (MailChannel).
         /// </summary>
         public readonly List<StoredMessage> Mail = new List<StoredMessage>();
+        /// <summary>
+        /// The loot taken from each campaign level, as the PvE battles' summaries report it (BattleChannel).
+        /// </summary>
+        public readonly Dictionary<CampaignLevel, Resources> Taken = new Dictionary<CampaignLevel, Resources>();
 
         public UserInfo Info
         {

@@ -14,6 +14,7 @@ using Common.Nexus;
 using Unity.GameEngine;
 using Unity.Localization;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -212,18 +213,38 @@ namespace BelriNex.Tests.Host
         }
 
         [Fact]
-        public void CampaignIconOpensItsLevelsAndAnAttackWithTheBaseArmyOpensTheBattle()
+        public void CampaignIconOpensItsLevelsAndAnAttackWithTheBaseArmyOpensTheBattleWhoseLootIsTakenOnce()
         {
             var scene = OpenMap();
-            Train(5);
+            Train(10);
             ReadDialogs();
+            AttackLevel(scene);
+            Assert.Empty(Errors);
+
+            // Five warriors take the level's loot; back on the map, the level is attacked again.
+            var battle = Share.BattleService.Battle;
+            Layer<BattleLayer>().WeaponSlots[0].GetComponentInChildren<Toggle>().OnPointerClick(null);
+            for (var i = 0; i < 5; i++)
+                TapWorld(View.Model2View(new FVector(3, 20)));
+            for (var i = 0; i < 20000 && battle.Summary.Resources.Gold < battle.AvailableResources.Gold; i++)
+                UnityEngine.Engine.RunFrames(1);
+            Layer<BattleLayer>().OnEndBattle();
+            RunUntil(() => Share.Scenes.TopScene is LayeredScene<BattleCompleteLayer> && !Share.BattleService.WaitingForFinish);
+            Layer<BattleCompleteLayer>().OnCloseClick();
+            RunUntil(() => Share.Scenes.TopScene is PveScene && Object.FindObjectOfType<PveIcon>() != null);
+            AttackLevel(scene);
+            Assert.Equal(0, Share.BattleService.Battle.AvailableResources.Gold);
+        }
+
+        /// <summary>The campaign icon, its level and the base army: the level's battle opens.</summary>
+        private static void AttackLevel(PveScene scene)
+        {
             Object.FindObjectOfType<PveIcon>().OnClickButton();
             Assert.True(RunUntil(() => scene.CampaignLayer.Active));
             Object.FindObjectOfType<OPveLevel>().Pressed();
             RunFrames(2);
             Layer<PveWhatArmyLayer>().OnBaseButton();
             Assert.True(RunUntil(() => Share.Scenes.TopScene is BattleScene));
-            Assert.Empty(Errors);
         }
 
         [Fact]
