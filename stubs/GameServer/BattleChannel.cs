@@ -11,6 +11,7 @@ using BelriNex.Model.Config;
 using BelriNex.Model.Messages;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
+using Model.Messages;
 
 namespace BelriNex.GameServer
 {
@@ -21,7 +22,9 @@ namespace BelriNex.GameServer
     /// own defender. A new search replaces an open PvP request whose battle has not started. The
     /// battle's Finish or a CancelAttack releases the attacker with BattleFinished, after adding the
     /// rating change the client reports for a PvP battle; a finished PvP battle is kept for replays
-    /// and mailed to both sides, and the victim's defence waits for its next Enter.
+    /// and mailed to both sides, and the victim's defence waits for its next Enter. A revenge's start
+    /// marks the defence mail it answers Revenged. A campaign level's defender holds only the loot
+    /// that the account's earlier battles on the level (their Finish) have not taken.
     /// </summary>
     internal sealed class BattleChannel
     {
@@ -35,8 +38,12 @@ namespace BelriNex.GameServer
         {
             public int RequestId;
             public bool Pve;
+            public CampaignLevel Level;
             public bool Started;
-            public bool Revenge;
+            /// <summary>
+            /// The attacker's defence mail that a revenge answers.
+            /// </summary>
+            public StoredMessage Revenge;
             public Battle Battle;
             public Account Victim;
         }
@@ -65,7 +72,11 @@ namespace BelriNex.GameServer
             Open open;
             _pending.TryGetValue(peer, out open);
             if (method == 1 && open != null)
+            {
                 open.Started = true;
+                if (open.Revenge != null)
+                    Revenged(open.Revenge);
+            }
             else if (method == 2 && open != null)
                 open.Battle.Actions.AddActions(ByteViewUtils.ReadByteView(args));
             else if (method == 3)
@@ -123,7 +134,7 @@ namespace BelriNex.GameServer
             };
             var defender = DefenderUtils.Make(victim.Id, hq, victimHq, info.League, info.Rating, victim.City, Weapon.EmptyWeapons);
             _pending[peer].Victim = found;
-            _pending[peer].Revenge = revenge != null;
+            _pending[peer].Revenge = revenge;
             Victim(peer, requestId, victim.Id, attacker, defender, info, false);
         }
 
@@ -152,7 +163,8 @@ namespace BelriNex.GameServer
                 ClanUnits = Weapon.EmptyWeapons,
             };
             _pending[peer].Pve = true;
-            Victim(peer, requestId, ObjectId.None, attacker, campaignLevel.Defender, new BelriNex.Model.User.UserInfo {Name = ""}, true);
+            _pending[peer].Level = campaignLevel;
+            Victim(peer, requestId, ObjectId.None, attacker, Untaken(account, campaignLevel), new BelriNex.Model.User.UserInfo {Name = ""}, true);
         }
 
         /// <summary>
@@ -174,6 +186,12 @@ namespace BelriNex.GameServer
                 account.Rating = System.Math.Max(0, account.Rating + summary.AttackerRatingChange);
                 if (summary.AttackerWon)
                     account.AttackVictories++;
+            }
+            else if (summary != null)
+            {
+                Resources taken;
+                account.Taken.TryGetValue(pending.Level, out taken);
+                account.Taken[pending.Level] = taken + summary.Resources;
             }
             _server.UserEvents.BattleFinished(peer);
             return true;
@@ -198,7 +216,7 @@ namespace BelriNex.GameServer
             var body = new BattleSummaryEx
             {
                 Id = id,
-                Flags = open.Revenge ? BattleFlags.Revenge : BattleFlags.None,
+                Flags = open.Revenge != null ? BattleFlags.Revenge : BattleFlags.None,
                 Attacker = attacker.Id,
                 Defender = battle.Defender.Id,
                 Summary = battle.Summary,
@@ -211,6 +229,45 @@ namespace BelriNex.GameServer
                 return;
             _server.Mail.Send(open.Victim, attacker.Id, (int)MessageType.MailDefence, "", bytes);
             open.Victim.City.OfflineEvents.AddDefence(attacker.Id, summary.DefenderRatingChange, when, damage);
+        }
+
+        /// <summary>
+        /// Marks a defence mail Revenged, as the client does when its revenge starts, with a new
+        /// hash so that the next Enter sends it again.
+        /// </summary>
+        private static void Revenged(StoredMessage defence)
+        {
+            var body = new ByteReader(defence.Body).ReadBattleSummaryEx();
+            body.Flags |= BattleFlags.Revenged;
+            var w = new ByteWriter(256, int.MaxValue);
+            w.WriteBattleSummaryEx(body);
+            defence.Body = w.MakeData(0, w.Position);
+            defence.Hash = Hashing.Crc32(defence.Body);
+        }
+
+        /// <summary>
+        /// A copy of the level's defender whose buildings, in their order, hold only the loot the
+        /// account has not taken from the level yet.
+        /// </summary>
+        private static Defender Untaken(Account account, CampaignLevel level)
+        {
+            Resources taken;
+            account.Taken.TryGetValue(level, out taken);
+            var defender = level.Defender;
+            defender.Buildings = defender.Buildings.Select(b => new DefenderBuilding
+            {
+                DescriptionId = b.DescriptionId, Level = b.Level, Position = b.Position, Rotation = b.Rotation, Flags = b.Flags, Resources = b.Resources,
+            }).ToArray();
+            foreach (var resource in Resources.All)
+            {
+                foreach (var building in defender.Buildings)
+                {
+                    var take = System.Math.Min(taken[resource], building.Resources[resource]);
+                    building.Resources[resource] -= take;
+                    taken[resource] -= take;
+                }
+            }
+            return defender;
         }
 
         public void Closed(Peer peer)
