@@ -19,8 +19,8 @@ namespace BelriNex.GameServer
         public const int Hq = 1, Builder = 2, GoldMine = 3, SteamMine = 4, GoldStorage = 10, SteamStorage = 6,
             Barracks = 7, SpellFactory = 8, ArmyCamp = 9, Laboratory = 5, ClanBunker = 11, ShipDock = 12,
             Mortar = 13, Trap = 14, Wall = 15;
-        public const int Warrior = 1, Archer = 2;
-        public const int Lightning = 1;
+        public const int Warrior = 1, Archer = 2, Giant = 3, Thief = 4, Bomber = 5, Air = 6, Giro = 7, Healer = 8, Dragon = 9;
+        public const int Lightning = 1, Medkit = 2, AoE = 3;
         public const int Stone = 2;
         public const int Crab = 1;
         public const int Campaign = 1, CampaignLevel = 1;
@@ -42,7 +42,7 @@ namespace BelriNex.GameServer
             var config = new Config(logFactory, new ConfigIo());
             FillBuildings(config.Building);
             FillUnits(config.Unit);
-            config.Spell.Descriptions = new[] {Spell()};
+            config.Spell.Descriptions = new[] {Spell(Lightning, "lightning"), Spell(Medkit, "medkit"), Spell(AoE, "aoe")};
             FillShop(config.Shop);
             config.Misc.ClanCost = new Cost(ResourceId.Gold, 1000);
             FillRaid(config.Raid);
@@ -116,14 +116,29 @@ namespace BelriNex.GameServer
             {
                 Unit(Warrior, "warrior", 1, 2, Shooter(12, 1000, BulletType.Turret, DamageBits.Ground, 0), 1, 100),
                 Unit(Archer, "archer", 2, 3, Shooter(8, 1000, BulletType.UnitArcher, DamageBits.Ground | DamageBits.Air, 0), 3, 40),
+                Plain(Giant, "giant", 5, DamageBits.Ground), Plain(Thief, "thief", 1, DamageBits.Ground),
+                Plain(Bomber, "bomber", 2, DamageBits.Ground), Plain(Air, "air", 5, DamageBits.Air),
+                Plain(Giro, "giro", 4, DamageBits.Ground), Plain(Healer, "healer", 14, DamageBits.Air),
+                Plain(Dragon, "dragon", 20, DamageBits.Air),
             };
         }
 
-        private static SpellDescription Spell()
+        /// <summary>
+        /// The other unit kinds (ids 3 to 9, as the debug battle tool counts them): plain values and one level.
+        /// </summary>
+        private static UnitDescription Plain(int id, string name, int weight, DamageBits bits)
+        {
+            var unit = Unit(id, name, weight, 1, Shooter(10, 1000, BulletType.Turret, DamageBits.Ground, 0), 1, 100);
+            unit.Levels = new[] {unit.Level(1)};
+            unit.ReceiveDamageBits = bits;
+            return unit;
+        }
+
+        private static SpellDescription Spell(int id, string name)
         {
             return new SpellDescription
             {
-                Id = Lightning, Name = "lightning", Producer = SpellFactory, ProducerLevel = 1,
+                Id = id, Name = name, Producer = SpellFactory, ProducerLevel = 1,
                 ProduceTime = TimeSpan.FromMinutes(1), Radius = 2, DamageBits = DamageBits.Ground | DamageBits.Air,
                 HitTime = 500,
                 Levels = new[] {new SpellLevel {Cost = Steam(150), Damage = 200, Effect = 0}},

@@ -34,7 +34,7 @@ namespace BelriNex.Tests.Model
         {
             var user = NewUser();
             var factory = user.BuildDone(StarterConfig.SpellFactory, FreeSpot);
-            Assert.Equal(ChangeCityReply.NotAvailable, user.Produce(factory, StarterConfig.Archer, 1, out Level, false));
+            Assert.Equal(ChangeCityReply.NotAvailable, user.Produce(factory, StarterConfig.Thief, 1, out Level, false));
             Assert.Equal(ChangeCityReply.Success, user.Produce(factory, StarterConfig.Lightning, 2, out Level, true));
             user.Complete(user.Now + TimeSpan.FromMinutes(2));
             Assert.Equal(2, user.City.Weapons.CountProduced(WeaponType.Spell, StarterConfig.Lightning));
