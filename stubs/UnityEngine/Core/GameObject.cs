@@ -126,6 +126,7 @@ namespace UnityEngine
                 }
             }
             var c = (Component)Activator.CreateInstance(componentType, true);
+            PlaceholderPrefab.NewClasses(c);
             c.m_GameObject = this;
             m_Components.Add(c);
             if (wake) Engine.OnComponentAdded(c);

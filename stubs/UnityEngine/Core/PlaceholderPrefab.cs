@@ -99,6 +99,18 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>What the engine's serializer gives a new component: its null serializable class fields (public or [SerializeField]) get new instances; field initializers stay.</summary>
+        internal static void NewClasses(Component c)
+        {
+            foreach (var f in Cloner.SerializedFields(c.GetType()))
+            {
+                var t = f.FieldType;
+                if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && f.GetValue(c) == null && !t.IsValueType && t != typeof(string)
+                    && !t.IsArray && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+                    f.SetValue(c, NewPlain(t, 0));
+            }
+        }
+
         /// <summary>A serializable class as the engine loads it: strings empty, arrays and lists empty, nested classes new; engine object references stay null.</summary>
         static object NewPlain(Type t, int level)
         {
