@@ -98,6 +98,14 @@ namespace BelriNex.Host
             AddPart(units.UnitBuilderPrefab, "Propeller", typeof(RotateBySpeed));
             units.UnitMelee = new[] {Prefab<Transform>(false)};
             units.UnitArcher = new[] {Prefab<Transform>(false)};
+            // The other unit kinds of the starter config, with the animators their battle parts look up.
+            units.UnitTank = new[] {Prefab<GiantAnimatorUnity>(false)};
+            units.UnitThief = new[] {Prefab<ThiefAnimatorUnity>(false)};
+            units.UnitWallBomber = new[] {Prefab<BomberAnimatorUnity>(false)};
+            units.UnitAir = new[] {Prefab<Transform>(false)};
+            units.UnitBazooka = new[] {Prefab<Transform>(false)};
+            units.UnitHealer = new[] {Prefab<Transform>(false)};
+            units.UnitDragon = new[] {Prefab<Transform>(false)};
             Link<PveLinks>(config);
             Link<QuestLinks>(config);
             Link<PrefabBattleLinks>(config);
@@ -283,6 +291,8 @@ namespace BelriNex.Host
                 field.SetValue(main, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, pair[1], true) : pair[1]);
             }
             obj.AddComponent<DebugHotkeys>();
+            if (main.GameMode == GameMode.Debug)
+                obj.AddComponent<DebugBattle>();
             return main;
         }
 

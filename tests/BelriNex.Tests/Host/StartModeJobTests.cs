@@ -1,14 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BelriNex.Host;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
+using BelriNex.Unity.Game.Common;
 using BelriNex.Unity.Game.Ui;
 using BelriNex.Unity.Game.Ui.Battle;
 using BelriNex.Unity.Game.Ui.Home;
+using Common.Geometry;
 using TMPro;
 using Unity.GameEngine;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -89,6 +93,38 @@ namespace BelriNex.Tests.Host
             Assert.Equal(0f, Time.timeScale);
             PressKey(KeyCode.H);
             Assert.Null(Object.FindObjectOfType<UiCanvas>());
+        }
+
+        [Fact]
+        public void DebugBattleToolFightsReplaysAndRunsBotsOnTheOwnCity()
+        {
+            var logs = new List<string>();
+            Application.LogCallback log = (message, stackTrace, type) => logs.Add(message);
+            Application.logMessageReceived += log;
+            Start();
+            var tool = Object.FindObjectOfType<DebugBattle>();
+
+            tool.StartFight();
+            var layer = Object.FindObjectOfType<BattleLayer>();
+            layer.WeaponSlots[0].GetComponentInChildren<Toggle>().OnPointerClick(null);
+            TapWorld(View.Model2View(new FVector(3, 20)));
+            layer.OnEndBattle();
+            RunUntil(() => Share.Scenes.TopScene is LayeredScene<BattleCompleteLayer>);
+            Assert.True(Object.FindObjectOfType<BattleCompleteLayer>().BackgroundButton.enabled);
+            Object.FindObjectOfType<BattleCompleteLayer>().OnCloseClick();
+            RunUntil(() => Share.Scenes.TopScene is HomeScene);
+            tool.Replay();
+            RunUntil(() => Share.Scenes.TopScene is LayeredScene<ReplayBattleCompleteLayer>);
+            Object.FindObjectOfType<ReplayBattleCompleteLayer>().OnCloseClick();
+            RunUntil(() => Share.Scenes.TopScene is HomeScene);
+            tool.RunBot();
+            tool.BotsCnt = 2;
+            tool.RunBots();
+            Assert.True(RunUntil(() => logs.Any(l => l.Contains("stat: stars"))));
+
+            Application.logMessageReceived -= log;
+            Assert.Contains(logs, l => l.StartsWith("stars "));
+            Assert.Empty(Errors);
         }
 
         /// <summary>

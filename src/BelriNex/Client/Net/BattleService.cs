@@ -442,7 +442,7 @@ namespace BelriNex.Client.Net
 			if (Battle.Mode == BattleMode.Battle)
 			{
 				var damage = Battle.MakeDamage();
-				User.AttackDone(Battle.Summary, damage, Battle.Pve, Mediator.Editor == null, _shipArmy);
+				User.AttackDone(Battle.Summary, damage, Battle.Pve, Mediator.Editor == null && !_test, _shipArmy);
 				User.Complete(User.Now);
 
 				SendActions();

@@ -427,7 +427,7 @@ namespace BelriNex.Unity.Game.Common
 			var defaultConfigVillageJson = city != null ? city.ToJson() : null;
 			if (defaultConfigVillageJson != null)
 			{
-				ShareUtils.Push(Share.PrimaryScenes.BattleScene);
+				Share.PrimaryScenes.ShowBattleScene().PrepareForPve(null);
 				var attacker = new Attacker
 				{
 					Id = Share.User.Id,
