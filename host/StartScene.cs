@@ -106,6 +106,7 @@ namespace BelriNex.Host
             units.UnitBazooka = new[] {Prefab<Transform>(false)};
             units.UnitHealer = new[] {Prefab<Transform>(false)};
             units.UnitDragon = new[] {Prefab<Transform>(false)};
+            units.SpellShell = units.SpellMedkit = units.SpellAOE = new[] {Prefab<Transform>(false)};
             Link<PveLinks>(config);
             Link<QuestLinks>(config);
             Link<PrefabBattleLinks>(config);

@@ -76,6 +76,11 @@ namespace BelriNex.Tests.Host
         {
             Start();
             Train(6, 2);
+            Assert.Equal(ChangeCityReply.Success, Share.CityService.Build(Share.ConfigCity.Building[StarterConfig.SpellFactory], new FVector(12.5f, 30.5f), Rotation.R0, true));
+            var factory = Share.City.Buildings.Last();
+            Assert.Equal(ChangeCityReply.Success, Share.CityService.ImmediateBuild(factory.Worker().Owner.FindIndex(factory), true));
+            Assert.Equal(ChangeCityReply.Success, Share.CityService.Produce(factory.Index, Share.ConfigCity.Spell[StarterConfig.Lightning], 1, true));
+            Assert.Equal(ChangeCityReply.Success, Share.CityService.ImmediateComplete(factory.Index, true));
             var layer = Attack();
             var gold = Share.City.Resources.Value.Gold;
             var rating = Share.User.Rating;
@@ -88,13 +93,16 @@ namespace BelriNex.Tests.Host
                 layer.WeaponSlots[i < 2 ? 1 : 0].GetComponentInChildren<Toggle>().OnPointerClick(null);
                 TapWorld(View.Model2View(Landings[i]));
             }
-            Assert.Equal(new[] {5, 0}, Share.BattleService.Battle.Weapons.Select(w => w.Count));
+            Assert.Equal(new[] {5, 0, 1}, Share.BattleService.Battle.Weapons.Select(w => w.Count));
             var held = Camera.main.WorldToScreenPoint(View.Model2View(Landings[2]));
             Touch(held, TouchPhase.Began);
             for (var f = 0; f < 60; f++)
                 Touch(held, TouchPhase.Stationary);
             Touch(held, TouchPhase.Ended);
             Assert.True(Share.BattleService.Battle.Weapons[0].Count < 4);
+            layer.WeaponSlots[2].GetComponentInChildren<Toggle>().OnPointerClick(null);
+            TapWorld(View.Model2View(new FVector(20, 20)));
+            Assert.Equal(0, Share.BattleService.Battle.Weapons[2].Count);
             var complete = FightToEnd();
             var summary = Share.BattleService.Battle.Summary;
             Assert.True(summary.Resources.Gold > 0 && summary.AttackerRatingChange != 0);
