@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using BelriNex.GameServer;
+using BelriNex.Model;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using BelriNex.Unity.Game;
@@ -9,6 +13,7 @@ using TMPro;
 using Unity.Localization;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UTNotifications;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -85,10 +90,9 @@ namespace BelriNex.Tests.Host
         [Fact]
         public void BrewSpellsOnTheSpellTabUntilTheQueueIsFull()
         {
-            var army = OpenArmy(StartWithArmyBuildings());
-            army.OnNext();
-            RunFrames(1);
+            var barracks = StartWithArmyBuildings();
             var factory = (ProducerBuilding)Share.City.Buildings.First(b => b.DescriptionId == StarterConfig.SpellFactory);
+            var army = OpenArmy(factory);
 
             Press(Panel(army, StarterConfig.Lightning), 1);
             Press(Panel(army, StarterConfig.Lightning), 1);
@@ -97,10 +101,13 @@ namespace BelriNex.Tests.Host
             Assert.Equal(new[] {2}, Queued(factory));
             Assert.True(Shows("The queue is full"));
             Assert.Equal(200, Steam);
+            var scheduled = (Dictionary<int, DateTime>)typeof(Manager).GetField("_scheduled", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.Instance);
+            Assert.Equal(factory.FinishTime, scheduled[(int)NotificationType.WeaponReady << 16 | (int)WeaponType.Spell].ToUniversalTime(), TimeSpan.FromSeconds(1));
 
             army.OnPrev();
             RunFrames(1);
-            Assert.NotNull(Panel(army, StarterConfig.Archer));
+            Press(Panel(army, StarterConfig.Thief), 1);
+            Assert.Equal(new[] {1}, Queued(barracks));
             army.SpellsTabButtons[0].GetComponent<TouchToggle>().OnPointerDown(new PointerEventData(EventSystem.current));
             RunFrames(1);
             Assert.True(Shows(Share.ConfigCity.Building[StarterConfig.SpellFactory].DisplayName()));

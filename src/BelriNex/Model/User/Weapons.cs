@@ -178,8 +178,9 @@ namespace BelriNex.Model.User
                 if (building.ProduceType == type && !building.UnderConstruction)
                 {
                     ProductionQueue queue;
-                    // Queue objects are reused across calls. The list may hold stale entries from
-                    // earlier calls, so only the first queueCount entries are valid.
+                    // The list is reused across calls. It may hold stale entries from earlier
+                    // calls, so only the first queueCount entries are valid; each gets a queue made
+                    // for its building, whose descriptions the queue reads.
                     if (queueCount >= queues.Count)
                     {
                         queue = new ProductionQueue(building);
@@ -187,7 +188,7 @@ namespace BelriNex.Model.User
                     }
                     else
                     {
-                        queue = queues[queueCount];
+                        queue = queues[queueCount] = new ProductionQueue(building);
                     }
                     building.CopyTo(queue);
                     ++queueCount;

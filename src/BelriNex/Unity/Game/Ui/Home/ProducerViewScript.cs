@@ -69,10 +69,9 @@ namespace BelriNex.Unity.Game.Ui.Home
 	        _immediate = false;
 	        _firstGone = false;
             
-            // Created once and reused; SyncVirtualQueue overwrites its contents from the building
-            // on each refresh.
-            if (_virtualQueue == null)
-                _virtualQueue = new ProductionQueue(bld);
+            // Made for this building, whose descriptions and capacity it reads; SyncVirtualQueue
+            // overwrites its contents from the building on each refresh.
+            _virtualQueue = new ProductionQueue(bld);
 
             _virtualItem = new QueuedProduction();
             _ordered.Clear();
