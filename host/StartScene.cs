@@ -109,7 +109,8 @@ namespace BelriNex.Host
             units.SpellShell = units.SpellMedkit = units.SpellAOE = new[] {Prefab<Transform>(false)};
             Link<PveLinks>(config);
             Link<QuestLinks>(config);
-            Link<PrefabBattleLinks>(config);
+            // The healer's bullet has a prefab for each of its three stages.
+            Link<PrefabBattleLinks>(config).BulletUnitHealerPrefab = new[] {Prefab<Transform>(false), Prefab<Transform>(false), Prefab<Transform>(false)};
             // A tenth of a second of silence for each UI sound, and track names for the home and
             // battle scenes, whose blank track files ship in StreamingAssets/music.
             var audio = Link<AudioLinks>(config);

@@ -103,6 +103,7 @@ namespace BelriNex.Tests.Host
             Application.logMessageReceived += log;
             Start();
             var tool = Object.FindObjectOfType<DebugBattle>();
+            tool.CustomArmy.CustomArmy.Healer = 1;
 
             tool.StartFight();
             var layer = Object.FindObjectOfType<BattleLayer>();
