@@ -104,11 +104,16 @@ namespace UnityEngine
         {
             foreach (var f in Cloner.SerializedFields(c.GetType()))
             {
-                var t = f.FieldType;
-                if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && f.GetValue(c) == null && !t.IsValueType && t != typeof(string)
-                    && !t.IsArray && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
-                    f.SetValue(c, NewPlain(t, 0));
+                if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && f.GetValue(c) == null && IsPlainClass(f.FieldType))
+                    f.SetValue(c, NewPlain(f.FieldType, 0));
             }
+        }
+
+        /// <summary>A class the serializer makes new for a null field: no string, array, list or engine object, with a parameterless constructor.</summary>
+        static bool IsPlainClass(Type t)
+        {
+            return !t.IsValueType && t != typeof(string) && !t.IsArray && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t)
+                && t.GetConstructor(Type.EmptyTypes) != null;
         }
 
         /// <summary>A serializable class as the engine loads it: strings empty, arrays and lists empty, nested classes new; engine object references stay null.</summary>
@@ -124,7 +129,7 @@ namespace UnityEngine
                 if (ft == typeof(string)) v = string.Empty;
                 else if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
-                else if (!ft.IsValueType && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) v = NewPlain(ft, level + 1);
+                else if (IsPlainClass(ft)) v = NewPlain(ft, level + 1);
                 if (v != null) f.SetValue(o, v);
             }
             return o;
