@@ -177,18 +177,17 @@ namespace BelriNex.Model.User
                 // Buildings that are being upgraded do not take part.
                 if (building.ProduceType == type && !building.UnderConstruction)
                 {
-                    ProductionQueue queue;
                     // The list is reused across calls. It may hold stale entries from earlier
                     // calls, so only the first queueCount entries are valid; each gets a queue made
                     // for its building, whose descriptions the queue reads.
+                    var queue = new ProductionQueue(building);
                     if (queueCount >= queues.Count)
                     {
-                        queue = new ProductionQueue(building);
                         queues.Add(queue);
                     }
                     else
                     {
-                        queue = queues[queueCount] = new ProductionQueue(building);
+                        queues[queueCount] = queue;
                     }
                     building.CopyTo(queue);
                     ++queueCount;
