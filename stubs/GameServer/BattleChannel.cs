@@ -221,9 +221,7 @@ namespace BelriNex.GameServer
                 Defender = battle.Defender.Id,
                 Summary = battle.Summary,
             };
-            var w = new ByteWriter(256, int.MaxValue);
-            w.WriteBattleSummaryEx(body);
-            var bytes = w.MakeData(0, w.Position);
+            var bytes = Bytes(body);
             _server.Mail.Send(attacker, battle.Defender.Id, (int)MessageType.MailAttack, "", bytes);
             if (open.Victim == null)
                 return;
@@ -239,10 +237,18 @@ namespace BelriNex.GameServer
         {
             var body = new ByteReader(defence.Body).ReadBattleSummaryEx();
             body.Flags |= BattleFlags.Revenged;
+            defence.Body = Bytes(body);
+            defence.Hash = Hashing.Crc32(defence.Body);
+        }
+
+        /// <summary>
+        /// An attack or defence mail's body.
+        /// </summary>
+        private static byte[] Bytes(BattleSummaryEx body)
+        {
             var w = new ByteWriter(256, int.MaxValue);
             w.WriteBattleSummaryEx(body);
-            defence.Body = w.MakeData(0, w.Position);
-            defence.Hash = Hashing.Crc32(defence.Body);
+            return w.MakeData(0, w.Position);
         }
 
         /// <summary>
