@@ -163,8 +163,10 @@ namespace BelriNex.Model.Battle
                 {
                     // Flight time is the distance term plus the pause, in seconds, converted to
                     // ticks (0.5 s gives 10), and is at least 1 tick.
-                    var travelTime = ((bullet.TargetPos - bullet.Position).Magnitude256Bad()*4/
-                                      (ShooterDesc.ModelBulletSpeed*50)).Ceil() +
+                    var travelTime = (ShooterDesc.ModelBulletSpeed != 0
+                                         ? ((bullet.TargetPos - bullet.Position).Magnitude256Bad()*4/
+                                            (ShooterDesc.ModelBulletSpeed*50)).Ceil()
+                                         : 0) +
                                      (ShooterDesc.ModelBulletPause*1000/50).Ceil();
                     if (travelTime < 1)
                         travelTime = 1;
