@@ -20,6 +20,10 @@ namespace BelriNex.Model.Battle
         public ObjectId Id { get; set; }
         public override string ToString()
         {
+            if (Summary == null)
+            {
+                return "{Id: " + Id + ", Flags: " + Flags + "}";
+            }
             return "{Id: " + Id + ", Flags: " + Flags + ", Stars: " + Summary.Stars + ", Damage: " + Summary.Damage + ", AttackerRatingChange: " + Summary.AttackerRatingChange + ", DefenderRatingChange: " + Summary.DefenderRatingChange + ", Resources: " + Summary.Resources + ", UsedUnits: " + Output.Enumerable(Summary.UsedUnits) + "}";
         }
         /// <summary>
