@@ -42,6 +42,9 @@ namespace BelriNex.Model.BattleBots
 
 		private Spawner _spawner;
 
+		private string _report;
+		private FVector _firstUsedSpawnPoint;
+
 		private FightInfo _fightInfo;
 		private SpawnController _spawnController;
 
@@ -76,9 +79,9 @@ namespace BelriNex.Model.BattleBots
 			BattleDone += OnBattleDone;
 		}
 
-		public FVector FirstUsedSpawnPoint { get { return _spawnController.FirstUsedSpawnPoint; } }
+		public FVector FirstUsedSpawnPoint { get { return _spawnController != null ? _spawnController.FirstUsedSpawnPoint : _firstUsedSpawnPoint; } }
 		public int RandomSeed { get; private set; }
-		public string Report { get { return _fightInfo.Report(); } }
+		public string Report { get { return _fightInfo != null ? _fightInfo.Report() : _report; } }
 
 		/// <summary>
 		/// Must undo every subscription made in the constructor so the battle stops calling into
@@ -95,6 +98,9 @@ namespace BelriNex.Model.BattleBots
 			Battle.OnBuildingDestroyed -= OnBuildingDestroyed;
 
 			BattleDone -= OnBattleDone;
+
+			_report = Report;
+			_firstUsedSpawnPoint = FirstUsedSpawnPoint;
 
 			_spawner = null;
 			_fightInfo = null;
