@@ -141,7 +141,7 @@ namespace BelriNex.Model.BattleBots.SpawnPoints {
       var cnt = Groups.Count - excludeGroups.Count;
       var id = RandomUtils.Next(FightInfo.Random, cnt);
       for (var i = 0; i < excludeGroups.Count; i++) {
-        if (id <= excludeGroups[i]) {
+        if (id >= excludeGroups[i]) {
           id++;
         } else {
           break;
@@ -292,8 +292,8 @@ namespace BelriNex.Model.BattleBots.SpawnPoints {
             maxWeight = weight;
           }
         }
-        Groups = new List<PointsGroupRounding> {best};
-        _weights = new[] {maxWeight};
+        Groups = best != null ? new List<PointsGroupRounding> {best} : new List<PointsGroupRounding>();
+        _weights = best != null ? new[] {maxWeight} : new int[0];
       } else {
         Groups = points;
         _weights = new int[Groups.Count];
