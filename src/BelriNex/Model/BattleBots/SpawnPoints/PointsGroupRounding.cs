@@ -310,10 +310,13 @@ namespace BelriNex.Model.BattleBots.SpawnPoints {
     }
     
     private void UpdateChainsInfo(ref int currentChainL, ref int maxL, ref int maxChainStart) {
+      UpdateChainsInfo(ref currentChainL, ref maxL, ref maxChainStart, _length + 1);
+    }
+    private void UpdateChainsInfo(ref int currentChainL, ref int maxL, ref int maxChainStart, int index) {
       currentChainL++;
       if (currentChainL > 1 && currentChainL > maxL) {
         maxL = currentChainL;
-        maxChainStart = _length + 2 - currentChainL;
+        maxChainStart = index + 1 - currentChainL;
       }
     }
     /// <summary>
@@ -335,7 +338,7 @@ namespace BelriNex.Model.BattleBots.SpawnPoints {
       for (var i = 0; i < _length; i++) {
         var pos = _poss[i];
         if ((resetBorders || (_leftPos <= pos && pos <= _rightPos)) && canUsePoint(_extraPoints[i])) {
-          UpdateChainsInfo(ref currentChainL, ref maxChainL, ref maxChainStart);
+          UpdateChainsInfo(ref currentChainL, ref maxChainL, ref maxChainStart, i + 1);
         } else {
           currentChainL = 0;
         }
