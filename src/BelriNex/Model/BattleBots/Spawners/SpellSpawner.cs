@@ -198,7 +198,7 @@ namespace BelriNex.Model.BattleBots.Spawners
 
         public static bool AttackSpellRequired(FightInfo fightInfo)
         {
-            return fightInfo.Towers.BuildingsNum > 0 || _noNeedInAttackSpells;
+            return fightInfo.Towers.BuildingsNum > 0;
         }
     }
 }
