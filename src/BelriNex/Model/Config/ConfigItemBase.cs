@@ -72,6 +72,7 @@ namespace BelriNex.Model.Config
             // Descriptions array throws InvalidOperationException from Max.
             var maxType = Descriptions.Max(description => description.Id);
             _id2Description = new TDescription[maxType + 1];
+            _name2Description.Clear();
             foreach (var description in Descriptions)
             {
                 // A duplicate Name throws ArgumentException.
