@@ -165,7 +165,7 @@ namespace BelriNex.Model.Config
 					writer.WriteUInt8((building.Position.Y * 2).IntValue);
 					// One byte packs rotation into bits 0-1 and Flags above them. Bits 8 and 16
 					// mark the gold and steam amounts that follow.
-					var rotation = (int) building.Rotation | (int) building.Flags;
+					var rotation = ((int) building.Rotation | (int) building.Flags) & ~(8 | 16);
 					if (building.Resources.Gold != 0)
 					{
 						rotation |= 8;
