@@ -35,7 +35,10 @@ namespace BelriNex.Model.Config
       // With no exact match, the price is interpolated linearly between neighbouring entries and
       // rounded up, starting from (0, 0) below the first entry. For example, with (100, 10) and
       // (1000, 50), count 300 gives 10 + ceil(8000 / 900) = 19.
+      // Above the last entry, the last segment is extended.
       index = ~index;
+      if (index > 0 && index == ResourcePrices.Length)
+        --index;
       var left = index > 0 ? ResourcePrices[index - 1] : new ResourcePrice {Count = 0, Price = 0};
       var right = ResourcePrices[index];
       var dc = right.Count - left.Count;
