@@ -45,7 +45,7 @@ namespace BelriNex.Model {
                     // and each is checked against what is left in the reader.
                     var power = reader.Left > 0 ? reader.Read7BitEncodedInt() : 0;
                     var troops = reader.Left > 0 ? reader.ReadUInt32SWithLen() : null;
-                    return new ReplayMessageBody(id, clan2, power, troops);
+                    return new ReplayMessageBody(clan2, id, power, troops);
 
                 case MessageType.ClanChatHelpRequest:
                     var holder = reader.ReadObjectId();
