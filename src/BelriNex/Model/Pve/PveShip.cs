@@ -483,7 +483,7 @@ namespace BelriNex.Model.Pve
 		}
 
 		/// <summary>
-		/// Merges into every stack that matches type, id and level. Otherwise the source is
+		/// Merges into the first stack that matches type, id and level. Otherwise the source is
 		/// appended as a new stack.
 		/// </summary>
 		private static void AddUnit(IList<Weapon> dest, Weapon source)
@@ -497,6 +497,7 @@ namespace BelriNex.Model.Pve
 					weapon.Count += source.Count;
 					dest[i] = weapon;
 					added = true;
+					break;
 				}
 			}
 			if (!added)
