@@ -113,6 +113,7 @@ namespace BelriNex.Model.Pve
             Taken.Remove(id);
             Completed.Remove(id);
             Collectable.Remove(id);
+            States.Remove(id);
             Modified();
         }
 
@@ -133,6 +134,7 @@ namespace BelriNex.Model.Pve
                     Taken.Remove(quest.Id);
                     Completed.Remove(quest.Id);
                     Collectable.Remove(quest.Id);
+                    States.Remove(quest.Id);
                 }
             }
             else
@@ -140,8 +142,10 @@ namespace BelriNex.Model.Pve
                 Taken.Clear();
                 Completed.Clear();
                 Collectable.Clear();
+                States.Clear();
             }
             Artifact = 0;
+            _ignore.Clear();
             Modified();
         }
 
@@ -158,8 +162,8 @@ namespace BelriNex.Model.Pve
             }
             foreach (var quest in quests)
             {
-                // Once added, ids stay in _ignore for the life of this instance, so the ignore
-                // decision is made once.
+                // Once added, ids stay in _ignore until the next Reset, so the ignore
+                // decision is made once per reset.
                 if (Completed.Contains(quest.Id) || _ignore.Contains(quest.Id))
                 {
                     continue;
