@@ -419,7 +419,7 @@ namespace BelriNex.Model.User {
         if (doIt && reply == ChangeCityReply.Success) {
           city.Resources.Take(cost, ResourceChangeReason.ReloadTrap);
           foreach (var building in city.Buildings.ConstructedBuildings<TrapBuilding>()) {
-            if (building.Disarmed) {
+            if (building.Disarmed && !building.UnderConstruction) {
               building.Disarmed = false;
               city.Buildings.NotifyChanged(building, BuildingChangeReason.Reloaded);
             }
