@@ -79,9 +79,10 @@ namespace BelriNex.Model.User {
 
 		private void DoAdd(ResourceId resource, int delta, ResourceChangeReason reason) {
 			int old = _resources[resource];
-			// Results are capped at storage capacity, and Changed reports the delta actually
+			// Results are capped at storage capacity (or at the current stock if already above it),
+			// and Changed reports the delta actually
 			// applied, e.g. stock 950, capacity 1000, +100 stores 1000 and reports +50.
-			_resources[resource] = Math.Min(old + delta, Buildings.ResourceCapacity(resource));
+			_resources[resource] = Math.Min(old + delta, Math.Max(old, Buildings.ResourceCapacity(resource)));
 			int realDelta = _resources[resource] - old;
 			if (realDelta != 0 && Changed != null) {
 				Changed(resource, realDelta, reason);

@@ -97,7 +97,7 @@ namespace BelriNex.Model.User
             // Cap with в capacity
             foreach (var id in Resources.All)
             {
-                int cap = City.Buildings.ResourceCapacityAvailable(id);
+                int cap = Math.Max(0, City.Buildings.ResourceCapacityAvailable(id));
                 resources[id] = Math.Min(cap, resources[id]);
             }
             // This returns false when every amount capped to zero, for example when storage is
