@@ -114,7 +114,7 @@ namespace BelriNex.Model.User {
 			// Shifts by whole tiles; buildings that cannot be moved keep their place.
 			FVector delta = new FVector(dx, dy, false);
 			for (int i = 0; i < Position.Count; i++) {
-				if (!Moveable(city.Buildings[i])) {
+				if (!Moveable(city.Buildings[i]) || Position[i].X < 0) {
 					continue;
 				}
 				Position[i] += delta;
