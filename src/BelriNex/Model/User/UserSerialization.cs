@@ -531,9 +531,10 @@ namespace BelriNex.Model.User
 				Int32 id = reader.Read7BitEncodedInt();
 				if (id == 0) break;
 				id--;
+				Int64 value = reader.Read7BitEncodedLong();
 				if (id < statistics.Length)
 				{
-					statistics[id] = reader.Read7BitEncodedLong();
+					statistics[id] = value;
 				}
 			}
 			if (version >= 27)
