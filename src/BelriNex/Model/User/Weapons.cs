@@ -334,8 +334,8 @@ namespace BelriNex.Model.User
                 Modified();
             }
 
-            if (Changed != null) Changed();
-            if (WeaponChanged != null)
+            if (doIt && Changed != null) Changed();
+            if (doIt && WeaponChanged != null)
             {
                 foreach (var unit in units)
                     WeaponChanged(unit.Type, unit.DescriptionId, -unit.Count, null);
