@@ -49,7 +49,8 @@ namespace BelriNex.Model.User
 
         public override void Cancel()
         {
-            Owner.Remove(this);
+            if (!Owner.Remove(this))
+                return;
             Owner.SetModified(UserBlock.Header);
             Owner.SetModified(UserBlock.Header);
             // Refunds half the cost of the level under construction. Example: 1000 refunds 500.
