@@ -132,8 +132,8 @@ namespace BelriNex.Unity.Game.Common
             if (val < TimeSpan.Zero) {
                 val = TimeSpan.Zero;
             }
-            // Decided before drawing so the zero text is shown before OnZero. OnZero fires once
-            // and is then cleared.
+            // Decided before drawing so the zero text is shown before OnZero. OnZero is cleared
+            // and then fires once, so an action that it sets again is kept.
             var finish = val == TimeSpan.Zero && OnZero != null;
 
             string newValue = null;
@@ -157,8 +157,9 @@ namespace BelriNex.Unity.Game.Common
             }
             UpdateProgress();
             if (finish) {
-                OnZero ();
+                var onZero = OnZero;
                 OnZero = null;
+                onZero ();
             }
         }
 
@@ -172,7 +173,7 @@ namespace BelriNex.Unity.Game.Common
             }
             if (Percents != null)
             {
-                int percents = (int) ((Now() - _from).TotalMilliseconds*100/(To - _from).TotalMilliseconds);
+                int percents = Math.Min(100, (int) ((Now() - _from).TotalMilliseconds*100/(To - _from).TotalMilliseconds));
                 if (percents != _lastPercents)
                 {
                     Percents.text = string.Format("{0}%", percents);
