@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Common.Nexus.MiniJSON;
 using Unity.Utils;
@@ -63,10 +64,10 @@ namespace BelriNex.Unity.Game.Components
 								boxes.Add(box);
 								// Only x and z are kept. "F4" plus trimming zeros turns 1.5 into
 								// "1.5" but 2 into "2." because the point stays.
-								box.Add(sizeLevel.center.x.ToString("F4").TrimEnd('0'));
-								box.Add(sizeLevel.center.z.ToString("F4").TrimEnd('0'));
-								box.Add(sizeLevel.size.x.ToString("F4").TrimEnd('0'));
-								box.Add(sizeLevel.size.z.ToString("F4").TrimEnd('0'));
+								box.Add(sizeLevel.center.x.ToString("F4", CultureInfo.InvariantCulture).TrimEnd('0'));
+								box.Add(sizeLevel.center.z.ToString("F4", CultureInfo.InvariantCulture).TrimEnd('0'));
+								box.Add(sizeLevel.size.x.ToString("F4", CultureInfo.InvariantCulture).TrimEnd('0'));
+								box.Add(sizeLevel.size.z.ToString("F4", CultureInfo.InvariantCulture).TrimEnd('0'));
 							}
 						}
 					}
