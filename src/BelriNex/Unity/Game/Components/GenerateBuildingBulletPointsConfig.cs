@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -219,7 +220,7 @@ namespace BelriNex.Unity.Game.Components
                                     {
                                         // Coordinates are written with two decimals as float
                                         // literals, so 1.234 becomes 1.23f.
-                                        buildingDataSb.AppendFormat("{0:.00}f,{1:.00}f,{2:.00}f, ", p.x, p.y, p.z);
+                                        buildingDataSb.AppendFormat(CultureInfo.InvariantCulture, "{0:.00}f,{1:.00}f,{2:.00}f, ", p.x, p.y, p.z);
                                     }
                                 }
                                 buildingDataSb.Append("},").AppendLine();
