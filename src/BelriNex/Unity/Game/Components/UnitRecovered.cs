@@ -39,6 +39,8 @@ namespace BelriNex.Unity.Game.Components
 				Init();
 			for (int i = 0; i < ApplyTo.Length; i++) {
 				var mesh = ApplyTo[i];
+				if (mesh == null)
+					continue;
 				if (toRecovery) {
 					_animate[i] = CreateAnimate(mesh);
 				}
@@ -62,7 +64,8 @@ namespace BelriNex.Unity.Game.Components
 				// Period 0.4 gives 0.5 at 0.2 s, 1 at 0.4 s, and 0.5 again at 0.6 s.
 				float direction = Mathf.PingPong(deltaTime / HighlightPeriod, 1f);
 				foreach (var animate in _animate) {
-					animate.DoAnimate(direction);
+					if (animate != null)
+						animate.DoAnimate(direction);
 				}
 			}
 			else
