@@ -27,6 +27,7 @@ namespace BelriNex.Unity.Game
         /// computed hash happens to equal -1.
         /// </summary>
         private int _lastEventsHashCode = -1;
+        private int _lastSeenEventIndex = -1;
 
         /// <summary> Начальный фиксированный наклон корабля, чтобы его можно было сохранить </summary>
         private Rotation _lastShipRotation;
@@ -442,10 +443,12 @@ namespace BelriNex.Unity.Game
         private PveEvent? CurrentEvent()
         {
             int curHash = EventsHashCode;
-            // The next event is looked up again only when the key changes.
-            if (curHash != _lastEventsHashCode)
+            int curSeenEvent = Map.Path.Seen.GetEventIndex();
+            // The next event is looked up again only when the key or the seen event index changes.
+            if (curHash != _lastEventsHashCode || curSeenEvent != _lastSeenEventIndex)
             {
                 _lastEventsHashCode = curHash;
+                _lastSeenEventIndex = curSeenEvent;
                 int index = GetNextEventIndex();
                 _currentEvent = index < 0 ? null : (PveEvent?)Map.Path.Events[index];
             }
