@@ -14,9 +14,9 @@ namespace BelriNex.Unity.Game
         public float EndXAngle = 20;
 
         private Transform _cam;
-        private float _lastXAngle;
+        private float _lastXAngle = float.MaxValue;
         private Material _mat;
-        private float _lastOpacity;
+        private float _lastOpacity = -1f;
         private MeshRenderer _meshRenderer;
 
         public void Update()
