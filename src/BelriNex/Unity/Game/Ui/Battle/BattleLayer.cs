@@ -100,7 +100,7 @@ namespace BelriNex.Unity.Game.Ui.Battle
 
         private void OnApplicationPause(bool pauseStatus)
         {
-            ((BattleScene)Scene).StopSpawn(!pauseStatus);
+            ((BattleScene)Scene).StopSpawn(pauseStatus);
         }
 
         public void SelectVictimMode(bool needNext = true)
