@@ -419,7 +419,8 @@ namespace BelriNex.Unity.Game.Ui.Battle
 			var parabolaPos = TrajectoryMortarParabola(startPos, targetPos, 0.02f);
 			// The mortar path is sampled very early in flight, at percent 0.02, to get the launch
 			// angle.
-			return Vector3.Angle(parabolaPos, new Vector3(parabolaPos.x, startPos.y, parabolaPos.z));
+			var launchDir = parabolaPos - startPos;
+			return Vector3.Angle(launchDir, new Vector3(launchDir.x, 0, launchDir.z));
 		}
 
 		private static Vector3 TrajectoryArcherParabola(Vector3 startPos, Vector3 targetPos, float percent)
