@@ -128,6 +128,7 @@ namespace BelriNex.Unity.Game.Ui
                         ButtonText.text = global::Unity.Localization.LangUtils.Lang("ChatLayer.ReplayOld");
                         Button.interactable = false;
                     }
+                    Button.gameObject.SetActive(true);
                     // The replay button is shown but disabled when the replay no longer matches
                     // the current config signs. This keeps the caption visible for old replays.
                     MessageText.text = _message.Value.Header.Text.Trim();
