@@ -249,7 +249,7 @@ namespace BelriNex.Unity.Game.Ui
                     SetClusteredCell(map, x - 1, y, clusterValue, queue);
                 }
 
-                if (x < cols && IsUsefull(map, x + 1, y))
+                if (x < cols - 1 && IsUsefull(map, x + 1, y))
                 {
                     SetClusteredCell(map, x + 1, y, clusterValue, queue);
                 }
@@ -259,7 +259,7 @@ namespace BelriNex.Unity.Game.Ui
                     SetClusteredCell(map, x, y - 1, clusterValue, queue);
                 }
 
-                if (y < rows && IsUsefull(map, x, y + 1))
+                if (y < rows - 1 && IsUsefull(map, x, y + 1))
                 {
                     SetClusteredCell(map, x, y + 1, clusterValue, queue);
                 }
@@ -398,7 +398,7 @@ namespace BelriNex.Unity.Game.Ui
         /// Paints one object's rectangle, widened by expandValue, onto the grid. Cells inside the
         /// real rectangle get Land or Wall. Cells in the widened border only change if they are
         /// still empty, or become LandAndWall where a land border meets a wall border. The loops
-        /// are inclusive of the far edge, which is clamped to Cols and Rows.
+        /// are inclusive of the far edge, which is clamped to the last column and row.
         /// </summary>
         private void MapCityObj(ICityObject cityObj, bool isWall, int expandValue, ref int counter)
         {
@@ -406,9 +406,9 @@ namespace BelriNex.Unity.Game.Ui
             FRect expandedRect = realRect.Expand(expandValue);
 
             int numX = Math.Max(0, expandedRect.X1.ToInt());
-            int fromX = Math.Min(Cols, expandedRect.X2.ToInt());
+            int fromX = Math.Min(Cols - 1, expandedRect.X2.ToInt());
             int numY = Math.Max(0, expandedRect.Y1.ToInt());
-            int toY = Math.Min(Rows, expandedRect.Y2.ToInt());
+            int toY = Math.Min(Rows - 1, expandedRect.Y2.ToInt());
 
             for (int y = numY; y <= toY; y++)
             {
