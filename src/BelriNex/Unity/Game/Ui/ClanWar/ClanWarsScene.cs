@@ -445,7 +445,8 @@ namespace BelriNex.Unity.Game.Ui.ClanWar {
 				};
 				if (!Share.PrefabLinks.Buildings.AllBundlesLoaded) {
 					Share.PrefabLinks.Buildings.BundleObjectsList.OnAllBundlesLoaded += OnAllBundlesLoaded;
-				} else {
+				}
+				if (!ClanWarClientUtils.ClanWarFullLoaded(clanWar)) {
 					ClanWarClientUtils.LoadFullClanWarInfo(clanWar, onLoad);
 				}
 			}
