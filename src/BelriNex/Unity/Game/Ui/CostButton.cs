@@ -159,6 +159,7 @@ namespace BelriNex.Unity.Game.Ui
         public void SetDisabled(Func<bool> disabled, string disabledWarning = null)
         {
             _costDisabled = disabled;
+            _disabledWarning = disabledWarning;
             // Since the predicate differs from _disabled, !_disabled equals its value.
             if (_costDisabled() != _disabled) _setDisabled(!_disabled, disabledWarning);
         }
