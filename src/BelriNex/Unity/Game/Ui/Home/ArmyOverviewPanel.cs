@@ -161,7 +161,11 @@ namespace BelriNex.Unity.Game.Ui.Home
 
         private static bool MaxClanUnits
         {
-            get { return Share.User.City.Weapons.ClanUnits.Weight >= Share.City.Buildings.ClanBunker().ClanBunkerLevelDescription.UnitCapacity; }
+            get
+            {
+                ClanBunkerBuilding clanBunker = Share.City.Buildings.ClanBunker();
+                return Share.User.City.Weapons.ClanUnits.Weight >= (clanBunker == null ? 0 : clanBunker.ClanBunkerLevelDescription.UnitCapacity);
+            }
         }
 
         private void UpdateRequestButton()
