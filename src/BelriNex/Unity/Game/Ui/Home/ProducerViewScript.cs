@@ -233,7 +233,7 @@ namespace BelriNex.Unity.Game.Ui.Home
         {
             // Called repeatedly while held, with cnt the running total.
             if (TutorialLimit()) cnt = _virtualItem.Count;
-            if (_firstGone) cnt--;
+            else if (_firstGone) cnt--;
             var desc = Share.ConfigCity.GetWeaponDescription(_bld.ProduceType, id);
             // Pressing another unit first commits the order pending for the previous one. A
             // pending removal is committed too, so at most one change is pending.
