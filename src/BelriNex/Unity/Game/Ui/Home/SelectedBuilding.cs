@@ -1198,7 +1198,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             // combined price is compared here, and NoResources is added if the total is short.
             if (hasBuildings > 1)
             {
-                var nextDescription = FirstBuilding.NextLevelDescription.Cost;
+                var nextDescription = list[0].NextLevelDescription.Cost;
                 if (Share.City.Resources.Value[nextDescription.Resource] < nextDescription.Value * hasBuildings)
                     reply |= ChangeCityReply.NoResources;
             }
@@ -1215,11 +1215,11 @@ namespace BelriNex.Unity.Game.Ui.Home
             }
             else if ((reply & ChangeCityReply.LowHq) == ChangeCityReply.LowHq)
             {
-                MessageBoxLayer.ShowLowHq(FirstBuilding, _scene.SelectHq);
+                MessageBoxLayer.ShowLowHq(list[0], _scene.SelectHq);
             }
             else
             {
-                MessageBoxLayer.ShowCantUpgrade(FirstBuilding, DoActionUpgrade, hasBuildings);
+                MessageBoxLayer.ShowCantUpgrade(list[0], DoActionUpgrade, hasBuildings);
             }
         }
 
