@@ -171,7 +171,7 @@ namespace BelriNex.Unity.Game.Ui.Home {
 				for (int i = 0; i < _buttons.Length; i++) {
 					// Re-checks affordability on every visible button, because resources can
 					// change between selections.
-					if (_buttons[i].gameObject.activeSelf) {
+					if (_buttons[i] != null && _buttons[i].gameObject.activeSelf) {
 						_buttons[i].CheckCost();
 					}
 				}
