@@ -787,6 +787,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 				button.SetDescription(description);
 				button.TutorialArrow.SetActive(tut);
 				button.ShowInfoButton(tutorialDesc == 0);
+				button.InfoButton.onClick.RemoveAllListeners();
 				// In tutorial mode, only the tutorial building gets a click handler and an info
 				// listener. The other buttons show, but they do nothing.
 				if (tutorialDesc != 0 && !tut)
