@@ -56,7 +56,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 			int n = x.childCount;
 			while (n-- > 0)
 			{
-				Destroy(x.GetChild(n).gameObject);
+				DestroyImmediate(x.GetChild(n).gameObject);
 			}
 		}
 
