@@ -959,6 +959,7 @@ namespace BelriNex.Unity.Game.Ui
         {
             ActionText.text = String.IsNullOrEmpty(actionText) ? LangUtils.Lang("Ok") : actionText;
             _inputTextAction = actionClick;
+            _actionClick = null;
             ActionButtons.SetActive(true);
             CancelButton.SetActive(false);
             ShowCancelButton(showCancel, cancelText);
