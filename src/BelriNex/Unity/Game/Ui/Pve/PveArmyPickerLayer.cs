@@ -217,7 +217,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			{
 				// Preparing ship units
 				WeaponPanelScript panel = WeaponPanelScript.Panel(content, panelIndex);
-				if (panel.DescriptionId != w.DescriptionId)
+				if (panel.DescriptionId != w.DescriptionId || panel.GetLevel() != w.Level)
 					panel.SetFromWeapon(w);
 				int count = Count(content, panelIndex);
 				panel.SetCount(count, true).SetIndex(panelIndex);
@@ -344,7 +344,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			var baseUnits = Share.User.City.Weapons[WeaponType.Unit];
 
 			WeaponPanelScript panel = WeaponPanelScript.Panel(BaseArmyContent, index);
-			if (panel.DescriptionId != w.DescriptionId)
+			if (panel.DescriptionId != w.DescriptionId || panel.GetLevel() != w.Level)
 				panel.SetFromWeapon(w);
             panel.SetClan(clan);
 			panel.SetCount(Count(BaseArmyContent, index), true).SetIndex(index);
@@ -354,8 +354,8 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			if (clan)
 			{
 				maxArmy |= ship.ClanUnitsWeight + _movedWeightClan + Share.ConfigCity.Unit[w.DescriptionId].Weight > MaxShipClanArmy();
-				// A full slot list blocks only unit types that are not already on the ship.
-				maxArmy |= _shipClanUnits.Count >= MaxClanSlots && _shipClanUnits.All(v => v.DescriptionId != w.DescriptionId);
+				// A full slot list blocks only unit types and levels that are not already on the ship.
+				maxArmy |= _shipClanUnits.Count >= MaxClanSlots && _shipClanUnits.All(v => v.DescriptionId != w.DescriptionId || v.Level != w.Level);
 			}
 			else
 			{
@@ -444,7 +444,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			if (panel.IsClan())
 			{
 				// Adds a zero-count entry so a ship panel appears for a unit type new to the ship.
-				if (NoUnits(_shipClanUnits, key))
+				if (_shipClanUnits.All(v => v.DescriptionId != key || v.Level != panel.GetLevel()))
 				{
 					_shipClanUnits.Add(new Weapon(WeaponType.Unit, key, panel.GetLevel(), 0));
 				}
