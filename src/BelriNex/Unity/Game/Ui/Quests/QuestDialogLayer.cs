@@ -166,7 +166,7 @@ namespace BelriNex.Unity.Game.Ui.Quests
 			var desc = Share.ConfigCity.Quest[quest];
 			if ( desc == null )
 				Log.Warn( "no quest {0}", quest );
-			if (extra)
+			if (extra && desc != null)
 				return desc.ExtraDialog;
 			var result = new Dialog();
 			if ( desc == null )
