@@ -281,6 +281,7 @@ namespace BelriNex.Unity.Game.Ui.Scroll
                         ItemChanged(i, new JournalMessageItemContent(newMsg, true, MessageItemSize(newMsg)));
                         break;
                     default:
+                        RemoveItem(i);
                         CalcItemSize(newMsg, true, i);
                         break;
                 }
