@@ -22,7 +22,7 @@ namespace BelriNex.Unity.Game.Ui
         protected override GameObject GetPanelForItem(int index, GameObject prefabToUpdate = null)
         {
             // Each panel comes from the UI pool and goes back to it in RemovePanelForItem.
-            var panel = Share.Pools.UiPool.GetFromPool(Prefab);
+            var panel = prefabToUpdate != null ? prefabToUpdate : Share.Pools.UiPool.GetFromPool(Prefab);
             var script = panel.GetComponent<LeaderboardMemberScript>();
 
             var item = Items[index];
