@@ -242,6 +242,11 @@ namespace BelriNex.Unity.Game.Ui
 
             _layer.Preloader.SetActive(false);
 
+            if (UserCity == null)
+            {
+                return;
+            }
+
             var hq = UserCity.Buildings.Hq();
             // The camera centres on the HQ, or on the buildings' mass centre if there is none.
             FVector base_center = hq != null ? hq.Position : UserCity.Buildings.MassCenter();
