@@ -36,6 +36,7 @@ namespace BelriNex.Unity.Game.Ui {
 
             User.SetUser(_friendInfo.UserId);
 
+            Photo.overrideSprite = null;
             Sprite sprite;
             if (Url2Photo.TryGetValue(friend.PhotoFullUrl, out sprite)) {
                 Photo.sprite = sprite;
