@@ -251,7 +251,7 @@ namespace BelriNex.Unity.Game.Ui
 
 		public WeaponPanelScript SetCount(int cnt, bool showZero = false)
 		{
-			if (cnt != _count)
+			if (cnt != _count || (cnt == 0 && showZero))
 			{
 				_count = cnt;
 				// A zero count with showZero false hides the label instead of writing "x0".
