@@ -75,7 +75,10 @@ namespace BelriNex.Unity.Game.Ui
 			FindComponents();
 			_closeAction = action;
 			// The close button is visible only when there is an action to run.
-			_closeButton.gameObject.SetActive(action != null);
+			if (_closeButton != null)
+			{
+				_closeButton.gameObject.SetActive(action != null);
+			}
 			return this;
 		}
 
@@ -83,7 +86,10 @@ namespace BelriNex.Unity.Game.Ui
 		{
 			FindComponents();
 			_backAction = action;
-			_backButton.gameObject.SetActive(action != null);
+			if (_backButton != null)
+			{
+				_backButton.gameObject.SetActive(action != null);
+			}
 			return this;
 		}
 
