@@ -501,7 +501,8 @@ namespace BelriNex.Unity.Game.UserScenes
             }
 
             /// <summary>
-            /// As in the opaque builder, the shape parameters are read only on the first call.
+            /// As in the opaque builder, the shape parameters are read only on the first call, and
+            /// again whenever planesNum changes.
             /// </summary>
             public void Reset(float sizeX, float sizeY, int roundingPointsHor, int roundingPointsLowerHor,
                 int roundingPointsVer, float minHeight, float maxHeight, int planesNum, float hillHeight,
@@ -520,6 +521,7 @@ namespace BelriNex.Unity.Game.UserScenes
                 if (_hillsPlanes == null || _hillsPlanes.Length != (planesNum + 1))
                 {
                     _hillsPlanes = new MeshComponents[planesNum + 1];
+                    _inited = false;
                     for (int i = 0; i <= planesNum; i++)
                         _hillsPlanes[i] = new MeshComponents(256, 256);
                 }
@@ -1635,7 +1637,7 @@ namespace BelriNex.Unity.Game.UserScenes
             var extendSize2 = 2f * (coreSize + Mathf.Max(lowerBorderSideSize, borderSideSize));
             // The builders are kept between calls. On reuse, only the UV span and the cleared
             // lists refresh; the other shape arguments are read only when the builders are first
-            // initialised.
+            // initialised, or, for the transparent builder, when the plane count changes.
             if (_opaqueMeshBuilder == null || _transparentMeshBuilder == null)
             {
                 _opaqueMeshBuilder = new OpaqueMeshBuilder(sizeX + extendSize2, sizeY + extendSize2,
