@@ -139,7 +139,7 @@ namespace BelriNex.Unity.Game.UserScenes
             {
                 if (map[i] > 0)
                 {
-                    float coef = (map[i] - min) / (float) (max - min);
+                    float coef = max == min ? 0f : (map[i] - min) / (float) (max - min);
                     if (inverse) coef = 1f - coef;
                     _cells[i].Mat.color = MixColors(_cells[i].Mat.color, c, coef);
                     if (updText) _cells[i].Text.text = (map[i] - min).ToString();
@@ -174,7 +174,7 @@ namespace BelriNex.Unity.Game.UserScenes
             {
                 if (diff[i] > 0 || map1[i] > 0)
                 {
-                    float coef = (diff[i] - min) / (float) (max - min);
+                    float coef = max == min ? 0f : (diff[i] - min) / (float) (max - min);
                     if (inverse) coef = 1f - coef;
                     _cells[i].Mat.color = MixColors(_cells[i].Mat.color, c, coef);
                     if (updText)
