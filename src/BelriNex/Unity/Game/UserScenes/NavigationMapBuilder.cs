@@ -265,9 +265,9 @@ namespace BelriNex.Unity.Game.UserScenes
             for (int id = 0; id < map.Length; ++id)
             {
                 int x = id%cols;
-                if (x == 0 || x == rows - 1) continue;
+                if (x == 0 || x == cols - 1) continue;
                 int y = id/cols;
-                if (y == 0 || y == cols - 1) continue;
+                if (y == 0 || y == rows - 1) continue;
 
                 if (map[id] != ExpandedLand) continue;
 
@@ -482,9 +482,9 @@ namespace BelriNex.Unity.Game.UserScenes
         private static void MapCityObj(int[] map, int rows, int cols, FRect objRect, bool isWall)
         {
             int xStart = Math.Max(0, objRect.X1.ToInt());
-            int xEnd = Math.Min(rows, objRect.X2.ToInt());
+            int xEnd = Math.Min(cols, objRect.X2.ToInt());
             int yStart = Math.Max(0, objRect.Y1.ToInt());
-            int yEnd = Math.Min(cols, objRect.Y2.ToInt());
+            int yEnd = Math.Min(rows, objRect.Y2.ToInt());
 
             for (int y = yStart; y < yEnd; ++y)
             {
@@ -495,13 +495,15 @@ namespace BelriNex.Unity.Game.UserScenes
             }
 
             int valX = yEnd;
+            if (valX < rows)
             for (int xx = xStart; xx < xEnd; ++xx)
             {
                 MapExpandedCityObjectCell(map, cols, xx, valX, objRect, isWall);
             }
 
             int valY = xEnd;
-            for (int yy = yStart; yy <= yEnd; ++yy)
+            if (valY < cols)
+            for (int yy = yStart; yy <= yEnd && yy < rows; ++yy)
             {
                 MapExpandedCityObjectCell(map, cols, valY, yy, objRect, isWall);
             }
