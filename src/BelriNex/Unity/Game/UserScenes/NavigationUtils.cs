@@ -40,9 +40,12 @@ namespace BelriNex.Unity.Game.UserScenes
                     lvl = 1;
                 }
 
-                collider = GetBuildingCollider(descriptionId, lvl,
-                    building.Description.SpecialType,
-                    building.Description.Level(lvl).GetColliders(building.UnderConstruction));
+                collider = building.UnderConstruction
+                    ? GetConstructionCollider(building.Description.SpecialType,
+                        building.Description.Level(lvl).GetColliders(true))
+                    : GetBuildingCollider(descriptionId, lvl,
+                        building.Description.SpecialType,
+                        building.Description.Level(lvl).GetColliders(building.UnderConstruction));
             }
             else if (cityObj is FakeBuilding)
             {
@@ -131,6 +134,17 @@ namespace BelriNex.Unity.Game.UserScenes
                     return true;
             }
             return false;
+        }
+
+        private static FRect GetConstructionCollider(SpecialBuilding type, IEnumerable<FRect> colliders)
+        {
+            FRect rect = new FRect();
+            if (!GetSpecificCityObjectCollider(type, ref rect) && colliders != null)
+            {
+                foreach (FRect c in colliders)
+                    rect.Union(c);
+            }
+            return rect;
         }
 
         private static FRect GetBuildingCollider(int descId, int lvl, SpecialBuilding type, IEnumerable<FRect> colliders)
