@@ -71,7 +71,7 @@ namespace Unity.Ads {
             }
 
             _providers.Add(provider);
-            provider.OnReward += OnReward;
+            provider.OnReward += HandleReward;
             provider.OnLoaded += OnLoaded;
             provider.OnClosed += OnClosed;
         }
@@ -193,7 +193,7 @@ namespace Unity.Ads {
         public void OnDestroy() {
             for (int i = 0; i < _providers.Count; ++i) {
                 var provider = _providers[i];
-                provider.OnReward -= OnReward;
+                provider.OnReward -= HandleReward;
                 provider.OnDestroy();
             }
             _providers.Clear();
@@ -265,6 +265,13 @@ namespace Unity.Ads {
 
         void OnClosed(IAdsProvider provider) {
             LastBannerCloseTime = DateTime.UtcNow;
+        }
+
+        void HandleReward(IAdsProvider provider, bool success, string id, float amount) {
+            var handler = OnReward;
+            if (handler != null) {
+                handler(provider, success, id, amount);
+            }
         }
         #endregion
     }
