@@ -706,7 +706,7 @@ namespace Unity.Bundles
 			var platform = GetPlatformSubfolder();
 			// For example, on Android this gives streamingAssetsPath/AssetBundles/android/<config
 			// name>.
-			return Path.Combine(Path.Combine(Path.Combine(Application.streamingAssetsPath, InternalBundleSubfolder), platform), config.Name);
+			return Path.Combine(Path.Combine(Path.Combine(Application.streamingAssetsPath, InternalBundleSubfolder), platform), config != null ? config.Name : bundleName);
 		}
 
 		static BundleConfig LoadConfigFromResources()
