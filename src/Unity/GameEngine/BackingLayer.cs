@@ -79,6 +79,15 @@ namespace Unity.GameEngine
             _image.texture = null;
         }
 
+        private void OnDestroy()
+        {
+            if (_renderTexture != null)
+            {
+                RenderTexture.ReleaseTemporary(_renderTexture);
+                _renderTexture = null;
+            }
+        }
+
         private int _lastSceneWidth;
         private int _lastSceneHeight;
         private RenderTexture _renderTexture;
