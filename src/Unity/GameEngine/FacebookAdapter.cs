@@ -226,10 +226,12 @@ namespace Unity.GameEngine
 
         private static void OnFriends(IGraphResult result)
         {
-            // On error the handler is never called, so the caller gets no response at all.
+            // On error the handler receives null.
             if (result.Error != null)
             {
                 Debug.LogError("[FB] OnFriends error " + result.Error);
+                if (_onGetFriends != null)
+                    _onGetFriends(null);
                 return;
             }
             
