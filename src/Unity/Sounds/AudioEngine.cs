@@ -421,7 +421,8 @@ namespace Unity.Sounds
 		private AudioSource GetMusicAudioSource()
 		{
 			// Starts after the sky, land and environment slots so those are never handed out. A
-			// source counts as free only when its clip is null.
+			// source counts as free when its clip is null or, unless it is the current music,
+			// when it has stopped playing.
 			for (var i = EnvironmentSourcesNum; i < _musicSources.Count; i++)
 			{
 				var source = _musicSources[i];
@@ -432,8 +433,9 @@ namespace Unity.Sounds
 					continue;
 				}
 
-				if (source.clip == null)
+				if (source.clip == null || (!source.isPlaying && source != _currentMusicAudioSource))
 				{
+					source.volume = _defVolume;
 					return source;
 				}
 			}
@@ -787,6 +789,7 @@ namespace Unity.Sounds
 
 		public void PlayMusic(AudioClip snd, bool loop, float crossfade = 0)
 		{
+			StopMusic(_currentMusicAudioSource, crossfade);
 			_currentMusicAudioSource = GetMusicAudioSource();
 			PlayMusic(_currentMusicAudioSource, snd, loop, crossfade);
 		}
@@ -840,8 +843,10 @@ namespace Unity.Sounds
 
 			if (crossfade > 0)
 			{
-				// A crossfaded stop only fades to 0. The clip stays assigned, so
-				// GetMusicAudioSource doesn't treat the source as free.
+				// A crossfaded stop fades to 0 and lets the clip run out. The clip stays
+				// assigned, so GetMusicAudioSource treats the source as free only once it has
+				// stopped playing.
+				source.loop = false;
 				DoFade(source, 0, crossfade);
 			}
 			else
