@@ -23,6 +23,7 @@ namespace Unity.Sounds
 
         public void AddFade(AudioSource audioSource, float toVolume, float duration)
         {
+            _fadings.RemoveAll(f => f.Source == audioSource);
             _fadings.Add(new Fading
             {
                 Source = audioSource,
