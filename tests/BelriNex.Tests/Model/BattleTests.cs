@@ -84,6 +84,23 @@ namespace BelriNex.Tests.Model
         }
 
         [Fact]
+        public void UnitsWithABulletPauseButNoBulletSpeedFightUntilTheBattleStops()
+        {
+            var user = NewUser();
+            user.TrainArmy(6, 2);
+            foreach (var unit in user.Config.Unit.Descriptions)
+                foreach (var level in unit.Levels)
+                    if (level != null)
+                        level.ShooterDesc.ModelBulletPause = FInt.FromRaw(128);
+            var battle = NewBattle(user, DefaultDefender(), BattleMode.Battle);
+            for (var i = 0; i != battle.Weapons.Length; ++i)
+                while (battle.Weapons[i].Count > 0)
+                    Assert.Equal(BattleActionResult.Success, battle.UseWeapon(i, Landing, true));
+            RunOut(battle);
+            Assert.True(battle.Summary.Damage > 0);
+        }
+
+        [Fact]
         public void BotDeploysTheArmyAndFinishesTheBattle()
         {
             var user = NewUser();
