@@ -3,6 +3,7 @@ using System.Linq;
 using Client.Net;
 using Common.Nexus;
 using Model.Types;
+using BelriNex.Model.Messages;
 using BelriNex.Model.Types;
 using BelriNex.Unity.Game;
 using BelriNex.Unity.Game.Ui;
@@ -137,6 +138,21 @@ namespace BelriNex.Tests.Host
 
             Assert.True(RunUntil(() => Rows().Length == 2));
             Assert.Equal(new[] {"thanks", "welcome"}, Rows().Select(r => r.MessageText.text).OrderBy(t => t));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AReplaySharedInTheClanChatNamesTheBattleAndTheClan()
+        {
+            Start("b");
+            var clan = CreateClan("Crew");
+            var battle = new ObjectId(0, 77L);
+            Share.Client.Clan.ChatReplay("watch this", battle);
+
+            Assert.True(RunUntil(() => Share.Client.Clan.Chat.Any(m => m.Body is ReplayMessageBody)));
+            var replay = (ReplayMessageBody) Share.Client.Clan.Chat.First(m => m.Body is ReplayMessageBody).Body;
+            Assert.Equal(battle, replay.Battle);
+            Assert.Equal(clan, replay.Clan);
             Assert.Empty(Errors);
         }
 
