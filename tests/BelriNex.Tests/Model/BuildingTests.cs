@@ -139,5 +139,18 @@ namespace BelriNex.Tests.Model
             user.City.Resources.Take(new Cost(ResourceId.Steam, 600), ResourceChangeReason.Build);
             Assert.Equal(ChangeCityReply.NoResources, user.Build(building[StarterConfig.Laboratory], OtherSpot, Rotation.R0, false, out worker));
         }
+
+        [Fact]
+        public void LayoutMoveLeavesUnplacedBuildingsUnplaced()
+        {
+            var user = NewUser();
+            var layout = new Layout();
+            layout.Copy(user.City);
+            var index = user.IndexOf(StarterConfig.GoldMine);
+            layout.Remove(index);
+            layout.Move(user.City, 1, 0);
+            Assert.False(layout.Positioned(index));
+            Assert.Equal(ChangeCityReply.Success, layout.RemoveOnObstacles(user.Config, user.City, false));
+        }
     }
 }
