@@ -162,6 +162,21 @@ namespace BelriNex.Tests.Host
         }
 
         [Fact]
+        public void ArmyOverviewClanTroopsTimerShowsAtMostAHundredPercent()
+        {
+            var army = OpenArmy(StartWithArmyBuildings());
+            army.Header.OnClose();
+            RunFrames(1);
+
+            Share.PrimaryScenes.HomeScene.Layer.OnArmyOverview();
+            RunFrames(1);
+            // The clan-troops timer was never set (no request made), so its span is zero.
+            var percents = army.ArmyOverviewPanel.RequestTimeLeft.Percents.text;
+            Assert.InRange(int.Parse(percents.TrimEnd('%')), 0, 100);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void ResearchInTheLaboratoryBuysMissingSteamAndFinishesNow()
         {
             StartWithArmyBuildings();
