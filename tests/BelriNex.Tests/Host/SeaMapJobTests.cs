@@ -114,6 +114,28 @@ namespace BelriNex.Tests.Host
         }
 
         [Fact]
+        public void ClanUnitsOfASecondLevelMovedOntoTheShipShowThere()
+        {
+            OpenMap();
+            // Clan warriors of two levels stand in the city, a level-1 one already aboard
+            // (the donations are the clan's job).
+            Share.City.Weapons.ChangeClanUnit(WeaponType.Unit, StarterConfig.Warrior, 1, 1);
+            Share.City.Weapons.ChangeClanUnit(WeaponType.Unit, StarterConfig.Warrior, 2, 1);
+            Share.User.Pve.Map.Ship.ClanUnits.Add(new Weapon(WeaponType.Unit, StarterConfig.Warrior, 1, 1));
+            Share.PrimaryScenes.ShowPveArmyPickerScene(null);
+            RunFrames(2);
+            var picker = Layer<PveArmyPickerLayer>();
+            var level2 = picker.BaseArmyContent.GetComponentsInChildren<WeaponPanelScript>().Single(p => p.IsClan() && p.GetLevel() == 2).ThisButton;
+            level2.OnPointerDown(null);
+            RunFrames(30);
+            level2.OnPointerUp(null);
+
+            var aboard = picker.ShipClanArmyContent.GetComponentsInChildren<WeaponPanelScript>();
+            Assert.Equal(new[] {"1:1", "2:1"}, aboard.Select(p => p.GetLevel() + ":" + p.GetCount()));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void DrawnPathStopsAtTheFogSailsFastRevealsAndStops()
         {
             OpenMapWithArmy(5);
