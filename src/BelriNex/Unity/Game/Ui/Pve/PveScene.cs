@@ -439,13 +439,13 @@ namespace BelriNex.Unity.Game.Ui.Pve
         private void UpdateButtons()
         {
             var path = this.Map.Path;
-            var hideExploration = path.Status == PveStatus.Sail && !QuestsUtils.InTutorial();
-            var hideEasyways = path.AtHome || this._pathView.HasNewPath;
-            // The stop button is shown exactly when the easy-way buttons are hidden.
-            var hideStop = !hideEasyways;
-            // Start is allowed only at home with no ship animation running.
-            var canStart = !Share.PveAnimator.InAnimation && path.AtHome;
-            this._pveSceneLayer.UpdateInfo(hideEasyways, hideExploration, hideStop, canStart);
+            var showStop = path.Status == PveStatus.Sail && !QuestsUtils.InTutorial();
+            var showStart = path.AtHome || this._pathView.HasNewPath;
+            // The fast button is shown exactly when the start button is hidden.
+            var showFast = !showStart;
+            // Units are added only at home with no ship animation running.
+            var showUnits = !Share.PveAnimator.InAnimation && path.AtHome;
+            this._pveSceneLayer.UpdateInfo(showStart, showStop, showFast, showUnits);
         }
 
         protected override void OnEnterSceneStack()
