@@ -187,78 +187,78 @@ namespace BelriNex.Unity.Game.Ui.Pve
 		/// </summary>
 		public void UpdateQuests()
 		{
-			List<int> list = CurrentQuests();
-			List<PveQuestButton> list2 = new List<PveQuestButton>();
+			List<int> unmatchedQuests = CurrentQuests();
+			List<PveQuestButton> spareButtons = new List<PveQuestButton>();
 			for (int i = 0; i < Quests.childCount; i++)
 			{
-				PveQuestButton component = Quests.GetChild(i).GetComponent<PveQuestButton>();
+				PveQuestButton button = Quests.GetChild(i).GetComponent<PveQuestButton>();
 				// Buttons marked Removed are still animating out and must not be matched again.
-				if (!component.Removed)
+				if (!button.Removed)
 				{
-					list2.Add(component);
+					spareButtons.Add(button);
 				}
 			}
-			// Walks backwards so RemoveAt(num) does not shift entries not yet visited.
-			for (int num = list.Count - 1; num >= 0; num--)
+			// Walks backwards so RemoveAt(index) does not shift entries not yet visited.
+			for (int index = unmatchedQuests.Count - 1; index >= 0; index--)
 			{
-				int currentQuest = list[num];
-				for (int j = 0; j < list2.Count; j++)
+				int currentQuest = unmatchedQuests[index];
+				for (int j = 0; j < spareButtons.Count; j++)
 				{
-					if (list2[j].Quest == currentQuest)
+					if (spareButtons[j].Quest == currentQuest)
 					{
-						list.RemoveAt(num);
-						list2.RemoveAt(j);
+						unmatchedQuests.RemoveAt(index);
+						spareButtons.RemoveAt(j);
 						break;
 					}
 				}
 			}
-			if (list2.Count > 0)
+			if (spareButtons.Count > 0)
 			{
-				for (int num2 = list.Count - 1; num2 >= 0; num2--)
+				for (int index = unmatchedQuests.Count - 1; index >= 0; index--)
 				{
-					int currentQuest = list[num2];
-					List<int> list3 = QuestsUtils.PreviousPveList(currentQuest);
-					PveQuestButton pveQuestButton = null;
-					int num3 = int.MaxValue;
-					for (int k = 0; k < list2.Count; k++)
+					int currentQuest = unmatchedQuests[index];
+					List<int> previousQuests = QuestsUtils.PreviousPveList(currentQuest);
+					PveQuestButton bestButton = null;
+					int bestDistance = int.MaxValue;
+					for (int k = 0; k < spareButtons.Count; k++)
 					{
-						PveQuestButton pveQuestButton2 = list2[k];
-						int num4 = list3.IndexOf(pveQuestButton2.Quest);
-						if (num4 >= 0)
+						PveQuestButton candidate = spareButtons[k];
+						int previousIndex = previousQuests.IndexOf(candidate.Quest);
+						if (previousIndex >= 0)
 						{
 							// Distance from the end of the predecessor list; the smallest wins, so
 							// the latest predecessor is preferred. Example: in a list of 4, index
 							// 3 gives 1 and beats index 0, which gives 4.
-							int num5 = list3.Count - num4;
-							if (num5 < num3)
+							int distance = previousQuests.Count - previousIndex;
+							if (distance < bestDistance)
 							{
-								num3 = num5;
-								pveQuestButton = pveQuestButton2;
+								bestDistance = distance;
+								bestButton = candidate;
 							}
 						}
 					}
-					if (pveQuestButton != null)
+					if (bestButton != null)
 					{
-						pveQuestButton.Set(currentQuest);
-						list.RemoveAt(num2);
-						list2.Remove(pveQuestButton);
-						pveQuestButton.AnimateShine();
+						bestButton.Set(currentQuest);
+						unmatchedQuests.RemoveAt(index);
+						spareButtons.Remove(bestButton);
+						bestButton.AnimateShine();
 					}
 				}
 			}
-			foreach (PveQuestButton item in list2)
+			foreach (PveQuestButton item in spareButtons)
 			{
 				item.AnimateFinish();
 			}
-			list2.Clear();
-			foreach (int item2 in list)
+			spareButtons.Clear();
+			foreach (int questId in unmatchedQuests)
 			{
 				GameObject gameObject = UnityEngine.Object.Instantiate(QuestButtonPrefab);
-				PveQuestButton component2 = gameObject.GetComponent<PveQuestButton>();
+				PveQuestButton newButton = gameObject.GetComponent<PveQuestButton>();
 				// false keeps the prefab's local layout instead of its world position.
-				component2.gameObject.transform.SetParent(Quests, false);
-				component2.Set(item2);
-				component2.AnimateCreated();
+				newButton.gameObject.transform.SetParent(Quests, false);
+				newButton.Set(questId);
+				newButton.AnimateCreated();
 			}
 		}
 
