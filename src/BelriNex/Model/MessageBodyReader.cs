@@ -39,13 +39,13 @@ namespace BelriNex.Model {
                     return new ChangeRankMessageBody(clan1, who1, oldRank, rank);
 
                 case MessageType.ClanChatReplay:
-                    var id = reader.ReadObjectId();
+                    var battleId = reader.ReadObjectId();
                     var clan2 = reader.ReadObjectId();
                     // Power and troops are optional trailing fields. They default to 0 and null,
                     // and each is checked against what is left in the reader.
                     var power = reader.Left > 0 ? reader.Read7BitEncodedInt() : 0;
                     var troops = reader.Left > 0 ? reader.ReadUInt32SWithLen() : null;
-                    return new ReplayMessageBody(clan2, id, power, troops);
+                    return new ReplayMessageBody(clan2, battleId, power, troops);
 
                 case MessageType.ClanChatHelpRequest:
                     var holder = reader.ReadObjectId();

@@ -955,10 +955,10 @@ namespace BelriNex.Unity.Game.Ui
             txt.text = string.IsNullOrEmpty(cancelText) ? LangUtils.Lang("No") : cancelText;
         }
 
-        private void UpdateActionInputText(UnityAction<string> actionClick, string actionText = null, bool showCancel = false, string cancelText = null)
+        private void UpdateActionInputText(UnityAction<string> inputTextAction, string actionText = null, bool showCancel = false, string cancelText = null)
         {
             ActionText.text = String.IsNullOrEmpty(actionText) ? LangUtils.Lang("Ok") : actionText;
-            _inputTextAction = actionClick;
+            _inputTextAction = inputTextAction;
             _actionClick = null;
             ActionButtons.SetActive(true);
             CancelButton.SetActive(false);

@@ -1176,7 +1176,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             var list = new List<Building>();
             Cost cost;
             MakeUpgradeList(list, out cost);
-            int hasBuildings = list.Count;
+            int buildingCount = list.Count;
 
             var reply = ChangeCityReply.Success;
             foreach (var building in list)
@@ -1196,10 +1196,10 @@ namespace BelriNex.Unity.Game.Ui.Home
 
             // Each Upgrade check above sees the current resources alone. For several buildings the
             // combined price is compared here, and NoResources is added if the total is short.
-            if (hasBuildings > 1)
+            if (buildingCount > 1)
             {
-                var nextDescription = list[0].NextLevelDescription.Cost;
-                if (Share.City.Resources.Value[nextDescription.Resource] < nextDescription.Value * hasBuildings)
+                var nextCost = list[0].NextLevelDescription.Cost;
+                if (Share.City.Resources.Value[nextCost.Resource] < nextCost.Value * buildingCount)
                     reply |= ChangeCityReply.NoResources;
             }
             
@@ -1219,7 +1219,7 @@ namespace BelriNex.Unity.Game.Ui.Home
             }
             else
             {
-                MessageBoxLayer.ShowCantUpgrade(list[0], DoActionUpgrade, hasBuildings);
+                MessageBoxLayer.ShowCantUpgrade(list[0], DoActionUpgrade, buildingCount);
             }
         }
 

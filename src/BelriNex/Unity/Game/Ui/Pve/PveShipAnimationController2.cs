@@ -240,13 +240,13 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			}
 			while (true)
 			{
-				PvePath path2 = Map.Path;
+				PvePath path = Map.Path;
 				int nextEventIndexAtShipPosition;
 				// Events at the ship's current cell are handled before it moves on. A fight runs
 				// as a sub-loop; any other event is marked done before it is visited.
 				while ((nextEventIndexAtShipPosition = Share.PveAnimator.GetNextEventIndexAtShipPosition()) >= 0)
 				{
-					PveEvent @event = path2.Events[nextEventIndexAtShipPosition];
+					PveEvent @event = path.Events[nextEventIndexAtShipPosition];
 					_eventPosition = @event.Position;
 					IPveEventContent content = @event.Content;
 					if (content is PveFightResult)
@@ -264,7 +264,7 @@ namespace BelriNex.Unity.Game.Ui.Pve
 				if (IsShipInBattleNow)
 				{
 					int monsterId;
-					if ((monsterId = Share.PveAnimator.InFight(path2.Seen)) != 0)
+					if ((monsterId = Share.PveAnimator.InFight(path.Seen)) != 0)
 					{
 						yield return BattleLoop(shipPosition, monsterId).GetEnumerator();
 					}
@@ -286,8 +286,8 @@ namespace BelriNex.Unity.Game.Ui.Pve
 							_monsterComponentLater = null;
 						}
 
-						int num = Share.PveAnimator.InFight(nextAnimationStep);
-						if (num >= 0)
+						int monsterId = Share.PveAnimator.InFight(nextAnimationStep);
+						if (monsterId >= 0)
 						{
 							_myShip.AnimateVisible(false, StartFightDuration, StartFightDuration);
 							StartFightAnim(shipPosition, StartFightDuration, StartFightDuration);
@@ -314,15 +314,15 @@ namespace BelriNex.Unity.Game.Ui.Pve
 					continue;
 				}
 				// Once playback has caught up, pending events are cleared.
-				if (path2.Events.Count > 0)
+				if (path.Events.Count > 0)
 				{
 					Share.PveAnimator.ClearEvents();
 				}
-				if (path2.Status == PveStatus.Idle && path2.Points.Count > 0 && path2.Seen.GetPointIndex() > 0)
+				if (path.Status == PveStatus.Idle && path.Points.Count > 0 && path.Seen.GetPointIndex() > 0)
 				{
 					Service.ResetPath(true);
 				}
-				Share.PveAnimator.GetShipTransform(path2.Seen, out shipPosition, out shipRotation, out seen, out isKilled);
+				Share.PveAnimator.GetShipTransform(path.Seen, out shipPosition, out shipRotation, out seen, out isKilled);
 				_myShip.RotateTo(shipRotation);
 				yield return null;
 			}
