@@ -30,7 +30,7 @@ namespace BelriNex.Unity.Game.Ui.Home
 
         private LaboratoryBuilding _lab;
         private bool _busy;
-        private int _lastCurrent;
+        private int _lastResearchKey;
         private int _lastLevel;
         private Action _now;
         private Action<IWeaponDescription> _okResearch;
@@ -196,11 +196,11 @@ namespace BelriNex.Unity.Game.Ui.Home
                 // Type and id folded into one key, so the picture and name reload only when the
                 // research or its level changes. E.g. type 1, id 5 gives 1029. Keys stay distinct while ids are
                 // below 1024.
-                var codeResearch = _lab.ResearchId + (int)_lab.ResearchType*1024;
+                var researchKey = _lab.ResearchId + (int)_lab.ResearchType*1024;
 
-                if (codeResearch != _lastCurrent || _lab.ResearchLevel != _lastLevel)
+                if (researchKey != _lastResearchKey || _lab.ResearchLevel != _lastLevel)
                 {
-                    _lastCurrent = codeResearch;
+                    _lastResearchKey = researchKey;
                     _lastLevel = _lab.ResearchLevel;
                     CurrentWeapon.sprite = Share.PrefabLinks.UnitLinks.GetWeaponPicture(_lab.ResearchType, _lab.ResearchId, _lab.ResearchLevel);
                     var name = ShareUtils.DisplayName(Share.ConfigCity.GetWeaponDescription(_lab.ResearchType, _lab.ResearchId));
