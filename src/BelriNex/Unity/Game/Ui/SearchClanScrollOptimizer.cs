@@ -19,10 +19,10 @@ namespace BelriNex.Unity.Game.Ui
             Share.Pools.UiPool.ReturnToPool(obj);
         }
 
-        protected override GameObject GetPanelForItem(int index, GameObject prefabToUpdate = null)
+        protected override GameObject GetPanelForItem(int index, GameObject obj = null)
         {
             // Each panel comes from the UI pool and goes back to it in RemovePanelForItem.
-            var panel = prefabToUpdate != null ? prefabToUpdate : Share.Pools.UiPool.GetFromPool(Prefab);
+            var panel = obj != null ? obj : Share.Pools.UiPool.GetFromPool(Prefab);
             var script = panel.GetComponent<LeaderboardMemberScript>();
 
             var item = Items[index];
