@@ -265,17 +265,17 @@ namespace BelriNex.Unity.Game.Ui
             // The body type, not the header message type, decides the click action. Replays open
             // the battle scene, and help requests open troop choice for the remaining amount,
             // Total minus Used.
-            var oReplayBody = _message.Value.Body as ReplayMessageBody;
-            if (oReplayBody != null)
+            var replayBody = _message.Value.Body as ReplayMessageBody;
+            if (replayBody != null)
             {
-                Share.PrimaryScenes.ShowBattleScene().Replay(oReplayBody.Battle);
+                Share.PrimaryScenes.ShowBattleScene().Replay(replayBody.Battle);
                 return;
             }
-            var hR = _message.Value.Body as RequestHelpMessageBody;
-            if (hR != null)
+            var helpRequest = _message.Value.Body as RequestHelpMessageBody;
+            if (helpRequest != null)
             {
                 var msg = _message.Value;
-                Share.PrimaryScenes.ShowChooseTroopsForHelp(msg.Header.Text, msg.Header.From, _message.Value.Id, hR.Total - hR.Used);
+                Share.PrimaryScenes.ShowChooseTroopsForHelp(msg.Header.Text, msg.Header.From, _message.Value.Id, helpRequest.Total - helpRequest.Used);
                 return;
             }
         }

@@ -405,14 +405,14 @@ namespace BelriNex.Unity.Game.Ui
             FRect realRect = cityObj.Rect();
             FRect expandedRect = realRect.Expand(expandValue);
 
-            int numX = Math.Max(0, expandedRect.X1.ToInt());
-            int fromX = Math.Min(Cols - 1, expandedRect.X2.ToInt());
-            int numY = Math.Max(0, expandedRect.Y1.ToInt());
+            int fromX = Math.Max(0, expandedRect.X1.ToInt());
+            int toX = Math.Min(Cols - 1, expandedRect.X2.ToInt());
+            int fromY = Math.Max(0, expandedRect.Y1.ToInt());
             int toY = Math.Min(Rows - 1, expandedRect.Y2.ToInt());
 
-            for (int y = numY; y <= toY; y++)
+            for (int y = fromY; y <= toY; y++)
             {
-                for (int x = numX; x <= fromX; x++)
+                for (int x = fromX; x <= toX; x++)
                 {
                     var pos = new FVector(x, y);
                     if (isWall)
