@@ -397,10 +397,10 @@ namespace BelriNex.Unity.Game.Ui.Battle
 			// Percent 1 returns the last entry directly, so pos + 1 never runs past the end. An
 			// empty array would throw.
 			percent = percent.Clamp01();
-			var zero = data.Length - 1;
-			var pos = (int)(percent * zero);
-			if (pos == data.Length - 1) return data[data.Length - 1];
-			return Mathf.Lerp(data[pos], data[pos + 1], (percent - pos / (float)zero) * zero);
+			var lastIndex = data.Length - 1;
+			var pos = (int)(percent * lastIndex);
+			if (pos == lastIndex) return data[lastIndex];
+			return Mathf.Lerp(data[pos], data[pos + 1], (percent - pos / (float)lastIndex) * lastIndex);
 		}
 
 		private static Vector3 TrajectoryMortarParabola(Vector3 startPos, Vector3 targetPos, float percent)

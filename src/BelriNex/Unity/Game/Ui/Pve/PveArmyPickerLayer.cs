@@ -388,16 +388,16 @@ namespace BelriNex.Unity.Game.Ui.Pve
 			int count = 0;
 			if (parent == BaseArmyContent)
 			{
-				var producedWeight = Share.User.City.Weapons[WeaponType.Unit].Count;
+				var producedCount = Share.User.City.Weapons[WeaponType.Unit].Count;
 				// Indices past the produced list belong to _clanUnits.
-				if (index < producedWeight)
+				if (index < producedCount)
 				{
 					ProducedWeapon baseUnit = Share.User.City.Weapons[WeaponType.Unit][index];
 					count = baseUnit.Count - _moved.GetOrDefault(baseUnit.DescriptionId);
 				}
 				else
 				{
-					Weapon clan = _clanUnits[index - producedWeight];
+					Weapon clan = _clanUnits[index - producedCount];
 					count = clan.Count - _movedClan.GetOrDefault(clan.DescriptionId + clan.Level * 100);
 				}
 			}
