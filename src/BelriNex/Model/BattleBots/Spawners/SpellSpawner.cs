@@ -30,10 +30,6 @@ namespace BelriNex.Model.BattleBots.Spawners
         private readonly SpellInfo _spell;
         private Dictionary<FRect, int> _spawnRects;
         private FRect _spawnRect;
-        /// <summary>
-        /// Static, so it is shared by every SpellSpawner instance.
-        /// </summary>
-        private static bool _noNeedInAttackSpells;
 
         internal SpellSpawner(FightInfo fightInfo, SpawnController spawnController, SpellInfo spellInfo, int left)
             : base(fightInfo, spawnController, left)
@@ -55,7 +51,6 @@ namespace BelriNex.Model.BattleBots.Spawners
             if (_spawnRects.Count == 0)
             {
                 // No target rect means Left 0, which ends this spawner.
-                _noNeedInAttackSpells = true;
                 Left = 0;
             }
             else
