@@ -152,5 +152,43 @@ namespace BelriNex.Tests.Model
             Assert.False(layout.Positioned(index));
             Assert.Equal(ChangeCityReply.Success, layout.RemoveOnObstacles(user.Config, user.City, false));
         }
+    
+
+        [Fact]
+        public void FixPositionStillPlacesTheQueuedBuildingsAfterOneThatFitsNowhere()
+        {
+            var user = NewUser();
+            var city = user.City;
+            var wall = user.Config.Building[StarterConfig.Wall];
+            FVector? hole = null;
+            for (var x = 0; x < 40; x++)
+                for (var y = 0; y < 40; y++)
+                {
+                    var spot = new FVector(x + 0.5f, y + 0.5f);
+                    if (city.CheckLocation(wall, spot, Rotation.R0) != ChangeCityReply.Success)
+                        continue;
+                    if (hole == null)
+                        hole = spot;
+                    else
+                        city.Buildings.Add(Placed(wall, spot), false, false);
+                }
+            // Queued as a load queues buildings off the grid: a mine with no room left, then a wall.
+            city.Buildings.Add(Placed(user.Config.Building[StarterConfig.GoldMine], hole.Value), false, true);
+            var last = Placed(wall, hole.Value);
+            city.Buildings.Add(last, false, true);
+
+            city.FixPosition();
+            Assert.Equal(hole.Value, last.Position);
+            Assert.NotEqual(ChangeCityReply.Success, city.CheckLocation(wall, hole.Value, Rotation.R0));
+            city.CheckMask();
+        }
+
+        private static Building Placed(BuildingDescription description, FVector spot)
+        {
+            var building = description.CreateBuilding();
+            building.Position = spot;
+            building.Level = 1;
+            return building;
+        }
     }
 }

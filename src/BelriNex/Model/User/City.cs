@@ -420,6 +420,7 @@ namespace BelriNex.Model.User
             if (_fixPosition != null)
             {
                 _log.Info("FixPosition(), {0}", Output.Enumerable(_fixPosition));
+                var unplaced = new List<ICityObject>();
                 for (int i = 0; i != _fixPosition.Count; i++)
                 {
                     var building = _fixPosition[i] as Building;
@@ -434,9 +435,10 @@ namespace BelriNex.Model.User
                         else
                         {
                             _log.Warn("Cannot find free place for: {0}", building); 
-                            // On failure the loop stops. Later queued objects get neither a new
-                            // position nor mask bits, and the queue is dropped all the same.
-                            break;
+                            // It stays queued and unmarked, so CheckMask keeps skipping, and the
+                            // later queued objects are still placed.
+                            unplaced.Add(building);
+                            continue;
                         }
                     }
                     else
@@ -453,7 +455,8 @@ namespace BelriNex.Model.User
                             else
                             {
                                 _log.Warn("Cannot find free place for: {0}", obstacle);
-                                break;
+                                unplaced.Add(obstacle);
+                                continue;
                             }
                         }
                     }
@@ -461,7 +464,7 @@ namespace BelriNex.Model.User
                     // position.
                     SetMask(_fixPosition[i], false);
                 }
-                _fixPosition = null;
+                _fixPosition = unplaced.Count > 0 ? unplaced : null;
             }
         }
 
