@@ -222,8 +222,8 @@ namespace BelriNex.Unity.Game.Ui.Scroll {
       if (pos >= Items.Count) {
         Items.Add(new ScrollEntry(item, null));
         _heights.Add(_sumSize);
-        RecalcHeights(_heights.Count - 1);
         _sumSize += item.Size.y + Offset;
+        RecalcHeights(_heights.Count - 1);
       } else {
         Items.Insert(pos, new ScrollEntry(item, null));
         // Only keeps the count equal to Items. RecalcHeights rewrites every top from pos onward.
@@ -549,9 +549,9 @@ namespace BelriNex.Unity.Game.Ui.Scroll {
       }
 
       Items.Clear();
+      _sumSize = 0f;
+      _heights.Clear();
       if (items != null) {
-        _sumSize = 0f;
-        _heights.Clear();
         foreach (var item in items) {
           Items.Add(new ScrollEntry(item, null));
           _heights.Add(_sumSize);
@@ -1034,10 +1034,10 @@ namespace BelriNex.Unity.Game.Ui.Scroll {
         }
         _usingTempItems.Add(temp);
         // The size is read from the temp view when the content getter calls back. The same temp
-        // view then measures the next queued item, or is deactivated when the queue is empty.
+        // view then measures the next queued item, or is pooled and deactivated when the queue is
+        // empty.
         temp.Content = _virtEntryGetter(item, () => {
           callback(new Vector2(temp.Rect.rect.width, temp.Rect.rect.height));
-          _unusedTempItems.Push(temp);
           _usingTempItems.Remove(temp);
           _calculatingItems--;
           if (_sortedItemsToCalcSize.Count > 0) {
@@ -1045,6 +1045,7 @@ namespace BelriNex.Unity.Game.Ui.Scroll {
             _sortedItemsToCalcSize.RemoveAt(0);
             CalcMessageItemSize(calcItem.Item, calcItem.Callback, temp);
           } else {
+            _unusedTempItems.Push(temp);
             temp.GameObject.SetActive(false);
           }
         });
