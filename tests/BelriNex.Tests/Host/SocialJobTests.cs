@@ -184,11 +184,19 @@ namespace BelriNex.Tests.Host
             OtherMember().OnClanMemberClick();
             Object.FindObjectOfType<UserLabelMenuLayer>().OnPromoteButtonClick();
             Assert.True(RunUntil(() => OtherMember().Rank.text == "ClanRank.Elder"));
+            // The member's profile, seen while they are in the clan and again once they are kicked.
+            var kicked = OtherMember().UserLabelScript.GetUserId();
+            var profile = Profile(kicked);
+            Share.PrimaryScenes.ShowClanInfo(clan);
+            RunUntil(() => MemberRows().Length == 2);
             OtherMember().OnClanMemberClick();
             Object.FindObjectOfType<UserLabelMenuLayer>().OnRemoveMemberButtonClick();
             Box().InputField.text = "inactive";
             Box().OnAction();
             Assert.True(RunUntil(() => MemberRows().Length == 1));
+            Profile(kicked);
+            Share.PrimaryScenes.ShowClanInfo(clan);
+            RunUntil(() => Page()?.ClanChangeButton.activeSelf == true);
 
             Page().OnClanChangeButton();
             var change = Object.FindObjectOfType<CreateClanLayer>();
@@ -197,6 +205,7 @@ namespace BelriNex.Tests.Host
             change.OnCreateButtonClick();
             Share.PrimaryScenes.ShowClanInfo(clan);
             Assert.True(RunUntil(() => Page()?.Description.text == "only the best" && Page().HonorRequired.text == "100"));
+            Assert.Null(profile.ClanInfo);
             Start("a");
 
             Assert.False(Share.User.Clan.Valid);
@@ -402,6 +411,17 @@ namespace BelriNex.Tests.Host
             var chat = Share.PrimaryScenes.Chat;
             var content = chat.GlobalChat.activeSelf ? chat.GlobalMessagesContent : chat.ClanMessagesContent;
             return content.GetComponentsInChildren<ChatMessage>();
+        }
+
+        /// <summary>
+        /// A player's profile, asked for from the server; returns its label once it shows them.
+        /// </summary>
+        private static UserLabelScript Profile(ObjectId user)
+        {
+            Share.PrimaryScenes.ShowUserInfo(user);
+            Object.FindObjectOfType<UserInfoAndClanSearchPanel>().OnUserInfoTabValueChanged(true);
+            Assert.True(RunUntil(() => Object.FindObjectOfType<UserInfoPanel>()?.User.GetUserId() == user));
+            return Object.FindObjectOfType<UserInfoPanel>().User;
         }
 
         private static UserLabelMenuLayer Menu(UserLabelScript label)

@@ -117,13 +117,14 @@ namespace BelriNex.Unity.Game.Ui
 
         private void UserUpdated(ObjectId id, UserInfo info)
         {
+            ObjectId oldClan;
+            // Read before ApplyInfo records the new clan. Membership moves only when a clan was
+            // recorded for this user and it differs from the new one.
+            var known = _user2Clan.TryGetValue(id, out oldClan);
             foreach (IUserLabel label in Labels(_labels, id))
                 ApplyInfo(label, info);
 
-            ObjectId oldClan;
-            // Membership moves only when a clan was recorded for this user and it differs from the
-            // new one.
-            if (_user2Clan.TryGetValue(id, out oldClan) && oldClan != info.Clan)
+            if (known && oldClan != info.Clan)
             {
                 System.Collections.Generic.HashSet<ObjectId> oldMembers;
                 if (oldClan.Valid && _clanMembers.TryGetValue(oldClan, out oldMembers))
