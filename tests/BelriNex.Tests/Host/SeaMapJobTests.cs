@@ -164,6 +164,10 @@ namespace BelriNex.Tests.Host
             RunFrames(2);
             Assert.False(Share.User.Pve.Map.Path.Sailing);
             Assert.Empty(Share.User.Pve.Map.Path.Points);
+
+            // A map of another size gets a fog texture of its own, and the shaders read that one.
+            Object.FindObjectOfType<PveFogWarMask>().UpdateCells(new PveFogWar.FogCellType[3, 2]);
+            Assert.Equal(5, Shader.GetGlobalTexture("_gPVEmap_texture").width);
             Assert.Empty(Errors);
         }
 

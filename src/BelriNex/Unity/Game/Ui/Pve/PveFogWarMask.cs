@@ -83,13 +83,14 @@ namespace BelriNex.Unity.Game.Ui.Pve
 
       _cells.SetPixels32(_pixels);
       _cells.Apply(false, false);
-      // The keyword and global texture are set once here; Exit clears both.
+      // The keyword is set once here and the global texture on every update, so a texture made
+      // for a new map size replaces the old one; Exit clears both.
       if (!_enabled)
       {
         _enabled = true;
         Shader.EnableKeyword("WELVALIO_PVE_MAP_IS_MASKED");
-        Shader.SetGlobalTexture("_gPVEmap_texture", _cells);
       }
+      Shader.SetGlobalTexture("_gPVEmap_texture", _cells);
     }
 
     /// <summary>
