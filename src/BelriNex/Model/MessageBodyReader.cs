@@ -36,7 +36,7 @@ namespace BelriNex.Model {
                     var oldRank = (ClanRank) reader.ReadUInt8();
                     // When the new rank is missing, the rank is treated as unchanged.
                     var rank = reader.Left > 0 ? (ClanRank) reader.ReadUInt8() : oldRank;
-                    return new ChangeRankMessageBody(clan1, who1, oldRank, rank);
+                    return new ChangeRankMessageBody(clan1, who1, rank, oldRank);
 
                 case MessageType.ClanChatReplay:
                     var battleId = reader.ReadObjectId();

@@ -1,6 +1,8 @@
 using Common.Nexus;
 using BelriNex.GameServer;
+using BelriNex.Model;
 using BelriNex.Model.Clan;
+using BelriNex.Model.Messages;
 using BelriNex.Model.Types;
 using BelriNex.Model.User;
 using Xunit;
@@ -22,6 +24,20 @@ namespace BelriNex.Tests.Model
             Assert.True(ClanRank.Elder.CanRemove(ClanRank.Newbie));
             Assert.False(ClanRank.Elder.CanRemove(ClanRank.Elder));
             Assert.False(ClanRank.Elder.CanSendMail());
+        }
+
+        [Fact]
+        public void ARankChangeNoticeKeepsTheOldRankThatComesFirstApartFromTheNewOne()
+        {
+            var writer = new ByteWriter(16, 64);
+            ObjectIdUtils.WriteObjectId(writer, new ObjectId(2, 1L));
+            ObjectIdUtils.WriteObjectId(writer, new ObjectId(1, 8L));
+            writer.WriteUInt8((int)ClanRank.Newbie);
+            writer.WriteUInt8((int)ClanRank.Elder);
+
+            var body = (ChangeRankMessageBody)MessageBodyReader.ReadBody(Log("chat"), (int)MessageType.ClanChatRankChanged, new ByteReader(writer));
+            Assert.Equal(ClanRank.Elder, body.Rank);
+            Assert.Equal(ClanRank.Newbie, body.OldRank);
         }
 
         [Fact]
