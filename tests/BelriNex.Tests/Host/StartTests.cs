@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using BelriNex.GameServer;
@@ -28,6 +29,39 @@ namespace BelriNex.Tests.Host
             var scheduled = (Dictionary<int, DateTime>)typeof(Manager).GetField("_scheduled", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager.Instance);
             Assert.Equal(League.SeasonEnd(DateTime.UtcNow), scheduled[(int)NotificationType.NewSeason << 16].ToUniversalTime(), TimeSpan.FromSeconds(1));
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void TheHomeFrameRateReportCountsEachLagLengthApart()
+        {
+            Start();
+            var reports = new List<string>();
+            Application.LogCallback onLog = (message, stackTrace, type) =>
+            {
+                if (message.Contains("fps_home"))
+                    reports.Add(message);
+            };
+            // The scene's first measured frame only sets the rate and counts no lag.
+            RunFrames(10);
+            var frame = UnityEngine.Engine.FrameDuration;
+            try
+            {
+                // One frame of 0.7 s: a lag over half a second, under one second.
+                UnityEngine.Engine.FrameDuration = 0.7f;
+                RunFrames(1);
+            }
+            finally
+            {
+                UnityEngine.Engine.FrameDuration = frame;
+            }
+            Application.logMessageReceived += onLog;
+            // The report that the home scene schedules three minutes in.
+            typeof(FlurryUtils).GetMethod("Fps", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Application.logMessageReceived -= onLog;
+
+            Assert.Contains("lag1=0,", reports.Single());
+            Assert.DoesNotContain("lag05=0,", reports.Single());
+            Assert.DoesNotContain("lag02=0", reports.Single());
         }
 
         [Fact]

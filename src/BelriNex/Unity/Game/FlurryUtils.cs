@@ -67,8 +67,8 @@ namespace BelriNex.Unity.Game {
         // Lag1s is scaled by 600 and capped at 500. For example, 0.5 gives 300, and anything from
         // about 0.84 up gives 500.
         dict["lag1"] = ((int)Math.Min(500, homeData.Lag1s*600)).ToString();
-        dict["lag05"] = ((int)Math.Min(500, homeData.Lag1s*600)).ToString();
-        dict["lag02"] = ((int)Math.Min(500, homeData.Lag1s*600)).ToString();
+        dict["lag05"] = ((int)Math.Min(500, homeData.Lag05s*600)).ToString();
+        dict["lag02"] = ((int)Math.Min(500, homeData.Lag02s*600)).ToString();
         Share.Statistic.SendRepeatingEvent("fps_home", dict);
       }
 
@@ -79,8 +79,8 @@ namespace BelriNex.Unity.Game {
         dict["timestamp"] = timestamp;
         dict["fps"] = ((int)battleData.Fps).ToString();
         dict["lag1"] = ((int)Math.Min(500, battleData.Lag1s*600)).ToString();
-        dict["lag05"] = ((int)Math.Min(500, battleData.Lag1s*600)).ToString();
-        dict["lag02"] = ((int)Math.Min(500, battleData.Lag1s*600)).ToString();
+        dict["lag05"] = ((int)Math.Min(500, battleData.Lag05s*600)).ToString();
+        dict["lag02"] = ((int)Math.Min(500, battleData.Lag02s*600)).ToString();
         Share.Statistic.SendRepeatingEvent("fps_battle", dict);
       }
     }

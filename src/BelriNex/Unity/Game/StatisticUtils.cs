@@ -136,8 +136,8 @@ namespace BelriNex.Unity.Game
                 // Lag1s is scaled by 600 and capped at 500. For example, 0.5 gives 300, and
                 // anything from about 0.834 up gives 500.
                 dict["lag1"] = ((int)Math.Min(500f, data.Lag1s * 600f)).ToString();
-                dict["lag05"] = ((int)Math.Min(500f, data.Lag1s * 600f)).ToString();
-                dict["lag02"] = ((int)Math.Min(500f, data.Lag1s * 600f)).ToString();
+                dict["lag05"] = ((int)Math.Min(500f, data.Lag05s * 600f)).ToString();
+                dict["lag02"] = ((int)Math.Min(500f, data.Lag02s * 600f)).ToString();
                 Share.Statistic.SendRepeatingEvent("fps_home", dict, false, false);
                 HdManager.Fps((int)data.Fps);
             }
@@ -150,8 +150,8 @@ namespace BelriNex.Unity.Game
                 dict["timestamp"] = time;
                 dict["fps"] = ((int)data.Fps).ToString();
                 dict["lag1"] = ((int)Math.Min(500f, data.Lag1s * 600f)).ToString();
-                dict["lag05"] = ((int)Math.Min(500f, data.Lag1s * 600f)).ToString();
-                dict["lag02"] = ((int)Math.Min(500f, data.Lag1s * 600f)).ToString();
+                dict["lag05"] = ((int)Math.Min(500f, data.Lag05s * 600f)).ToString();
+                dict["lag02"] = ((int)Math.Min(500f, data.Lag02s * 600f)).ToString();
                 Share.Statistic.SendRepeatingEvent("fps_battle", dict, false, false);
             }
         }
