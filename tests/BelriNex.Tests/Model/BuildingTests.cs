@@ -152,7 +152,6 @@ namespace BelriNex.Tests.Model
             Assert.False(layout.Positioned(index));
             Assert.Equal(ChangeCityReply.Success, layout.RemoveOnObstacles(user.Config, user.City, false));
         }
-    
 
         [Fact]
         public void FixPositionStillPlacesTheQueuedBuildingsAfterOneThatFitsNowhere()
